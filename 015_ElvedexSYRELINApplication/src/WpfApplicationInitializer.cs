@@ -1,0 +1,21 @@
+using Microsoft.Extensions.DependencyInjection;
+using Elvedex.SYRELIN.Application.Services;
+using Elvedex.SYRELIN.CommonInterfaces;
+using Elvedex.SYRELIN.CommonServices.Services;
+
+namespace Elvedex.SYRELIN.Application
+{
+    public static class WpfApplicationInitializer
+    {
+        /// <summary>
+        /// Each service is registered as a singleton, so one instance is shared for the lifetime of
+        /// the provider. A later registration of the same interface wins on single resolution.
+        /// </summary>
+        public static void InitServices(IServiceCollection serviceCollection)
+        {
+            serviceCollection.AddSingleton<IMessageBoxService, MessageBoxService>();
+            serviceCollection.AddSingleton<IPlanFileService, PlanFileService>();
+            serviceCollection.AddSingleton<IResourceCacheProvider, ResourceCacheProvider>();
+        }
+    }
+}

@@ -1,0 +1,21 @@
+namespace Elvedex.SYRELIN.Common.Helpers
+{
+    public static class ResourceHelper
+    {
+        /// <summary>
+        /// The second argument is not used; the first is returned unchanged.
+        /// </summary>
+        public static string ProjectToProjectStructure(string loodsmanResource, string networkResource)
+        {
+            return loodsmanResource;
+        }
+
+        /// <summary>
+        /// The second argument is not used; the first is returned unchanged.
+        /// </summary>
+        public static string PlanToProject(string planResource, string projectResource)
+        {
+            return planResource;
+        }
+    }
+}

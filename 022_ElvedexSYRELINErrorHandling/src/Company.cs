@@ -1,0 +1,11 @@
+namespace Elvedex.SYRELIN.ErrorHandling
+{
+    /// <summary>
+    /// Companies known to error handling.
+    /// </summary>
+    public enum Company
+    {
+        RennoRia,
+        Elvedex
+    }
+}

@@ -1,0 +1,61 @@
+using System.ComponentModel;
+using System.Windows;
+using System.Windows.Controls;
+using Telerik.Windows.Controls;
+using Elvedex.SYRELIN.Application;
+using Elvedex.SYRELIN.Application.ViewModel.TaskJournalViewModels;
+using Elvedex.SYRELIN.Data.Models;
+
+namespace Elvedex.SYRELIN.PilotICE.Common.Dialogs
+{
+    /// <summary>
+    /// Interaction logic for TaskJournalDialog.xaml
+    /// </summary>
+    public partial class TaskJournalDialog : Window
+    {
+        public TaskJournalDialog(TaskJournalDialogViewModel viewModel)
+        {
+            // Theme and localization are set before InitializeComponent so the Telerik controls
+            // built from the XAML pick them up.
+            StyleManager.ApplicationTheme = new Windows8Theme();
+            LocalizationManager.Manager = new CustomLocalizationManager();
+            InitializeComponent();
+            // DataContext is set after InitializeComponent, so bindings resolve against this view
+            // model.
+            DataContext = viewModel;
+        }
+
+        private void Window_Closing(object sender, CancelEventArgs e)
+        {
+            // Closing can be cancelled by an earlier handler; the journal is prepared for saving
+            // only when the window will actually close.
+            if (!e.Cancel)
+            {
+                (DataContext as TaskJournalDialogViewModel)?.TaskJournalViewModel.GetTaskJournalForSave();
+            }
+        }
+    }
+
+    public class TaskJournalDialogViewModel
+    {
+        private string _taskName;
+        private TaskJournalViewModel _taskJournalViewModel;
+        public TaskJournalViewModel TaskJournalViewModel => _taskJournalViewModel;
+
+        public string TaskName => _taskName;
+        public bool IsReadOnly { get; set; }
+
+        public TaskJournalDialogViewModel(string taskName, TaskJournal taskJournal, SyrelinUserInfo currentUser, TaskInfo task)
+        {
+            // Set here too, so localized text works even when the view model is created before any
+            // dialog.
+            LocalizationManager.Manager = new CustomLocalizationManager();
+            _taskName = taskName;
+            _taskJournalViewModel = new TaskJournalViewModel(taskJournal, currentUser, task);
+        }
+
+
+    }
+
+
+}

@@ -1,0 +1,189 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Threading.Tasks;
+using Ascon.Pilot.SDK;
+using Microsoft.Extensions.DependencyInjection;
+using Elvedex.SYRELIN.Application;
+using Elvedex.SYRELIN.Application.Helpers;
+using Elvedex.SYRELIN.Application.Interfaces;
+using Elvedex.SYRELIN.CommonInterfaces;
+using Elvedex.SYRELIN.Common;
+using Elvedex.SYRELIN.PilotIce.Services.AsconApi;
+
+namespace Elvedex.SYRELIN.PilotIce.Services
+{
+    /// <summary>
+    /// Static entry point that builds the plugin's service collection and keeps the two object
+    /// processors for later static lookups.
+    /// </summary>
+    public static class PilotIceServiceInitializer
+    {
+        private static FolderObjectsProc _folderObjectsProc;
+        [DllImport("user32.dll", EntryPoint = "GetActiveWindow")]
+        private static extern IntPtr GetActiveWindow();
+        private static GlobalObjectsProc _globalObjectsProc;
+        public static FolderObjectsProc FolderObjectsProc => _folderObjectsProc;
+        public static GlobalObjectsProc GlobalObjectsProc => _globalObjectsProc;
+
+        /// <summary>
+        /// Guards against a second initialisation while one is still running; it is reset in the
+        /// finally block, so a failed run does not block later ones.
+        /// </summary>
+        private static bool _inProgress = false;
+
+        public static bool IsInProgress => _inProgress;
+
+        /// <summary>
+        /// Returns null, not a collection, when another initialisation is already in progress, so
+        /// callers must check for null.
+        /// </summary>
+        public static Task<IServiceCollection> InitPilotServicesAsync(IObjectsRepository objectRepository,
+            IObjectModifier modifier, IPilotDialogService dialogService, ITaskModifier taskModifier,
+            ILicenseManager licenseManager, ITabServiceProvider tabServiceProvider, ISearchService searchService,
+            IFileProvider fileProvider, bool createNewGlobalObjects = false)
+        {
+            return InitPilotServicesInnerAsync(objectRepository, modifier, dialogService, taskModifier,
+                licenseManager, tabServiceProvider, searchService, fileProvider, createNewGlobalObjects);
+        }
+
+        private static async Task<IServiceCollection> InitPilotServicesInnerAsync(IObjectsRepository objectRepository,
+            IObjectModifier modifier,
+            IPilotDialogService dialogService,
+            ITaskModifier taskModifier, ILicenseManager licenseManager, ITabServiceProvider tabServiceProvider, ISearchService searchService,
+            IFileProvider fileProvider, bool createNewGlobalObjects)
+        {
+            // A concurrent call returns null at once instead of waiting for the running one to
+            // finish.
+            if (_inProgress)
+            {
+                return null;
+            }
+
+            _inProgress = true;
+            try
+            {
+                CommonInitializer.LoadAssemblies();
+                // Every dialog opened through the helper is owned by whatever window is active at
+                // launch, so it stays above that window while it is shown modally.
+                Helper.LaunchDialog = (dialog) =>
+                {
+                    var windowInteropHelper = new System.Windows.Interop.WindowInteropHelper(dialog);
+                    windowInteropHelper.Owner = GetActiveWindow();
+
+                    return dialog.ShowDialog();
+                };
+
+
+                var serviceCollection = new ServiceCollection();
+                // One facade instance is shared by the container and both processors, so they all
+                // talk to the same API objects.
+                var f = new AsconApiFacade(objectRepository, modifier, dialogService, taskModifier, licenseManager, tabServiceProvider, searchService, fileProvider);
+                serviceCollection.AddSingleton<IAsconApiFacade>(f);
+                _folderObjectsProc = new FolderObjectsProc(f);
+                _globalObjectsProc = new GlobalObjectsProc(f);
+                serviceCollection.AddSingleton(_globalObjectsProc);
+                serviceCollection.AddSingleton(_folderObjectsProc);
+
+                // Containers are initialised one after another in array order, global objects
+                // first, before the application services are registered.
+                await ProcessGlobalObjectsAsync(new IGlobalObjectProcessor[]
+                    {
+                        _globalObjectsProc,
+                        _folderObjectsProc
+                    },
+                    createNewGlobalObjects);
+
+                WpfApplicationInitializer.InitServices(serviceCollection);
+
+                // Only adds the default active-user service when the application initialiser has
+                // not already registered one, so an existing registration wins.
+                if (serviceCollection.FindIndex(x => x.ServiceType == typeof(IActiveUserService)) == -1)
+                {
+                    serviceCollection.AddSingleton<IActiveUserService, ActiveUserService>();
+                }
+
+                serviceCollection.AddSingleton<IPluginDataVersionService, PluginDataVersionService>();
+
+                serviceCollection.AddSingleton<IDataBaseService, DataBaseService>();
+
+                return serviceCollection;
+            }
+            finally
+            {
+                _inProgress = false;
+            }
+        }
+
+        /// <summary>
+        /// Awaits each processor before starting the next; an exception stops the remaining ones
+        /// and propagates out of initialisation.
+        /// </summary>
+        private static async Task ProcessGlobalObjectsAsync(IGlobalObjectProcessor[] procs, bool createNewGlobalObjects)
+        {
+            foreach (var i in procs)
+            {
+                await i.InitContainersAsync(createNewGlobalObjects);
+            }
+        }
+
+        /// <summary>
+        /// Returns null when no facade is registered in the provider.
+        /// </summary>
+        public static IAsconApiFacade GetAsconApi(this IServiceProvider serviceProvider)
+        {
+            return serviceProvider.GetService<IAsconApiFacade>();
+        }
+
+        public static IDataBaseService GetDataBaseService(this IServiceProvider serviceProvider)
+        {
+            return serviceProvider.GetService<IDataBaseService>();
+        }
+
+        public static IUserService GetUserService(this IServiceProvider serviceProvider)
+        {
+            return serviceProvider.GetService<IUserService>();
+        }
+
+        public static ITaskJournalDataSource GetTaskJournalDataSource(this IServiceProvider serviceProvider)
+        {
+            return serviceProvider.GetService<ITaskJournalDataSource>();
+        }
+
+        public static ITaskService GetTaskService(this IServiceProvider serviceProvider)
+        {
+            return serviceProvider.GetService<ITaskService>();
+        }
+
+        public static IResourceCacheProvider GetResourceCacheProvider(this IServiceProvider serviceProvider)
+        {
+            return serviceProvider.GetService<IResourceCacheProvider>();
+        }
+
+        public static IGlobalProgressBarService GetGlobalProgressBarService(this IServiceProvider serviceProvider)
+        {
+            return serviceProvider.GetService<IGlobalProgressBarService>();
+        }
+
+        public static IPlanService GetPlanService(this IServiceProvider serviceProvider)
+        {
+            return serviceProvider.GetService<IPlanService>();
+        }
+
+        /// <summary>
+        /// Reads the static folder processor, so it throws if called before initialisation has
+        /// assigned it. The order is actual, archived, deleted, finished, templates.
+        /// </summary>
+        public static Guid[] GetPlanFolderGuids()
+        {
+            return new[]
+            {
+                _folderObjectsProc.ActualId,
+                _folderObjectsProc.ArchivedId,
+                _folderObjectsProc.DeletedId,
+                _folderObjectsProc.FinishedId, 
+                _folderObjectsProc.TemplatesId
+            };
+
+        }
+    }
+}

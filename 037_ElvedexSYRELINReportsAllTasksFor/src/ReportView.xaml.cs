@@ -1,0 +1,18 @@
+using System.Windows.Controls;
+
+namespace Elvedex.SYRELIN.Reports.AllTasksForResources
+{
+    public partial class ReportView : UserControl
+    {
+        public ReportView(AllTasksForResouceViewModel model)
+        {
+            InitializeComponent();
+            DataContext = model;
+        }
+
+        /// <summary>
+        /// Null if DataContext is later set to an object of another type.
+        /// </summary>
+        public AllTasksForResouceViewModel ViewModel => DataContext as AllTasksForResouceViewModel;
+    }
+}

@@ -1,0 +1,30 @@
+using System.Windows;
+using ClosedXML.Excel;
+using Ru.OutputDocumentation.ExcelOpenXmlPlugin.ReportDataSource;
+
+namespace Elvedex.SYRELIN.Reports.BaseReport
+{
+	public enum ReportSheetCellHorizontalAlign
+	{
+		Left,
+		Center,
+		Right,
+		Justify
+	}
+
+	public enum ReportSheetCellVerticalAlign
+	{
+		Top,
+		Middle,
+		Bottom
+	}
+
+	public enum ReportSheetCellRotation
+	{
+		None,
+		/// <summary>
+		/// Text turned a quarter turn; None keeps it horizontal.
+		/// </summary>
+		Degree90
+	}
+}
