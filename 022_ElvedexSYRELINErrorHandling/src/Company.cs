@@ -6,6 +6,11 @@ namespace Elvedex.SYRELIN.ErrorHandling
     public enum Company
     {
         RennoRia,
-        Elvedex
+        Elvedex,
+        ElvedexIT,
+        Ascon,
+        Prisarix,
+        TELVENEX_RKS,
+        Test
     }
 }

@@ -11,7 +11,7 @@ namespace Elvedex.SYRELIN.ApplicationServer.Common.Services
 {
     /// <summary>
     /// Stores event messages in the database named by each user. Every operation runs on a pool
-    /// thread through TaskEx.Run so the calls don't block the caller.
+    /// thread through Task.Run so the calls don't block the caller.
     /// </summary>
     public class EventMessageService : IEventMessageService
     {
@@ -24,7 +24,7 @@ namespace Elvedex.SYRELIN.ApplicationServer.Common.Services
 
         public Task SetReceived(User user, Guid messageId)
         {
-            return TaskEx.Run(() =>
+            return Task.Run(() =>
             {
                 // ExecuteTransaction commits and closes this connection, so each call uses a fresh
                 // one.
@@ -67,7 +67,7 @@ namespace Elvedex.SYRELIN.ApplicationServer.Common.Services
 
         public Task Update(User user, EventMessage message)
         {
-            return TaskEx.Run(() =>
+            return Task.Run(() =>
             {
                 // Only Message is changed. Date, target and flags stay as they are.
                 GetConnection(user).ExecuteTransaction((connection, transaction) =>
@@ -84,7 +84,7 @@ namespace Elvedex.SYRELIN.ApplicationServer.Common.Services
 
         public Task Delete(User user, Guid messageId)
         {
-            return TaskEx.Run(() =>
+            return Task.Run(() =>
             {
                 GetConnection(user).ExecuteTransaction((connection, transaction) =>
                 {
@@ -100,7 +100,7 @@ namespace Elvedex.SYRELIN.ApplicationServer.Common.Services
         /// </summary>
         public Task Save(User user, IEnumerable<EventMessage> messages)
         {
-            return TaskEx.Run(() =>
+            return Task.Run(() =>
             {
                 GetConnection(user).ExecuteTransaction((connection, transaction) =>
                 {
@@ -120,7 +120,7 @@ namespace Elvedex.SYRELIN.ApplicationServer.Common.Services
 
         public Task<List<EventMessage>> GetAllForUser(User user)
         {
-            return TaskEx.Run(() =>
+            return Task.Run(() =>
             {
                 // user.ResourceId is matched against TargetUserId, so the two must refer to the
                 // same identifier.
@@ -133,7 +133,7 @@ namespace Elvedex.SYRELIN.ApplicationServer.Common.Services
 
         public Task<List<EventMessage>> GetUnreceivedForUser(User user)
         {
-            return TaskEx.Run(() =>
+            return Task.Run(() =>
             {
                 // In SQL Server a bit column compares to the strings 'TRUE' and 'FALSE' as 1 and
                 // 0.
