@@ -72,9 +72,12 @@ namespace Elvedex.SYRELIN.Merge
 
     public enum XElementType
     {
-        Task,
+        Work,
         Act,
         I,
-        Link
+        Link,
+        UserRight,
+        AttachDoc,
+        Other
     }
 }

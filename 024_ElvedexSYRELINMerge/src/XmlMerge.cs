@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Xml.Linq;
 using Elvedex.SYRELIN.Common.Extensions;
-using Elvedex.SYRELIN.Common.Types;
 
 namespace Elvedex.SYRELIN.Merge
 {
