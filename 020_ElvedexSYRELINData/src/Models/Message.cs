@@ -1,6 +1,5 @@
 using System;
 using Elvedex.SYRELIN.Common;
-using Elvedex.SYRELIN.Data.Models.Rights;
 
 namespace Elvedex.SYRELIN.Data.Models
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Elvedex.SYRELIN.Data.Interfaces;
-using Elvedex.SYRELIN.Data.Models.Rights;
 
 namespace Elvedex.SYRELIN.Data.Models
 {

@@ -5,7 +5,6 @@ using System.Xml.Serialization;
 using Newtonsoft.Json;
 using Elvedex.SYRELIN.Data;
 using Elvedex.SYRELIN.Data.Models.CustomFields;
-using Elvedex.SYRELIN.Data.Serialization;
 
 namespace Elvedex.SYRELIN.Data.Models
 {

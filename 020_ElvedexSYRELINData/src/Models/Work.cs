@@ -1,4 +1,3 @@
-using Elvedex.SYRELIN.Data.DataProvider;
 using Elvedex.SYRELIN.Data.Interfaces;
 using Elvedex.SYRELIN.Data.Models.CustomFields;
 using Elvedex.SYRELIN.Data.Models.Shedule;
@@ -751,6 +750,19 @@ namespace Elvedex.SYRELIN.Data.Models
                 RealEffort = TaskInfo.ActualDuration;
                 ComplitePercent = RealEndTime != null ? 100 : TaskInfo.ComplitePercent;
             }
+        }
+
+        /// <summary>
+        /// Ресурс работы из данного списка: the first resource of the assignment string, or null
+        /// when the work has none or it is not in the list.
+        /// </summary>
+        public Resource GetResource(IEnumerable<Resource> resources)
+        {
+            var usage = ResourceExtensions.ResourcesUsageList(Resources);
+            if (usage.Count == 0)
+                return null;
+            var resourceId = usage.Keys.First();
+            return resources.FirstOrDefault(resource => resource.ResourceId == resourceId);
         }
 
         public void SetComplitePercentFromEffort(TimeSpan? effort)

@@ -2,9 +2,6 @@ using System.Windows;
 using System.Windows.Media;
 using System.Xml.Serialization;
 using Elvedex.Common.Annotations;
-using Elvedex.Common.Exceptions;
-using Elvedex.Common.Extensions;
-using Elvedex.SYRELIN.Common.Converters;
 using Ru.SYRELIN.Localization;
 
 namespace Elvedex.SYRELIN.Data.Settings

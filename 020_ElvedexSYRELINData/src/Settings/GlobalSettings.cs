@@ -4,7 +4,7 @@ using Elvedex.SYRELIN.Data.Models.Shedule;
 namespace Elvedex.SYRELIN.Data.Settings
 {
 	[Serializable]
-	public class GlobalSettings
+	public partial class GlobalSettings
 	{
 		static GlobalSettings()
 		{

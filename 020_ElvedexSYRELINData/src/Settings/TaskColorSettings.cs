@@ -1,8 +1,5 @@
 using System.Windows.Media;
 using Elvedex.Common.Annotations;
-using Elvedex.Common.Exceptions;
-using Elvedex.Common.Extensions;
-using Elvedex.SYRELIN.Common.Converters;
 using Ru.SYRELIN.Localization;
 using System.Xml.Serialization;
 
