@@ -211,8 +211,8 @@ namespace MelleRa.GanttControls.HierarchicalModel
                     List<WorkDayWorkingTime> workingTimes = expCalendar.GetWorkingTimes(date.Date);
                     foreach (WorkDayWorkingTime workingTime in workingTimes)
                     {
-                        // From is added to midnight of the date; To is passed as given.
-                        tCollection.Add(new TimePeriod(date.Date + workingTime.From, workingTime.To, false));
+                        // From and To are both added to midnight of the date.
+                        tCollection.Add(new TimePeriod(date.Date + workingTime.From, date.Date + workingTime.To, false));
                     }
                     return tCollection.FirstOrDefault();
                 }

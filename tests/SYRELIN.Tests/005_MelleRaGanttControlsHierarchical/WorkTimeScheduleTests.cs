@@ -1,0 +1,78 @@
+using System;
+using System.Collections.Generic;
+using MelleRa.GanttControls.HierarchicalModel;
+using Xunit;
+
+namespace SYRELIN.Tests.HierarchicalModel
+{
+    public class WorkTimeScheduleTests
+    {
+        // 2024-03-08 is a Friday; 9 and 10 are the weekend; Monday 11 is a holiday.
+        private static readonly DateTime FridayNoon = new DateTime(2024, 3, 8, 12, 0, 0);
+
+        private static Calendar EightHourWeek()
+        {
+            const string day = " 08:00:00 16:00:00;";
+            return new Calendar("Std", "Mon" + day + "Tue" + day + "Wed" + day + "Thu" + day + "Fri" + day);
+        }
+
+        [Fact]
+        public void CalendarWithExceptionsSkipsWeekendAndHoliday()
+        {
+            var calendar = new CalendarWithExceptions(EightHourWeek(), "NonWorkDaySpecific Holiday:2024-03-11");
+            var schedule = CalendarWithExceptions.CreateWorkTimeSchedule(calendar);
+
+            var end = schedule.GetEnd(FridayNoon, TimeSpan.FromHours(12));
+
+            Assert.Equal(new DateTime(2024, 3, 12, 16, 0, 0), end);
+            Assert.Equal(TimeSpan.FromHours(12), schedule.GetEffort(FridayNoon, end));
+            Assert.Equal(new DateTime(2024, 3, 12, 8, 0, 0), schedule.ConvertToNextWorkingTime(new DateTime(2024, 3, 9, 10, 0, 0)));
+            Assert.False(schedule.IsWorkingTime(new DateTime(2024, 3, 11, 10, 0, 0)));
+        }
+
+        [Fact]
+        public void WorkingDayExceptionAddsItsOwnHours()
+        {
+            var calendar = new CalendarWithExceptions(EightHourWeek(),
+                "WorkDaySpecific 2024-03-09 TimePeriod 08:00:00 12:00:00 NonWorkDaySpecific Holiday:2024-03-11");
+            var schedule = CalendarWithExceptions.CreateWorkTimeSchedule(calendar);
+
+            // Friday 4 h, Saturday 08:00-12:00 (4 h), Tuesday 4 h.
+            Assert.Equal(new DateTime(2024, 3, 12, 12, 0, 0), schedule.GetEnd(FridayNoon, TimeSpan.FromHours(12)));
+        }
+
+        [Fact]
+        public void DateInBothExceptionSectionsStaysNonWorking()
+        {
+            var working = new ExceptionList();
+            var nonWorking = new ExceptionList();
+            var weekDays = new List<WeekDay>();
+
+            CalendarWithExceptions.ParseExceptionsList(
+                "WorkDaySpecific 2024-03-11;2024-03-09 NonWorkDaySpecific 2024-03-11 WeekDaySpecific Fri NWork",
+                ref working, ref nonWorking, ref weekDays);
+
+            Assert.False(working.Contains(new DateTime(2024, 3, 11)));
+            Assert.True(working.Contains(new DateTime(2024, 3, 9)));
+            Assert.True(nonWorking.Contains(new DateTime(2024, 3, 11)));
+            Assert.False(weekDays[(int)DayOfWeek.Friday].IsWorkingDay);
+            Assert.True(weekDays[(int)DayOfWeek.Monday].IsUndefined);
+        }
+
+        [Fact]
+        public void CalendarHolidaysAndBadDayNames()
+        {
+            var calendar = new Calendar("Mon 08:00:00 16:00:00;Tue 08:00:00 16:00:00;Fri 08:00:00 16:00:00;HOL 2024-03-11");
+
+            Assert.Equal(new DateTime(2024, 3, 12, 16, 0, 0), calendar.Schedule.GetEnd(FridayNoon, TimeSpan.FromHours(12)));
+            Assert.Throws<Exception>(() => new Calendar("Mon;Xyz"));
+        }
+
+        [Fact]
+        public void StandardSchedulesSkipTheWeekend()
+        {
+            Assert.Equal(new DateTime(2024, 3, 11, 12, 0, 0), WorkTimeSchedule.Schedule8X5.GetEnd(FridayNoon, TimeSpan.FromHours(8)));
+            Assert.Equal(new DateTime(2024, 3, 11), WorkTimeSchedule.Schedule24X5.ConvertToNextWorkingTime(new DateTime(2024, 3, 9, 12, 0, 0)));
+        }
+    }
+}
