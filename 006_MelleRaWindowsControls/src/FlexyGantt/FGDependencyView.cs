@@ -1,4 +1,3 @@
-using FlexyData;
 using MelleRa.Windows.Controls.Gantt;
 using MelleRa.Windows.Controls.Gantt.View;
 using System;

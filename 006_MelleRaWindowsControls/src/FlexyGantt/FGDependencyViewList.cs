@@ -4,7 +4,6 @@ using System;
 using System.Collections;
 using System.Collections.Specialized;
 using System.Collections.Generic;
-using MelleRa.Windows.Controls.Gantt.View.Utils;
 
 namespace MelleRa.Windows.Controls.FlexyGantt {
     /// <summary>

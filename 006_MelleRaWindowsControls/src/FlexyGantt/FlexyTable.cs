@@ -8,11 +8,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Threading;
-using MelleRa.Windows.Controls.FlexyGantt.Selection;
 using MelleRa.Windows.Controls.Gantt;
-using MelleRa.Windows.Controls.Gantt.Core;
-using MelleRa.Windows.Controls.Gantt.Data;
-using MelleRa.Windows.Controls.Gantt.Selection;
 using MelleRa.Windows.Controls.Gantt.Utils;
 using MelleRa.Windows.Controls.Gantt.ValueConverters;
 

@@ -3,11 +3,7 @@ using System.Collections;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using MelleRa.Windows.Controls.FlexyGantt.Selection;
 using MelleRa.Windows.Controls.Gantt;
-using MelleRa.Windows.Controls.Gantt.Core;
-using MelleRa.Windows.Controls.Gantt.Data;
-using MelleRa.Windows.Controls.Gantt.Selection;
 using MelleRa.Windows.Controls.Gantt.Utils;
 using MelleRa.Windows.Controls.Gantt.ValueConverters;
 

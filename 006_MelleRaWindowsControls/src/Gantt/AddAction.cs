@@ -3,7 +3,7 @@ namespace MelleRa.Windows.Controls.Gantt
     using System;
     using System.Collections;
 
-    using Controls.Gantt.Model;
+    using Gantt.Model;
     using Undo;
     using System.Collections.Generic;
 

@@ -655,7 +655,7 @@ namespace MelleRa.Windows.Controls.Gantt
                     Path = contentProviderBinding.Path
                 };
 
-                toolTip.SetBinding(ToolTip.ContentProperty, b);
+                toolTip.SetBinding(System.Windows.Controls.ToolTip.ContentProperty, b);
             }
 
             // Hides the tooltip when it has no content.
@@ -664,7 +664,7 @@ namespace MelleRa.Windows.Controls.Gantt
                 RelativeSource = new RelativeSource(RelativeSourceMode.Self),
                 Converter = new NullToVisibilityConverter()
             };
-            toolTip.SetBinding(ToolTip.VisibilityProperty, visBind);
+            toolTip.SetBinding(System.Windows.Controls.ToolTip.VisibilityProperty, visBind);
         }
 
         /// <summary>

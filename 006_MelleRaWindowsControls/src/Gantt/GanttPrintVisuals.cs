@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using MelleRa.Windows.Controls.CommonControlHelper;
 
 namespace MelleRa.Windows.Controls.Gantt
 {

@@ -2,7 +2,7 @@ namespace MelleRa.Windows.Controls.Gantt
 {
 	using System;
 
-    using Controls.Gantt.Model;
+    using Gantt.Model;
     using Gantt.View;
 	using Undo;
 

@@ -2,7 +2,7 @@ namespace MelleRa.Windows.Controls.Gantt
 {
 	using System.Collections.Generic;
 
-	using Controls.Gantt.Utils;
+	using Gantt.Utils;
 	using Gantt.Model;
 	using Gantt.View;
 	using Undo;

@@ -245,7 +245,7 @@ namespace MelleRa.Windows.Controls.Gantt.Model
         /// </summary>
         protected override DateTime GetDefaultStartTime()
         {
-            if( ((DataBoundGanttModel)Model).ScheduleFrom == BaseGanttModel.ScheduleFromEnum.ProjectStart )
+            if( ((DataBoundGanttModel)Model).ScheduleFrom == ScheduleFrom.StartDate )
             {
                 return ((DataBoundGanttModel)Model).ProjectStartDate;
             }

@@ -171,7 +171,7 @@ namespace MelleRa.Windows.Controls.Gantt.Model
                 DateTime newEndTime = DateTime.MinValue;
                 // The proposed start is snapped to working time first, so the check uses the times
                 // the move would actually produce.
-                this.Model.ConvertToValidTimes(startTime, activity.Effort, schedule, out startTime, out newEndTime);
+                this.Model.ConvertToValidTimes(startTime, activity.Effort, schedule, ref startTime, ref newEndTime);
 
                 TimeSpan error = this.ComputeErrorTimeSpan(FromActivity.StartTime, FromActivity.EndTime, startTime, newEndTime);
 

@@ -112,7 +112,7 @@ namespace MelleRa.Windows.Controls.Gantt.Utils
         }
 
 
-        public static T FindAncestor<T>(DependencyObject obj) where T : DependencyObject
+        public static T FindAncestor<T>(this DependencyObject obj) where T : DependencyObject
         {
             while (obj != null)
             {
@@ -134,7 +134,7 @@ namespace MelleRa.Windows.Controls.Gantt.Utils
         }
 
         #region Visual Tree Utilities
-        public static T GetChild<T>(DependencyObject parent, bool onlyVisible) where T : UIElement
+        public static T GetChild<T>(this DependencyObject parent, bool onlyVisible = false) where T : UIElement
         {
             List<T> children = new List<T>();
             GetChildren<T>(parent, ref children, false, onlyVisible);
@@ -143,7 +143,7 @@ namespace MelleRa.Windows.Controls.Gantt.Utils
             return null;
         }
 
-        public static void GetChildren<T>(DependencyObject parent, ref List<T> children, bool recurseThroughMatches, bool onlyVisible) where T : UIElement
+        public static void GetChildren<T>(this DependencyObject parent, ref List<T> children, bool recurseThroughMatches, bool onlyVisible) where T : UIElement
         {
             if (parent == null || !(parent is Visual))
                 return;

@@ -131,7 +131,7 @@ namespace MelleRa.Windows.Controls.Gantt.Utils
             dest.SetBinding(prop, b);
         }
 
-        public static T GetValue<T>(object source, string path, IValueConverter converter)
+        public static T GetValue<T>(this object source, string path, IValueConverter converter)
         {
             // Throws NullReferenceException if no public instance property has this name.
             object value = source.GetType().GetProperty(path, BindingFlags.Instance | BindingFlags.Public).GetValue(source, null);

@@ -1,4 +1,3 @@
-using MelleRa.GanttControls.Model;
 using System.Windows;
 using System.Windows.Media;
 

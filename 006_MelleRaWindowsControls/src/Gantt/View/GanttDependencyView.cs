@@ -6,7 +6,6 @@ using System.Windows.Data;
 using System.Windows.Controls;
 
 using MelleRa.GanttControls.HierarchicalModel;
-using MelleRa.GanttControls.HierarchicalModel.HierarchicalFlatView;
 using MelleRa.Windows.Controls.Gantt;
 using MelleRa.Windows.Controls.Gantt.Utils;
 using MelleRa.Windows.Controls.Gantt.ValueConverters;

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 
 namespace MelleRa.Windows.Controls.Gantt.View
 {
-    using MelleRa.Windows.Controls.Gantt.Editor;
     using System.Windows;
     using System.Windows.Controls;
 

@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 
 using MelleRa.GanttControls.HierarchicalModel;
-using MelleRa.GanttControls.HierarchicalModel.HierarchicalFlatView;
 using MelleRa.Windows.Controls.Gantt;
 using MelleRa.Windows.Controls.Gantt.Utils;
 using MelleRa.Windows.Controls.Gantt.ValueConverters;

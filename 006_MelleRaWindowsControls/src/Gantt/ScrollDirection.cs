@@ -1,0 +1,10 @@
+namespace MelleRa.Windows.Controls.Gantt
+{
+    public enum ScrollDirection
+    {
+        Up,
+        Down,
+        Left,
+        Right
+    }
+}

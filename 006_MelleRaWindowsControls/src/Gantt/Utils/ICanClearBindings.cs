@@ -1,0 +1,6 @@
+namespace MelleRa.Windows.Controls.Gantt.Utils
+{
+    public interface ICanClearBindings
+    {
+    }
+}

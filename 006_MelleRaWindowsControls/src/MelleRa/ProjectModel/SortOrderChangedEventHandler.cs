@@ -1,0 +1,4 @@
+namespace MelleRa.ProjectModel
+{
+    public delegate void SortOrderChangedEventHandler(object sender, SortOrderChangedEventArgs e);
+}
