@@ -2,9 +2,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using System.Windows.Media;
-using System.Windows.Media.Imaging;
-using System.Windows.Shapes;
+using System.Windows.Controls;
 
 namespace Telerik.Windows.DragDrop.Behaviors
 {
@@ -31,24 +29,13 @@ namespace Telerik.Windows.DragDrop.Behaviors
     }
 
     /// <summary>
-    /// Makes the drag visual from a picture of the first dragged container.
+    /// Makes the element shown under the pointer while dragging: the first dragged item, shown through its template.
     /// </summary>
     public class ScreenshotDragVisualProvider
     {
         public FrameworkElement CreateDragVisual(DragVisualProviderState state)
         {
-            var container = state.Containers?.OfType<FrameworkElement>().FirstOrDefault();
-            var visual = new Rectangle();
-            if (container == null || container.ActualWidth <= 0 || container.ActualHeight <= 0)
-            {
-                return visual;
-            }
-            var bitmap = new RenderTargetBitmap((int)container.ActualWidth, (int)container.ActualHeight, 96, 96, PixelFormats.Pbgra32);
-            bitmap.Render(container);
-            visual.Width = container.ActualWidth;
-            visual.Height = container.ActualHeight;
-            visual.Fill = new ImageBrush(bitmap);
-            return visual;
+            return new ContentControl { Content = state.DraggedItems?.FirstOrDefault() };
         }
     }
 }
