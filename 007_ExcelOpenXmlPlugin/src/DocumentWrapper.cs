@@ -98,7 +98,7 @@ namespace ExcelOpenXmlPlugin
                     Bitmap bitmap, 
                     int colNumber, int rowNumber, 
                     int maxWidth, int maxHeight, 
-                    int offsetX, int offsetY)
+                    int offsetX = 0, int offsetY = 0)
         {
             var drawingsPart = worksheetPart.DrawingsPart;
             if (drawingsPart == null)
