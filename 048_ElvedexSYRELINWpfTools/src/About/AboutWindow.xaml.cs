@@ -7,7 +7,6 @@ using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Navigation;
-using Elvedex.SYRELIN.ErrorHandling.Tools;
 using Elvedex.SYRELIN.WpfTools.Properties;
 
 namespace Elvedex.SYRELIN.WpfTools.About
