@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.Windows;
 using System.Windows.Data;
+using Elvedex.Common;
 
 namespace Elvedex.SYRELIN.WpfTools.Converters
 {

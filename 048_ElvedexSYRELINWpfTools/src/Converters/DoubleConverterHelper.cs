@@ -1,12 +1,11 @@
 using System;
-using System.Globalization;
+using Elvedex.Common;
 
 namespace Elvedex.SYRELIN.WpfTools.Converters
 {
 	/// <summary>
-	/// Number to text and back for the double and decimal converters. Text is read with either
-	/// '.' or ',' as the decimal separator, whatever the culture; the parameter, when given, is the
-	/// count of decimals to round to.
+	/// Number to text and back for the double converters; the parameter, when given, is the count
+	/// of decimals to round to. Text is read with '.' or ',' as the separator, whatever the culture.
 	/// </summary>
 	public static class DoubleConverterHelper
 	{
@@ -23,19 +22,9 @@ namespace Elvedex.SYRELIN.WpfTools.Converters
 			return Round(value.ToDouble(), parameter);
 		}
 
-		public static double ToDouble(this string value)
-		{
-			return double.Parse(value.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture);
-		}
-
-		public static decimal ToDecimal(this string value)
-		{
-			return decimal.Parse(value.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture);
-		}
-
 		private static double Round(double value, object parameter)
 		{
-			return parameter == null ? value : Math.Round(value, System.Convert.ToInt32(parameter));
+			return parameter == null ? value : Math.Round(value, Convert.ToInt32(parameter));
 		}
 	}
 }

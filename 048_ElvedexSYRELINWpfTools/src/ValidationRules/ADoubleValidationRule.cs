@@ -1,7 +1,7 @@
 using System;
 using System.Globalization;
 using System.Windows.Controls;
-using Elvedex.SYRELIN.WpfTools.Converters;
+using Elvedex.Common;
 
 namespace Elvedex.SYRELIN.WpfTools.ValidationRules
 {
