@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Elvedex.SYRELIN.Data.Models;
 using System.Windows;
 using Microsoft.Win32;
-using Elvedex.SYRELIN.DatabaseCash;
+using Elvedex.SYRELIN.DatabaseCache;
 
 namespace Elvedex.SYRELIN.CommonServices.Helpers
 {
@@ -19,7 +19,7 @@ namespace Elvedex.SYRELIN.CommonServices.Helpers
             for( int i = 0; i < userRights.Count; )
             {
                 UserRight userRight = userRights[i];
-                userRight.User = CashResources.GetResourceById( userRight.UserId );
+                userRight.User = ResourceCache.GetResourceById( userRight.UserId );
 
                 if( userRight.User == null )
                     userRights.Remove( userRight );

@@ -180,16 +180,16 @@ namespace Elvedex.SYRELIN.CommonServices.Services
 
         /// <summary>
         /// The extension keeps each layout type in its own file set inside the shared folder. For
-        /// example, "Main" becomes "Main.rpmlayout" for the tree grid and "Main.rpmlayout1" for the
-        /// Gantt chart. Any other type throws.
+        /// example, "Main" becomes "Main.rpmlayout" for the plan and "Main.rpmlayout1" for the
+        /// plan list. Any other type throws.
         /// </summary>
         private static string GetLayoutFileName(LayoutType layoutType, string name)
         {
             switch (layoutType)
             {
-                case LayoutType.UserResourcesTreeGrid:
+                case LayoutType.Plan:
                     return name + ".rpmlayout";
-                case LayoutType.UserResourcesGanttChart:
+                case LayoutType.PlanList:
                     return name + ".rpmlayout1";
                 default:
                     throw new InvalidEnumArgumentException("layoutType", (int)layoutType, typeof(LayoutType));
