@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Elvedex.SYRELIN.Data.Models;
+using TaskStatus = Elvedex.SYRELIN.Data.Models.TaskStatus;
 
 namespace Elvedex.SYRELIN.CommonInterfaces
 {
