@@ -8,6 +8,8 @@ namespace Elvedex.SYRELIN.GanttControl.Converters
 
     using MelleRa.Windows.Controls.Gantt.Model;
 
+    using ResourceAssignmentCollection = Elvedex.SYRELIN.GanttControl.Models.ResourceAssignmentCollection;
+
     /// <summary>
     /// Converts ResourceAssignmentCollection to IGanttResource - first of them
     /// </summary>

@@ -8,14 +8,15 @@ using Telerik.Windows.Controls.GanttView;
 using Telerik.Windows.Controls.Scheduling;
 using Telerik.Windows.Core;
 
-using Elvedex.SYRELIN.GanttControl.Models;
-using Elvedex.SYRELIN.GanttControl.Models.Addings;
 
 using MelleRa.GanttControls.HierarchicalModel;
 using MelleRa.Windows.Controls.Gantt.Model;
 
 namespace Elvedex.SYRELIN.GanttControl.Interfaces
 {
+    using Elvedex.SYRELIN.GanttControl.Models;
+    using Elvedex.SYRELIN.GanttControl.Models.Addings;
+
     /// <summary>
     /// Joins the Telerik Gantt task contracts with this plan's own activity members.
     /// </summary>

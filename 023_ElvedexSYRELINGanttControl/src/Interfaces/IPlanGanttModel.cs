@@ -7,14 +7,16 @@ using Telerik.Windows.Controls.GanttView;
 using Telerik.Windows.Controls.Scheduling;
 using SchedulingExtensions = Telerik.Windows.Controls.Scheduling.SchedulingExtensions;
 
-using Elvedex.SYRELIN.GanttControl.Models;
-using Elvedex.SYRELIN.GanttControl.Models.Addings;
 
 using MelleRa.GanttControls.HierarchicalModel;
+using NewDependencyAddScenarioType = MelleRa.Windows.Controls.Gantt.NewDependencyAddScenarioType;
 using MelleRa.Windows.Controls.Gantt.Model;
 
 namespace Elvedex.SYRELIN.GanttControl.Interfaces
 {
+    using Elvedex.SYRELIN.GanttControl.Models;
+    using Elvedex.SYRELIN.GanttControl.Models.Addings;
+
     /// <summary>
     /// The plan model: it owns activities, dependencies, resources and the work schedule, and does
     /// time calculations against that schedule. Enumerating it goes over its activities.

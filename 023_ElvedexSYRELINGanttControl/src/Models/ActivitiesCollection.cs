@@ -9,7 +9,6 @@ using System.Linq;
 using MelleRa.Windows.Controls.Gantt.Model;
 using MelleRa.Windows.Controls.Gantt.Utils;
 using Elvedex.SYRELIN.GanttControl.Interfaces;
-using Elvedex.SYRELIN.GanttControl.Models.Addings;
 using Elvedex.SYRELIN.UndoRedoManager;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GanttView;
@@ -17,6 +16,8 @@ using Telerik.Windows.Data;
 
 namespace Elvedex.SYRELIN.GanttControl.Models
 {
+    using Elvedex.SYRELIN.GanttControl.Models.Addings;
+
     public class ActivitiesCollection : ObservableCollection<IPlanActivity>, IUIUpdateable, IDisposable
     {
         /// <summary>

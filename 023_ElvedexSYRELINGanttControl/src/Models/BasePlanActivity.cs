@@ -6,11 +6,10 @@ using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Linq;
 using MelleRa.GanttControls.HierarchicalModel;
+using NewDependencyAddScenarioType = MelleRa.Windows.Controls.Gantt.NewDependencyAddScenarioType;
 using MelleRa.Windows.Controls.Gantt.Model;
 using MelleRa.Windows.Controls.Gantt.Utils;
 using Elvedex.SYRELIN.GanttControl.Interfaces;
-using Elvedex.SYRELIN.GanttControl.Models.Addings;
-using Elvedex.SYRELIN.GanttControl.Utils;
 using Elvedex.SYRELIN.UndoRedoManager;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GanttView;
@@ -19,7 +18,9 @@ using Telerik.Windows.Core;
 
 namespace Elvedex.SYRELIN.GanttControl.Models
 {
-    public abstract class BasePlanActivity : IPlanActivity, IActivityAttributesChanged
+    using Elvedex.SYRELIN.GanttControl.Models.Addings;
+
+    public abstract class BasePlanActivity : IPlanActivity, IActivityAttributesChanged, IUIUpdateable
     {
         #region Constructor(s)
 
@@ -990,7 +991,7 @@ namespace Elvedex.SYRELIN.GanttControl.Models
                 // TotalUpdate.
                 if (Model.AutoCalculateSummaryTaskTimes)
                 {
-                    DelayUpdateUtil.TryDelayedUpdate(this);
+                    DelayUpdateUtil.TryDelayedUpdate(this, null);
                 }
             }
             else if (e.PropertyName == nameof(ActivitiesCollection.ProgressPercent))
@@ -1531,7 +1532,7 @@ namespace Elvedex.SYRELIN.GanttControl.Models
                 }
 
                 dynamic schedule = Assignments.FirstOrDefault()?.Resource.Schedule;
-                if (schedule == null && this is DataBoundPlanActivity boundActivity)
+                if (schedule is null && this is DataBoundPlanActivity boundActivity)
                 {
                     schedule = ((dynamic) boundActivity.DataSource)?.Calendare?.Schedule;
                 }

@@ -6,17 +6,19 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows.Threading;
 using MelleRa.GanttControls.HierarchicalModel;
+using NewDependencyAddScenarioType = MelleRa.Windows.Controls.Gantt.NewDependencyAddScenarioType;
 using MelleRa.Windows.Controls.Gantt.Model;
 using MelleRa.Windows.Controls.Gantt.Utils;
 using Elvedex.SYRELIN.GanttControl.Behaviors;
 using Elvedex.SYRELIN.GanttControl.Interfaces;
-using Elvedex.SYRELIN.GanttControl.Models.Addings;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GanttView;
 using Telerik.Windows.Controls.Scheduling;
 
 namespace Elvedex.SYRELIN.GanttControl.Models
 {
+    using Elvedex.SYRELIN.GanttControl.Models.Addings;
+
     public abstract class BasePlanGantt : IPlanGanttModel
     {
         /// <summary>

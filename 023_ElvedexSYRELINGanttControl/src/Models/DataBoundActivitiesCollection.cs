@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.ComponentModel;
-using MelleRa.Windows.Controls.Gantt.ViewModel;
 using Elvedex.SYRELIN.GanttControl.Interfaces;
 
 namespace Elvedex.SYRELIN.GanttControl.Models

@@ -3,7 +3,6 @@ using MelleRa.Windows.Controls.Gantt.Model;
 using MelleRa.Windows.Controls.FlexyGantt;
 using MelleRa.Windows.Controls.Gantt;
 using Elvedex.SYRELIN.GanttControl.Interfaces;
-using Elvedex.SYRELIN.GanttControl.Commands;
 using MelleRa.GanttControls.HierarchicalModel;
 
 namespace Elvedex.SYRELIN.GanttControl.Models
@@ -54,7 +53,7 @@ namespace Elvedex.SYRELIN.GanttControl.Models
 			return gantt.ProjectStartDate;
 		}
 
-		public Object DataSource
+		public dynamic DataSource
 		{
 			get { return _boundObject; }
 		}

@@ -12,12 +12,13 @@ using MelleRa.Windows.Controls.Gantt.Model;
 using MelleRa.Windows.Controls.Gantt.Utils;
 
 using Elvedex.SYRELIN.GanttControl.Interfaces;
-using Elvedex.SYRELIN.GanttControl.Models.Addings;
 
 using DependencyType = Telerik.Windows.Controls.GanttView.DependencyType;
 
 namespace Elvedex.SYRELIN.GanttControl.Models
 {
+    using Elvedex.SYRELIN.GanttControl.Models.Addings;
+
     /// <summary>
     /// Gantt model built over a flat bound list whose order and IndentLevel define the task tree;
     /// adds and removes are pushed back to the list through the delegates passed to the
@@ -243,7 +244,7 @@ namespace Elvedex.SYRELIN.GanttControl.Models
             // assignments.
             if (args.ConvertBack)
             {
-                args.ResourceText = Tools.ConverterUtils.GetResourcesText(args.Assignments, true);
+                args.ResourceText = Tools.ConverterUtils.GetResourcesText(args.Assignments, true, false);
             }
             else
             {
@@ -276,7 +277,7 @@ namespace Elvedex.SYRELIN.GanttControl.Models
             {
                 var predecessor = this[predIDs[i]];
                 if (predecessor != null)
-                    CreateNewDependencyInternal(predecessor, newActivity, depTypes[i], lags[i]);
+                    CreateNewDependencyInternal(predecessor, newActivity, depTypes[i], lags[i], true);
             }
 
             newActivity.ProcessingPredString = false;
@@ -588,7 +589,7 @@ namespace Elvedex.SYRELIN.GanttControl.Models
             // last so they can refer to it.
             activity.TransferDataFromBoundToSelf();
 
-            OnNewActivityAdded(new NewActivityAddedEventArgs(activity));
+            OnNewActivityAdded(new NewActivityAddedEventArgs(activity, null, -1));
 
             ProcessPredecessorsAndAddDependencies(activity);
 

@@ -14,6 +14,8 @@ namespace Elvedex.SYRELIN.GanttControl.Tools
     using Elvedex.SYRELIN.GanttControl.Interfaces;
     using Elvedex.SYRELIN.GanttControl.Models;
 
+    using ResourceAssignmentCollection = Elvedex.SYRELIN.GanttControl.Models.ResourceAssignmentCollection;
+
     /// <summary>
     /// Converts between comma-separated resource text such as "Ann [50%], Bob" and resource
     /// assignment lists, in both directions.

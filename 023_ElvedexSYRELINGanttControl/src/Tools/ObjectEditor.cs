@@ -1,4 +1,3 @@
-using Elvedex.SYRELIN.Common.CommonViewModels;
 using Elvedex.SYRELIN.GanttControl.Interfaces;
 using Telerik.Windows.Core;
 

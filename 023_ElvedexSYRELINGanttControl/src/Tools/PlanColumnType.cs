@@ -1,6 +1,5 @@
 using System;
 using System.Windows;
-using Elvedex.SYRELIN.Data.Models;
 using Elvedex.SYRELIN.GanttControl.Models;
 
 namespace Elvedex.SYRELIN.GanttControl.Tools

@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace MelleRa.Windows.Controls.Gantt.Utils
 {
-    public class TimeComputingUtils
+    public static class TimeComputingUtils
     {
         public static DateTime ToUtcKind(DateTime dt)
         {
@@ -694,7 +694,7 @@ namespace MelleRa.Windows.Controls.Gantt.Utils
         /// A positive lag moves forward through working time; a negative lag moves backward by its
         /// magnitude.
         /// </summary>
-        public static DateTime AddLagToStartTime(DateTime startTime, TimeSpan lag, WorkTimeSchedule schedule)
+        public static DateTime AddLagToStartTime(this DateTime startTime, TimeSpan lag, WorkTimeSchedule schedule)
         {
             if (schedule == null)
                 return startTime + lag;

@@ -3,6 +3,16 @@ using System;
 
 namespace Elvedex.SYRELIN.GanttControl.Models.Addings
 {
+	public delegate void ActivityEventHandler( Object sender, ActivityEventArgs args );
+
+	public delegate void NewActivityAddedEventHandler( Object sender, NewActivityAddedEventArgs args );
+
+	public delegate void AdjustStartTimeForConstraintsEventHandler(Object sender, AdjustStartTimeEventArgs args);
+
+	public delegate void ShouldEnforceDependencyConstraintsHandler(Object sender, EnforceDependencyConstraintsEventArgs args);
+
+	public delegate void ProvideDefaultWbsidHandler(Object sender, ProvideDefaultWbsidEventArgs args);
+
 	/// <summary>
 	/// Generic event parameters containg a single planned activity
 	/// </summary>

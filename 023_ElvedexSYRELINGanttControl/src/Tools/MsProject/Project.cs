@@ -8,7 +8,6 @@ using MelleRa.GanttControls.HierarchicalModel;
 using MelleRa.Windows.Controls.Gantt.Model;
 using Elvedex.SYRELIN.GanttControl.Interfaces;
 using Elvedex.SYRELIN.GanttControl.Models;
-using Elvedex.SYRELIN.GanttControl.Resources;
 using Telerik.Windows.Core;
 using Telerik.Windows.Controls.GanttView;
 using Telerik.Windows.Controls.Scheduling;

@@ -8,6 +8,11 @@ using Elvedex.SYRELIN.Common;
 
 namespace Elvedex.SYRELIN.GanttControl.Tools.MsProject
 {
+    /// <summary>
+    /// Raised when a task's sort order changes, with its new value.
+    /// </summary>
+    public delegate void SortOrderChangedEventHandler(object sender, SortOrderChangedEventArgs args);
+
     public class SortOrderChangedEventArgs : EventArgs
     {
         public SortOrderChangedEventArgs(int newOrder)
