@@ -1,0 +1,89 @@
+using System;
+using System.Linq;
+using Elvedex.SYRELIN.GanttControl.Interfaces;
+using Elvedex.SYRELIN.GanttControl.Models;
+using Elvedex.SYRELIN.GanttControl.Models.Addings;
+using Telerik.Windows.Controls.GanttView;
+using Xunit;
+
+namespace SYRELIN.Tests.GanttControl
+{
+    public class PlanGanttModelTests
+    {
+        // 2024-03-11 is a Monday.
+        private static readonly DateTime Monday8 = new DateTime(2024, 3, 11, 8, 0, 0);
+
+        private static IPlanActivity Task(SimplePlanGanttModel model)
+        {
+            var activity = model.CreateNewActivity(null);
+            activity.Start = Monday8;
+            activity.Effort = TimeSpan.FromHours(8);
+            return activity;
+        }
+
+        [Fact]
+        public void FinishStartLinkMovesTheSuccessorToTheNextWorkingMorning()
+        {
+            var model = new SimplePlanGanttModel();
+            var a = Task(model);
+            var b = Task(model);
+
+            model.CreateNewDependency(a, b);
+
+            Assert.Equal(Monday8.AddHours(8), a.End);
+            Assert.Equal(Monday8.AddDays(1), b.Start);
+            Assert.Equal(Monday8.AddDays(1).AddHours(8), b.End);
+        }
+
+        [Fact]
+        public void LinksThatRepeatReverseOrCloseACycleAreRefused()
+        {
+            var model = new SimplePlanGanttModel();
+            var a = Task(model);
+            var b = Task(model);
+            var c = Task(model);
+            model.CreateNewDependency(a, b);
+            model.CreateNewDependency(b, c);
+
+            Assert.False(model.CanAddNewDependency(a, a));
+            Assert.False(model.CanAddNewDependency(a, b));
+            Assert.False(model.CanAddNewDependency(b, a));
+            Assert.False(model.CanAddNewDependency(c, a));
+            Assert.True(model.CanAddNewDependency(a, c));
+        }
+
+        [Fact]
+        public void FilterHidesASummaryWithoutMatchesUnlessItIsAlwaysShown()
+        {
+            var model = new SimplePlanGanttModel();
+            var summary = Task(model);
+            summary.CreateNewChildActivity(null);
+
+            model.Filter(activity => false, new FilterOptions());
+            Assert.True(summary.IsFilteredOut);
+
+            model.Filter(activity => false, new FilterOptions { AlwaysShowSummaryTask = true });
+            Assert.False(summary.IsFilteredOut);
+            Assert.True(summary.ChildActivities.Single().IsFilteredOut);
+        }
+
+        [Fact]
+        public void PredecessorTextIsReadIntoIdsTypesAndLags()
+        {
+            // The form written by the MS Project export: "7SS+ 2" is a start-start link with a
+            // two-hour lag.
+            DataBoundPlanGantt.ProcessPredecessorString("5, 7SS+ 2, 3FF- 1", 1.0,
+                out var ids, out var types, out var lags, out var error);
+
+            Assert.Equal(string.Empty, error);
+            Assert.Equal(new[] { 5, 7, 3 }, ids);
+            Assert.Equal(new[] { DependencyType.FinishStart, DependencyType.StartStart, DependencyType.FinishFinish }, types);
+            Assert.Equal(new[] { TimeSpan.Zero, TimeSpan.FromHours(2), TimeSpan.FromHours(-1) }, lags);
+
+            DataBoundPlanGantt.ProcessPredecessorString("5XX, A", 1.0, out ids, out _, out _, out error);
+            Assert.Equal(new[] { 5 }, ids);
+            Assert.Contains("XX is not a valid Dependency Type", error);
+            Assert.Contains("Unexpected string encountered: A", error);
+        }
+    }
+}
