@@ -1,4 +1,5 @@
 using System.Windows;
+using Elvedex.SYRELIN.CommonInterfaces;
 
 namespace Elvedex.SYRELIN.Application.Services
 {
