@@ -9,7 +9,6 @@ using Elvedex.SYRELIN.Application.Navigation;
 using Elvedex.SYRELIN.Application.ViewModel;
 using Elvedex.SYRELIN.Application.ViewModel.UserRights;
 using Elvedex.SYRELIN.CommonInterfaces;
-using Elvedex.SYRELIN.Data.Common;
 using Elvedex.SYRELIN.Data.Models;
 using Telerik.Windows.Controls;
 using Elvedex.SYRELIN.DatabaseCache;
@@ -17,7 +16,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Microsoft.Extensions.DependencyInjection;
-using Elvedex.About.Properties;
 using Elvedex.SYRELIN.Common;
 using Elvedex.SYRELIN.Data;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Input;
-using ConstantLocalization = Elvedex.SYRELIN.Common.Constants.Localization;
 using Elvedex.SYRELIN.Application.ViewModel.Layouts;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;

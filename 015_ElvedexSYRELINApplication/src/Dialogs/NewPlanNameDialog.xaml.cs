@@ -6,7 +6,6 @@ using System.Windows;
 using Elvedex.SYRELIN.Data.Models;
 using Elvedex.SYRELIN.Application.Tools;
 using Elvedex.SYRELIN.Common.Helpers;
-using Elvedex.SYRELIN.Application.Models;
 using Elvedex.SYRELIN.Application.Navigation;
 using Elvedex.SYRELIN.Application.ViewModel;
 using LocalizationResources = Ru.SYRELIN.Localization.Properties.Resources;

@@ -1,5 +1,4 @@
 using System.Windows;
-using Elvedex.SYRELIN.Application.Models;
 using Elvedex.SYRELIN.Application.ViewModel.WorkDialogViewModels;
 using Elvedex.SYRELIN.CommonInterfaces;
 using Xceed.Wpf.Toolkit;

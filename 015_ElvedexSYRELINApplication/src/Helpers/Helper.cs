@@ -10,8 +10,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Xml.Serialization;
-using Elvedex.About;
-using Elvedex.About.Enumerations;
+using Elvedex.SYRELIN.WpfTools.About;
 using Elvedex.SYRELIN.Application.Dialogs;
 using Elvedex.SYRELIN.Application.Interfaces;
 using Elvedex.SYRELIN.Application.Tools;
@@ -272,7 +271,7 @@ namespace Elvedex.SYRELIN.Application.Helpers
             string windowsFormsExeFilename = Assembly.GetExecutingAssembly().Location;
 
             // Создание окна
-            AboutWindow aboutBox = new AboutWindow(Organization.Elvedex, windowsFormsExeFilename)
+            AboutWindow aboutBox = new AboutWindow(AboutWindow.Organizations.Elvedex, windowsFormsExeFilename)
             {
                 Title = Resources.About + " " + Resources.SYRELIN
             };

@@ -5,7 +5,6 @@ using Elvedex.SYRELIN.Application.Navigation;
 using Elvedex.SYRELIN.Application.View;
 using Elvedex.SYRELIN.Application.ViewModel;
 using Elvedex.SYRELIN.Data.Models;
-using ResourceHierarchySettingViewModel = Elvedex.SYRELIN.Application.ViewModel.DashBoard.ResourceHierarchySettingViewModel;
 
 namespace Elvedex.SYRELIN.Application.Interfaces
 {

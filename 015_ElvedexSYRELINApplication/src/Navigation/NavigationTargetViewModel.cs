@@ -1,13 +1,9 @@
 using Microsoft.Extensions.DependencyInjection;
 using Elvedex.SYRELIN.Application.Interfaces;
 using Elvedex.SYRELIN.Application.ViewModel;
-using Elvedex.SYRELIN.Application.ViewModel.Configurator;
 using Elvedex.SYRELIN.Application.ViewModel.DashBoard;
 using Elvedex.SYRELIN.Application.ViewModel.Permissions;
-using Elvedex.SYRELIN.Application.ViewModel.Search;
 using Elvedex.SYRELIN.Application.ViewModel.TaskDashBoard;
-using Elvedex.SYRELIN.Application.ViewModel.TaskExecution;
-using Elvedex.SYRELIN.Application.ViewModel.Temp;
 using Elvedex.SYRELIN.Common.Extensions;
 using Elvedex.SYRELIN.CommonInterfaces;
 using Elvedex.SYRELIN.Data.Extensions;

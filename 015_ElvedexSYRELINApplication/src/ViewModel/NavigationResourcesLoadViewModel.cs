@@ -11,7 +11,6 @@ using Elvedex.SYRELIN.Application.Tools;
 using Elvedex.SYRELIN.Application.Tools.StateCalculators;
 using Elvedex.SYRELIN.Application.ViewModel.DashBoard;
 using Elvedex.SYRELIN.Application.ViewModel.ResourcePlan;
-using Elvedex.SYRELIN.Common.Delegates;
 using Elvedex.SYRELIN.Common.Helpers;
 using Elvedex.SYRELIN.Data.Models;
 using Elvedex.SYRELIN.WpfTools.Commands;

@@ -2,20 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Elvedex.SYRELIN.Application.Events;
 using Elvedex.SYRELIN.Application.Interfaces;
 using Elvedex.SYRELIN.Application.Navigation;
 using Elvedex.SYRELIN.Application.Services;
 using Elvedex.SYRELIN.Application.Tools;
 using Elvedex.SYRELIN.Application.ViewModel.CustomFields;
-using Elvedex.SYRELIN.Application.ViewModel.Layouts;
 using Elvedex.SYRELIN.Common;
-using Elvedex.SYRELIN.Common.Event;
-using Elvedex.SYRELIN.Common.Extension;
 using Elvedex.Common.Collection;
 using Elvedex.SYRELIN.Data.Models;
 using Elvedex.SYRELIN.Data.Models.CustomFields;
-using Elvedex.SYRELIN.Data.Service;
 using Elvedex.SYRELIN.DatabaseCache;
 
 namespace Elvedex.SYRELIN.Application.ViewModel

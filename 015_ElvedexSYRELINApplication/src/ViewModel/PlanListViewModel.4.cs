@@ -7,7 +7,6 @@ using Microsoft.Extensions.DependencyInjection;
 using Elvedex.Common.Annotations;
 using Elvedex.Common.Collection;
 using Elvedex.SYRELIN.Application.Dialogs;
-using Elvedex.SYRELIN.Application.Filters;
 using Elvedex.SYRELIN.Application.Helpers;
 using Elvedex.SYRELIN.Application.Interfaces;
 using Elvedex.SYRELIN.Application.Navigation;

@@ -1,32 +1,21 @@
 using Microsoft.Extensions.DependencyInjection;
 using Elvedex.SYRELIN.Application.Async;
-using Elvedex.SYRELIN.Application.Exceptions;
 using Elvedex.SYRELIN.Application.Helpers;
-using Elvedex.SYRELIN.Application.Helpers.Service;
-using Elvedex.SYRELIN.Application.Helpers.SnapShot;
 using Elvedex.SYRELIN.Application.Navigation;
 using Elvedex.SYRELIN.Application.Properties;
 using Elvedex.SYRELIN.Application.Services;
-using Elvedex.SYRELIN.Application.Services.WaitService;
 using Elvedex.SYRELIN.Application.View;
 using Elvedex.SYRELIN.Application.View.Extensions;
 using Elvedex.SYRELIN.Application.View.PlanGantt;
 using Elvedex.SYRELIN.Application.ViewModel.Observers;
 using Elvedex.SYRELIN.Application.ViewModel.PlanStages;
-using Elvedex.SYRELIN.Application.ViewModel.Resources;
-using Elvedex.SYRELIN.Application.ViewModel.ResourcesGridTools;
-using Elvedex.SYRELIN.Application.ViewModel.TreeProject;
 using Elvedex.SYRELIN.Application.ViewModel.UndoRedo;
 using Elvedex.SYRELIN.Application.ViewModel.WorkDialogViewModels;
 using Elvedex.SYRELIN.Application.ViewModel.WorkTools;
 using Elvedex.SYRELIN.Common;
-using Elvedex.SYRELIN.CommonInterfaces.View;
 using Elvedex.SYRELIN.Controls;
-using Elvedex.SYRELIN.Controls.Document;
 using Elvedex.SYRELIN.Data;
-using Elvedex.SYRELIN.Data.Helpers;
 using Elvedex.SYRELIN.Data.Models;
-using Elvedex.SYRELIN.Data.Models.ResourcePlanHelper;
 using Elvedex.SYRELIN.Data.Models.Shedule;
 using Elvedex.SYRELIN.DatabaseCache;
 using Elvedex.SYRELIN.ErrorHandling;
@@ -35,14 +24,12 @@ using Elvedex.SYRELIN.GanttControl.Models;
 using Elvedex.SYRELIN.UndoRedoManager;
 using Elvedex.SYRELIN.WpfTools;
 using MelleRa.Windows.Controls.Gantt.Model;
-using MelleRa.Windows.Controls.Gantt.ViewModel;
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
-using Elvedex.SYRELIN.CommonInterfaces.Service;
 
 namespace Elvedex.SYRELIN.Application.ViewModel
 {

@@ -6,16 +6,12 @@ using Microsoft.Extensions.DependencyInjection;
 using Elvedex.Common.Collection;
 using Elvedex.SYRELIN.Application.Dialogs;
 using Elvedex.SYRELIN.Application.Helpers;
-using Elvedex.SYRELIN.Application.Import;
 using Elvedex.SYRELIN.Application.Interfaces;
-using Elvedex.SYRELIN.Application.ViewModel.ProjectListView;
 using Elvedex.SYRELIN.Application.ViewModel.ResourcePlan;
-using Elvedex.SYRELIN.Application.ViewModel.WorkList;
 using Elvedex.SYRELIN.CommonInterfaces;
 using Elvedex.SYRELIN.Data.Interfaces;
 using Elvedex.SYRELIN.Data.Models;
 using Elvedex.SYRELIN.WpfTools.Commands;
-using Elvedex.SYRELIN.WpfTools.Providers;
 using Ru.SYRELIN.Localization.Properties;
 using Elvedex.SYRELIN.Common.Helpers;
 

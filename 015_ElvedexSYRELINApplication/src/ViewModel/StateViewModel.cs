@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
-using Elvedex.SYRELIN.Application.Commands;
 using Elvedex.SYRELIN.Application.Helpers;
 using System;
 using System.Windows.Controls;

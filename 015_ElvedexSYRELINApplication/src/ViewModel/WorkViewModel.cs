@@ -23,7 +23,6 @@ using Elvedex.SYRELIN.Common.Extensions;
 using Elvedex.SYRELIN.Common.Helpers;
 using Elvedex.SYRELIN.CommonInterfaces;
 using Elvedex.SYRELIN.Data;
-using Elvedex.SYRELIN.Data.Infrastructure;
 using Elvedex.SYRELIN.Data.Interfaces;
 using Elvedex.SYRELIN.Data.Models;
 using Elvedex.SYRELIN.Data.Models.CustomFields;

@@ -3,7 +3,6 @@ using System.Globalization;
 using System.Windows;
 using System.Windows.Data;
 
-using MelleRa.GanttControls.Model;
 using MelleRa.Windows.Controls.FlexyGantt;
 
 namespace Elvedex.SYRELIN.Application.View.Converters

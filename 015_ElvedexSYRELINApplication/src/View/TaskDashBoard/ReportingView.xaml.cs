@@ -17,7 +17,6 @@ using Elvedex.SYRELIN.Application.Properties;
 using Elvedex.SYRELIN.Common;
 using Elvedex.SYRELIN.Common.Helpers;
 using Elvedex.SYRELIN.Controls.Controls;
-using Elvedex.SYRELIN.Controls.ViewBase;
 using Elvedex.SYRELIN.Data.Interfaces;
 using Elvedex.SYRELIN.WpfTools.Extensions;
 using Telerik.Windows.Controls;

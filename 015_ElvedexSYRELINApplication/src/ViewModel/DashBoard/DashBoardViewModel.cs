@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Extensions.DependencyInjection;
-using Elvedex.About.Properties;
 using Elvedex.SYRELIN.Application.Async;
 using Elvedex.SYRELIN.Application.Interfaces;
 using Elvedex.SYRELIN.Application.Navigation;
@@ -13,7 +12,6 @@ using Elvedex.SYRELIN.CommonInterfaces;
 using Elvedex.SYRELIN.Common;
 using Elvedex.SYRELIN.Data.Models;
 using Elvedex.SYRELIN.Data.Models.CustomFields;
-using Elvedex.SYRELIN.Data.Planes.EvolutionOfGanttCharts;
 using Elvedex.SYRELIN.WpfTools.Commands;
 
 namespace Elvedex.SYRELIN.Application.ViewModel.DashBoard

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.Extensions.DependencyInjection;
 using Elvedex.SYRELIN.Application.Navigation;
-using Elvedex.SYRELIN.Application.NavigationManagement;
 using Elvedex.SYRELIN.Application.ViewModel.ResourceSheet;
 using Elvedex.SYRELIN.Application.ViewModel.Ribbon;
 using Elvedex.SYRELIN.CommonInterfaces;

@@ -7,7 +7,6 @@ using System.Linq;
 using System.Reflection;
 using Ru.SYRELIN.Localization.Properties;
 using Elvedex.SYRELIN.Reports.BaseReport;
-using Elvedex.SYRELIN.Reports.BaseReport.Builder;
 using Environment = System.Environment;
 
 namespace Elvedex.SYRELIN.Application.ViewModel.Reports

@@ -1,7 +1,6 @@
 using MelleRa.Windows.Controls.FlexyGantt;
 using Elvedex.SYRELIN.Common.Helpers;
 using Elvedex.SYRELIN.Reports.BaseReport;
-using Elvedex.SYRELIN.Reports.BaseReport.Builder;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;

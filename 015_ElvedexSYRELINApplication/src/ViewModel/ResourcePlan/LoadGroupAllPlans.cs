@@ -4,8 +4,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using Elvedex.SYRELIN.Common.Collections;
-using Elvedex.SYRELIN.Common.Constants;
-using Elvedex.SYRELIN.Data.Calendares;
 using Elvedex.SYRELIN.Data.Interfaces;
 using Elvedex.SYRELIN.Data.Models;
 using Elvedex.SYRELIN.Data.Models.Shedule;

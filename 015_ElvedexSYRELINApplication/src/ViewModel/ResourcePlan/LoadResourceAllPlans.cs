@@ -6,8 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Elvedex.SYRELIN.Application.Navigation;
 using Elvedex.SYRELIN.Common.Collections;
-using Elvedex.SYRELIN.Common.Constants;
-using Elvedex.SYRELIN.Data.Calendares;
 using Elvedex.SYRELIN.Data.Interfaces;
 using Elvedex.SYRELIN.Data.Models;
 using Elvedex.SYRELIN.Data.Models.Shedule;

@@ -3,8 +3,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using Elvedex.SYRELIN.Common.Collections;
-using Elvedex.SYRELIN.Common.Constants;
-using Elvedex.SYRELIN.Data.Calendares;
 using Elvedex.SYRELIN.Data.Interfaces;
 using Elvedex.SYRELIN.Data.Models;
 using Elvedex.SYRELIN.Data.Models.Shedule;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using MelleRa.GanttControls.HierarchicalModel;
 using Elvedex.SYRELIN.Application.Navigation;
-using Elvedex.SYRELIN.Data.Calendares;
 using Elvedex.SYRELIN.Data.Models;
 using Elvedex.SYRELIN.DatabaseCache;
 

@@ -1,5 +1,4 @@
 using System;
-using Elvedex.SYRELIN.Data.Common;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;

@@ -1,5 +1,4 @@
 using System.Linq.Expressions;
-using Elvedex.SYRELIN.Application.ViewModel.BaseViewModel;
 
 namespace Elvedex.SYRELIN.Application.ViewModel.TaskDashBoard
 {

@@ -3,7 +3,6 @@ using System.Collections.Specialized;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
-using Elvedex.SYRELIN.Application.ViewModel.BaseViewModel;
 using Elvedex.SYRELIN.Application.ViewModel.Chat;
 using Elvedex.SYRELIN.CommonInterfaces;
 using Elvedex.SYRELIN.Data.Models;

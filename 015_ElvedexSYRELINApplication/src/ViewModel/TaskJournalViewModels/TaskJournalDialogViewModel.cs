@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using Elvedex.SYRELIN.Application.Navigation;
-using Elvedex.SYRELIN.Application.ViewModel.BaseViewModel;
 using Elvedex.SYRELIN.CommonInterfaces;
 using Elvedex.SYRELIN.Data.Models;
 

@@ -11,7 +11,6 @@ using Elvedex.SYRELIN.Application.ViewModel.Chat;
 using Elvedex.SYRELIN.Application.ViewModel.TaskJournalViewModels;
 using Elvedex.SYRELIN.Application.ViewModel.UserRights;
 using Elvedex.SYRELIN.CommonInterfaces;
-using Elvedex.SYRELIN.Data.Database;
 using Elvedex.SYRELIN.Data.Helper;
 using Elvedex.SYRELIN.Data.Models;
 using Elvedex.SYRELIN.DatabaseCache;
