@@ -31,5 +31,14 @@ namespace Elvedex.SYRELIN.Application.ViewModel.CustomFields {
                 }
             }
         }
+
+        /// <summary>
+        /// Sets the value and tells the view, without OnValueChanged: a sum written into a parent
+        /// work does not start another pass over the parents.
+        /// </summary>
+        public void SetValueSilent(double value) {
+            DoubleModel.Value = value;
+            OnPropertyChanged(nameof(DoubleValue));
+        }
     }
 }
