@@ -15,7 +15,7 @@ namespace SYRELIN.Tests.SpecificatorManager
     /// ReportManager itself implements IHaveOwnerWindow (System.Windows.Window), so its type loads only
     /// where WPF runs; these tests go through the configuration, plug-in info and Worker it is built on.
     /// </summary>
-    public class ReportManagerTests
+    public class WorkerTests
     {
         [Fact]
         public void TheDefaultPathAndMaskFindBothOutputPlugIns()
