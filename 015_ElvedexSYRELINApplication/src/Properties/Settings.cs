@@ -29,37 +29,42 @@ namespace Elvedex.SYRELIN.Application.Properties
         }
 
         [global::System.Configuration.UserScopedSettingAttribute()]
-        public global::System.Collections.Specialized.StringCollection EffortDashBoardProjectGridColumnWidth
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string EffortDashBoardProjectGridColumnWidth
         {
-            get { return ((global::System.Collections.Specialized.StringCollection)(this["EffortDashBoardProjectGridColumnWidth"])); }
+            get { return ((string)(this["EffortDashBoardProjectGridColumnWidth"])); }
             set { this["EffortDashBoardProjectGridColumnWidth"] = value; }
         }
 
         [global::System.Configuration.UserScopedSettingAttribute()]
-        public global::System.Collections.Specialized.StringCollection EffortDashBoardTaskGridColumnWidth
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string EffortDashBoardTaskGridColumnWidth
         {
-            get { return ((global::System.Collections.Specialized.StringCollection)(this["EffortDashBoardTaskGridColumnWidth"])); }
+            get { return ((string)(this["EffortDashBoardTaskGridColumnWidth"])); }
             set { this["EffortDashBoardTaskGridColumnWidth"] = value; }
         }
 
         [global::System.Configuration.UserScopedSettingAttribute()]
-        public global::System.Collections.Specialized.StringCollection EffortReportingReportGridColumnWidth
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string EffortReportingReportGridColumnWidth
         {
-            get { return ((global::System.Collections.Specialized.StringCollection)(this["EffortReportingReportGridColumnWidth"])); }
+            get { return ((string)(this["EffortReportingReportGridColumnWidth"])); }
             set { this["EffortReportingReportGridColumnWidth"] = value; }
         }
 
         [global::System.Configuration.UserScopedSettingAttribute()]
-        public global::System.Collections.Specialized.StringCollection EffortTimeSheetReportGridColumnOrder
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string EffortTimeSheetReportGridColumnOrder
         {
-            get { return ((global::System.Collections.Specialized.StringCollection)(this["EffortTimeSheetReportGridColumnOrder"])); }
+            get { return ((string)(this["EffortTimeSheetReportGridColumnOrder"])); }
             set { this["EffortTimeSheetReportGridColumnOrder"] = value; }
         }
 
         [global::System.Configuration.UserScopedSettingAttribute()]
-        public global::System.Collections.Specialized.StringCollection EffortTimeSheetReportGridColumnWidth
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string EffortTimeSheetReportGridColumnWidth
         {
-            get { return ((global::System.Collections.Specialized.StringCollection)(this["EffortTimeSheetReportGridColumnWidth"])); }
+            get { return ((string)(this["EffortTimeSheetReportGridColumnWidth"])); }
             set { this["EffortTimeSheetReportGridColumnWidth"] = value; }
         }
 

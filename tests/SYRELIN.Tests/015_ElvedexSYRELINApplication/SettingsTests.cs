@@ -1,5 +1,3 @@
-using System.Collections.Specialized;
-using System.Linq;
 using Elvedex.SYRELIN.Application.Properties;
 using Xunit;
 
@@ -21,7 +19,7 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
             {
                 settings.CurrentCulture = "ru";
                 settings.ShowNotifications = false;
-                settings.EffortTimeSheetReportGridColumnOrder = new StringCollection { "Name", "Date" };
+                settings.EffortTimeSheetReportGridColumnOrder = "Name;Date";
                 settings.Save();
 
                 settings.CurrentCulture = "en";
@@ -29,13 +27,13 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
 
                 Assert.Equal("ru", settings.CurrentCulture);
                 Assert.False(settings.ShowNotifications);
-                Assert.Equal(new[] { "Name", "Date" }, settings.EffortTimeSheetReportGridColumnOrder.Cast<string>());
+                Assert.Equal("Name;Date", settings.EffortTimeSheetReportGridColumnOrder);
             }
             finally
             {
                 settings.CurrentCulture = culture;
                 settings.ShowNotifications = notifications;
-                settings.EffortTimeSheetReportGridColumnOrder = null;
+                settings.EffortTimeSheetReportGridColumnOrder = string.Empty;
                 settings.Save();
             }
         }
