@@ -10,6 +10,7 @@ using Elvedex.SYRELIN.PilotIce.Services.AsconApi;
 using System.Collections;
 using System.Threading.Tasks;
 using Elvedex.SYRELIN.Application.ViewModel.Extensions;
+using AccessLevel = Elvedex.SYRELIN.Data.Models.AccessLevel;
 
 namespace Elvedex.SYRELIN.PilotIce.Services
 {

@@ -33,13 +33,13 @@ namespace Elvedex.SYRELIN.PilotIce.Services
 				case PlanAttributeType.Priority:
 					Update("Priority", currentValue, forced);
 					break;
-				case PlanAttributeType.PlanStartTime:
+				case PlanAttributeType.BaseStartTime:
 					UpdateOrDeleteNullable<DateTime>("BaseStartTime", currentValue, forced);
 					break;
-				case PlanAttributeType.PlanFinishTime:
+				case PlanAttributeType.BaseEndTime:
 					UpdateOrDeleteNullable<DateTime>("BaseEndTime", currentValue, forced);
 					break;
-                case PlanAttributeType.InitiatorId:
+                case PlanAttributeType.IniciatorId:
                     Update("InitiatorId", currentValue, forced);
                     break;
                 case PlanAttributeType.ResponsibleId:
@@ -54,7 +54,7 @@ namespace Elvedex.SYRELIN.PilotIce.Services
                         Remove("ResponsibleId");
                     }
                     break;
-                case PlanAttributeType.State:
+                case PlanAttributeType.PlanState:
 					// Enum and bool values are stored as int, so they are converted before
 					// comparison and writing.
 					Update("State", Convert.ToInt32(currentValue), forced);
@@ -65,7 +65,7 @@ namespace Elvedex.SYRELIN.PilotIce.Services
 				case PlanAttributeType.IsDictionaryAdding:
 					Update("IsDictionaryAdding", Convert.ToInt32(currentValue), forced);
 					break;
-				case PlanAttributeType.PlanCost:
+				case PlanAttributeType.PlannedCost:
 					Update("PlannedCost", currentValue, forced);
 					break;
 				case PlanAttributeType.ProjectId:
@@ -84,10 +84,10 @@ namespace Elvedex.SYRELIN.PilotIce.Services
 				case PlanAttributeType.TasksStartTime:
 					UpdateOrDeleteNullable<DateTime>("TasksStartTime", currentValue, forced);
 					break;
-				case PlanAttributeType.TasksFinishTime:
+				case PlanAttributeType.TasksEndTime:
 					UpdateOrDeleteNullable<DateTime>("TasksEndTime", currentValue, forced);
 					break;
-				case PlanAttributeType.PlanEffort:
+				case PlanAttributeType.BaseEffort:
 					Update("BaseEffort", currentValue, forced);
 					break;
 				default:

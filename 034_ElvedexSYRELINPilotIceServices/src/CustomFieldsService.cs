@@ -186,7 +186,7 @@ namespace Elvedex.SYRELIN.PilotIce.Services
             foreach (var chunk in chunkList)
             {
                 var objects = await AsconApi.SubscribeObjectsAsync(chunk);
-                list.AddRange(await objects.Select(o => Task.Run(() => GetCustomField(o))).WhenAll(10));
+                list.AddRange(await AsyncHelper.WhenAll(objects.Select(o => Task.Run(() => GetCustomField(o))), 10));
             }
             return list;
         }

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Elvedex.SYRELIN.CommonInterfaces;
 using Elvedex.SYRELIN.Data.Interfaces;
 using Elvedex.SYRELIN.Data.Models;
-using Elvedex.SYRELIN.Merge.Managers;
 using Elvedex.SYRELIN.PilotIce.Services.AsconApi;
 
 namespace Elvedex.SYRELIN.PilotIce.Services

@@ -1,10 +1,10 @@
 using System.Xml.Serialization;
 using Ascon.Pilot.SDK;
-using Microsoft.Practices.ServiceLocation;
 using Elvedex.SYRELIN.CommonInterfaces;
 using Elvedex.SYRELIN.Common.Helpers;
-using Elvedex.SYRELIN.CommonServices.Management;
 using Elvedex.SYRELIN.Data.Settings;
+using Elvedex.SYRELIN.PilotIce.Services.AsconApi;
+using Elvedex.SYRELIN.PilotIce.Services.Stores;
 
 namespace Elvedex.SYRELIN.PilotIce.Services
 {

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using Ascon.Pilot.SDK;
@@ -8,6 +9,7 @@ using Elvedex.SYRELIN.Application.Helpers;
 using Elvedex.SYRELIN.Application.Interfaces;
 using Elvedex.SYRELIN.CommonInterfaces;
 using Elvedex.SYRELIN.Common;
+using Elvedex.SYRELIN.DatabaseCache;
 using Elvedex.SYRELIN.PilotIce.Services.AsconApi;
 
 namespace Elvedex.SYRELIN.PilotIce.Services
@@ -97,7 +99,7 @@ namespace Elvedex.SYRELIN.PilotIce.Services
 
                 // Only adds the default active-user service when the application initialiser has
                 // not already registered one, so an existing registration wins.
-                if (serviceCollection.FindIndex(x => x.ServiceType == typeof(IActiveUserService)) == -1)
+                if (serviceCollection.ToList().FindIndex(x => x.ServiceType == typeof(IActiveUserService)) == -1)
                 {
                     serviceCollection.AddSingleton<IActiveUserService, ActiveUserService>();
                 }
@@ -112,6 +114,40 @@ namespace Elvedex.SYRELIN.PilotIce.Services
             {
                 _inProgress = false;
             }
+        }
+
+        /// <summary>
+        /// Registers the SYRELIN services over the Pilot services that InitPilotServicesAsync put in
+        /// the collection, then loads the current user and the resources into the resource cache.
+        /// The collection keeps the registrations, so callers may build their own providers from it.
+        /// </summary>
+        public static async Task<IServiceProvider> InitSyrelinServicesAsync(IServiceCollection serviceCollection)
+        {
+            serviceCollection.AddSingleton<IResourcesFactory, ResourceFactory>();
+            serviceCollection.AddSingleton<IScheduleService, ScheduleService>();
+            serviceCollection.AddSingleton<IUserService, UserService>();
+            serviceCollection.AddSingleton<ITaskService, TaskService>();
+            serviceCollection.AddSingleton<ITaskRecordService, TaskRecordService>();
+            serviceCollection.AddSingleton<ITaskJournalDataSource, TaskJournalDataSource>();
+            serviceCollection.AddSingleton<ICustomFieldsService, CustomFieldsService>();
+            serviceCollection.AddSingleton<IEventLogService, EventLogService>();
+            serviceCollection.AddSingleton<IPlanService, PlanService>();
+            serviceCollection.AddSingleton<IProjectService, ProjectService>();
+            serviceCollection.AddSingleton<IWorkDictionaryService, WorkDictionaryService>();
+            serviceCollection.AddSingleton<ILayoutService, LayoutService>();
+            serviceCollection.AddSingleton<IAttachDocumentService, AttachDocumentService>();
+            serviceCollection.AddSingleton<IDialogService, DialogService>();
+            serviceCollection.AddSingleton<IMenuSettingsService, MenuSettingsService>();
+            serviceCollection.AddSingleton<IObjectNavigationService, ObjectNavigationService>();
+            serviceCollection.AddSingleton<IOuterTaskService, OuterTaskService>();
+            serviceCollection.AddSingleton<IGlobalSettingsService, GlobalSettingsService>();
+
+            var serviceProvider = serviceCollection.BuildServiceProvider();
+            ResourceCache.SetServices(serviceProvider);
+            await ResourceCache.RefreshCurrentUserInfoAsync();
+            await ResourceCache.RefreshResourcesAsync();
+
+            return serviceProvider;
         }
 
         /// <summary>

@@ -28,7 +28,7 @@ namespace Elvedex.SYRELIN.PilotIce.Services
         {
             get
             {
-                if (ResourceRole == ResourceRole.Employee)
+                if (ResourceRole == ResourceRole.Resource)
                 {
                     // Only employees have a chief; other roles always return null.
                     return Calendar?.ChiefSettings?.ChiefId;

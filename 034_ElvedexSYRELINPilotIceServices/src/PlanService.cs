@@ -18,6 +18,7 @@ using Elvedex.SYRELIN.Common;
 using Elvedex.SYRELIN.Common.Async;
 using Elvedex.SYRELIN.Common.Helpers;
 using Elvedex.SYRELIN.CommonServices.Services;
+using Elvedex.SYRELIN.CommonServices.Services.PlanServices;
 using Elvedex.SYRELIN.DatabaseCache;
 using Elvedex.SYRELIN.PilotIce.Services.AsconApi;
 
@@ -91,13 +92,13 @@ namespace Elvedex.SYRELIN.PilotIce.Services
                 plan.SaveId = builder.DataObject.Id.ToString();
                 var modifier = new AttributeModifier(builder.DataObject);
                 modifier.Modify(PlanAttributeType.Name, plan.ProjectName);
-                modifier.Modify(PlanAttributeType.InitiatorId, plan.AutorId.Serialize());
+                modifier.Modify(PlanAttributeType.IniciatorId, plan.AutorId.Serialize());
                 modifier.Modify(PlanAttributeType.ResponsibleId, plan.ResponsibleId.Serialize());
-                modifier.Modify(PlanAttributeType.BaseStart, plan.BaseStartTime);
-                modifier.Modify(PlanAttributeType.BaseEnd, plan.BaseEndTime);
+                modifier.Modify(PlanAttributeType.BaseStartTime, plan.BaseStartTime);
+                modifier.Modify(PlanAttributeType.BaseEndTime, plan.BaseEndTime);
                 modifier.Modify(PlanAttributeType.ProjectId, plan.ProjectId.SerializeOpt());
                 modifier.Modify(PlanAttributeType.PlannedCost, plan.PlannedCost);
-                modifier.Modify(PlanAttributeType.State, plan.State);
+                modifier.Modify(PlanAttributeType.PlanState, plan.State);
                 modifier.Modify(PlanAttributeType.IsApproved, plan.IsApproved);
 
                 /* ее необходимо сохранять в последнюю очередь */
@@ -148,7 +149,7 @@ namespace Elvedex.SYRELIN.PilotIce.Services
             // The third argument false is passed here and in UpdatePlanAttributesAsync, unlike
             // CreatePlansAsync. The HasChanges check then decides whether an edit is opened at
             // all.
-            modifier.Modify(PlanAttributeType.State, plan.State, false);
+            modifier.Modify(PlanAttributeType.PlanState, plan.State, false);
             if (modifier.HasChanges)
             {
                 IObjectBuilder builder = AsconApi.EditObject(planObject);
@@ -330,7 +331,7 @@ namespace Elvedex.SYRELIN.PilotIce.Services
                 IsApproved = attributes.GetAttribute<long>("IsApproved").ToBoolean(),
                 IsDictionaryAdding = attributes.GetAttribute<long>("IsDictionaryAdding").ToBoolean(),
                 PlannedCost = attributes.GetAttribute<double>("PlannedCost"),
-                ProjectId = attributes.GetAttribute<string>("ProjectId").DeserializeOpt(),
+                ProjectId = IdExtensions.DeserializeOpt(attributes.GetAttribute<string>("ProjectId")),
                 TasksDuration = attributes.GetAttribute<double>("TasksDuration"),
                 TasksStartTime = attributes.GetAttribute<DateTime?>("TasksStartTime"),
                 TasksEndTime = attributes.GetAttribute<DateTime?>("TasksEndTime"),
@@ -441,7 +442,7 @@ namespace Elvedex.SYRELIN.PilotIce.Services
             {
                 PlanId = planObject.Id,
                 InitialPlanState = PlanStateEventType.DetermPlanStateType(plan.State),
-                NewPlanState = PlanStateType.Deleted
+                NewPlanState = PlanStateType.IsRemoved
             };
 
             await LogPlanStateChanging(eventType);
@@ -472,8 +473,8 @@ namespace Elvedex.SYRELIN.PilotIce.Services
             var eventType = new PlanStateEventType
             {
                 PlanId = planId,
-                InitialPlanState = PlanStateType.Deleted,
-                NewPlanState = PlanStateType.FullDeleted
+                InitialPlanState = PlanStateType.IsRemoved,
+                NewPlanState = PlanStateType.IsDisposed
             };
 
             await LogPlanStateChanging(eventType);
@@ -519,7 +520,7 @@ namespace Elvedex.SYRELIN.PilotIce.Services
             var eventType = new PlanStateEventType
             {
                 PlanId = planId,
-                InitialPlanState = PlanStateType.Deleted,
+                InitialPlanState = PlanStateType.IsRemoved,
                 NewPlanState = PlanStateEventType.DetermPlanStateType(plan.State)
             };
 
@@ -706,20 +707,19 @@ namespace Elvedex.SYRELIN.PilotIce.Services
         {
             switch (state)
             {
-                case PlanState.UnderDevelopment:
-                case PlanState.OnConsidiration:
-                case PlanState.OnAcceptance:
+                case PlanState.Planned:
+                case PlanState.Booked:
+                case PlanState.Started:
                     return PlanServiceFolder.Actual;
 
-                case PlanState.UnderExecution:
+                case PlanState.Archived:
                     return PlanServiceFolder.Archived;
 
-                case PlanState.Realized:
+                case PlanState.Finished:
                     return PlanServiceFolder.Finished;
 
-                // A plan in state Deleted is routed to Templates, not to the Deleted folder.
                 // Moving to the Deleted folder is done only by MovePlanToDeletedAsync.
-                case PlanState.Deleted:
+                case PlanState.Template:
                     return PlanServiceFolder.Templates;
 
                 default:
@@ -762,7 +762,7 @@ namespace Elvedex.SYRELIN.PilotIce.Services
                     IsApproved = attributes.GetAttribute<long>("IsApproved").ToBoolean(),
                     IsDictionaryAdding = attributes.GetAttribute<long>("IsDictionaryAdding").ToBoolean(),
                     PlannedCost = attributes.GetAttribute<double>("PlannedCost"),
-                    ProjectId = attributes.GetAttribute<string>("ProjectId").DeserializeOpt(),
+                    ProjectId = IdExtensions.DeserializeOpt(attributes.GetAttribute<string>("ProjectId")),
                     TasksDuration = attributes.GetAttribute<double>("TasksDuration"),
                     TasksStartTime = attributes.GetAttribute<DateTime?>("TasksStartTime"),
                     TasksEndTime = attributes.GetAttribute<DateTime?>("TasksEndTime"),

@@ -4,7 +4,6 @@ using Elvedex.SYRELIN.Data.Models.Shedule;
 using Elvedex.SYRELIN.PilotIce.Services.Stores;
 using Elvedex.SYRELIN.PilotIce.Services.AsconApi;
 using Elvedex.SYRELIN.CommonInterfaces;
-using Elvedex.SYRELIN.Data.Infrastructure.Extensions;
 using Elvedex.SYRELIN.Data.Extensions;
 using Elvedex.SYRELIN.DatabaseCache;
 
@@ -24,7 +23,7 @@ namespace Elvedex.SYRELIN.PilotIce.Services
         public async Task<List<ResourceShedule>> GetResourceWorkSchedulesAsync()
         {
             var dataObject = await AsconApi.SubscribeObjectAsync(Id);
-            var xmlFile = dataObject.GetFile(AsconApi, "XmlFile");
+            var xmlFile = dataObject.GetFile(AsconApi, "XmlFile", false);
             // Returns an empty list, never null, when the file holds no schedules.
             return Deserialize(xmlFile) ?? new List<ResourceShedule>();
         }
@@ -34,7 +33,7 @@ namespace Elvedex.SYRELIN.PilotIce.Services
         public async Task SaveResourceWorkSchedulesAsync(List<ResourceShedule> schedules)
         {
             var obj = await AsconApi.SubscribeObjectAsync(Id);
-            var currentXmlStream = obj.GetFile(AsconApi, "XmlFile");
+            var currentXmlStream = obj.GetFile(AsconApi, "XmlFile", false);
             var newXmlStream = Serialize(schedules);
             if (currentXmlStream != newXmlStream)
             {

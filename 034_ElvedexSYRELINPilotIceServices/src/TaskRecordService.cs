@@ -275,6 +275,31 @@ namespace Elvedex.SYRELIN.PilotIce.Services
             }
         }
 
+        public TaskJournalRecord GetTaskJournalRecord(Id recordId)
+        {
+            return AsyncHelper.RunSync(() => GetTaskJournalRecordAsync(recordId));
+        }
+
+        public Id CreateTaskJournalRecord(TaskJournalRecord record)
+        {
+            return AsyncHelper.RunSync(() => CreateTaskJournalRecordAsync(record));
+        }
+
+        public void UpdateTaskJournalRecord(TaskJournalRecord record)
+        {
+            AsyncHelper.RunSync(UpdateTaskJournalRecordAsync, record);
+        }
+
+        public void DeleteTaskJournalRecord(Id recordId)
+        {
+            AsyncHelper.RunSync(DeleteTaskJournalRecordAsync, recordId);
+        }
+
+        public IEnumerable<TaskJournalRecord> GetAllRecordsForTask(Id taskId)
+        {
+            return AsyncHelper.RunSync(() => GetTaskJournalRecords(taskId));
+        }
+
         private static TaskJournalRecord GetRecord(IDataObject recordObject)
         {
             // A null object yields a null record, so lists built from search results can contain

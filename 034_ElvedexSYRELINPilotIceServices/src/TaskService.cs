@@ -18,6 +18,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 
+using IDataObject = Ascon.Pilot.SDK.IDataObject;
 using TaskState = Elvedex.SYRELIN.PilotIce.Services.AsconApi.TaskState;
 using TaskStatus = Elvedex.SYRELIN.Data.Models.TaskStatus;
 
@@ -151,12 +152,11 @@ namespace Elvedex.SYRELIN.PilotIce.Services
             {
                 var tasksList = new List<KeyValuePair<Id, TaskInfo>>();
 
-                // Each chunk is fetched with its current children collection cleared.
                 var taskIdsChunks = taskIds.ChunkBy(50);
 
                 foreach (var taskIdsChunk in taskIdsChunks)
                 {
-                    var dataObject = await _asconApi.SubscribeObjectsAsync(taskIdsChunk.Select(x => x.Value).ToArray(), clearCurrentChildrenCollection: true);
+                    var dataObject = await _asconApi.SubscribeObjectsAsync(taskIdsChunk.Select(x => x.Value).ToArray());
 
                     // A chunk that yields nothing is skipped, so the dictionary can hold fewer
                     // entries than taskIds.
@@ -185,7 +185,7 @@ namespace Elvedex.SYRELIN.PilotIce.Services
         {
             try
             {
-                if (resourceId.Role != ResourceRole.User)
+                if (resourceId.Role != ResourceRole.Resource)
                 {
                     throw new ApplicationException(Ru.SYRELIN.Localization.Properties.Resources.ErrorGiveTaskNotUser);
                 }
@@ -338,7 +338,7 @@ namespace Elvedex.SYRELIN.PilotIce.Services
         /// </summary>
         public async Task SetTaskExecutorAsync(Id taskId, Resource resource)
         {
-            if (resource.ResourceRole != ResourceRole.User)
+            if (resource.ResourceRole != ResourceRole.Resource)
             {
                 throw new ApplicationException(Ru.SYRELIN.Localization.Properties.Resources.ErrorGiveTaskNotUser);
             }
@@ -388,7 +388,7 @@ namespace Elvedex.SYRELIN.PilotIce.Services
 
             var builder = _asconApi.EditObject(task);
             // The deadline is set in calendar days, not work days.
-            builder.SetDeadline(endTime, isWorkDays: false);
+            builder.SetDeadline(endTime, isRelative: false);
 
             _asconApi.Apply();
         }
@@ -480,7 +480,7 @@ namespace Elvedex.SYRELIN.PilotIce.Services
                     Iniciator = iniciator,
                     IniciatorFullName = iniciator?.Name,
                     Resource = executor,
-                    AuditorIds = attributes.GetAttribute<int[]>("auditors")?.Select(i => new ResourceId(i, ResourceRole.User)).ToList(),
+                    AuditorIds = attributes.GetAttribute<int[]>("auditors")?.Select(i => new ResourceId(i, ResourceRole.Resource)).ToList(),
                     ExecutorFullName = executor?.Name,
                     SendTime = taskObject.GetAttribute<DateTime>("dateOfAssignment"),
                     CriticalTime = taskObject.GetAttribute<DateTime>("deadlineDate"),
@@ -656,8 +656,8 @@ namespace Elvedex.SYRELIN.PilotIce.Services
         /// </summary>
         private static void MapStatusAndTime(IAsconApiFacade asconApi, IDataObject task, TaskInfo taskInfo)
         {
-            taskInfo.State = TaskStatus.NotStarted;
-            taskInfo.PlanningStatus = Data.Models.Task.PlanningTaskStatus.NotStarted;
+            taskInfo.State = TaskStatus.DontHand;
+            taskInfo.PlanningStatus = Data.Models.Task.PlanningTaskStatus.None;
 
             var status = asconApi.GetState(task.GetAttribute<Guid>("state"));
 
@@ -665,31 +665,31 @@ namespace Elvedex.SYRELIN.PilotIce.Services
             {
                 case TaskState.None:
                 case TaskState.Assigned:
-                    taskInfo.State = TaskStatus.Assigned;
-                    taskInfo.PlanningStatus = Data.Models.Task.PlanningTaskStatus.Assigned;
+                    taskInfo.State = TaskStatus.Hand;
+                    taskInfo.PlanningStatus = Data.Models.Task.PlanningTaskStatus.Given;
                     break;
                 case TaskState.InProgress:
                     taskInfo.StartTime = task.GetAttribute<DateTime>("dateOfAssignment");
-                    taskInfo.State = TaskStatus.InProgress;
-                    taskInfo.PlanningStatus = Data.Models.Task.PlanningTaskStatus.InProgress;
+                    taskInfo.State = TaskStatus.Start;
+                    taskInfo.PlanningStatus = Data.Models.Task.PlanningTaskStatus.Start;
                     break;
                 case TaskState.OnValidation:
                     taskInfo.StartTime = task.GetAttribute<DateTime>("dateOfAssignment");
                     taskInfo.EndTime = task.GetAttribute<DateTime>("dateOfCompletion");
-                    taskInfo.State = TaskStatus.WaitingForApproval;
-                    taskInfo.PlanningStatus = Data.Models.Task.PlanningTaskStatus.WaitingForApproval;
+                    taskInfo.State = TaskStatus.Ready;
+                    taskInfo.PlanningStatus = Data.Models.Task.PlanningTaskStatus.Ready;
                     break;
                 case TaskState.Completed:
                     taskInfo.StartTime = task.GetAttribute<DateTime>("dateOfAssignment");
                     taskInfo.EndTime = task.GetAttribute<DateTime>("dateOfCompletion");
-                    taskInfo.State = TaskStatus.Done;
-                    taskInfo.PlanningStatus = Data.Models.Task.PlanningTaskStatus.Done;
+                    taskInfo.State = TaskStatus.Finish;
+                    taskInfo.PlanningStatus = Data.Models.Task.PlanningTaskStatus.Finish;
                     break;
                 // A revoked task shows as Failure to the planner.
                 case TaskState.Revoked:
                     taskInfo.StartTime = task.GetAttribute<DateTime>("dateOfAssignment");
-                    taskInfo.State = TaskStatus.Cancelled;
-                    taskInfo.PlanningStatus = Data.Models.Task.PlanningTaskStatus.Failure;
+                    taskInfo.State = TaskStatus.Break;
+                    taskInfo.PlanningStatus = Data.Models.Task.PlanningTaskStatus.Break;
                     break;
             }
         }
@@ -737,7 +737,7 @@ namespace Elvedex.SYRELIN.PilotIce.Services
         private static Resource GetResourceByPerson(IPerson person)
         {
             Resource resourceById = person != null
-                ? ResourceCache.GetResourceById(new ResourceId(person.Id, ResourceRole.User))
+                ? ResourceCache.GetResourceById(new ResourceId(person.Id, ResourceRole.Resource))
                 : null;
 
             if (resourceById == null || !(resourceById is PilotResource pilotResource))
@@ -773,7 +773,7 @@ namespace Elvedex.SYRELIN.PilotIce.Services
                 var person = GetPersons().FirstOrDefault(person1 => person1.Positions.Any(position => position.Position == organisationUnit.Id))?.Id;
                 if (person != null)
                 {
-                    var user = resourceCacheProvider.GetResourceById(new ResourceId(person.Value, ResourceRole.User));
+                    var user = resourceCacheProvider.GetResourceById(new ResourceId(person.Value, ResourceRole.Resource));
                     if (user != null)
                     {
                         result.Add(user.ResourceId);

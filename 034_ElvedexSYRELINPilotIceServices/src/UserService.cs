@@ -45,7 +45,7 @@ namespace Elvedex.SYRELIN.PilotIce.Services
         {
             // The resource cache is loaded on first use. A current person missing from the cache
             // gives a null result.
-            var currentPersonId = new ResourceId(this.AsconApi.GetCurrentPerson().Id, ResourceRole.Person);
+            var currentPersonId = new ResourceId(this.AsconApi.GetCurrentPerson().Id, ResourceRole.Resource);
             if (!ResourceCache.ResourcesLoaded)
             {
                 await ResourceCache.RefreshResourcesAsync();
@@ -74,14 +74,14 @@ namespace Elvedex.SYRELIN.PilotIce.Services
                 {
                     fakeAdminRole.Permissions.Add(
                         availableType,
-                        PermissionUtils.CreatePermission(availableType, ReadWritePermissionValue.All));
+                        PermissionUtils.CreatePermission(availableType, ReadWritePermissionValue.ReadWrite));
                 }
 
                 foreach (var availableType in PermissionUtils.GetAvailableAccessDenyTypes())
                 {
                     fakeAdminRole.Permissions.Add(
                         availableType,
-                        PermissionUtils.CreatePermission(availableType, AccessDenyPermissionValue.Denied));
+                        PermissionUtils.CreatePermission(availableType, AccessDenyPermissionValue.Access));
                 }
 
                 roles.Add(fakeAdminRole);
@@ -124,7 +124,7 @@ namespace Elvedex.SYRELIN.PilotIce.Services
             return null;
         }
 
-        public void ReplaceEmployee(int sourceResourceId, int resourceIdReplacingEmployee, string comment)
+        public void ReplaceEmployeeAsync(ResourceId sourceResourceId, ResourceId resourceIdReplacingEmployee, string comment)
         {
             throw new NotSupportedException();
         }
@@ -140,6 +140,11 @@ namespace Elvedex.SYRELIN.PilotIce.Services
         }
 
         public void DeleteResource(ResourceId resourceId)
+        {
+            throw new NotSupportedException();
+        }
+
+        public Resource CreateResourceForCurrentUser(ResourceId resourceId, ResourceId? resourceParentId, ResourceShedule schedule)
         {
             throw new NotSupportedException();
         }
@@ -566,14 +571,14 @@ namespace Elvedex.SYRELIN.PilotIce.Services
             {
                 dictionary.Add(
                     availableType,
-                    PermissionUtils.CreatePermission(availableType, ReadWritePermissionValue.NoAccess));
+                    PermissionUtils.CreatePermission(availableType, ReadWritePermissionValue.Deny));
             }
 
             foreach (var availableType in PermissionUtils.GetAvailableAccessDenyTypes())
             {
                 dictionary.Add(
                     availableType,
-                    PermissionUtils.CreatePermission(availableType, AccessDenyPermissionValue.NotDenied));
+                    PermissionUtils.CreatePermission(availableType, AccessDenyPermissionValue.Deny));
             }
 
             var permissionData = roleObject.GetAttribute<string>("Permissions");
@@ -704,7 +709,7 @@ namespace Elvedex.SYRELIN.PilotIce.Services
             if (!processedPersonIds.Add(person.Id))
                 return null;
 
-            var resourceId = new ResourceId(person.Id, ResourceRole.Person);
+            var resourceId = new ResourceId(person.Id, ResourceRole.Resource);
             GlobalResourcePoolRecord poolRecord;
             if (!resourcePool.TryGetValue(resourceId, out poolRecord))
             {
@@ -718,7 +723,7 @@ namespace Elvedex.SYRELIN.PilotIce.Services
                 };
             }
 
-            var pilotResource = new PilotResource(ResourceRole.Person)
+            var pilotResource = new PilotResource(ResourceRole.Resource)
             {
                 ResourceId = resourceId,
                 ParentResourceId = parentResource?.ResourceId,
@@ -736,7 +741,7 @@ namespace Elvedex.SYRELIN.PilotIce.Services
             // VicePersons is evaluated once for the check and again for the projection.
             if (orgUnit.VicePersons()?.Count > 0)
             {
-                pilotResource.ViceResourceIds = orgUnit.VicePersons().Select(u => new ResourceId(u, ResourceRole.Person))
+                pilotResource.ViceResourceIds = orgUnit.VicePersons().Select(u => new ResourceId(u, ResourceRole.Resource))
                     .ToList();
             }
 
@@ -764,10 +769,10 @@ namespace Elvedex.SYRELIN.PilotIce.Services
                 }
 
                 // The role differs between a root unit and a nested unit, but the id always uses
-                // ResourceRole.OrgUnit, so pool records and schedules for units are keyed the same
+                // ResourceRole.Department, so pool records and schedules for units are keyed the same
                 // way at any depth.
-                var resourceRole = parentResource == null ? ResourceRole.RootOrgUnit : ResourceRole.OrgUnit;
-                var resourceId = new ResourceId(orgUnitId, ResourceRole.OrgUnit);
+                var resourceRole = parentResource == null ? ResourceRole.GroupCompany : ResourceRole.Department;
+                var resourceId = new ResourceId(orgUnitId, ResourceRole.Department);
                 GlobalResourcePoolRecord poolRecord;
                 // A unit counts as in the pool when it has no record, or when its record says so.
                 var inPool = !resourcePool.TryGetValue(resourceId, out poolRecord) || poolRecord.InPool;
@@ -805,7 +810,7 @@ namespace Elvedex.SYRELIN.PilotIce.Services
             // person is not there, the position yields null.
             if (person.Id == orgUnit.Person())
             {
-                result = RegisterPilotPerson(person, orgUnit, processedPersonIds, resourcePool);
+                result = RegisterPilotPerson(person, orgUnit, processedPersonIds, resourcePool, parentResource);
             }
             else
             {
@@ -813,7 +818,7 @@ namespace Elvedex.SYRELIN.PilotIce.Services
                 var mainPerson = allPersonsCache.FirstOrDefault(x => x.Key.Id == mainPersonId).Key;
                 if (mainPerson != null)
                 {
-                    result = RegisterPilotPerson(mainPerson, orgUnit, processedPersonIds, resourcePool);
+                    result = RegisterPilotPerson(mainPerson, orgUnit, processedPersonIds, resourcePool, parentResource);
                 }
             }
 

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using Ascon.Pilot.SDK;
 using Elvedex.SYRELIN.CommonInterfaces;
 using Elvedex.SYRELIN.Data.Extensions;
-using Elvedex.SYRELIN.Data.Infrastructure.Extensions;
 using Elvedex.SYRELIN.Data.Models;
 using Elvedex.SYRELIN.PilotIce.Services.AsconApi;
 using Elvedex.SYRELIN.PilotIce.Services.Stores;
@@ -77,7 +76,7 @@ namespace Elvedex.SYRELIN.PilotIce.Services
             // Subscribes to the single catalogue id and takes the first result, so the
             // subscription must return at least one object.
             var dataObject = (await AsconApi.SubscribeObjectsAsync(new[] {Id}, true))[0];
-            var xmlStreaam = dataObject.GetFile(AsconApi, "XmlFile");
+            var xmlStreaam = dataObject.GetFile(AsconApi, "XmlFile", false);
             var workDictionary = ReadPreProcess(Deserialize(xmlStreaam));
             return workDictionary;
         }
@@ -86,7 +85,7 @@ namespace Elvedex.SYRELIN.PilotIce.Services
         {
             var objs = await AsconApi.SubscribeObjectsAsync(new[] {Id});
             var obj = objs[0];
-            var currentXmlStream = obj.GetFile(AsconApi, "XmlFile");
+            var currentXmlStream = obj.GetFile(AsconApi, "XmlFile", false);
             var newXmlStream = Serialize(dictionary);
             // The file is written only when the current and new contents differ. If they are
             // equal, nothing is sent.

@@ -278,14 +278,14 @@ namespace Elvedex.SYRELIN.PilotIce.Services.AsconApi
 
                 TryToUnsubscribe();
 
-                LicenseStatus status = LicenseStatus.Ok;
+                LicenseStatus status = value ? LicenseStatus.Ok : LicenseStatus.LicenseHasNotFound;
 
                 _loadedCallback(status, this);
             }
 
             public async void OnError(Exception error)
             {
-                LicenseStatus status = LicenseStatus.Ok;
+                LicenseStatus status = LicenseStatus.LicenseHasNotFound;
 
                 LicenseInfoLoader licenseInfoLoader = new LicenseInfoLoader(_licenseManager);
 
@@ -300,7 +300,7 @@ namespace Elvedex.SYRELIN.PilotIce.Services.AsconApi
 
                     else if (licenseInfo.IsExpired)
                     {
-                        status = LicenseStatus.Ok;
+                        status = LicenseStatus.IsExpired;
                     }
 
                     else if (licenseInfo.MaxLicensesCount == 0)
@@ -688,7 +688,7 @@ namespace Elvedex.SYRELIN.PilotIce.Services.AsconApi
             task.SetInitiator(currrentPerson.MainPosition.Position);
             task.SetExecutor(person.MainPosition.Position);
             task.SetAttachments(attachmentIds, _modifier);
-            task.SetDeadline(endDate);
+            task.SetDeadline(endDate, false);
             task.SetAttribute("title", title);
             task.SetAttribute("description", description);
             return task;
@@ -847,7 +847,7 @@ namespace Elvedex.SYRELIN.PilotIce.Services.AsconApi
 
             foreach (var accessRecord in dataObject.Access2)
             {
-                IOrganisationUnit pilotOrgUnit = this.FindOrganisationUnits(orgDictionaty, accessRecord.OrgUnitId).FirstOrDefault();
+                IOrganisationUnit pilotOrgUnit = orgDictionaty.FindOrganisationUnits(new[] { accessRecord.OrgUnitId }).FirstOrDefault();
                 if (pilotOrgUnit == null)
                 {
                     continue;
@@ -858,14 +858,14 @@ namespace Elvedex.SYRELIN.PilotIce.Services.AsconApi
                 {
                     IEnumerable<IPerson> persons = GetPersons();
                     var person = persons.SingleOrDefault(x => x.MainPosition != null && x.MainPosition.Position == pilotOrgUnit.Id);
-                    resource = resources.FirstOrDefault(u => u.ResourceId.Value == person?.Id && u.ResourceId.Role == ResourceRole.User);
+                    resource = resources.FirstOrDefault(u => u.ResourceId.Value == person?.Id && u.ResourceId.Role == ResourceRole.Resource);
                 }
                 else
                 {
-                    resource = resources.FirstOrDefault(u => u.ResourceId.Value == pilotOrgUnit.Id && u.ResourceId.Role != ResourceRole.User);
+                    resource = resources.FirstOrDefault(u => u.ResourceId.Value == pilotOrgUnit.Id && u.ResourceId.Role != ResourceRole.Resource);
                 }
 
-                AccessLevel newLevel = AccessLevel.None;
+                AccessLevel newLevel = AccessLevel.NotSet;
 
                 switch (accessRecord.Access.AccessLevel)
                 {
@@ -874,14 +874,14 @@ namespace Elvedex.SYRELIN.PilotIce.Services.AsconApi
                         break;
                     case Ascon.Pilot.SDK.AccessLevel.View:
                     case Ascon.Pilot.SDK.AccessLevel.ViewCreate:
-                        newLevel = AccessLevel.Edit;
+                        newLevel = AccessLevel.ReadDecompose;
                         break;
                     case Ascon.Pilot.SDK.AccessLevel.ViewEdit:
-                        newLevel = AccessLevel.Full;
+                        newLevel = AccessLevel.ReadWrite;
                         break;
                 }
 
-                if (newLevel != AccessLevel.None)
+                if (newLevel != AccessLevel.NotSet)
                 {
                     userRights.Add(new UserRight(resource, newLevel));
                 }
