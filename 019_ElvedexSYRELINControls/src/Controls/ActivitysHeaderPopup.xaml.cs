@@ -6,7 +6,6 @@ using Elvedex.SYRELIN.Controls.Models;
 using Elvedex.SYRELIN.WpfTools;
 using Telerik.Windows;
 using Telerik.Windows.Controls;
-using Telerik.Windows.Controls.Navigation;
 using Ru.SYRELIN.Localization.Properties;
 
 namespace Elvedex.SYRELIN.Controls.Controls
