@@ -35,7 +35,7 @@ namespace Elvedex.SYRELIN.PilotIce.Services
 				taskJournal.TaskPlannedEffort = TimeSpan.FromHours(dbTask.GetAttribute<double>("PlannedEffort"));
 				// Report type is read from the object only when the task is marked attached;
 				// otherwise it defaults to Hour regardless of the stored value.
-				taskJournal.TaskReportType = wasAttachedProperty ? (TaskReportType) dbTask.GetAttribute<long>("ReportType") : TaskReportType.Hour;
+				taskJournal.TaskReportType = wasAttachedProperty ? (TaskReportType) dbTask.GetAttribute<long>("ReportType") : TaskReportType.RealHoursReport;
 				taskJournal.TaskRealEffort = TimeSpan.FromHours(dbTask.GetAttribute<double>("RealEffort"));
 				taskJournal.TaskComplitePercent = dbTask.GetAttribute<double>("Percent");
 				taskJournal.TaskJournalRecords = await _taskRecordService.GetTaskJournalRecords(taskId);
@@ -66,7 +66,7 @@ namespace Elvedex.SYRELIN.PilotIce.Services
 			await SaveTaskJournalRecords(taskJournal);
 			await SaveTaskComplitePercentAsync(taskId, taskJournal.TaskComplitePercent);
 			
-			if (taskJournal.TaskReportType == TaskReportType.Hour)
+			if (taskJournal.TaskReportType == TaskReportType.RealHoursReport)
 			{
 				await SaveTaskRealEffortAsync(taskId, taskJournal.TaskRealEffort.TotalHours);
 			}

@@ -858,10 +858,7 @@ namespace Elvedex.SYRELIN.PilotIce.Services
             // current state, so nothing is written.
             if (state1.HasTransitions() && !_stateTransitionScheme.Contains(state1))
             {
-                MessageBox.Show(
-                    $"Невозможно задание в {state1.ToMessage}, которое было {state1.FromMessage}.",
-                    Ru.SYRELIN.Localization.Properties.Resources.Error,
-                    MessageBoxButton.OK, MessageBoxImage.Hand);
+                ShowRefusedTransition(state1);
 
                 guidState = task.GetState();
             }
@@ -876,6 +873,19 @@ namespace Elvedex.SYRELIN.PilotIce.Services
             builder.SetState(guidState);
 
             _asconApi.Apply();
+        }
+
+        /// <summary>
+        /// Tells the user that the workflow scheme refuses the move. Kept apart, and not inlined, so
+        /// that the message box's types are loaded only when it is shown.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static void ShowRefusedTransition(StateTransitionKey transition)
+        {
+            MessageBox.Show(
+                $"Невозможно задание в {transition.ToMessage}, которое было {transition.FromMessage}.",
+                Ru.SYRELIN.Localization.Properties.Resources.Error,
+                MessageBoxButton.OK, MessageBoxImage.Hand);
         }
 
         private List<IPerson> GetPersons()

@@ -490,7 +490,7 @@ namespace Elvedex.SYRELIN.PilotIce.Services.AsconApi
                         taskCompletion.SetException(ex);
                     }
                 });
-            thread.SetApartmentState(ApartmentState.STA);
+            thread.TrySetApartmentState(ApartmentState.STA);
             thread.Start();
             return taskCompletion.Task;
         }
@@ -522,7 +522,7 @@ namespace Elvedex.SYRELIN.PilotIce.Services.AsconApi
                     taskCompletion.SetException(ex);
                 }
             });
-            thread.SetApartmentState(ApartmentState.STA);
+            thread.TrySetApartmentState(ApartmentState.STA);
             thread.Start();
             return taskCompletion.Task;
         }
