@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using Ascon.Pilot.SDK;
+using CommonServiceLocator;
 using Microsoft.Extensions.DependencyInjection;
 using Elvedex.SYRELIN.Application;
 using Elvedex.SYRELIN.Application.Helpers;
@@ -36,6 +38,18 @@ namespace Elvedex.SYRELIN.PilotIce.Services
         public static bool IsInProgress => _inProgress;
 
         /// <summary>
+        /// The collection of the last initialisation, for the callers that start the SYRELIN services
+        /// without handing it over.
+        /// </summary>
+        private static IServiceCollection _serviceCollection;
+
+        /// <summary>
+        /// The last initialisation started by InitPilotServicesAsync, for callers that wait for it
+        /// before they use the services; null before the first one and after UnregisterServices.
+        /// </summary>
+        public static Task<IServiceCollection> InitPilotServicesTask { get; private set; }
+
+        /// <summary>
         /// Returns null, not a collection, when another initialisation is already in progress, so
         /// callers must check for null.
         /// </summary>
@@ -44,8 +58,16 @@ namespace Elvedex.SYRELIN.PilotIce.Services
             ILicenseManager licenseManager, ITabServiceProvider tabServiceProvider, ISearchService searchService,
             IFileProvider fileProvider, bool createNewGlobalObjects = false)
         {
-            return InitPilotServicesInnerAsync(objectRepository, modifier, dialogService, taskModifier,
+            // A call made while another runs gives null at once and leaves the running one to wait for.
+            var wasInProgress = _inProgress;
+            var task = InitPilotServicesInnerAsync(objectRepository, modifier, dialogService, taskModifier,
                 licenseManager, tabServiceProvider, searchService, fileProvider, createNewGlobalObjects);
+            if (!wasInProgress)
+            {
+                InitPilotServicesTask = task;
+            }
+
+            return task;
         }
 
         private static async Task<IServiceCollection> InitPilotServicesInnerAsync(IObjectsRepository objectRepository,
@@ -108,6 +130,7 @@ namespace Elvedex.SYRELIN.PilotIce.Services
 
                 serviceCollection.AddSingleton<IDataBaseService, DataBaseService>();
 
+                _serviceCollection = serviceCollection;
                 return serviceCollection;
             }
             finally
@@ -143,11 +166,55 @@ namespace Elvedex.SYRELIN.PilotIce.Services
             serviceCollection.AddSingleton<IGlobalSettingsService, GlobalSettingsService>();
 
             var serviceProvider = serviceCollection.BuildServiceProvider();
+            ServiceLocator.SetLocatorProvider(() => new ServiceProviderLocator(serviceProvider));
             ResourceCache.SetServices(serviceProvider);
             await ResourceCache.RefreshCurrentUserInfoAsync();
             await ResourceCache.RefreshResourcesAsync();
 
             return serviceProvider;
+        }
+
+        /// <summary>
+        /// Starts the SYRELIN services over the collection of the last InitPilotServicesAsync.
+        /// </summary>
+        public static Task<IServiceProvider> InitSyrelinServicesAsync()
+        {
+            return InitSyrelinServicesAsync(_serviceCollection);
+        }
+
+        /// <summary>
+        /// Forgets the services of the last initialisation and empties the resource cache, so the
+        /// next initialisation starts anew.
+        /// </summary>
+        public static void UnregisterServices()
+        {
+            _serviceCollection = null;
+            InitPilotServicesTask = null;
+            ResourceCache.ClearCache();
+        }
+
+        /// <summary>
+        /// Lets the callers that look services up through the common service locator find the
+        /// services of a provider.
+        /// </summary>
+        private class ServiceProviderLocator : ServiceLocatorImplBase
+        {
+            private readonly IServiceProvider _serviceProvider;
+
+            public ServiceProviderLocator(IServiceProvider serviceProvider)
+            {
+                _serviceProvider = serviceProvider;
+            }
+
+            protected override object DoGetInstance(Type serviceType, string key)
+            {
+                return _serviceProvider.GetService(serviceType);
+            }
+
+            protected override IEnumerable<object> DoGetAllInstances(Type serviceType)
+            {
+                return _serviceProvider.GetServices(serviceType);
+            }
         }
 
         /// <summary>
