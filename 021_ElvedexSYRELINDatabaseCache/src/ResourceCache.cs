@@ -240,7 +240,7 @@ namespace Elvedex.SYRELIN.DatabaseCache {
             lock (_servicesLocker) {
                 resourcesFactory = Services.GetService<IResourcesFactory>()!;
             }
-            currentUserResource = resourcesFactory.CreateResource(userInfo.Id, userInfo.Name, ResourceRole.Employee);
+            currentUserResource = resourcesFactory.CreateResource(userInfo.Id, userInfo.Name, ResourceRole.Resource);
             currentUserResource.IsAdmin = userInfo.IsAdmin;
             currentUserResource.Login = userInfo.Login;
 
