@@ -129,7 +129,7 @@ namespace Elvedex.SYRELIN.GanttControl.Tools.MsProject
                 var taskID = pa.TaskUID;
                 // Assignments pointing at a missing task or a negative or unknown resource are
                 // skipped, so they are neither attached to a task nor tracked in the list.
-                if (taskID == -1 || Tasks.GetTaskByID(taskID) == null)
+                if (taskID == -1 || !Tasks.ContainsTask(taskID))
                 {
                     continue;
                 }
