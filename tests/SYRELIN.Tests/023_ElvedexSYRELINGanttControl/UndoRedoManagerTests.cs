@@ -1,7 +1,7 @@
 using Elvedex.SYRELIN.UndoRedoManager;
 using Xunit;
 
-namespace SYRELIN.Tests.ElvedexCommon
+namespace SYRELIN.Tests.ElvedexSYRELINGanttControl
 {
     public class UndoRedoManagerTests
     {
@@ -45,19 +45,19 @@ namespace SYRELIN.Tests.ElvedexCommon
                 second.Value = 7;
             }
 
-            manager.Undo();
+            Assert.True(manager.Undo());
             Assert.Equal(1, first.Value);
             Assert.Equal(0, second.Value);
 
-            manager.Redo();
+            Assert.True(manager.Redo());
             Assert.Equal(3, first.Value);
             Assert.Equal(7, second.Value);
-            Assert.False(manager.CanRedo);
+            Assert.False(manager.Redo());
 
-            manager.Undo();
-            manager.Undo();
+            Assert.True(manager.Undo());
+            Assert.True(manager.Undo());
             Assert.Equal(0, first.Value);
-            Assert.False(manager.CanUndo);
+            Assert.False(manager.Undo());
         }
 
         [Fact]
@@ -69,10 +69,10 @@ namespace SYRELIN.Tests.ElvedexCommon
             item.Value = 2;
 
             manager.Undo();
-            Assert.True(manager.CanRedo);
-
             item.Value = 5;
-            Assert.False(manager.CanRedo);
+
+            Assert.False(manager.Redo());
+            Assert.Equal(5, item.Value);
             manager.Undo();
             Assert.Equal(1, item.Value);
         }
@@ -92,7 +92,7 @@ namespace SYRELIN.Tests.ElvedexCommon
                 manager.IgnorePush = false;
             }
 
-            Assert.False(manager.CanUndo);
+            Assert.False(manager.Undo());
         }
     }
 }
