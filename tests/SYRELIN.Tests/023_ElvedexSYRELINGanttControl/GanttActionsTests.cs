@@ -9,6 +9,7 @@ using Xunit;
 
 namespace SYRELIN.Tests.GanttControl
 {
+    [Collection("UndoRedoManager")]
     public class GanttActionsTests
     {
         // 2024-03-11 is a Monday.

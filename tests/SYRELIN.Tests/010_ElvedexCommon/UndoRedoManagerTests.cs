@@ -1,8 +1,9 @@
 using Elvedex.SYRELIN.UndoRedoManager;
 using Xunit;
 
-namespace SYRELIN.Tests.ElvedexSYRELINGanttControl
+namespace SYRELIN.Tests.ElvedexCommon
 {
+    [Collection("UndoRedoManager")]
     public class UndoRedoManagerTests
     {
         /// <summary>
@@ -45,19 +46,19 @@ namespace SYRELIN.Tests.ElvedexSYRELINGanttControl
                 second.Value = 7;
             }
 
-            Assert.True(manager.Undo());
+            manager.Undo();
             Assert.Equal(1, first.Value);
             Assert.Equal(0, second.Value);
 
-            Assert.True(manager.Redo());
+            manager.Redo();
             Assert.Equal(3, first.Value);
             Assert.Equal(7, second.Value);
-            Assert.False(manager.Redo());
+            Assert.False(manager.CanRedo);
 
-            Assert.True(manager.Undo());
-            Assert.True(manager.Undo());
+            manager.Undo();
+            manager.Undo();
             Assert.Equal(0, first.Value);
-            Assert.False(manager.Undo());
+            Assert.False(manager.CanUndo);
         }
 
         [Fact]
@@ -69,10 +70,10 @@ namespace SYRELIN.Tests.ElvedexSYRELINGanttControl
             item.Value = 2;
 
             manager.Undo();
-            item.Value = 5;
+            Assert.True(manager.CanRedo);
 
-            Assert.False(manager.Redo());
-            Assert.Equal(5, item.Value);
+            item.Value = 5;
+            Assert.False(manager.CanRedo);
             manager.Undo();
             Assert.Equal(1, item.Value);
         }
@@ -92,7 +93,7 @@ namespace SYRELIN.Tests.ElvedexSYRELINGanttControl
                 manager.IgnorePush = false;
             }
 
-            Assert.False(manager.Undo());
+            Assert.False(manager.CanUndo);
         }
     }
 }
