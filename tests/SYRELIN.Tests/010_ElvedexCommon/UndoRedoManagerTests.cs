@@ -3,6 +3,7 @@ using Xunit;
 
 namespace SYRELIN.Tests.ElvedexCommon
 {
+    [Collection("UndoRedoManager")]
     public class UndoRedoManagerTests
     {
         /// <summary>
