@@ -1,0 +1,40 @@
+using System.Threading.Tasks;
+using Elvedex.SYRELIN.PilotIce.Services.AsconApi;
+using PilotHost;
+using Xunit;
+
+namespace SYRELIN.Tests.PilotIceServices
+{
+    public class AsconApiFacadeTests
+    {
+        private static AsconApiFacade CreateFacade(PilotClient client)
+        {
+            return new AsconApiFacade(client.Repository, client.Modifier, client.DialogService, client.TaskModifier,
+                client.LicenseManager, client.TabServiceProvider, client.SearchService, client.FileProvider);
+        }
+
+        [Fact]
+        public async Task LicenceThatTheServerRefusesIsReportedAsNotFound()
+        {
+            var asconApi = CreateFacade(new PilotClient());
+            var status = new TaskCompletionSource<LicenseStatus>();
+
+            asconApi.ConsumeLicense(s => status.TrySetResult(s));
+
+            Assert.Equal(LicenseStatus.LicenseHasNotFound, await status.Task);
+        }
+
+        [Fact]
+        public void WorkflowLetsEachRoleMakeOnlyItsOwnMoves()
+        {
+            var asconApi = CreateFacade(new PilotConfiguration().Client);
+            var assigned = asconApi.GetState(TaskState.Assigned);
+            var inProgress = asconApi.GetState(TaskState.InProgress);
+
+            Assert.Equal(TaskState.Completed, asconApi.GetState(asconApi.GetState(TaskState.Completed)));
+            Assert.True(asconApi.CanTransitState(assigned, inProgress, "&responsible"));
+            Assert.False(asconApi.CanTransitState(assigned, inProgress));
+            Assert.False(asconApi.CanTransitState(inProgress, assigned, "&responsible"));
+        }
+    }
+}
