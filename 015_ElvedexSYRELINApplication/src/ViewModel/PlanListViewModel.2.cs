@@ -31,6 +31,8 @@ using Elvedex.SYRELIN.ErrorHandling;
 using Elvedex.SYRELIN.Reports.BaseReport;
 using Ru.SYRELIN.Localization.Properties;
 using Microsoft.Extensions.DependencyInjection;
+using Helper = Elvedex.SYRELIN.Application.Helpers.Helper;
+using Project = MelleRa.ProjectModel.Project;
 
 namespace Elvedex.SYRELIN.Application.ViewModel
 {
@@ -205,7 +207,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
 					AutorId = ResourceCache.CurrentUserId,
 					CreateDate = DateTime.Now,
 					ProjectId = null,
-					State = NavigationState == PlanListNavigationState.Templates ? PlanState.Template : PlanState.Project,
+					State = NavigationState == PlanListNavigationState.Templates ? PlanState.Template : PlanState.Planned,
 				};
 				ShortPlanViewModel planViewModel = await ShortPlanViewModel.CreateAsync(plan, Services, null, this);
 				PlanMainData plainMainData = await planViewModel.GetPlanMainDataAsync();
@@ -263,10 +265,10 @@ namespace Elvedex.SYRELIN.Application.ViewModel
 
 		private async Task<List<PlanInfo>> GetBasePlanInfosAsync()
 		{
-			List<PlanInfo> planInfos = await _planService.GetPlansInfosAsync(PlanServiceFolder.Project);
-			List<PlanInfo> templateInfos = await _planService.GetPlansInfosAsync(PlanServiceFolder.Plan);
+			List<PlanInfo> planInfos = await _planService.GetPlansInfosAsync(PlanServiceFolder.Actual);
+			List<PlanInfo> templateInfos = await _planService.GetPlansInfosAsync(PlanServiceFolder.Templates);
 			planInfos.AddRange(templateInfos);
-			List<PlanInfo> archivInfos = await _planService.GetPlansInfosAsync(PlanServiceFolder.Archive);
+			List<PlanInfo> archivInfos = await _planService.GetPlansInfosAsync(PlanServiceFolder.Archived);
 			planInfos.AddRange(archivInfos);
 			return planInfos;
 		}
@@ -287,7 +289,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             UserRight resourceRight = plan.UserRights.GetUserRightForResource(userId);
             if (resourceRight != null)
             {
-                return resourceRight.GetRealAccess() == AccessLevel.Denied;
+                return resourceRight.GetRealAccess() == AccessLevel.Deny;
             }
             return !ResourceCache.CurrentUserInfo.GetPermission<PlanDefaultAccessPermission>().CanReadPlan;
         }
@@ -439,7 +441,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
 				AutorId = ResourceCache.CurrentUserId,
 				CreateDate = DateTime.Now,
 				ProjectId = null,
-				State = NavigationState == PlanListNavigationState.Templates ? PlanState.Template : PlanState.Project,
+				State = NavigationState == PlanListNavigationState.Templates ? PlanState.Template : PlanState.Planned,
 				BaseStartTime = project.BaseStartTime,
 				BaseEndTime = project.BaseEndTime
 			};
@@ -467,7 +469,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
 					TaskId = plan.TaskItems.Count + 1,
 					TaskName = projectTask.TaskName,
 					// здесь корректируем время начала работы из-за ограничений Жесткая дата и С учетом зависимостей
-					PreferredStartTime = projectTask.PreferredStartTime.GetMin(projectTask.StartDate),
+					PreferredStartTime = DateTimeExtendion.GetMin(projectTask.PreferredStartTime, projectTask.StartDate),
 					StartTime    = projectTask.StartDate,
 					RequiredEffort = projectTask.Effort,
 					Duration = projectTask.Duration,

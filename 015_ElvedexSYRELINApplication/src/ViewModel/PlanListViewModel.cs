@@ -31,6 +31,7 @@ using System.Windows.Input;
 using Ru.SYRELIN.Localization.Properties;
 using Telerik.Windows.Controls;
 using Localization = Ru.SYRELIN.Localization;
+using Helper = Elvedex.SYRELIN.Application.Helpers.Helper;
 namespace Elvedex.SYRELIN.Application.ViewModel
 {
     /// <summary>
@@ -281,7 +282,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         /// <param name="services">
         /// Сервисы, переданные приложением.
         /// </param>
-        private PlanListViewModel(IServiceProvider services) : base(NavigationType.PlanList, services)
+        private PlanListViewModel(IServiceProvider services) : base(NavigationType.Launcher, services)
         {
             FileLogger.PluginLoadLog("===============================================================================================================");
             FileLogger.PluginLoadLog("Инициализация сервисов");
