@@ -30,9 +30,7 @@ using Elvedex.SYRELIN.GanttControl.Interfaces;
 using Elvedex.SYRELIN.GanttControl.Models;
 using Elvedex.SYRELIN.UndoRedoManager;
 using Telerik.Windows.Controls;
-using Telerik.Windows.Controls.ChartView;
 using Telerik.Windows.Controls.GanttView;
-using Telerik.Windows.Documents.Spreadsheet.PropertyBagPrimitives;
 using Ru.SYRELIN.Localization.Properties;
 using Elvedex.SYRELIN.Application.Navigation;
 using Elvedex.SYRELIN.Application.View;
@@ -41,18 +39,8 @@ using Elvedex.SYRELIN.Common;
 using Elvedex.SYRELIN.Common.Helpers;
 using Elvedex.SYRELIN.CommonServices;
 using Elvedex.SYRELIN.Controls.Models;
-using Telerik.Windows.Controls.ChartView.AxisNavigation;
-using Telerik.Windows.Controls.GridView.Filtering;
 using Telerik.Windows.Controls.GridView;
-using Telerik.Windows.Controls.GanttView.Columns;
-using Telerik.Windows.Controls.GanttView.SortGroupFilter;
-using Telerik.Windows.Controls.GanttView.Timeline;
-using Telerik.Windows.Controls.GridView.Notifications;
 using Telerik.Windows.Controls.Scheduling;
-using Telerik.Windows.Controls.Spreadsheet.Commands;
-using Telerik.Windows.Documents.Flow.Model;
-using Telerik.Windows.Documents.Spreadsheet.FormatStyles;
-using Telerik.Windows.Documents.Spreadsheet.Model;
 
 // ReSharper disable once CheckNamespace
 
@@ -369,7 +357,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
 
         private UndoRedoOperation<bool> UndoRedoShowProjectTaskAsync()
         {
-            return UndoRedoHelper.GetRedoActionForAsync(x => ShowProjectTask.UpdateValueAsync(x));
+            return UndoRedoHelper.GetRedoActionForAsync<bool>(x => ShowProjectTask.UpdateValueAsync(x));
         }
 
         public ObservableCollection<WorkViewModel> TaskItems { get; set; }

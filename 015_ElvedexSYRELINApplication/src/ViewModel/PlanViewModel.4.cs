@@ -25,6 +25,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
     using Elvedex.SYRELIN.Common.Extensions;
     using Elvedex.SYRELIN.Common.Helpers;
     using Localization = Ru.SYRELIN.Localization;
+    using Helper = Elvedex.SYRELIN.Application.Helpers.Helper;
     #endregion
 
     #region SYRELIN.Data

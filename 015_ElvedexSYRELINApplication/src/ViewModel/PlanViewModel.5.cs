@@ -40,6 +40,7 @@ using Telerik.Windows.Controls.GanttView;
 using Work = Elvedex.SYRELIN.Data.Models.Work;
 using static Elvedex.SYRELIN.Application.Helpers.Helper;
 using SaveFileDialog = Microsoft.Win32.SaveFileDialog;
+using Project = Elvedex.SYRELIN.GanttControl.Tools.MsProject.Project;
 
 namespace Elvedex.SYRELIN.Application.ViewModel
 {
@@ -345,10 +346,10 @@ namespace Elvedex.SYRELIN.Application.ViewModel
 			{
 				// The pre-correction state is pushed before IgnorePush is set, so the whole
 				// correction becomes one undo step.
-				UndoRedoManager.Instance().Push((RestoreCorrectedWorks), GetCurrentWorksState());
+				UndoRedoManager.UndoRedoManager.Instance().Push((RestoreCorrectedWorks), GetCurrentWorksState());
 				try
 				{
-					UndoRedoManager.Instance().IgnorePush = true;
+					UndoRedoManager.UndoRedoManager.Instance().IgnorePush = true;
 					// The tree is expanded during correction and restored from the saved expand
 					// states afterwards, so the user's collapsed rows stay collapsed.
 					Dictionary<int, bool> expandDictionary = GC.ExpandAndGetInfo();
@@ -358,7 +359,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
 				}
 				finally
 				{
-					UndoRedoManager.Instance().IgnorePush = false;
+					UndoRedoManager.UndoRedoManager.Instance().IgnorePush = false;
 				}
 			}
 		}
@@ -366,8 +367,8 @@ namespace Elvedex.SYRELIN.Application.ViewModel
 		{
 			// Restoring pushes the current state first with the same callback, so the undo can
 			// itself be redone.
-			UndoRedoManager.Instance().Push(RestoreStateBeforeLeveling, GetCurrentWorksState());
-			UndoRedoManager.Instance().IgnorePush = true;
+			UndoRedoManager.UndoRedoManager.Instance().Push(RestoreStateBeforeLeveling, GetCurrentWorksState());
+			UndoRedoManager.UndoRedoManager.Instance().IgnorePush = true;
 			try
 			{
 				foreach (CorrectWorkDataState data in workDatas)
@@ -393,7 +394,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
 			}
 			finally
 			{
-				UndoRedoManager.Instance().IgnorePush = false;
+				UndoRedoManager.UndoRedoManager.Instance().IgnorePush = false;
 			}
 		}
 		#endregion UndoRedoCorrectPlanWorks
@@ -435,9 +436,9 @@ namespace Elvedex.SYRELIN.Application.ViewModel
 
 				// The state is pushed once before leveling, and further pushes are suppressed, so
 				// a single undo restores every activity moved by leveling.
-				UndoRedoManager.Instance()
+				UndoRedoManager.UndoRedoManager.Instance()
 					.Push(RestoreStateBeforeLeveling, GetCurrentWorksState());
-				UndoRedoManager.Instance().IgnorePush = true;
+				UndoRedoManager.UndoRedoManager.Instance().IgnorePush = true;
 
 				if (ShowProjectTask.Value)
 				{
@@ -462,7 +463,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
 				}
 				finally
 				{
-					UndoRedoManager.Instance().IgnorePush = false;
+					UndoRedoManager.UndoRedoManager.Instance().IgnorePush = false;
 				}
 			}
 		}

@@ -409,6 +409,22 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             }
         }
 
+        /// <summary>
+        /// Строка проекта (сводная работа всего плана) показывается и скрывается моделью
+        /// диаграммы; сроки плана пересчитываются.
+        /// </summary>
+        private async Task DisplayProjectTaskAsync()
+        {
+            ((BasePlanGantt)GanttModel).ShowProjectActivity();
+            await PlanInfo.UpdatePlanTasksTimesAsync();
+        }
+
+        private async Task HideProjectTaskAsync()
+        {
+            ((BasePlanGantt)GanttModel).HideProjectActivity();
+            await PlanInfo.UpdatePlanTasksTimesAsync();
+        }
+
         private async Task OnSaveAndUpdatePlanExecutedAsync()
         {
             await SaveProjectAsync(true);
