@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Threading;
 using ClosedXML.Excel;
+using XLCellValues = ClosedXML.Excel.XLDataType;
 using Elvedex.Common.ReportServices;
 using Elvedex.SYRELIN.Common;
 using Elvedex.SYRELIN.WpfTools.ReportServices;

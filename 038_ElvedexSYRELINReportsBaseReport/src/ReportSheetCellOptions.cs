@@ -1,5 +1,6 @@
 using System;
 using ClosedXML.Excel;
+using XLCellValues = ClosedXML.Excel.XLDataType;
 
 namespace Elvedex.SYRELIN.Reports.BaseReport
 {

@@ -1,6 +1,5 @@
 using System.Windows;
 using ClosedXML.Excel;
-using Ru.OutputDocumentation.ExcelOpenXmlPlugin.ReportDataSource;
 
 namespace Elvedex.SYRELIN.Reports.BaseReport
 {
