@@ -257,7 +257,7 @@ namespace Elvedex.SYRELIN.Reports.BaseReport
 					case ReportSheetCellVerticalAlign.Top:
 						range.Style.Alignment.Vertical = XLAlignmentVerticalValues.Top;
 						break;
-					case ReportSheetCellVerticalAlign.Middle:
+					case ReportSheetCellVerticalAlign.Center:
 						range.Style.Alignment.Vertical = XLAlignmentVerticalValues.Center;
 						break;
 					case ReportSheetCellVerticalAlign.Bottom:
@@ -357,7 +357,7 @@ namespace Elvedex.SYRELIN.Reports.BaseReport
 							case ReportSheetCellVerticalAlign.Top:
 								cell.Style.Alignment.Vertical = XLAlignmentVerticalValues.Top;
 								break;
-							case ReportSheetCellVerticalAlign.Middle:
+							case ReportSheetCellVerticalAlign.Center:
 								cell.Style.Alignment.Vertical = XLAlignmentVerticalValues.Center;
 								break;
 							case ReportSheetCellVerticalAlign.Bottom:

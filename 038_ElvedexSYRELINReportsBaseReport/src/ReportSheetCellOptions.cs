@@ -12,7 +12,7 @@ namespace Elvedex.SYRELIN.Reports.BaseReport
 		/// Defaults apply to every new options object; Height and Width NaN mean "leave as is" for
 		/// height and an unset width.
 		/// </summary>
-		public ReportSheetCellVerticalAlign VerticalAlign { get; set; } = ReportSheetCellVerticalAlign.Middle;
+		public ReportSheetCellVerticalAlign VerticalAlign { get; set; } = ReportSheetCellVerticalAlign.Center;
 		public bool IsBold { get; set; }
 		public double FontSize { get; set; } = 8;
 		public string FontName { get; set; } = "Calibri";

@@ -14,7 +14,7 @@ namespace Elvedex.SYRELIN.Reports.BaseReport
 	public enum ReportSheetCellVerticalAlign
 	{
 		Top,
-		Middle,
+		Center,
 		Bottom
 	}
 
