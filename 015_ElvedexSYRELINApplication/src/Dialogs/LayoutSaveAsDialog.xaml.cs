@@ -33,6 +33,17 @@ namespace Elvedex.SYRELIN.Application.Dialogs
 
         public string LayoutName { get; set; }
 
+        /// <summary>
+        /// Closes the dialog with a result only while the name passes the checks of the indexer.
+        /// </summary>
+        private void OkButton_OnClick(object sender, RoutedEventArgs e)
+        {
+            if (string.IsNullOrEmpty(this[nameof(LayoutName)]))
+            {
+                DialogResult = true;
+            }
+        }
+
         public bool IsLocal
         {
             get { return _isLocal; }

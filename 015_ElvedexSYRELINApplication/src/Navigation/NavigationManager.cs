@@ -60,7 +60,7 @@ namespace Elvedex.SYRELIN.Application.Navigation
             
         }
 
-        private NavigationManager(NavigationService navigationService, PlansListView planListView,Frame frame, IServiceProvider serviceProvider, NavigationType navigationType = NavigationType.Default)
+        private NavigationManager(NavigationService navigationService, PlansListView planListView,Frame frame, IServiceProvider serviceProvider, NavigationType navigationType = NavigationType.Launcher)
         {
             _navigationService = navigationService;
             _navigationService.Navigated += OnNavigatedAsync;
@@ -493,7 +493,7 @@ namespace Elvedex.SYRELIN.Application.Navigation
         {
             switch (navigationType)
             {
-                case NavigationType.Default:
+                case NavigationType.Launcher:
                     Dispose(_instance);
                     break;
                 case NavigationType.Configurator:

@@ -20,7 +20,7 @@ namespace Elvedex.SYRELIN.Application.Navigation
         private readonly NavigationType _navigationType;
 
         public NavigationStateViewModel(Func<Task> navigationAction, Predicate<object> canExecute, string displayName, string selectImagePath, string unSelectImagePath,
-            bool isCurrentState, int notificationCounter = 0, NavigationType navigationType = NavigationType.Default)
+            bool isCurrentState, int notificationCounter = 0, NavigationType navigationType = NavigationType.Launcher)
         {
             NavigationAction = navigationAction;
             CanExecute = canExecute;
@@ -110,7 +110,7 @@ namespace Elvedex.SYRELIN.Application.Navigation
                 // that manager was not created.
                 switch (_navigationType)
                 {
-                    case NavigationType.Default:
+                    case NavigationType.Launcher:
                         task = NavigationManager.Instance.CancelCurrentActivitiesIfNeedsAsync;
                         break;
                     case NavigationType.Configurator:

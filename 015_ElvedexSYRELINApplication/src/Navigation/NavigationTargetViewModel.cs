@@ -10,7 +10,6 @@ using Elvedex.SYRELIN.Data.Extensions;
 using Elvedex.SYRELIN.Data.Models;
 using Elvedex.SYRELIN.Data.Models.Permissions;
 using Elvedex.SYRELIN.DatabaseCache;
-using Elvedex.SYRELIN.Reports.BaseReport;
 using Ru.SYRELIN.Localization.Properties;
 
 using System;
@@ -51,7 +50,7 @@ namespace Elvedex.SYRELIN.Application.Navigation
             // still dispatch to overrides.
             switch (_navigationType)
             {
-                case NavigationType.Main:
+                case NavigationType.Launcher:
                     InitNavigationCommands(GetNavigationCommands());
                     break;
                 case NavigationType.Configurator:
@@ -86,7 +85,7 @@ namespace Elvedex.SYRELIN.Application.Navigation
         /// Определяет, видима ли кнопка меню 
         /// </summary>
         public bool IsMenuButtonVisible =>
-            _navigationType == NavigationType.Main || _navigationType == NavigationType.TaskExecution;
+            _navigationType == NavigationType.Launcher || _navigationType == NavigationType.TaskExecution;
 
         /// <summary>
         /// Определяет, есть ли дополнительные команды
@@ -192,7 +191,7 @@ namespace Elvedex.SYRELIN.Application.Navigation
                     Resources.DashBoard, settings.DashBoardCheckedIconName, settings.DashBoardIconName,
                     this is DashBoardViewModel),
                 new PlanListNavigationStateViewModel(OnNavigatePlanListAsync, CanNavigateNext,
-                    Resources.Plans.PlanToProject(Resources.PlansNetwork), settings.PlanListCheckedIconName, settings.PlanListIconName,
+                    ResourceHelper.PlanToProject(Resources.Plans, Resources.PlansNetwork), settings.PlanListCheckedIconName, settings.PlanListIconName,
                     this is PlanListViewModel, PlanListNavigationState.Plans),
                 new NavigationStateViewModel(OnNavigateTaskDashBoardAsync, CanNavigateNext,
                     Resources.EAM, settings.EffortAccauntingModuleCheckedIconName,
@@ -219,10 +218,10 @@ namespace Elvedex.SYRELIN.Application.Navigation
             {
                 new NavigationStateViewModel(OnNavigateResourcesRolesAsync, CanNavigateNext,
                     Resources.Users, settings.ResourcesRolesCheckedIconName, settings.ResourcesRolesIconName,
-                    this is ResourcesRolesViewModel, type: NavigationType.Configurator),
+                    this is ResourcesRolesViewModel, navigationType: NavigationType.Configurator),
                 new NavigationStateViewModel(OnNavigatePermissionsRolesAsync, CanNavigateNext,
                     Resources.Roles, settings.PermissionsRolesCheckedIconName, settings.PermissionsRolesIconName,
-                    this is PermissionsRolesViewModel, type: NavigationType.Configurator)
+                    this is PermissionsRolesViewModel, navigationType: NavigationType.Configurator)
             };
         }
 
@@ -265,7 +264,7 @@ namespace Elvedex.SYRELIN.Application.Navigation
         {
             // A fresh dashboard view model is created on each visit, sharing this window's
             // Services.
-            await NavigationManager.Instance.NavigateAsync(new DashBoardViewModel(NavigationType.Main, Services));
+            await NavigationManager.Instance.NavigateAsync(new DashBoardViewModel(NavigationType.Launcher, Services));
             OnPropertyChanged(nameof(IsOptionCommandsNotEmpty));
         }
 
@@ -303,7 +302,7 @@ namespace Elvedex.SYRELIN.Application.Navigation
         {
             // The effort-accounting page is built asynchronously before navigation starts.
             await NavigationManager.Instance.NavigateAsync(
-                await TaskMainWindowViewModel.CreateAsync(NavigationType.Main, Services));
+                await TaskMainWindowViewModel.CreateAsync(NavigationType.Launcher, Services));
             OnPropertyChanged(nameof(IsOptionCommandsNotEmpty));
         }
 

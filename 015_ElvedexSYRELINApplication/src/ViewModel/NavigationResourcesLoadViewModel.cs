@@ -131,9 +131,9 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                 Name = Ru.SYRELIN.Localization.Properties.Resources.Period,
                 Items = new List<object>
                 {
-                    new StateViewModel(Ru.SYRELIN.Localization.Properties.Resources.NotDefined1, FilterByPeriodAsync, _timePeriod.PeriodType == TimePeriodType.NotDefined)
+                    new StateViewModel(Ru.SYRELIN.Localization.Properties.Resources.NotDefined1, FilterByPeriodAsync, _timePeriod.PeriodType == TimePeriodType.None)
                     {
-                        Parameter = TimePeriodType.NotDefined
+                        Parameter = TimePeriodType.None
                     },
                     new StateViewModel(Ru.SYRELIN.Localization.Properties.Resources.Week, FilterByPeriodAsync, _timePeriod.PeriodType == TimePeriodType.Week)
                     {

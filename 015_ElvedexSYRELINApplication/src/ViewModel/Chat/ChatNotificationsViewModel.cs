@@ -93,12 +93,12 @@ namespace Elvedex.SYRELIN.Application.ViewModel.Chat
         {
             if (notification.Model.WorkId == Guid.Empty)
             {
-                if (NavigationManager.Instance.NavigationType == NavigationType.Normal)
+                if (NavigationManager.Instance.NavigationType == NavigationType.Launcher)
                 {
                     await GoToPlan(notification.Model);
                 }
             }
-            else if (NavigationManager.Instance.NavigationType == NavigationType.Normal)
+            else if (NavigationManager.Instance.NavigationType == NavigationType.Launcher)
             {
                 await GoToWork(notification.Model);
             }

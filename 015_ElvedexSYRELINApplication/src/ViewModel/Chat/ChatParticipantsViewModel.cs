@@ -109,7 +109,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel.Chat
                 // the task has none for the current user.
                 var userRight = _work.UserRights.GetUserRightForResource(ResourceCache.CurrentUserId) ??
                                 _plan.UserRights.GetUserRightForResource(ResourceCache.CurrentUserId);
-                _canSaveParticipants = userRight?.GetRealAccess() == AccessLevel.FullAccess;
+                _canSaveParticipants = userRight?.GetRealAccess() == AccessLevel.ReadWrite;
                 // The task initiator, the assigned resource and that resource's chief may edit
                 // participants even without full access.
                 if (!_canSaveParticipants && (_work.InitiatorId == ResourceCache.CurrentUserId ||
@@ -390,7 +390,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel.Chat
                     // A lifted comparison with null is false. A resource with no explicit right on
                     // the task is therefore kept, and only ReadAccess or lower removes it.
                     if (work.UserRights.GetUserRightForResource(resource.ResourceId)?.GetRealAccess() <=
-                        AccessLevel.ReadAccess)
+                        AccessLevel.Read)
                     {
                         resourcesToRemove.Add(resource);
                     }

@@ -64,7 +64,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel.DashBoard
                     {
                         // NotDefined is the state marked active at start. It matches the default
                         // value of _timePeriodType.
-                        Parameter = TimePeriodType.NotDefined
+                        Parameter = TimePeriodType.None
                     },
                     new StateViewModel(
                         Ru.SYRELIN.Localization.Properties.Resources.Week,

@@ -17,7 +17,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel.Extensions
         public static UserRight MaxRights(this IEnumerable<UserRight> userRights)
         {
             UserRight maxRight = null;
-            var maxAccess = AccessLevel.None;
+            var maxAccess = AccessLevel.NotSet;
 
             foreach (var rights in userRights)
             {
@@ -43,7 +43,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel.Extensions
             // An admin looking at their own resource always gets a synthetic Edit right, whatever
             // the list holds.
             if (ResourceCache.CurrentUserId == resourceId && ResourceCache.CurrentUserInfo.HasAdminRole)
-                return new UserRight(ResourceCache.CurrentUser, AccessLevel.Edit, null, AccessLevel.Edit);
+                return new UserRight(ResourceCache.CurrentUser, AccessLevel.ReadWrite, null, AccessLevel.ReadWrite);
 
             var resource = ResourceCache.GetResourceById(resourceId.Value);
             if (resource == null)
@@ -77,7 +77,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel.Extensions
         public static AccessLevel? GetCurrentUserAccessLevel(this List<UserRight> userRights)
         {
             if (ResourceCache.CurrentUserInfo.HasAdminRole)
-                return AccessLevel.Edit;
+                return AccessLevel.ReadWrite;
             return userRights.GetCurrentUserRight()?.GetRealAccess();
         }
 
@@ -94,7 +94,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel.Extensions
                 return userInfo.GetPermission<PlanDefaultAccessPermission>().CanReadPlan;
             }
 
-            return userRight.GetRealAccess() > AccessLevel.None;
+            return userRight.GetRealAccess() > AccessLevel.NotSet;
         }
 
         public static bool CanReadWriteBy(this List<UserRight> userRights, List<Role> resourceRoles, ResourceId userId)
@@ -109,7 +109,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel.Extensions
                 return userInfo.GetPermission<PlanDefaultAccessPermission>().CanEditPlan;
             }
 
-            return userRight.GetRealAccess() == AccessLevel.Edit;
+            return userRight.GetRealAccess() == AccessLevel.ReadWrite;
         }
     }
 }

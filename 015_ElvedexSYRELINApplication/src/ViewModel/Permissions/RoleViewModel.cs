@@ -29,10 +29,8 @@ namespace Elvedex.SYRELIN.Application.ViewModel.Permissions
 
             Permissions = new List<IPermissionViewModel>();
 
-            // ChangeOtherUsersButGlobalRolePermissions is left out of the editable list, so the
-            // bulk commands never touch it.
             ReadWritePermissions = model.Permissions.Values
-                .Where(permission => permission.PermissionType.IsReadWritePermission() && permission.PermissionType != PermissionType.ChangeOtherUsersButGlobalRolePermissions)
+                .Where(permission => permission.PermissionType.IsReadWritePermission())
                 .OrderBy(permission => permission.PermissionType)
                 .Select(permission => new ReadWritePermissionViewModel((ReadWritePermission)permission))
                 .ToList();
@@ -50,15 +48,15 @@ namespace Elvedex.SYRELIN.Application.ViewModel.Permissions
             // All three bulk commands are disabled while a bulk update runs and for the admin
             // role.
             AllReadWritePermissionsToDeniedCommand = _commandsFactory.CreateAsyncRelayCommand(() =>
-                SetAllPermissionsToAsync(ReadWritePermissionValue.HasNoPermission),
+                SetAllPermissionsToAsync(ReadWritePermissionValue.Deny),
                 () => !IsBusy && !CannotChangePermissions, GetType().FullName, nameof(AllReadWritePermissionsToDeniedCommand));
 
             AllReadWritePermissionsToReadCommand = _commandsFactory.CreateAsyncRelayCommand(() =>
-                SetAllPermissionsToAsync(ReadWritePermissionValue.ReadPermission),
+                SetAllPermissionsToAsync(ReadWritePermissionValue.Read),
                 () => !IsBusy && !CannotChangePermissions, GetType().FullName, nameof(AllReadWritePermissionsToReadCommand));
 
             AllReadWritePermissionsToWriteCommand = _commandsFactory.CreateAsyncRelayCommand(() =>
-                SetAllPermissionsToAsync(ReadWritePermissionValue.WritePermission),
+                SetAllPermissionsToAsync(ReadWritePermissionValue.ReadWrite),
             () => !IsBusy && !CannotChangePermissions, GetType().FullName, nameof(AllReadWritePermissionsToWriteCommand));
         }
 
@@ -88,9 +86,9 @@ namespace Elvedex.SYRELIN.Application.ViewModel.Permissions
                 // Default and admin roles always show a localized name, whatever Model.Name holds.
                 switch (Model.RoleType)
                 {
-                    case RoleType.DefaultRole:
+                    case RoleType.Default:
                         return Ru.SYRELIN.Localization.Properties.Resources.DefaultRoleName;
-                    case RoleType.AdminRole:
+                    case RoleType.Admin:
                         return Ru.SYRELIN.Localization.Properties.Resources.AdminRoleName;
                     default:
                         return Model.Name;
@@ -240,9 +238,9 @@ namespace Elvedex.SYRELIN.Application.ViewModel.Permissions
                 {
                     // Read or no permission denies access and write allows it; this relies on the
                     // enum ordering no permission, read, write.
-                    permission.PermissionValue = permissionValue <= ReadWritePermissionValue.ReadPermission
-                        ? AccessDenyPermissionValue.AccessDenied
-                        : AccessDenyPermissionValue.AccessAllowed;
+                    permission.PermissionValue = permissionValue <= ReadWritePermissionValue.Read
+                        ? AccessDenyPermissionValue.Deny
+                        : AccessDenyPermissionValue.Access;
                 }
                 
                 await _userService.SetRolePermissionsAsync(Model, AccessDenyPermissions.Select(permission => permission.Model));

@@ -47,7 +47,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel.ResourceSheet
 
 			Model.Calendar = new ResourceShedule();
 			Resources = new ObservableCollection<ResourceSheetViewModel>();
-			IsExpanded = resourceRole == ResourceRole.Company;
+			IsExpanded = resourceRole == ResourceRole.GroupCompany;
 			Resources.CollectionChanged += ResourcesOnCollectionChanged;
 			AssignedRoles = new CancelableObservableCollection<RoleViewModel>();
 		}
@@ -94,7 +94,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel.ResourceSheet
 
 			switch (RoleId)
 			{
-				case ResourceRole.Company:
+				case ResourceRole.GroupCompany:
 					IsExpanded = true;
 					break;
 				case ResourceRole.Department:
@@ -120,7 +120,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel.ResourceSheet
 						assignedRoles.Remove(adminRole);
 					}
 
-					var fakeAdminRole = new Role(new Id(Guid.NewGuid()), RoleType.Assigned)
+					var fakeAdminRole = new Role(new Id(Guid.NewGuid()), RoleType.Admin)
 					{
 						IsFakeRole = true
 					};
@@ -137,7 +137,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel.ResourceSheet
 			{
 				// With no assigned roles at all, an admin still gets one fake admin role so that
 				// the role list is never empty for an admin.
-				var fakeAdminRole = new Role(new Id(Guid.Empty), RoleType.Assigned)
+				var fakeAdminRole = new Role(new Id(Guid.Empty), RoleType.Admin)
 				{
 					IsFakeRole = true,
 					Name = "Fake Admin"
@@ -467,13 +467,13 @@ namespace Elvedex.SYRELIN.Application.ViewModel.ResourceSheet
 			{
 				switch (this.RoleId)
 				{
-					case ResourceRole.Company:
+					case ResourceRole.GroupCompany:
 						return "AddCompany_no_plus";
 					case ResourceRole.Department:
 						return "AddDepartment_no_plus";
 					case ResourceRole.Position:
 						return "AddPost_no_plus";
-					case ResourceRole.Employee:
+					case ResourceRole.Resource:
 						return Model.IsChief ? "MainResource" : "Resource";
 					default:
 						return "Resource";
@@ -552,7 +552,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel.ResourceSheet
 							resource.Calendar.IsIndividualCalendar = false;
 						}
 
-						if (Model.RoleId != (int)ResourceRole.Company)
+						if (Model.RoleId != (int)ResourceRole.GroupCompany)
 						{
 							resource.Department = Model.GetDepartment();
 							if (Model.RoleId != (int)ResourceRole.Department)

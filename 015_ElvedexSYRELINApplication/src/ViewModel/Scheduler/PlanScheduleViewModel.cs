@@ -9,6 +9,7 @@ using Ru.SYRELIN.Localization.Properties;
 using Elvedex.SYRELIN.Application.Helpers;
 using Elvedex.SYRELIN.Application.View;
 using Elvedex.SYRELIN.Common.Helpers;
+using Elvedex.SYRELIN.CommonInterfaces;
 using Elvedex.SYRELIN.Data.Models;
 using Elvedex.SYRELIN.Data.Models.Shedule;
 using Elvedex.SYRELIN.Data.Settings;

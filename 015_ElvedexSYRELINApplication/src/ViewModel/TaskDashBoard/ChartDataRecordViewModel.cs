@@ -6,7 +6,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel.TaskDashBoard
     /// One chart point: a category label on X and a decimal value on Y, each raising change
     /// notification for binding.
     /// </summary>
-    public class ChartDataRecordViewModel : BaseViewModel.BaseViewModel
+    public class ChartDataRecordViewModel : BaseViewModel
     {
         public ChartDataRecordViewModel()
         {

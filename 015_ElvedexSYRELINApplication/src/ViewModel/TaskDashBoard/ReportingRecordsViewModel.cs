@@ -11,6 +11,10 @@ namespace Elvedex.SYRELIN.Application.ViewModel.TaskDashBoard
     /// </summary>
     public class ReportingRecordsViewModel : BaseViewModel
     {
+        public Id RecordId { get; set; }
+
+        public Id PlanId { get; set; }
+
         public DateTime RecordDate { get; set; }
 
         public string UserName { get; set; }

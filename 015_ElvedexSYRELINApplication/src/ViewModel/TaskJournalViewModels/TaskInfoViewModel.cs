@@ -12,7 +12,7 @@ using TaskStatus = Elvedex.SYRELIN.Data.Models.TaskStatus;
 
 namespace Elvedex.SYRELIN.Application.ViewModel.TaskJournalViewModels
 {
-	public class TaskInfoViewModel : BaseViewModel.BaseViewModel
+	public class TaskInfoViewModel : BaseViewModel
 	{
 		/// <summary>
 		/// A new, empty task starts with CriticalDataState true; the other constructor leaves it

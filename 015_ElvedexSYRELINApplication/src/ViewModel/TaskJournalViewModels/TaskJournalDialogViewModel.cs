@@ -5,7 +5,7 @@ using Elvedex.SYRELIN.Data.Models;
 
 namespace Elvedex.SYRELIN.Application.ViewModel.TaskJournalViewModels
 {
-    public class TaskJournalDialogViewModel : BaseViewModel.BaseViewModel
+    public class TaskJournalDialogViewModel : BaseViewModel
     {
 	    private readonly TaskInfo _task;
 	    private readonly ITaskJournalDataSource _dataSource;

@@ -178,7 +178,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel.UserRights
                     // their rights must not be removed.
                     if (!access.HasValue && child.IsNotDeletingRight)
                     {
-                        child.SetAccessLevel(AccessLevel.Read, false);
+                        child.SetAccessLevel(Data.Models.AccessLevel.Read, false);
                     }
                     else if (child.AccessLevel == null)
                     {
