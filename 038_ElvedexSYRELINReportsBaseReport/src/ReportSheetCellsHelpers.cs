@@ -1,6 +1,5 @@
 using System.Windows;
 using ClosedXML.Excel;
-using Ru.OutputDocumentation.ExcelOpenXmlPlugin.ReportDataSource;
 
 namespace Elvedex.SYRELIN.Reports.BaseReport
 {
@@ -15,7 +14,7 @@ namespace Elvedex.SYRELIN.Reports.BaseReport
 	public enum ReportSheetCellVerticalAlign
 	{
 		Top,
-		Middle,
+		Center,
 		Bottom
 	}
 
