@@ -54,10 +54,10 @@ namespace Elvedex.SYRELIN.Reports.PlanStatistics
                 {"PLAN_NAME", plan.ProjectName},
                 {"TASKS_COUNT", plan.TaskItems.Count()},
                 {"TASK_DESCRIPTION", GetTaskDescriptions(plan, resources)},
-                {"FINISHED_TASKS_COUNT", plan.TaskItems.Count(x => x.Status == TaskStatus.Completed)},
-                {"NOT_FINISHED_TASKS_COUNT", plan.TaskItems.Count(x => x.Status != TaskStatus.Completed)},
-                {"FINISHED_SUBTASKS_COUNT", plan.TaskItems.Count(x => IsChildTask(x) && x.Status == TaskStatus.Completed)},
-                {"NOT_FINISHED_SUBTASKS_COUNT", plan.TaskItems.Count(x => IsChildTask(x) && x.Status != TaskStatus.Completed)},
+                {"FINISHED_TASKS_COUNT", plan.TaskItems.Count(x => x.Status == TaskStatus.Finish)},
+                {"NOT_FINISHED_TASKS_COUNT", plan.TaskItems.Count(x => x.Status != TaskStatus.Finish)},
+                {"FINISHED_SUBTASKS_COUNT", plan.TaskItems.Count(x => IsChildTask(x) && x.Status == TaskStatus.Finish)},
+                {"NOT_FINISHED_SUBTASKS_COUNT", plan.TaskItems.Count(x => IsChildTask(x) && x.Status != TaskStatus.Finish)},
                 {"GIP_COUNT", GetResourcesWithTasksCount(gips, plan.TaskItems)},
                 {"GIP_TASKS_COUNT", GetTasksCountForResources(plan, gips)},
                 {"GIP_SUBTASKS_COUNT", GetSubTasksCountForResources(plan, gips)},
@@ -163,7 +163,7 @@ namespace Elvedex.SYRELIN.Reports.PlanStatistics
         private int GetWorkCompletePercent(Plan plan)
         {
             int allWorksCount = GetWorkCount(plan);
-            int completedWorksCount = plan.TaskItems.Count(x => !x.IsBreakedTask && x.Status == TaskStatus.Completed);
+            int completedWorksCount = plan.TaskItems.Count(x => !x.IsBreakedTask && x.Status == TaskStatus.Finish);
 
             // Returns 0 when the plan has no countable works, so the division below never runs
             // with a zero divisor.
