@@ -4,7 +4,7 @@ namespace Elvedex.SYRELIN.Reports.AllTasksForResources
 {
     public partial class ReportView : UserControl
     {
-        public ReportView(AllTasksForResouceViewModel model)
+        public ReportView(ReportViewModel model)
         {
             InitializeComponent();
             DataContext = model;
@@ -13,6 +13,6 @@ namespace Elvedex.SYRELIN.Reports.AllTasksForResources
         /// <summary>
         /// Null if DataContext is later set to an object of another type.
         /// </summary>
-        public AllTasksForResouceViewModel ViewModel => DataContext as AllTasksForResouceViewModel;
+        public ReportViewModel ViewModel => DataContext as ReportViewModel;
     }
 }
