@@ -9,6 +9,7 @@ using Elvedex.SYRELIN.Application.ViewModel.UserRights;
 using Elvedex.SYRELIN.Data.Models;
 using Ru.SYRELIN.Localization.Properties;
 using Telerik.Windows.Controls;
+using GridViewColumn = Telerik.Windows.Controls.GridViewColumn;
 using Telerik.Windows.Controls.GridView;
 
 namespace Elvedex.SYRELIN.Application.Controls

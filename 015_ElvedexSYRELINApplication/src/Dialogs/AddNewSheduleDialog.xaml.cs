@@ -21,7 +21,7 @@ namespace Elvedex.SYRELIN.Application.Dialogs
 
             // Suggests a unique default name before the data is bound, so the text box opens with
             // a valid value.
-            data.SheduleName = data.SetUniqNameForSelectedShedule(Resources.NewCalendar);
+            data.SheduleName = data.SetUniqNameForSelectedShedule(Ru.SYRELIN.Localization.Properties.Resources.NewCalendar);
 
             DataContext = data;
             // The validation rule reads this collection to reject names that are already used.

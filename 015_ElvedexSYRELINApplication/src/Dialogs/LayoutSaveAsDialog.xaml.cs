@@ -76,23 +76,23 @@ namespace Elvedex.SYRELIN.Application.Dialogs
                 {
                     if (string.IsNullOrEmpty(LayoutName))
                     {
-                        Error = Resources.LayoutNameCannotBeEmpty;
+                        Error = Ru.SYRELIN.Localization.Properties.Resources.LayoutNameCannotBeEmpty;
                     }
                     else if (LayoutName.Length > 160)
                     {
-                        Error = string.Format(Resources.LayoutNameTooLong, 160);
+                        Error = string.Format(Ru.SYRELIN.Localization.Properties.Resources.LayoutNameTooLong, 160);
                     }
                     else if (InvalidLayoutNameRegex.IsMatch(LayoutName))
                     {
-                        Error = Resources.LayoutNameNotValid;
+                        Error = Ru.SYRELIN.Localization.Properties.Resources.LayoutNameNotValid;
                     }
                     else if (IsLocal && _localLayoutNames.Contains(LayoutName))
                     {
-                        Error = Resources.LayoutNameLocalAlreadyExists;
+                        Error = Ru.SYRELIN.Localization.Properties.Resources.LayoutNameLocalAlreadyExists;
                     }
                     else if (!IsLocal && _globalLayoutNames.Contains(LayoutName))
                     {
-                        Error = Resources.LayoutNameGlobalAlreadyExists;
+                        Error = Ru.SYRELIN.Localization.Properties.Resources.LayoutNameGlobalAlreadyExists;
                     }
                     else
                     {

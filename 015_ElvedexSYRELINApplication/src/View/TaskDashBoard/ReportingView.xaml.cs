@@ -239,7 +239,7 @@ namespace Elvedex.SYRELIN.Application.View.TaskDashBoard
         {
             try
             {
-                RadGridView?.RestoreColumnWidths(Settings.Default.EffortReportingReportGridColumnWidth);
+                RadGridView?.RestoreColumnWidths(Properties.Settings.Default.EffortReportingReportGridColumnWidth);
             }
             catch (Exception e)
             {
@@ -255,8 +255,8 @@ namespace Elvedex.SYRELIN.Application.View.TaskDashBoard
             try
             {
                 // Widths are stored in star units.
-                Settings.Default.EffortReportingReportGridColumnWidth = RadGridView?.GetColumnWidth(GridViewLengthUnitType.Star);
-                Settings.Default.Save();
+                Properties.Settings.Default.EffortReportingReportGridColumnWidth = RadGridView?.GetColumnWidth(GridViewLengthUnitType.Star);
+                Properties.Settings.Default.Save();
             }
             catch (Exception e)
             {

@@ -48,8 +48,8 @@ namespace Elvedex.SYRELIN.Application.View.TaskDashBoard
         {
             try
             {
-                this.ProjectGrid?.RestoreColumnWidths(Settings.Default.EffortDashBoardProjectGridColumnWidth);
-                this.TaskGrid?.RestoreColumnWidths(Settings.Default.EffortDashBoardTaskGridColumnWidth);
+                this.ProjectGrid?.RestoreColumnWidths(Properties.Settings.Default.EffortDashBoardProjectGridColumnWidth);
+                this.TaskGrid?.RestoreColumnWidths(Properties.Settings.Default.EffortDashBoardTaskGridColumnWidth);
             }
             catch (Exception ex)
             {
@@ -63,11 +63,11 @@ namespace Elvedex.SYRELIN.Application.View.TaskDashBoard
             {
                 // Widths are stored in star units, so the saved layout scales with the window
                 // rather than fixing pixel sizes.
-                Settings.Default.EffortDashBoardProjectGridColumnWidth = this.ProjectGrid?.GetColumnWidth(Telerik.Windows.Controls.GridViewLengthUnitType.Star);
-                Settings.Default.EffortDashBoardTaskGridColumnWidth = this.TaskGrid?.GetColumnWidth(Telerik.Windows.Controls.GridViewLengthUnitType.Star);
+                Properties.Settings.Default.EffortDashBoardProjectGridColumnWidth = this.ProjectGrid?.GetColumnWidth(Telerik.Windows.Controls.GridViewLengthUnitType.Star);
+                Properties.Settings.Default.EffortDashBoardTaskGridColumnWidth = this.TaskGrid?.GetColumnWidth(Telerik.Windows.Controls.GridViewLengthUnitType.Star);
                 // Save is reached only after both values are assigned; an exception on either grid
                 // skips persisting both.
-                Settings.Default.Save();
+                Properties.Settings.Default.Save();
             }
             catch (Exception ex)
             {

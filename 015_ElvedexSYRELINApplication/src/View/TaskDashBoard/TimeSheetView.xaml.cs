@@ -96,10 +96,10 @@ namespace Elvedex.SYRELIN.Application.View.TaskDashBoard
         {
             try
             {
-                this.TimeReportingGrid?.RestoreColumnWidths(Settings.Default.EffortTimeSheetReportGridColumnWidth);
+                this.TimeReportingGrid?.RestoreColumnWidths(Properties.Settings.Default.EffortTimeSheetReportGridColumnWidth);
                 // Widths are restored before order; both come from the same settings written by
                 // SaveUiSettings.
-                this.TimeReportingGrid?.RestoreColumnOrder(Settings.Default.EffortTimeSheetReportGridColumnOrder);
+                this.TimeReportingGrid?.RestoreColumnOrder(Properties.Settings.Default.EffortTimeSheetReportGridColumnOrder);
             }
             catch (Exception ex)
             {
@@ -113,9 +113,9 @@ namespace Elvedex.SYRELIN.Application.View.TaskDashBoard
             {
                 // Unlike the dashboard, this grid keeps pixel widths, so saved columns keep their
                 // exact size.
-                Settings.Default.EffortTimeSheetReportGridColumnWidth = this.TimeReportingGrid?.GetColumnWidth(Telerik.Windows.Controls.GridViewLengthUnitType.Pixel);
-                Settings.Default.EffortTimeSheetReportGridColumnOrder = this.TimeReportingGrid?.GetColumnOrder();
-                Settings.Default.Save();
+                Properties.Settings.Default.EffortTimeSheetReportGridColumnWidth = this.TimeReportingGrid?.GetColumnWidth(Telerik.Windows.Controls.GridViewLengthUnitType.Pixel);
+                Properties.Settings.Default.EffortTimeSheetReportGridColumnOrder = this.TimeReportingGrid?.GetColumnOrder();
+                Properties.Settings.Default.Save();
             }
             catch (Exception ex)
             {
