@@ -1,7 +1,10 @@
 using Microsoft.Extensions.DependencyInjection;
+using Elvedex.SYRELIN.Application.Interfaces;
 using Elvedex.SYRELIN.Application.Services;
+using Elvedex.SYRELIN.Application.Tools;
 using Elvedex.SYRELIN.CommonInterfaces;
 using Elvedex.SYRELIN.CommonServices.Services;
+using Elvedex.SYRELIN.CommonServices.Services.PlanServices;
 
 namespace Elvedex.SYRELIN.Application
 {
@@ -16,6 +19,7 @@ namespace Elvedex.SYRELIN.Application
             serviceCollection.AddSingleton<IMessageBoxService, MessageBoxService>();
             serviceCollection.AddSingleton<IPlanFileService, PlanFileService>();
             serviceCollection.AddSingleton<IResourceCacheProvider, ResourceCacheProvider>();
+            serviceCollection.AddSingleton<IGlobalProgressBarService, ProgressBarTrickService>();
         }
     }
 }
