@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Threading;
 using ClosedXML.Excel;
+using XLCellValues = ClosedXML.Excel.XLDataType;
 using Elvedex.Common.ReportServices;
 using Elvedex.SYRELIN.Common;
 using Elvedex.SYRELIN.WpfTools.ReportServices;
@@ -256,7 +257,7 @@ namespace Elvedex.SYRELIN.Reports.BaseReport
 					case ReportSheetCellVerticalAlign.Top:
 						range.Style.Alignment.Vertical = XLAlignmentVerticalValues.Top;
 						break;
-					case ReportSheetCellVerticalAlign.Middle:
+					case ReportSheetCellVerticalAlign.Center:
 						range.Style.Alignment.Vertical = XLAlignmentVerticalValues.Center;
 						break;
 					case ReportSheetCellVerticalAlign.Bottom:
@@ -356,7 +357,7 @@ namespace Elvedex.SYRELIN.Reports.BaseReport
 							case ReportSheetCellVerticalAlign.Top:
 								cell.Style.Alignment.Vertical = XLAlignmentVerticalValues.Top;
 								break;
-							case ReportSheetCellVerticalAlign.Middle:
+							case ReportSheetCellVerticalAlign.Center:
 								cell.Style.Alignment.Vertical = XLAlignmentVerticalValues.Center;
 								break;
 							case ReportSheetCellVerticalAlign.Bottom:
