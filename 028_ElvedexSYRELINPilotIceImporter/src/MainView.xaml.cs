@@ -21,11 +21,11 @@ namespace Elvedex.SYRELIN.PilotIce.Importer
     {
         #region [c-tor]
 
-        public MainView()
+        public MainView(IServiceProvider serviceProvider)
         {
             this.InitializeComponent();
 
-            this.DataContext = new MainViewModel();
+            this.DataContext = new MainViewModel(serviceProvider);
         }
 
         #endregion

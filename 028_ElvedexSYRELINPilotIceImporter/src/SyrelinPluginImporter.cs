@@ -13,6 +13,8 @@ using Elvedex.SYRELIN.PilotIce.Services;
 using System.Reflection;
 using Ru.SYRELIN.Localization;
 using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace Elvedex.SYRELIN.PilotIce.Importer
 {
@@ -30,7 +32,9 @@ namespace Elvedex.SYRELIN.PilotIce.Importer
         private readonly ITaskModifier _taskModifier;
         private readonly ILicenseManager _licenseManager;
         private readonly ISearchService _searchService;
+        private readonly IFileProvider _fileProvider;
         private readonly EventSubscriber _subscriber;
+        private Task<IServiceCollection> _initPilotServicesTask;
         private bool _inFinilizing = false;
         private MainView _mainView;
 
@@ -47,8 +51,9 @@ namespace Elvedex.SYRELIN.PilotIce.Importer
         /// <param name="taskModifier">Изменялка задач</param>
         /// <param name="licenseManager">Менеджер лицензирования</param>
         /// <param name="searchService"> сервис поиска</param>
+        /// <param name="fileProvider">Провайдер файлов</param>
 		[ImportingConstructor]
-        public SyrelinPluginImporter(IObjectsRepository repository, IObjectModifier modifier, ITabServiceProvider tabServiceProvider, IEventAggregator eventAggregator, IPilotDialogService dialogService, ITaskModifier taskModifier, ILicenseManager licenseManager, ISearchService searchService)
+        public SyrelinPluginImporter(IObjectsRepository repository, IObjectModifier modifier, ITabServiceProvider tabServiceProvider, IEventAggregator eventAggregator, IPilotDialogService dialogService, ITaskModifier taskModifier, ILicenseManager licenseManager, ISearchService searchService, IFileProvider fileProvider)
         {
             _repository = repository;
             _modifier = modifier;
@@ -57,9 +62,10 @@ namespace Elvedex.SYRELIN.PilotIce.Importer
             _taskModifier = taskModifier;
             _licenseManager = licenseManager;
             _searchService = searchService;
+            _fileProvider = fileProvider;
 
             // подписываемся на события плагина
-            _subscriber = new EventSubscriber(GetPluginName, eventAggregator);
+            _subscriber = new EventSubscriber(() => new[] { GetPluginName() }, eventAggregator);
             // Handlers are attached before Subscribe so no early event is missed.
             _subscriber.PluginLoaded += PluginLoadedHandler;
             _subscriber.TabClose += TabCloseHandler;
@@ -92,7 +98,7 @@ namespace Elvedex.SYRELIN.PilotIce.Importer
                 return;
 
 		    string name = Constants.PluginName;
-		    host.AddButton(name, Constants.PluginCommand, Constants.PluginHint, IconLoader.GetIcon2("/Resources/plugin_icon.svg"));
+		    host.AddButton(name, Constants.PluginCommand, Constants.PluginHint, IconLoader.GetIcon("/Resources/plugin_icon.svg"));
 		}
 
         /// <summary>
@@ -127,12 +133,12 @@ namespace Elvedex.SYRELIN.PilotIce.Importer
                     SynchronizationContext.SetSynchronizationContext(new DispatcherSynchronizationContext());
 
                 // дождемся полной инициализации
-                await PilotIceServiceInitializer.InitPilotServicesTask;
+                var serviceCollection = await _initPilotServicesTask;
                 // SYRELIN services depend on the Pilot services, so they are started only after the
                 // load-time initialization task completes.
-                await PilotIceServiceInitializer.InitSyrelinServicesAsync();
+                var serviceProvider = await PilotIceServiceInitializer.InitSyrelinServicesAsync(serviceCollection);
 
-                var view = new MainView() {};
+                var view = new MainView(serviceProvider) {};
                 _mainView = view;
 
                 // создадим и откроем вкладку
@@ -167,8 +173,9 @@ namespace Elvedex.SYRELIN.PilotIce.Importer
                 ConfigHelper.SetCultureInThread();
 
                 // инициализируем сервисы
-                await PilotIceServiceInitializer.InitPilotServicesAsync(_repository, _modifier, _dialogService, _taskModifier,
-                    _licenseManager, _tabServiceProvider, _searchService, true);
+                _initPilotServicesTask = PilotIceServiceInitializer.InitPilotServicesAsync(_repository, _modifier, _dialogService, _taskModifier,
+                    _licenseManager, _tabServiceProvider, _searchService, _fileProvider, true);
+                await _initPilotServicesTask;
 
                 // отписываемся
                 _subscriber.PluginLoaded -= PluginLoadedHandler;
@@ -216,8 +223,8 @@ namespace Elvedex.SYRELIN.PilotIce.Importer
                 // The view reference is dropped as if the tab were closed.
                 TabCloseHandler(sender, args);
                 // дождемся завершения инициализации если она ещё выполняется
-                if (PilotIceServiceInitializer.InitPilotServicesTask != null)
-                    await PilotIceServiceInitializer.InitPilotServicesTask;
+                if (_initPilotServicesTask != null)
+                    await _initPilotServicesTask;
             }
             catch (Exception exception)
             {
@@ -225,9 +232,9 @@ namespace Elvedex.SYRELIN.PilotIce.Importer
             }
             finally
             {
-                // Services are unregistered in finally, so they are released even when waiting for
+                // The services are dropped in finally, so they are released even when waiting for
                 // initialization failed.
-                PilotIceServiceInitializer.UnregisterServices();
+                _initPilotServicesTask = null;
             }
         }
         #endregion

@@ -158,25 +158,25 @@ namespace Elvedex.SYRELIN.PilotICE.Integrator
             PilotIceServiceInitializer.GetAsconApi(_serviceCollection.BuildServiceProvider())
                 .ConsumeLicense(hasAccess =>
                 {
-                    // On any status other than Allow the main grid is disabled; statuses not
+                    // On any status other than Ok the main grid is disabled; statuses not
                     // matched below leave the error text empty.
-                    if (hasAccess != LicenseStatus.Allow)
+                    if (hasAccess != LicenseStatus.Ok)
                         Dispatcher?.Invoke(() =>
                         {
                             Root.IsEnabled = false;
                             LicenseErrorText.Visibility = Visibility.Visible;
                             switch (hasAccess)
                             {
-                                case LicenseStatus.TooManyConnectionsForModule:
+                                case LicenseStatus.IsCheated:
                                     LicenseErrorText.Text = Ru.SYRELIN.Localization.Properties.Resources.TooManyConnectionsLicenseError;
                                     break;
-                                case LicenseStatus.NotProvided:
+                                case LicenseStatus.IsExpired:
                                     LicenseErrorText.Text = Ru.SYRELIN.Localization.Properties.Resources.LicenseIsExpiredLicenseError;
                                     break;
-                                case LicenseStatus.NotFound:
+                                case LicenseStatus.LicenseHasNotFound:
                                     LicenseErrorText.Text = Ru.SYRELIN.Localization.Properties.Resources.LicenseHasNotFoundLicenseError;
                                     break;
-                                case LicenseStatus.AccessCountExceeded:
+                                case LicenseStatus.LicenseOwerflowCount:
                                     LicenseErrorText.Text = Ru.SYRELIN.Localization.Properties.Resources.LicenseCountOverflowLicenseError;
                                     break;
                             }

@@ -76,16 +76,16 @@ namespace Elvedex.SYRELIN.PilotIce.Configurator.View
                     this.LicenseErrorText.Visibility = Visibility.Visible;
                     switch (hasAccess)
                     {
-                        case LicenseStatus.TooManyConnections:
+                        case LicenseStatus.IsCheated:
                             this.LicenseErrorText.Text = Ru.SYRELIN.Localization.Properties.Resources.TooManyConnectionsLicenseError;
                             return;
-                        case LicenseStatus.Expired:
+                        case LicenseStatus.IsExpired:
                             this.LicenseErrorText.Text = Ru.SYRELIN.Localization.Properties.Resources.LicenseIsExpiredLicenseError;
                             return;
-                        case LicenseStatus.NotFound:
+                        case LicenseStatus.LicenseHasNotFound:
                             this.LicenseErrorText.Text = Ru.SYRELIN.Localization.Properties.Resources.LicenseHasNotFoundLicenseError;
                             return;
-                        case LicenseStatus.CountOverflow:
+                        case LicenseStatus.LicenseOwerflowCount:
                             this.LicenseErrorText.Text = Ru.SYRELIN.Localization.Properties.Resources.LicenseCountOverflowLicenseError;
                             break;
                         default:

@@ -20,7 +20,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Xml;
 using System.Xml.Serialization;
-using Microsoft.Practices.ServiceLocation;
+using Microsoft.Extensions.DependencyInjection;
 using Ru.SYRELIN.Localization.Properties;
 using Models = Elvedex.SYRELIN.Data.Models;
 
@@ -69,15 +69,15 @@ namespace Elvedex.SYRELIN.PilotIce.Importer.ViewModel
         /// <summary>
         /// Инициализация
         /// </summary>
-        public MainViewModel()
+        public MainViewModel(IServiceProvider serviceProvider)
         {
-            _planService = ServiceLocator.Current.GetInstance<IPlanService>();
-            _scheduleService = ServiceLocator.Current.GetInstance<IScheduleService>();
-            _workDictionaryService = ServiceLocator.Current.GetInstance<IWorkDictionaryService>();
-            _dataVersionService = ServiceLocator.Current.GetInstance<IPluginDataVersionService>();
+            _planService = serviceProvider.GetService<IPlanService>();
+            _scheduleService = serviceProvider.GetService<IScheduleService>();
+            _workDictionaryService = serviceProvider.GetService<IWorkDictionaryService>();
+            _dataVersionService = serviceProvider.GetService<IPluginDataVersionService>();
             _migrationService = new MigrationService(typeof(PilotMigrator).Assembly, "Elvedex.SYRELIN.PilotIce.Migrations");
             _folderIds = PilotIceServiceInitializer.GetPlanFolderGuids();
-            _asconApi = ServiceLocator.Current.GetInstance<IAsconApiFacade>();
+            _asconApi = serviceProvider.GetService<IAsconApiFacade>();
         }
         #endregion
 
@@ -134,7 +134,7 @@ namespace Elvedex.SYRELIN.PilotIce.Importer.ViewModel
             FileLogger.Log("Создание объектов: справочник работ - завершение", "Importer");
             reportInfo.ReportProgress(10, "Создание объектов: актуальные планы");
             FileLogger.Log("Создание объектов: актуальные планы - начало", "Importer");
-            await CreatePlanObjects(container2.ActualPlans, PlanServiceFolder.Active);
+            await CreatePlanObjects(container2.ActualPlans, PlanServiceFolder.Actual);
             FileLogger.Log("Создание объектов: актуальные планы - завершение", "Importer");
             reportInfo.ReportProgress(24, "Создание объектов: завершенные планы");
             FileLogger.Log("Создание объектов: завершенные планы - начало", "Importer");
@@ -146,11 +146,11 @@ namespace Elvedex.SYRELIN.PilotIce.Importer.ViewModel
             FileLogger.Log("Создание объектов: архивные планы - завершение", "Importer");
             reportInfo.ReportProgress(32, "Создание объектов: удаленные планы");
             FileLogger.Log("Создание объектов: удаленные планы - начало", "Importer");
-            await CreatePlanObjects(container2.RemovedPlans, PlanServiceFolder.Removed);
+            await CreatePlanObjects(container2.RemovedPlans, PlanServiceFolder.Deleted);
             FileLogger.Log("Создание объектов: удаленные планы - завершение", "Importer");
             reportInfo.ReportProgress(36, "Создание объектов: шаблоны");
             FileLogger.Log("Создание объектов: шаблоны - начало", "Importer");
-            await CreatePlanObjects(container2.Templates, PlanServiceFolder.Template);
+            await CreatePlanObjects(container2.Templates, PlanServiceFolder.Templates);
             FileLogger.Log("Создание объектов: шаблоны - завершение", "Importer");
             reportInfo.ReportProgress(42, "Инициализация связей");
             FileLogger.Log("Инициализация связей - начало", "Importer");
@@ -224,11 +224,11 @@ namespace Elvedex.SYRELIN.PilotIce.Importer.ViewModel
                                 // Department IDs are offset by 1000000 so they don't collide with
                                 // people IDs in the shared ResourceIds map. Old department 12
                                 // becomes key "1000012".
-                                IdMapper.ResourceIds[(1000000 + Int32.Parse(oldId)).ToString()] = new ResourceId(Int32.Parse(newId), ResourceRole.BusinessRole).Serialize();
+                                IdMapper.ResourceIds[(1000000 + Int32.Parse(oldId)).ToString()] = new ResourceId(Int32.Parse(newId), ResourceRole.Department).Serialize();
                                 break;
                             case ReportSection.People:
 
-                                IdMapper.ResourceIds[oldId] = new ResourceId(Int32.Parse(newId), ResourceRole.Executor).Serialize();
+                                IdMapper.ResourceIds[oldId] = new ResourceId(Int32.Parse(newId), ResourceRole.Resource).Serialize();
                                 break;
                             case ReportSection.Objects:
                                 IdMapper.ObjectIds[oldId] = new Models.Id(Guid.Parse(newId));

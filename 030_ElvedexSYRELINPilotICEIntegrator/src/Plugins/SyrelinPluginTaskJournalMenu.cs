@@ -11,6 +11,7 @@ using Ru.SYRELIN.Localization.Properties;
 using Elvedex.SYRELIN.Data.Models;
 using Elvedex.SYRELIN.PilotICE.Common.Plugins;
 using Elvedex.SYRELIN.PilotIce.Services;
+using IDataObject = Ascon.Pilot.SDK.IDataObject;
 
 namespace Elvedex.SYRELIN.PilotICE.Integrator.Plugins
 {

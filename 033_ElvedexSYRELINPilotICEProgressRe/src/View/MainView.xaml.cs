@@ -12,7 +12,6 @@ using Elvedex.SYRELIN.PilotIce.Migrations;
 using Elvedex.SYRELIN.PilotIce.ProgressReporter.View;
 using Elvedex.SYRELIN.PilotIce.Services;
 using Elvedex.SYRELIN.PilotIce.Services.AsconApi;
-using Elvedex.SYRELIN.PilotIce.Services.DataBase;
 using Telerik.Windows.Controls;
 
 namespace Elvedex.SYRELIN.PilotICE.ProgressReporter.View
@@ -116,7 +115,7 @@ namespace Elvedex.SYRELIN.PilotICE.ProgressReporter.View
                 .GetAsconApi()
                 .ConsumeLicense(hasAccess =>
                 {
-                    if (hasAccess == LicenseStatus.NoErrors)
+                    if (hasAccess == LicenseStatus.Ok)
                         return;
 
                     this.Dispatcher?.Invoke(() =>
@@ -128,16 +127,16 @@ namespace Elvedex.SYRELIN.PilotICE.ProgressReporter.View
                         // text, but with no message set.
                         switch (hasAccess)
                         {
-                            case LicenseStatus.TooManyLicensesAreAlreadyInUse:
+                            case LicenseStatus.IsCheated:
                                 LicenseErrorText.Text = Resources.TooManyConnectionsLicenseError;
                                 break;
-                            case LicenseStatus.LicenseExpired:
+                            case LicenseStatus.IsExpired:
                                 LicenseErrorText.Text = Resources.LicenseIsExpiredLicenseError;
                                 break;
-                            case LicenseStatus.ReportNotFound:
+                            case LicenseStatus.LicenseHasNotFound:
                                 LicenseErrorText.Text = Resources.LicenseHasNotFoundLicenseError;
                                 break;
-                            case LicenseStatus.LicensesCountOverflow:
+                            case LicenseStatus.LicenseOwerflowCount:
                                 LicenseErrorText.Text = Resources.LicenseCountOverflowLicenseError;
                                 break;
                         }

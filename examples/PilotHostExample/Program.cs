@@ -1,0 +1,132 @@
+using System;
+using System.ComponentModel.Composition;
+using System.ComponentModel.Composition.Hosting;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+using Ascon.Pilot.SDK;
+using Ascon.Pilot.SDK.Menu;
+using PilotHost;
+using IDataObject = Ascon.Pilot.SDK.IDataObject;
+
+namespace PilotHostExample
+{
+    /// <summary>
+    /// Does the Pilot-ICE client's part for the SYRELIN plug-ins and no more: it composes the plug-in
+    /// assemblies with MEF over the in-memory client of stubs/PilotHost, tells them the client has
+    /// loaded, builds the new-tab page and the menus, presses every button, and shows the opened tabs.
+    /// </summary>
+    public static class Program
+    {
+        private static readonly string[] PluginAssemblies =
+        {
+            "Elvedex.SYRELIN.PilotICE.Integrator", "Elvedex.SYRELIN.PilotIce.Configurator",
+            "Elvedex.SYRELIN.PilotIce.Importer", "Elvedex.SYRELIN.PilotICE.ProgressReporter",
+            "Elvedex.SYRELIN.PilotICE.TaskJournal"
+        };
+
+        [STAThread]
+        public static void Main()
+        {
+            var client = CreateClient();
+
+            // The client's services, as the plug-ins' importing constructors take them.
+            var catalog = new AggregateCatalog(PluginAssemblies.Select(name =>
+                new AssemblyCatalog(Path.Combine(AppContext.BaseDirectory, name + ".dll"))));
+            var container = new CompositionContainer(catalog);
+            container.ComposeExportedValue<IObjectsRepository>(client.Repository);
+            container.ComposeExportedValue<IObjectModifier>(client.Modifier);
+            container.ComposeExportedValue<ITabServiceProvider>(client.TabServiceProvider);
+            container.ComposeExportedValue<IEventAggregator>(client.EventAggregator);
+            container.ComposeExportedValue<IPilotDialogService>(client.DialogService);
+            container.ComposeExportedValue<ITaskModifier>(client.TaskModifier);
+            container.ComposeExportedValue<ILicenseManager>(client.LicenseManager);
+            container.ComposeExportedValue<ISearchService>(client.SearchService);
+            container.ComposeExportedValue<IFileProvider>(client.FileProvider);
+
+            var application = new Application { ShutdownMode = ShutdownMode.OnMainWindowClose };
+            application.Startup += async (sender, args) => await RunAsync(client, container);
+            application.Exit += (sender, args) => client.EventAggregator.Publish(new UnloadedEventArgs());
+            application.Run();
+        }
+
+        private static async Task RunAsync(PilotClient client, CompositionContainer container)
+        {
+            var newTabPages = container.GetExportedValues<INewTabPage>().ToList();
+            var mainMenus = container.GetExportedValues<IMenu<MainViewContext>>().ToList();
+            var objectMenus = container.GetExportedValues<IMenu<ObjectsViewContext>>().ToList();
+            var taskMenus = container.GetExportedValues<IMenu<TasksViewContext2>>().ToList();
+            client.EventAggregator.Publish(new LoadedEventArgs());
+
+            var mainMenu = new MenuBuilder();
+            mainMenus.ForEach(menu => menu.Build(mainMenu, new MainViewContext()));
+            var taskMenu = new MenuBuilder();
+            var task = client.Modifier.Create(SystemObjectIds.RootObjectId, client.Types.Single(t => t.Name == "task_simple"));
+            task.SetAttribute("title", "Example task");
+            client.Modifier.Apply();
+            taskMenus.ForEach(menu => menu.Build(taskMenu, new TasksViewContext2(new[] { task.DataObject })));
+            objectMenus.ForEach(menu => menu.Build(new MenuBuilder(), new ObjectsViewContext(new IDataObject[0])));
+            Console.WriteLine("Main menu: " + string.Join(", ", mainMenu.Items.SelectMany(i => i.SubMenu.Items.Prepend(i)).Select(i => i.Header)));
+            Console.WriteLine("Task menu: " + string.Join(", ", taskMenu.Items.Select(i => i.Header)));
+
+            // Each button is pressed on its own new-tab page, which the plug-in closes before it opens its tab.
+            foreach (var page in newTabPages)
+            {
+                var host = new NewTabPageHost();
+                page.BuildNewTabPage(host);
+                foreach (var button in host.Buttons)
+                {
+                    Console.WriteLine($"Button {button.Title} ({button.Name})");
+                    client.TabServiceProvider.OpenTabPage("New tab", null, true);
+                    page.OnButtonClick(button.Name);
+                    // OnButtonClick returns at its first await; the tab opens when the plug-in is done.
+                    for (var i = 0; i < 600 && !client.TabServiceProvider.GetTabPageTitles().Contains(button.Title); i++)
+                    {
+                        await Task.Delay(100);
+                    }
+                }
+            }
+
+            client.TabServiceProvider.CloseTabPage("New tab");
+            var tabs = new TabControl();
+            foreach (var title in client.TabServiceProvider.GetTabPageTitles())
+            {
+                Console.WriteLine("Tab " + title);
+                tabs.Items.Add(new TabItem { Header = title, Content = client.TabServiceProvider.GetTabPageContent(title) });
+            }
+
+            var window = new Window { Title = "Pilot-ICE (PilotHostExample)", Content = tabs, Width = 1200, Height = 800 };
+            // Closing the window closes the tabs, as the client does, so the plug-ins release their views.
+            window.Closing += (sender, args) => client.TabServiceProvider.GetTabPageTitles().ToList().ForEach(client.TabServiceProvider.CloseTabPage);
+            Application.Current.MainWindow = window;
+            window.Show();
+        }
+
+        /// <summary>
+        /// A client with the SYRELIN object types and a task type, and an administrator working in it.
+        /// </summary>
+        private static PilotClient CreateClient()
+        {
+            var client = new PilotClient();
+            foreach (var name in new[]
+                     {
+                         "SYRELIN_Root", "SYRELIN_Schedule", "SYRELIN_Work_Dictionary", "SYRELIN_Role_Container", "SYRELIN_Role",
+                         "SYRELIN_Global_Resource_Pool", "SYRELIN_Data_Version", "SYRELIN_Layout_Container", "SYRELIN_Layout",
+                         "SYRELIN_Custom_Field_Description_Container", "SYRELIN_Custom_Field_Description",
+                         "SYRELIN_Custom_Field_Container", "SYRELIN_Custom_Field", "SYRELIN_Journal_Record_Container",
+                         "SYRELIN_Journal_Record", "SYRELIN_Event_Log_Container", "SYRELIN_Event_Log_Record",
+                         "SYRELIN_Plan_Folder", "SYRELIN_Plan", "task_simple"
+                     })
+            {
+                client.AddType(name);
+            }
+
+            var company = client.AddOrganisationUnit("Company");
+            var chief = client.AddOrganisationUnit("Chief", company.Id, isPosition: true, isChief: true);
+            client.CurrentPerson = client.AddPerson("admin", "Administrator", true, chief.Id);
+            return client;
+        }
+    }
+}
