@@ -10,7 +10,7 @@ using Elvedex.Common.ReportServices;
 using Elvedex.SYRELIN.Application.ProgressReporters;
 using Elvedex.SYRELIN.Common.Helpers;
 using Elvedex.SYRELIN.PilotIce.Importer.ViewModel;
-using Ru.SYRELIN.Localization.Properties;
+using Resource = Ru.SYRELIN.Localization.Properties.Resources;
 
 namespace Elvedex.SYRELIN.PilotIce.Importer
 {
@@ -21,11 +21,11 @@ namespace Elvedex.SYRELIN.PilotIce.Importer
     {
         #region [c-tor]
 
-        public MainView(IServiceProvider serviceProvider)
+        public MainView()
         {
             this.InitializeComponent();
 
-            this.DataContext = new MainViewModel(serviceProvider);
+            this.DataContext = new MainViewModel();
         }
 
         #endregion
@@ -45,7 +45,7 @@ namespace Elvedex.SYRELIN.PilotIce.Importer
 
             var dialog_1 = new OpenFileDialog
             {
-                Title = Resources.SelectExportFile,
+                Title = Resource.SelectExportFile,
                 Filter = "SYRELIN | *.rpmx"
                 
             };
@@ -60,7 +60,7 @@ namespace Elvedex.SYRELIN.PilotIce.Importer
 
             var dialog_2 = new OpenFileDialog
             {
-                Title = Resources.SelectLoodsmanConvertionReport,
+                Title = Resource.SelectLoodsmanConvertionReport,
                 InitialDirectory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), @"ASCON\Pilot-Converter\Logs"),
                 Filter = "Log | *.log"
             };
@@ -78,7 +78,7 @@ namespace Elvedex.SYRELIN.PilotIce.Importer
             viewModel.ExportContainerFileName = dialog_1.FileName;
             viewModel.ConvertReportFileName = dialog_2.FileName;
 
-            _progressReporter = new SingleProgressReporter(Resources.ImportFromLoodsman, true);
+            _progressReporter = new SingleProgressReporter(Resource.ImportFromLoodsman, true);
             // GetActiveWindow returns the active window attached to the calling thread's message
             // queue, and that handle is passed as the progress window's owner.
             _progressReporter.SetOwner(GetActiveWindow());
@@ -97,7 +97,7 @@ namespace Elvedex.SYRELIN.PilotIce.Importer
                             await viewModel.DoImportAsync(reporter, info);
 
                             // Reached only when DoImportAsync completes without throwing.
-                            MessageBox.Show("Импорт успешно завершен!", Resources.Information, MessageBoxButton.OK, MessageBoxImage.Information);
+                            MessageBox.Show("Импорт успешно завершен!", Resource.Information, MessageBoxButton.OK, MessageBoxImage.Information);
                         }
                         catch (Exception ex)
                         {
@@ -134,7 +134,7 @@ namespace Elvedex.SYRELIN.PilotIce.Importer
 
                 FileLogger.Log(message, "Importer");
 
-                MessageBox.Show(message, Resources.Error, MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show(message, Resource.Error, MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 

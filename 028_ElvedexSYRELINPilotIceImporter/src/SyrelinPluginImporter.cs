@@ -13,8 +13,6 @@ using Elvedex.SYRELIN.PilotIce.Services;
 using System.Reflection;
 using Ru.SYRELIN.Localization;
 using System.Threading;
-using System.Threading.Tasks;
-using Microsoft.Extensions.DependencyInjection;
 
 namespace Elvedex.SYRELIN.PilotIce.Importer
 {
@@ -34,7 +32,6 @@ namespace Elvedex.SYRELIN.PilotIce.Importer
         private readonly ISearchService _searchService;
         private readonly IFileProvider _fileProvider;
         private readonly EventSubscriber _subscriber;
-        private Task<IServiceCollection> _initPilotServicesTask;
         private bool _inFinilizing = false;
         private MainView _mainView;
 
@@ -133,12 +130,12 @@ namespace Elvedex.SYRELIN.PilotIce.Importer
                     SynchronizationContext.SetSynchronizationContext(new DispatcherSynchronizationContext());
 
                 // дождемся полной инициализации
-                var serviceCollection = await _initPilotServicesTask;
+                await PilotIceServiceInitializer.InitPilotServicesTask;
                 // SYRELIN services depend on the Pilot services, so they are started only after the
                 // load-time initialization task completes.
-                var serviceProvider = await PilotIceServiceInitializer.InitSyrelinServicesAsync(serviceCollection);
+                await PilotIceServiceInitializer.InitSyrelinServicesAsync();
 
-                var view = new MainView(serviceProvider) {};
+                var view = new MainView() {};
                 _mainView = view;
 
                 // создадим и откроем вкладку
@@ -173,9 +170,8 @@ namespace Elvedex.SYRELIN.PilotIce.Importer
                 ConfigHelper.SetCultureInThread();
 
                 // инициализируем сервисы
-                _initPilotServicesTask = PilotIceServiceInitializer.InitPilotServicesAsync(_repository, _modifier, _dialogService, _taskModifier,
+                await PilotIceServiceInitializer.InitPilotServicesAsync(_repository, _modifier, _dialogService, _taskModifier,
                     _licenseManager, _tabServiceProvider, _searchService, _fileProvider, true);
-                await _initPilotServicesTask;
 
                 // отписываемся
                 _subscriber.PluginLoaded -= PluginLoadedHandler;
@@ -223,8 +219,8 @@ namespace Elvedex.SYRELIN.PilotIce.Importer
                 // The view reference is dropped as if the tab were closed.
                 TabCloseHandler(sender, args);
                 // дождемся завершения инициализации если она ещё выполняется
-                if (_initPilotServicesTask != null)
-                    await _initPilotServicesTask;
+                if (PilotIceServiceInitializer.InitPilotServicesTask != null)
+                    await PilotIceServiceInitializer.InitPilotServicesTask;
             }
             catch (Exception exception)
             {
@@ -232,9 +228,9 @@ namespace Elvedex.SYRELIN.PilotIce.Importer
             }
             finally
             {
-                // The services are dropped in finally, so they are released even when waiting for
+                // Services are unregistered in finally, so they are released even when waiting for
                 // initialization failed.
-                _initPilotServicesTask = null;
+                PilotIceServiceInitializer.UnregisterServices();
             }
         }
         #endregion

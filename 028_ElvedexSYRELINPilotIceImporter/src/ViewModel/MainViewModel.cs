@@ -20,7 +20,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Xml;
 using System.Xml.Serialization;
-using Microsoft.Extensions.DependencyInjection;
+using CommonServiceLocator;
 using Ru.SYRELIN.Localization.Properties;
 using Models = Elvedex.SYRELIN.Data.Models;
 
@@ -69,15 +69,15 @@ namespace Elvedex.SYRELIN.PilotIce.Importer.ViewModel
         /// <summary>
         /// Инициализация
         /// </summary>
-        public MainViewModel(IServiceProvider serviceProvider)
+        public MainViewModel()
         {
-            _planService = serviceProvider.GetService<IPlanService>();
-            _scheduleService = serviceProvider.GetService<IScheduleService>();
-            _workDictionaryService = serviceProvider.GetService<IWorkDictionaryService>();
-            _dataVersionService = serviceProvider.GetService<IPluginDataVersionService>();
+            _planService = ServiceLocator.Current.GetInstance<IPlanService>();
+            _scheduleService = ServiceLocator.Current.GetInstance<IScheduleService>();
+            _workDictionaryService = ServiceLocator.Current.GetInstance<IWorkDictionaryService>();
+            _dataVersionService = ServiceLocator.Current.GetInstance<IPluginDataVersionService>();
             _migrationService = new MigrationService(typeof(PilotMigrator).Assembly, "Elvedex.SYRELIN.PilotIce.Migrations");
             _folderIds = PilotIceServiceInitializer.GetPlanFolderGuids();
-            _asconApi = serviceProvider.GetService<IAsconApiFacade>();
+            _asconApi = ServiceLocator.Current.GetInstance<IAsconApiFacade>();
         }
         #endregion
 

@@ -10,6 +10,7 @@ using Elvedex.SYRELIN.Application.Interfaces;
 using Elvedex.SYRELIN.Application.Navigation;
 using Elvedex.SYRELIN.Application.ViewModel;
 using Elvedex.SYRELIN.Common.Helpers;
+using Elvedex.SYRELIN.CommonInterfaces;
 using Elvedex.SYRELIN.Data.Models;
 using Elvedex.SYRELIN.PilotIce.Services;
 using Elvedex.SYRELIN.DatabaseCache;
@@ -159,7 +160,7 @@ namespace Elvedex.SYRELIN.PilotICE.Integrator.Plugins
 
         /// <summary>
         /// The order matters: a deleted plan reports Deleted whatever its state, and only Archived
-        /// or Closed differ from Active.
+        /// differs from Plans, which lists the finished plans too.
         /// </summary>
         private PlanListNavigationState GetPlanState(Plan plan)
         {
@@ -170,15 +171,15 @@ namespace Elvedex.SYRELIN.PilotICE.Integrator.Plugins
 
             if (plan.State == PlanState.Archived)
             {
-                return PlanListNavigationState.Archived;
+                return PlanListNavigationState.Arhived;
             }
 
-            if (plan.State == PlanState.Closed)
+            if (plan.State == PlanState.Finished)
             {
-                return PlanListNavigationState.Closed;
+                return PlanListNavigationState.Plans;
             }
 
-            return PlanListNavigationState.Active;
+            return PlanListNavigationState.Plans;
         }
     }
 }

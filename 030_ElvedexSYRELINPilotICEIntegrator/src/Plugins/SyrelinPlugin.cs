@@ -666,7 +666,7 @@ namespace Elvedex.SYRELIN.PilotICE.Integrator.Plugins
             NavigationManager.Instance.PlanList.UpdateChangePlanStateCommand(shortPlan);
 
             var planViewModel = await PlanViewModel.CreateAsync(shortPlan, true, NavigationManager.Instance.PlanList,
-                PlanListNavigationState.Actual, NavigationManager.Instance.Services);
+                PlanListNavigationState.Plans, NavigationManager.Instance.Services);
             planViewModel.NavigationWorkGuid = workViewModel.GuidId;
             await NavigationManager.Instance.NavigateAsync(planViewModel,
                 NavigationManager.Instance.GetCurrentPageViewModel() is PlanViewModel);

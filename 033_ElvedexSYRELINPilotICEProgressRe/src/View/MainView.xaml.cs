@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using System.Windows.Controls;
 using System.Windows.Data;
 using Microsoft.Extensions.DependencyInjection;
-using Ru.SYRELIN.Localization.Properties;
+using Resource = Ru.SYRELIN.Localization.Properties.Resources;
 using Elvedex.SYRELIN.Application.Navigation;
 using Elvedex.SYRELIN.Common.Helpers;
 using Elvedex.SYRELIN.CommonInterfaces;
@@ -94,7 +94,7 @@ namespace Elvedex.SYRELIN.PilotICE.ProgressReporter.View
             // and stops here, leaving _serviceProvider and _mainControl null.
             if (tempMigrator.NeedUpdate)
             {
-                NeedMigrateMessage.Text = Resources.DbVersionLess;
+                NeedMigrateMessage.Text = Resource.DbVersionLess;
                 NeedMigratePanel.Visibility = System.Windows.Visibility.Visible;
                 return;
             }
@@ -128,16 +128,16 @@ namespace Elvedex.SYRELIN.PilotICE.ProgressReporter.View
                         switch (hasAccess)
                         {
                             case LicenseStatus.IsCheated:
-                                LicenseErrorText.Text = Resources.TooManyConnectionsLicenseError;
+                                LicenseErrorText.Text = Resource.TooManyConnectionsLicenseError;
                                 break;
                             case LicenseStatus.IsExpired:
-                                LicenseErrorText.Text = Resources.LicenseIsExpiredLicenseError;
+                                LicenseErrorText.Text = Resource.LicenseIsExpiredLicenseError;
                                 break;
                             case LicenseStatus.LicenseHasNotFound:
-                                LicenseErrorText.Text = Resources.LicenseHasNotFoundLicenseError;
+                                LicenseErrorText.Text = Resource.LicenseHasNotFoundLicenseError;
                                 break;
                             case LicenseStatus.LicenseOwerflowCount:
-                                LicenseErrorText.Text = Resources.LicenseCountOverflowLicenseError;
+                                LicenseErrorText.Text = Resource.LicenseCountOverflowLicenseError;
                                 break;
                         }
                     });
