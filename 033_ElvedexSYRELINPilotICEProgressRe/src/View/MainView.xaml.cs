@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using System.Windows.Controls;
 using System.Windows.Data;
 using Microsoft.Extensions.DependencyInjection;
-using Ru.SYRELIN.Localization.Properties;
+using Resource = Ru.SYRELIN.Localization.Properties.Resources;
 using Elvedex.SYRELIN.Application.Navigation;
 using Elvedex.SYRELIN.Common.Helpers;
 using Elvedex.SYRELIN.CommonInterfaces;
@@ -12,7 +12,6 @@ using Elvedex.SYRELIN.PilotIce.Migrations;
 using Elvedex.SYRELIN.PilotIce.ProgressReporter.View;
 using Elvedex.SYRELIN.PilotIce.Services;
 using Elvedex.SYRELIN.PilotIce.Services.AsconApi;
-using Elvedex.SYRELIN.PilotIce.Services.DataBase;
 using Telerik.Windows.Controls;
 
 namespace Elvedex.SYRELIN.PilotICE.ProgressReporter.View
@@ -95,7 +94,7 @@ namespace Elvedex.SYRELIN.PilotICE.ProgressReporter.View
             // and stops here, leaving _serviceProvider and _mainControl null.
             if (tempMigrator.NeedUpdate)
             {
-                NeedMigrateMessage.Text = Resources.DbVersionLess;
+                NeedMigrateMessage.Text = Resource.DbVersionLess;
                 NeedMigratePanel.Visibility = System.Windows.Visibility.Visible;
                 return;
             }
@@ -116,7 +115,7 @@ namespace Elvedex.SYRELIN.PilotICE.ProgressReporter.View
                 .GetAsconApi()
                 .ConsumeLicense(hasAccess =>
                 {
-                    if (hasAccess == LicenseStatus.NoErrors)
+                    if (hasAccess == LicenseStatus.Ok)
                         return;
 
                     this.Dispatcher?.Invoke(() =>
@@ -128,17 +127,17 @@ namespace Elvedex.SYRELIN.PilotICE.ProgressReporter.View
                         // text, but with no message set.
                         switch (hasAccess)
                         {
-                            case LicenseStatus.TooManyLicensesAreAlreadyInUse:
-                                LicenseErrorText.Text = Resources.TooManyConnectionsLicenseError;
+                            case LicenseStatus.IsCheated:
+                                LicenseErrorText.Text = Resource.TooManyConnectionsLicenseError;
                                 break;
-                            case LicenseStatus.LicenseExpired:
-                                LicenseErrorText.Text = Resources.LicenseIsExpiredLicenseError;
+                            case LicenseStatus.IsExpired:
+                                LicenseErrorText.Text = Resource.LicenseIsExpiredLicenseError;
                                 break;
-                            case LicenseStatus.ReportNotFound:
-                                LicenseErrorText.Text = Resources.LicenseHasNotFoundLicenseError;
+                            case LicenseStatus.LicenseHasNotFound:
+                                LicenseErrorText.Text = Resource.LicenseHasNotFoundLicenseError;
                                 break;
-                            case LicenseStatus.LicensesCountOverflow:
-                                LicenseErrorText.Text = Resources.LicenseCountOverflowLicenseError;
+                            case LicenseStatus.LicenseOwerflowCount:
+                                LicenseErrorText.Text = Resource.LicenseCountOverflowLicenseError;
                                 break;
                         }
                     });
