@@ -9,6 +9,87 @@ namespace Ru.SYRELIN.Localization.Properties {
     public partial class Resources {
         
         /// <summary>
+        ///   Находит локализованную строку, похожую на Выполнена.
+        /// </summary>
+        public static string ReadyTask {
+            get {
+                return ResourceManager.GetString("ReadyTask", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Находит локализованную строку, похожую на Повторить.
+        /// </summary>
+        public static string Redo {
+            get {
+                return ResourceManager.GetString("Redo", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Находит локализованную строку, похожую на Обновить.
+        /// </summary>
+        public static string Refresh {
+            get {
+                return ResourceManager.GetString("Refresh", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Находит локализованную строку, похожую на Зарезервировать ресурсы.
+        /// </summary>
+        public static string ReserveResources {
+            get {
+                return ResourceManager.GetString("ReserveResources", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Находит локализованную строку, похожую на Восстановить.
+        /// </summary>
+        public static string Restore {
+            get {
+                return ResourceManager.GetString("Restore", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Находит локализованную строку, похожую на Отозвана.
+        /// </summary>
+        public static string Revoked {
+            get {
+                return ResourceManager.GetString("Revoked", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Находит локализованную строку, похожую на Откатить.
+        /// </summary>
+        public static string Rollback {
+            get {
+                return ResourceManager.GetString("Rollback", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Находит локализованную строку, похожую на Завершена.
+        /// </summary>
+        public static string TaskFinish {
+            get {
+                return ResourceManager.GetString("TaskFinish", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Находит локализованную строку, похожую на Отменить.
+        /// </summary>
+        public static string Undo {
+            get {
+                return ResourceManager.GetString("Undo", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Находит локализованную строку, похожую на Работы по плану на имя сетевого ресурса в шапке.
         /// </summary>
         public static string WorksForAllPlansHeader1Network {

@@ -900,12 +900,12 @@ namespace Elvedex.SYRELIN.Application.Helpers
                 return ResourceHelper.PlanToProject(Ru.SYRELIN.Localization.Properties.Resources.ApprovedPlan, Ru.SYRELIN.Localization.Properties.Resources.ApprovedPlanNetwork);
 
             switch(model.State) {
-                case PlanState.InDeveloping: return Ru.SYRELIN.Localization.Properties.Resources.InDeveloping;
-                case PlanState.IsApproved:
+                case PlanState.Planned: return Ru.SYRELIN.Localization.Properties.Resources.InDeveloping;
+                case PlanState.Booked:
                     return ResourceHelper.PlanToProject(Ru.SYRELIN.Localization.Properties.Resources.ApprovedPlan, Ru.SYRELIN.Localization.Properties.Resources.ApprovedPlanNetwork);
-                case PlanState.IsRun: return Ru.SYRELIN.Localization.Properties.Resources.InWork;
-                case PlanState.IsFinished: return Ru.SYRELIN.Localization.Properties.Resources.FinishHeader;
-                case PlanState.InArchive: return Ru.SYRELIN.Localization.Properties.Resources.InArchive;
+                case PlanState.Started: return Ru.SYRELIN.Localization.Properties.Resources.InWork;
+                case PlanState.Finished: return Ru.SYRELIN.Localization.Properties.Resources.FinishHeader;
+                case PlanState.Archived: return Ru.SYRELIN.Localization.Properties.Resources.InArchive;
             }
             return string.Empty;
         }

@@ -6,6 +6,7 @@ using System.Windows.Data;
 using Elvedex.SYRELIN.Application.Converters;
 using Elvedex.SYRELIN.Application.ViewModel;
 using Elvedex.SYRELIN.Data.Models;
+using TaskInfoEnums = Elvedex.SYRELIN.Application.ViewModel.TaskInfoEnums;
 
 namespace Elvedex.SYRELIN.Application.Tools
 {

@@ -2,7 +2,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Win32;
 using MelleRa.Windows.Controls.FlexyGantt;
 using MelleRa.Windows.Controls.Gantt;
-using Elvedex.Common.WpfHelpProvider;
+using Elvedex.SYRELIN.WpfTools.UserHelp;
 using Elvedex.SYRELIN.Application.Controls;
 using Elvedex.SYRELIN.Application.Controls.WorkDialogControls;
 using Elvedex.SYRELIN.Application.Dialogs;
@@ -47,8 +47,7 @@ using System.Windows.Navigation;
 using System.Windows.Threading;
 using Telerik.Windows;
 using Telerik.Windows.Controls;
-using Telerik.Windows.Controls.Calendar;
-using Telerik.Windows.Controls.Windows8Palette;
+using static Telerik.Windows.Controls.Windows8Palette;
 using Xceed.Wpf.Toolkit.Primitives;
 
 using GanttGridHelper = Elvedex.SYRELIN.Application.Helpers.Helper;

@@ -5,15 +5,18 @@ namespace Elvedex.SYRELIN.Application.ViewModel
 {
     /// <summary>
     /// Команда ленты или меню: сама команда, подпись, имя значка, подсказка, сочетание клавиш и
-    /// вложенные команды.
+    /// вложенные команды. Подпись и значок могут меняться (например, при переключении типа работы).
     /// </summary>
-    public class CommandViewModel
+    public class CommandViewModel : BaseViewModel
     {
+        private string _displayName;
+        private string _imagePath;
+
         public CommandViewModel(ICommand command, string displayName, string iconPath = null, string toolTip = null, string shortCut = null)
         {
             Command = command;
-            DisplayName = displayName;
-            ImagePath = iconPath;
+            _displayName = displayName;
+            _imagePath = iconPath;
             ToolTip = toolTip ?? displayName;
             ShortCut = shortCut;
             SubCommands = new ObservableCollection<CommandViewModel>();
@@ -21,17 +24,36 @@ namespace Elvedex.SYRELIN.Application.ViewModel
 
         public ICommand Command { get; }
 
-        public string DisplayName { get; }
+        public string DisplayName => _displayName;
 
         /// <summary>
         /// Имя значка команды.
         /// </summary>
-        public string ImagePath { get; }
+        public string ImagePath
+        {
+            get { return _imagePath; }
+            set
+            {
+                _imagePath = value;
+                OnPropertyChanged();
+            }
+        }
 
         public string ToolTip { get; }
 
         public string ShortCut { get; }
 
+        /// <summary>
+        /// Кнопка команды показывается как переключатель.
+        /// </summary>
+        public bool IsCheckable { get; set; }
+
         public ObservableCollection<CommandViewModel> SubCommands { get; }
+
+        public void SetDisplayName(string displayName)
+        {
+            _displayName = displayName;
+            OnPropertyChanged(nameof(DisplayName));
+        }
     }
 }

@@ -9,11 +9,13 @@ using PlanInfo = Elvedex.SYRELIN.Data.Models.PlanInfo;
 
 namespace Elvedex.SYRELIN.Application.ViewModel
 {
+    using Common = Elvedex.Common;
+
     /// <summary>
     /// Display wrapper over a plan's summary data, resolving its responsible person, initiator and
     /// project.
     /// </summary>
-    public class PlanInfoViewModel : BaseViewModel, IShortPlan, IBaseDataHolder
+    public class PlanInfoViewModel : BaseViewModel, IShortPlan, Interfaces.IBaseDataHolder
     {
         private bool _isSelected;
         private IProjectService _projectService;

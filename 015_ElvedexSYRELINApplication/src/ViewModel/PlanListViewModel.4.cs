@@ -29,14 +29,14 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         /// NameFilterState in FilterColumn. Arguments left null or default keep the stored filter
         /// values, so the method can be called without arguments to reload with the last filter.
         /// </summary>
-        private async Task FilterPlansAsync(object filterColumn = null, string nameFilterState = null, Guid customColumnGuid = default(Guid))
+        public async Task FilterPlansAsync(object filterColumn = null, string nameFilterState = null, Guid customColumnGuid = default(Guid))
         {
             // Picking any real column clears the search box text, so the typed text of the old
             // column is not carried over to the new one.
             if (filterColumn is PlanListColumnType)
             {
                 PlanListColumnType filterBy = (PlanListColumnType)filterColumn;
-                if (filterBy != PlanListColumnType.Default)
+                if (filterBy != PlanListColumnType.None)
                 {
                     var firstOrDefault = _searchFilterCommand?.Items?.FirstOrDefault();
                     if (firstOrDefault != null)
@@ -83,9 +83,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                     FiltredProjects = FilterByCreator(projects).ToList();
                     break;
 
-                // Network has no list in this view, so it goes to the same exception as an unknown
-                // state.
-                case PlanListNavigationState.Network:
+                // Any other state has no list in this view.
                 default:
                     throw new ArgumentException($"{ResourceHelper.PlanToProject(Ru.SYRELIN.Localization.Properties.Resources.PlanNavigationArgumentException, Ru.SYRELIN.Localization.Properties.Resources.PlanNavigationArgumentExceptionNetwork)} {NavigationState}");
             }
@@ -106,27 +104,27 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                             FiltredProjects = FiltredProjects?.Where(x => x?.PlanName.ToUpper().Contains(NameFilterState.ToUpper()) == true).ToList();
                             break;
                         case PlanListColumnType.BaseStartTime:
-                            FiltredProjects = FiltredProjects?.Where(x => x.PlanStart.Base.ToString().ToUpper().Contains(NameFilterState.ToUpper())).ToList();
+                            FiltredProjects = FiltredProjects?.Where(x => x.BaseStartTime.ToString().ToUpper().Contains(NameFilterState.ToUpper())).ToList();
                             break;
 
                         case PlanListColumnType.BaseEndTime:
-                            FiltredProjects = FiltredProjects?.Where(x => x.PlanEnd.Base.ToString().ToUpper().Contains(NameFilterState.ToUpper())).ToList();
+                            FiltredProjects = FiltredProjects?.Where(x => x.BaseEndTime.ToString().ToUpper().Contains(NameFilterState.ToUpper())).ToList();
                             break;
 
                         case PlanListColumnType.DurationPlaned:
-                            FiltredProjects = FiltredProjects?.Where(x => x.Duration.AsTimeString.Base.ToString().ToUpper().Contains(NameFilterState.ToUpper())).ToList();
+                            FiltredProjects = FiltredProjects?.Where(x => x.BaseDuration.ToString().ToUpper().Contains(NameFilterState.ToUpper())).ToList();
                             break;
 
                         case PlanListColumnType.TasksStartTime:
-                            FiltredProjects = FiltredProjects?.Where(x => x.TaskStart.Base.ToString().ToUpper().Contains(NameFilterState.ToUpper())).ToList();
+                            FiltredProjects = FiltredProjects?.Where(x => x.TasksStartTime.ToString().ToUpper().Contains(NameFilterState.ToUpper())).ToList();
                             break;
 
                         case PlanListColumnType.TasksEndTime:
-                            FiltredProjects = FiltredProjects?.Where(x => x.TaskEnd.Base.ToString().ToUpper().Contains(NameFilterState.ToUpper())).ToList();
+                            FiltredProjects = FiltredProjects?.Where(x => x.TasksEndTime.ToString().ToUpper().Contains(NameFilterState.ToUpper())).ToList();
                             break;
 
                         case PlanListColumnType.TasksDuration:
-                            FiltredProjects = FiltredProjects?.Where(x => x.TaskDuration.AsTimeString.Base.ToString().ToUpper().Contains(NameFilterState.ToUpper())).ToList();
+                            FiltredProjects = FiltredProjects?.Where(x => x.TasksDuration.ToString().ToUpper().Contains(NameFilterState.ToUpper())).ToList();
                             break;
                         case PlanListColumnType.Project:
                             FiltredProjects = FiltredProjects?.Where(x => x?.Project.FullName.ToUpper().Contains(NameFilterState.ToUpper()) == true).ToList();
@@ -142,24 +140,23 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                                 FiltredProjects?.ToList();
                             break;
                         case PlanListColumnType.ComplitePercent:
-                            FiltredProjects = FiltredProjects?.Where(x => x.PlanFinished != null && x.PlanFinished.Base.ToString().ToUpper().Contains(NameFilterState.ToUpper())).ToList();
+                            FiltredProjects = FiltredProjects?.Where(x => x.ComplitePercent != null && x.ComplitePercent.ToString().ToUpper().Contains(NameFilterState.ToUpper())).ToList();
                             break;
                         case PlanListColumnType.ProjectRealStartTime:
-                            FiltredProjects = FiltredProjects?.Where(x => x.PlanStart.Actual.ToString().ToUpper().Contains(NameFilterState.ToUpper())).ToList();
+                            FiltredProjects = FiltredProjects?.Where(x => x.ProjectRealStartTime.ToString().ToUpper().Contains(NameFilterState.ToUpper())).ToList();
                             break;
                         case PlanListColumnType.ProjectRealEndTime:
-                            FiltredProjects = FiltredProjects?.Where(x => x.PlanEnd.Actual.ToString().ToUpper().Contains(NameFilterState.ToUpper())).ToList();
+                            FiltredProjects = FiltredProjects?.Where(x => x.ProjectRealEndTime.ToString().ToUpper().Contains(NameFilterState.ToUpper())).ToList();
                             break;
                         case PlanListColumnType.PlannedCost:
-                            FiltredProjects = FiltredProjects?.Where(x => x.PlannedCost.Base.ToString().ToUpper().Contains(NameFilterState.ToUpper())).ToList();
+                            FiltredProjects = FiltredProjects?.Where(x => x.PlannedCost.ToString().ToUpper().Contains(NameFilterState.ToUpper())).ToList();
                             break;
                         case PlanListColumnType.PaidCost:
-                            // PaidCost is matched against PlannedCost.BaseFromRoles, and rows
-                            // where that value is null are left out.
-                            FiltredProjects = FiltredProjects?.Where(x => x.PlannedCost.BaseFromRoles != null && x.PlannedCost.BaseFromRoles.ToString().ToUpper().Contains(NameFilterState.ToUpper())).ToList();
+                            // Rows without a paid cost are left out.
+                            FiltredProjects = FiltredProjects?.Where(x => x.PaidCost != null && x.PaidCost.ToString().ToUpper().Contains(NameFilterState.ToUpper())).ToList();
                             break;
                         case PlanListColumnType.BaseEffort:
-                            FiltredProjects = FiltredProjects?.Where(x => x.BaseEffort.Base.ToString().ToUpper().Contains(NameFilterState.ToUpper())).ToList();
+                            FiltredProjects = FiltredProjects?.Where(x => x.BaseEffort.ToString().ToUpper().Contains(NameFilterState.ToUpper())).ToList();
                             break;
                         case PlanListColumnType.Priority:
                             FiltredProjects = FiltredProjects?.Where(x => x.Priority.ToString().ToUpper().Contains(NameFilterState.ToUpper())).ToList();
@@ -167,7 +164,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                         case PlanListColumnType.CustomFields:
                             // A row is kept when any of its custom field values belongs to the
                             // chosen column Guid and its text contains the filter.
-                            FiltredProjects = FiltredProjects?.Where(x => x.CustomFields.Values.Any(y => y.Item1.Guid == FilterColumnGuid && y.Item2.ToString().ToUpper().Contains(NameFilterState.ToUpper()))).ToList();
+                            FiltredProjects = FiltredProjects?.Where(x => x.CustomFields.Any(y => y.GuidId == FilterColumnGuid && y.Model.Value?.ToString().ToUpper().Contains(NameFilterState.ToUpper()) == true)).ToList();
                             break;
                     }
                     // Custom field lists are refreshed only for the rows that pass the filter.

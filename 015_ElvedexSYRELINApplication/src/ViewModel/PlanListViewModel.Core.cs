@@ -646,7 +646,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                 case PlanListColumnType.BaseEffort:
                     return plan => plan.BaseEffort;
                 case PlanListColumnType.CustomFields:
-                    return plan => plan.CustomFieldsDictionary.TryGetValue(customColumnGuid.ToString(), out var field) ? field.Value : null;
+                    return plan => plan.CustomFieldsDictionary.TryGetValue(customColumnGuid.ToString(), out var field) ? field.Model.Value : null;
                 default:
                     return plan => plan.PlanName;
             }

@@ -399,7 +399,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         }
 
         /// <summary>
-        /// Removes every DeleteDecomposition right from each task, including duplicates. The loop
+        /// Removes every decomposition right from each task, including duplicates. The loop
         /// searches again after each removal rather than removing inside an enumeration of the same
         /// list.
         /// </summary>
@@ -407,11 +407,11 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         {
             foreach (var taskItem in TaskItems)
             {
-                var rightDeleteDecomposition = taskItem.UserRights.FirstOrDefault(ur => ur.Access == AccessLevel.DeleteDecomposition);
+                var rightDeleteDecomposition = taskItem.UserRights.FirstOrDefault(ur => ur.Access == AccessLevel.ReadDecompose);
                 while (rightDeleteDecomposition != null)
                 {
                     taskItem.UserRights.Remove(rightDeleteDecomposition);
-                    rightDeleteDecomposition = taskItem.UserRights.FirstOrDefault(ur => ur.Access == AccessLevel.DeleteDecomposition);
+                    rightDeleteDecomposition = taskItem.UserRights.FirstOrDefault(ur => ur.Access == AccessLevel.ReadDecompose);
                 }
             }
         }

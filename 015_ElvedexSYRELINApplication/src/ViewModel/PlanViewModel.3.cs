@@ -280,7 +280,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                         }
 
                         // если находится статусе проекта - просто создаем задачу.
-                        if (givedTaskWork.TaskInfo.State == TaskStatus.Project)
+                        if (givedTaskWork.TaskInfo.State == TaskStatus.DontHand)
                         {
                             await _outerTaskService.RemoveOuterTaskAsync(PlanInfo.Model, work.GuidId.ToString());
                             taskWasGived = await CreateTaskAsync(givedTaskWork, resourceId, true);
@@ -474,16 +474,16 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             // Rights are looked up by the work's resource, so Resource must be non-null here.
             UserRight workUserRule = work.UserRights.FirstOrDefault(rights => rights.UserId == work.Resource.ResourceId);
 
-            // With no existing entry, the resource gets Editor access on the work. It also gets
-            // Reader access on the parent plan, but only if it cannot already read it.
+            // With no existing entry, the resource gets decomposition access on the work. It also gets
+            // read access on the parent plan, but only if it cannot already read it.
             if (workUserRule == null)
             {
                 // Добавляется необходимый уровень доступа
-                work.UserRights.Add(new UserRight(work.Resource, AccessLevel.Editor, accessType: AccessLevel.Owner));
+                work.UserRights.Add(new UserRight(work.Resource, AccessLevel.ReadDecompose));
                 // Сам план должен быть прочитан
                 if (!work.ParentPlan.CanReadBy(work.Resource.ResourceId))
                 {
-                    work.ParentPlan.Model.UserRights.Add(new UserRight(work.Resource, AccessLevel.Reader, accessType: AccessLevel.Owner));
+                    work.ParentPlan.Model.UserRights.Add(new UserRight(work.Resource, AccessLevel.Read));
                 }
             }
             else
@@ -493,7 +493,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                     return;
                     
                 // Обновляется необходимый уровень доступа
-                workUserRule.Access = AccessLevel.Editor;
+                workUserRule.Access = AccessLevel.ReadDecompose;
             }
 
             // Обновляет уровнь доступности Работы
@@ -620,8 +620,8 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                     if (alreadyGivedTask != null)
                     {
                         // The cached copy among the current user's given tasks is moved back to
-                        // Project status, so it reflects the stop without a reload.
-                        alreadyGivedTask.State = TaskStatus.Project;
+                        // the not-given status, so it reflects the stop without a reload.
+                        alreadyGivedTask.State = TaskStatus.DontHand;
                     }
 
                     // After a successful stop, the work is detached from both the regular and the
@@ -756,10 +756,10 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             {
                 switch (work.Resource.ResourceRole)
                 {
-                    case ResourceRole.Company:
+                    case ResourceRole.GroupCompany:
                         messageDictionary.AddWork(MessageDictionary.WrongResourceCompany, work);
                         return false;
-                    case ResourceRole.Post:
+                    case ResourceRole.Position:
                         messageDictionary.AddWork(MessageDictionary.WrongResourcePost, work);
                         return false;
                     case ResourceRole.Department:

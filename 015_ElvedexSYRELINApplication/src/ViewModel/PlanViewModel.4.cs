@@ -425,7 +425,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             if (work.Resource == null || (taskInfo.Resource != null && work.Resource.ResourceId != taskInfo.Resource.ResourceId))
             {
                 string resource;
-                Id resourceId = taskInfo.Resource.ResourceId;
+                ResourceId resourceId = taskInfo.Resource.ResourceId;
                 
                 if (string.IsNullOrEmpty(work.Resources))
                 {

@@ -195,7 +195,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
 					task.ID = activity.Id;
 					project.Tasks.Add(task);
 
-					task.Type = ProjectTaskType.FixedUnit;
+					task.Type = ProjectTaskType.FixedUnits;
 					task.StartDate = activity.Start;
 					task.PreferredStartTime = activity.Start;
 					task.ProgressPercent = activity.Progress;
@@ -525,10 +525,8 @@ namespace Elvedex.SYRELIN.Application.ViewModel
 			}
 
 			//Проверяем, можно ли ещё подвинуть работу.
-			if (activity.Start == activity.CalcMaxStart(includeSummaries: false,
-					checkPreferredStart: false, includeTasksWithExternalTaskId: false)
-				|| activity.End == activity.CalcMaxEnd(includeSummaries: false,
-					includeTasksWithExternalTaskId: false))
+			if (activity.Start == activity.CalcMaxStart(false)
+				|| activity.End == activity.CalcMaxEnd(false))
 			{
 				return false;
 			}

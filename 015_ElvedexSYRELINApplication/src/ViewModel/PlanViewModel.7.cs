@@ -153,7 +153,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                                     taskItem.PredecessorIndices = string.Empty;
                                 }
 
-                                var newActivity = GanttModel?.InsertNewItemInParent(taskItem, parentTaskItem?.PlanActivity ?? work.PlanActivity, inheritProperties: true);
+                                var newActivity = GanttModel?.InsertNewItemInParent(taskItem, parentTaskItem?.PlanActivity ?? work.PlanActivity, -1, true);
 
                                 if (newActivity != null)
                                 {

@@ -25,6 +25,7 @@ using Elvedex.SYRELIN.Application.ViewModel.TaskJournalViewModels;
 using Elvedex.SYRELIN.Application.ViewModel.UndoRedo;
 using Elvedex.SYRELIN.Application.ViewModel.WorkDialogViewModels;
 using Elvedex.SYRELIN.Application.ViewModel.WorkTools;
+using Elvedex.SYRELIN.Application.Tools;
 using Elvedex.SYRELIN.Common;
 using Elvedex.SYRELIN.Common.Helpers;
 using Elvedex.SYRELIN.CommonInterfaces;

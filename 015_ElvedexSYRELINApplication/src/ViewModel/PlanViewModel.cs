@@ -411,11 +411,11 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                                                             Resources.ExportToMSProject, "Project"));
 
         public CommandViewModel ExportToWordCommand => _exportToWordCommand ?? (_exportToWordCommand = new CommandViewModel(_commandsFactory.CreateRelayCommand(
-                                                               param => CreatePlanReport(OutputPluginType.ToWord)),
+                                                               param => CreatePlanReport(OutputPluginType.Word)),
                                                            Resources.ExportToMSWord, "Word"));
 
         public CommandViewModel ExportToExcelCommand => _exportToExcelCommand ?? (_exportToExcelCommand = new CommandViewModel(_commandsFactory.CreateRelayCommand(
-                                                               param => CreatePlanReport(OutputPluginType.ToExcel)),
+                                                               param => CreatePlanReport(OutputPluginType.Excel)),
                                                            Resources.ExportToMSExcel, "Excel"));
 
         public CommandViewModel GiveTaskCommand =>

@@ -204,7 +204,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
 
         public bool IsTemplate => State == PlanState.Template;
 
-        public bool IsStarted => State == PlanState.Running;
+        public bool IsStarted => State == PlanState.Started;
 
         public bool IsFinish => State == PlanState.Finished;
 
@@ -216,7 +216,15 @@ namespace Elvedex.SYRELIN.Application.ViewModel
 
         #region Works
 
-        public ObservableCollection<WorkViewModel> TaskItems => _taskItems;
+        public ObservableCollection<WorkViewModel> TaskItems
+        {
+            get { return _taskItems; }
+            set
+            {
+                _taskItems = value;
+                OnPropertyChanged();
+            }
+        }
 
         /// <summary>
         /// The works by their GuidId as text, the form Work.ParentTaskId has.
@@ -449,14 +457,14 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             get
             {
                 UserRight userRight = UserRightsExtension.GetUserRightForResource(Model.UserRights, ResourceCache.CurrentUserId);
-                return userRight?.Access == null ? AccessLevel.RightsWork : userRight.GetRealAccess();
+                return userRight?.Access == null ? AccessLevel.ReadWrite : userRight.GetRealAccess();
             }
         }
 
         public bool CanModifiedBy(ResourceId userId)
         {
             UserRight userRight = UserRightsExtension.GetUserRightForResource(Model.UserRights, userId);
-            return userRight?.Access == null || userRight.GetRealAccess() == AccessLevel.RightsWork;
+            return userRight?.Access == null || userRight.GetRealAccess() == AccessLevel.ReadWrite;
         }
 
         public bool CanReadBy(ResourceId userId)
@@ -467,7 +475,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         public bool IsDeniedFor(ResourceId userId)
         {
             UserRight userRight = UserRightsExtension.GetUserRightForResource(Model.UserRights, userId);
-            return userRight?.Access != null && (userRight.GetRealAccess() == AccessLevel.None || userRight.GetRealAccess() == AccessLevel.Deny);
+            return userRight?.Access != null && userRight.GetRealAccess() == AccessLevel.Deny;
         }
 
         /// <summary>
@@ -480,7 +488,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         /// <summary>
         /// A plan that is neither finished, cancelled nor deleted can be edited.
         /// </summary>
-        public bool IsEditableByPlanState => !IsDeleted && State != PlanState.Finished && State != PlanState.Cancelled;
+        public bool IsEditableByPlanState => !IsDeleted && State != PlanState.Finished && State != PlanState.Archived;
 
         /// <summary>
         /// The list may edit the plan's attributes when the user may change the plan and its state
@@ -491,9 +499,14 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         /// <summary>
         /// A plan not yet running can be launched, a running one finished.
         /// </summary>
-        public bool CanStart => CanBeModified && !IsDeleted && (State == PlanState.NotStarted || State == PlanState.Approved);
+        public bool CanStart => CanBeModified && !IsDeleted && (State == PlanState.Planned || State == PlanState.Booked);
 
-        public bool CanFinish => CanBeModified && !IsDeleted && State == PlanState.Running;
+        public bool CanFinish => CanBeModified && !IsDeleted && State == PlanState.Started;
+
+        /// <summary>
+        /// A finished plan can be sent to the archive.
+        /// </summary>
+        public bool CanSendToArchive => CanBeModified && !IsDeleted && State == PlanState.Finished;
 
         #endregion
 

@@ -642,10 +642,10 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                 {
                     // Under Effort reporting, real effort follows the new plan effort. Under
                     // Progress reporting, the percentage is recomputed instead.
-                    case TaskReportType.Effort:
+                    case TaskReportType.RealHoursReport:
                         UpdateRealEffortRecursively();
                         break;
-                    case TaskReportType.Progress:
+                    case TaskReportType.PercentReport:
                         UpdateComplitePercentRecursively();
                         break;
                     // Any other report type is rejected with an exception, after the new effort
@@ -1176,7 +1176,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
 
                     // With manual Progress reporting, the percentage is stored as it is, with no
                     // side effects.
-                    if (!ParentPlan.AutocalcRealEffortAndProgress && ParentPlan.TaskReportType == TaskReportType.Progress)
+                    if (!ParentPlan.AutocalcRealEffortAndProgress && ParentPlan.TaskReportType == TaskReportType.PercentReport)
                     {
                         Model.ComplitePercent = value;
                         OnPropertyChanged(nameof(ComplitePercent));
@@ -1270,7 +1270,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                 // The order of these checks matters: an early status or a rejection locks the
                 // journal for everyone, the initiator may edit unless that applies, and a finished
                 // task locks the journal for everyone except the initiator.
-                if (Model.Status <= TaskStatus.Given || Model.Status == TaskStatus.Rejected)
+                if (Model.Status <= TaskStatus.Hand || Model.Status == TaskStatus.Break)
                 {
                     return true;
                 }
@@ -1278,7 +1278,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                 {
                     return false;
                 }
-                if (TaskInfo.State == TaskStatus.Finished)
+                if (TaskInfo.State == TaskStatus.Finish)
                 {
                     return true;
                 }
@@ -1287,8 +1287,8 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                     return false;
                 }
                 // For a non-employee executor, the executor's chief takes the executor's place. A
-                // missing chief is passed as id 0.
-                if (Model.Resource != null && !Model.Resource.IsEmployee && ResourceCache.IsCurrentUser(Model.Resource.ChiefId ?? 0))
+                // missing chief is passed as the empty id.
+                if (Model.Resource != null && !Model.Resource.IsEmployee && ResourceCache.IsCurrentUser(Model.Resource.ChiefId ?? ResourceId.Empty))
                 {
                     return false;
                 }
@@ -1324,7 +1324,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                     // initiator, its employee executor, or the chief of its non-employee executor.
                     return Model.Resource.IsEmployee
                         ? !ResourceCache.IsCurrentUser(Model.Resource)
-                        : !ResourceCache.IsCurrentUser(Model.Resource.ChiefId ?? 0);
+                        : !ResourceCache.IsCurrentUser(Model.Resource.ChiefId ?? ResourceId.Empty);
                 }
                 return false;
             }
@@ -1385,18 +1385,18 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                 // can be edited unless it is derived automatically under Progress reporting.
                 if (TaskWasGiven || (TaskWasGivenToPlanning && Model.LinkedPlannigWorkGuid == Guid.Empty))
                 {
-                    if (ParentPlan.TaskReportType == TaskReportType.Progress && ParentPlan.AutocalcRealEffortAndProgress)
+                    if (ParentPlan.TaskReportType == TaskReportType.PercentReport && ParentPlan.AutocalcRealEffortAndProgress)
                     {
                         return false;
                     }
                     else
                     {
-                        return ParentPlan.TaskReportType != TaskReportType.Effort;
+                        return ParentPlan.TaskReportType != TaskReportType.RealHoursReport;
                     }
                 }
                 else
                 {
-                    return !ParentPlan.AutocalcRealEffortAndProgress || ParentPlan.TaskReportType == TaskReportType.Effort;
+                    return !ParentPlan.AutocalcRealEffortAndProgress || ParentPlan.TaskReportType == TaskReportType.RealHoursReport;
                 }
             }
         }
@@ -1418,7 +1418,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                 {
                     // Real effort is the counterpart of progress: it can be edited unless it is
                     // derived automatically under Effort reporting.
-                    return !ParentPlan.AutocalcRealEffortAndProgress || ParentPlan.TaskReportType == TaskReportType.Progress;
+                    return !ParentPlan.AutocalcRealEffortAndProgress || ParentPlan.TaskReportType == TaskReportType.PercentReport;
                 }
             }
         }
@@ -1889,7 +1889,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                 
                 // Both branches store the value and roll it up to the parents. Only with automatic
                 // calculation on is progress then derived from the new real effort.
-                if (!ParentPlan.AutocalcRealEffortAndProgress && ParentPlan.TaskReportType == TaskReportType.Effort)
+                if (!ParentPlan.AutocalcRealEffortAndProgress && ParentPlan.TaskReportType == TaskReportType.RealHoursReport)
                 {
                     Model.RealEffort = value;
                     if (IsChildTask)
@@ -2114,7 +2114,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                 }
                 if (!IsParent)
                 {
-                    tmpActivity.RecalcTimeConstraints();
+                    tmpActivity.RecalcTimeConstraints(false);
                     var realEndTime = testResourceSchedule.GetEnd(StartTime, tmpActivity.Duration);
 
                     // A blocked end must stay exactly where it is; otherwise the new end must fall
@@ -2139,8 +2139,8 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                 }
                 if (value == null)
                 {
-                    // Clearing the executor also clears the fix state.
-                    Model.FixState = WorkFixState.NotFixed;
+                    // Clearing the executor returns the fix state to the default, fixed usage percent.
+                    Model.FixState = WorkFixState.FixUsagePercent;
                 }
                 OnPropertyChanged(nameof(ConstraintedResource));
             }
@@ -2381,12 +2381,12 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         #region Rights
         public bool CanModifiedBy(ResourceId userId)
         {
-            return HasAccessLevelFor(userId, AccessLevel.RightsWork);
+            return HasAccessLevelFor(userId, AccessLevel.ReadWrite);
         }
 
         public bool CanDecomposedBy(ResourceId userId)
         {
-            return !IsUnplannedWork && HasAccessLevelFor(userId, AccessLevel.Decomposition, AccessLevel.RightsWork);
+            return !IsUnplannedWork && HasAccessLevelFor(userId, AccessLevel.ReadDecompose, AccessLevel.ReadWrite);
         }
 
         private bool HasAccessLevelFor(ResourceId userId, params AccessLevel[] accessLevels)
@@ -2413,7 +2413,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
 
                 if (LinkedPlannigWork?.TaskInfo?.ResourceId == userId)
                 {
-                    return accessLevels.Contains(AccessLevel.Decomposition);
+                    return accessLevels.Contains(AccessLevel.ReadDecompose);
                 }
                 if (ParentTask != null && !ParentTask.IsProjectActivity)
                 {
@@ -2438,7 +2438,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                 {
                     // An explicit Work or Decomposition right is lowered to what the task actually
                     // allows right now, which can be as low as Read.
-                    if (userRight.GetRealAccess() == AccessLevel.RightsWork || userRight.GetRealAccess() == AccessLevel.Decomposition)
+                    if (userRight.GetRealAccess() == AccessLevel.ReadWrite || userRight.GetRealAccess() == AccessLevel.ReadDecompose)
                     {
                         if (!CanBeModified)
                         {
@@ -2446,27 +2446,27 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                             {
                                 return AccessLevel.Read;
                             }
-                            return AccessLevel.Decomposition;
+                            return AccessLevel.ReadDecompose;
                         }
-                        return AccessLevel.RightsWork;
+                        return AccessLevel.ReadWrite;
                     }
                     return userRight.GetRealAccess();
 
                 }
                 if (HasLinkedPlannigWork && LinkedPlannigWork.Resource.ResourceId == CurrentUserId)
                 {
-                    return AccessLevel.Decomposition;
+                    return AccessLevel.ReadDecompose;
                 }
                 if (Iniciator?.ResourceId == CurrentUserId)
                 {
-                    return AccessLevel.RightsWork;
+                    return AccessLevel.ReadWrite;
                 }
                 if (ParentTask != null && !ParentTask.IsProjectActivity)
                 {
                     return ParentTask.RealAccessLevel;
                 }
                 // With no plan and no other rule, full rights are the default.
-                return ParentPlan?.RealAccessLevel ?? AccessLevel.RightsWork;
+                return ParentPlan?.RealAccessLevel ?? AccessLevel.ReadWrite;
             }
         }
 
@@ -2535,7 +2535,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                         OnPropertyChanged(nameof(ComplitePercent));
                     }
                 }
-                else if (ParentPlan.TaskReportType == TaskReportType.Progress && ParentPlan.AutocalcRealEffortAndProgress)
+                else if (ParentPlan.TaskReportType == TaskReportType.PercentReport && ParentPlan.AutocalcRealEffortAndProgress)
                 {
                     // Progress is real effort as a share of effort: for example, 12 of 40 hours
                     // gives 30. A missing real effort gives 0.
@@ -2699,7 +2699,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             }
             else
             {
-                if (!IsUnplannedWork && ParentPlan?.TaskReportType == TaskReportType.Effort)
+                if (!IsUnplannedWork && ParentPlan?.TaskReportType == TaskReportType.RealHoursReport)
                 {
                     // The real effort of an unfinished leaf follows its progress: for example, 40
                     // hours at 25% gives 10 hours.
@@ -2790,7 +2790,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             {
                 // When no resource object is set, the first resource is resolved from the resource
                 // string. An unknown resource gives 0.
-                var oldRes = ResourceCache.AllResourcesTree.GetResourceFromString(Resources);
+                var oldRes = Model.GetResource(ResourceCache.AllResourcesTree.ResourcesTreeToList());
                 SetCost(oldRes == null ? 0 : GetWageRateByResource(oldRes) * Effort, raiseNotifications);
             }
             else
@@ -2830,7 +2830,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             }
             else if (!string.IsNullOrEmpty(Resources))
             {
-                var oldRes = ResourceCache.AllResourcesTree.GetResourceFromString(Resources);
+                var oldRes = Model.GetResource(ResourceCache.AllResourcesTree.ResourcesTreeToList());
                 if (RealEffort.HasValue)
                 {
                     RealCost = oldRes == null ? 0 : GetWageRateByResource(oldRes) * RealEffort.Value.TotalHours;
@@ -3027,10 +3027,10 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                     if (resource.ChiefId != null) return true;
                     message = String.Format(LocalizedResources.CannotAssignDepartmentWithoutChiefAsExecutor, resource.Name);
                     break;
-                case ResourceRole.Company:
+                case ResourceRole.GroupCompany:
                     message = String.Format(LocalizedResources.CannotAssignCompanyAsExecutor, resource.Name);
                     break;
-                case ResourceRole.Post:
+                case ResourceRole.Position:
                     message = String.Format(LocalizedResources.CannotAssignPostAsExecutor, resource.Name);
                     break;
                 default:
@@ -3187,9 +3187,9 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             var currentUserRight = clone.UserRights.Where(ur => ResourceCache.IsSameEmployee(ur.UserId, clone.AuthorId)).MaxRights();
             clone.TaskJournal = TaskJournal?.Clone() as TaskJournal;
             if (currentUserRight != null)
-                currentUserRight.Access = AccessLevel.RightsWork;
+                currentUserRight.Access = AccessLevel.ReadWrite;
             else
-                clone.UserRights.Add(new UserRight(ResourceCache.CurrentUser, AccessLevel.RightsWork, AccessLevel.Read, AccessLevel.RightsWork));
+                clone.UserRights.Add(new UserRight(ResourceCache.CurrentUser, AccessLevel.ReadWrite, AccessLevel.Read, AccessLevel.ReadWrite));
 
             // The custom field view models are rebuilt from the cloned model only when it has any.
             if (clone.Model.CustomFields.Any())

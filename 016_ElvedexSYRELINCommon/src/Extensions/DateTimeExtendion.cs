@@ -18,7 +18,7 @@ namespace Elvedex.SYRELIN.Common.Extensions
         /// kept. Otherwise the result is midnight of the day after the real end. For example,
         /// planned 10.03 17:00 with real 12.03 09:00 gives 13.03 00:00.
         /// </summary>
-        public static DateTime GetAdjustedEndTime(DateTime planedEndTime, DateTime realEndTime)
+        public static DateTime GetAdjustedEndTime(this DateTime planedEndTime, DateTime realEndTime)
         {
             var adjustedEndTime = RoundToDays(realEndTime); // округляем реальную дату окончания до дней.
 

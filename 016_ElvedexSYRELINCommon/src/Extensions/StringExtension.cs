@@ -5,7 +5,7 @@ namespace Elvedex.SYRELIN.Common.Extensions
 {
     public static class StringExtension
     {
-        public static string GetTrimmedNotNullString(string source)
+        public static string GetTrimmedNotNullString(this string source)
         {
             return !string.IsNullOrWhiteSpace(source) ? source.Trim() : string.Empty;
         }

@@ -5,7 +5,7 @@ namespace Elvedex.SYRELIN.Common.Helpers
         /// <summary>
         /// The second argument is not used; the first is returned unchanged.
         /// </summary>
-        public static string ProjectToProjectStructure(string loodsmanResource, string networkResource)
+        public static string ProjectToProjectStructure(this string loodsmanResource, string networkResource)
         {
             return loodsmanResource;
         }
@@ -13,7 +13,7 @@ namespace Elvedex.SYRELIN.Common.Helpers
         /// <summary>
         /// The second argument is not used; the first is returned unchanged.
         /// </summary>
-        public static string PlanToProject(string planResource, string projectResource)
+        public static string PlanToProject(this string planResource, string projectResource)
         {
             return planResource;
         }

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using Elvedex.SYRELIN.Data.Extensions;
 using Elvedex.SYRELIN.Data.Models.Task;
 
 namespace Elvedex.SYRELIN.Data.Models
@@ -105,5 +107,28 @@ namespace Elvedex.SYRELIN.Data.Models
         public TaskJournal TaskJournal { get; set; }
 
         public List<Message> Chat { get; set; }
+
+        /// <summary>
+        /// Задание подготовлено, но не выдано: его можно выдать.
+        /// </summary>
+        public bool CanBeStarted => State == TaskStatus.DontHand;
+
+        /// <summary>
+        /// Задание выдано и не закрыто: его можно отозвать.
+        /// </summary>
+        public bool CanBeStopped => State == TaskStatus.Hand || State == TaskStatus.Start || State == TaskStatus.Ready;
+
+        public bool StateIsBreak => State == TaskStatus.Break;
+
+        public bool IsNotFinishedTask => State != TaskStatus.Finish && State != TaskStatus.Break;
+
+        /// <summary>
+        /// Подписи состояний задания (из их описаний в ресурсах).
+        /// </summary>
+        public static Dictionary<TaskStatus, string> GetStatusToolTipDescriptionDictionary()
+        {
+            return Enum.GetValues(typeof(TaskStatus)).Cast<TaskStatus>()
+                .ToDictionary(status => status, status => EnumExtention.GetLocalizedDescription(status));
+        }
     }
 }

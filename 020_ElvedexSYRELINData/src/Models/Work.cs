@@ -765,6 +765,16 @@ namespace Elvedex.SYRELIN.Data.Models
             return resources.FirstOrDefault(resource => resource.ResourceId == resourceId);
         }
 
+        /// <summary>
+        /// Id исполнителя: the first resource of the assignment string, EmptyResource when there
+        /// is none.
+        /// </summary>
+        public ResourceId GetResourceId()
+        {
+            var usage = ResourceExtensions.ResourcesUsageList(Resources);
+            return usage.Count == 0 ? ResourceId.EmptyResource : usage.Keys.First();
+        }
+
         public void SetComplitePercentFromEffort(TimeSpan? effort)
         {
             // Percentage is real hours over planned hours capped at 100, e.g. 6 h of 8 gives 75;

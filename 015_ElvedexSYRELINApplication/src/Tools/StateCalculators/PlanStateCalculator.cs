@@ -40,7 +40,7 @@ namespace Elvedex.SYRELIN.Application.Tools.StateCalculators
 
         public bool IsStartedPlan(IShortPlan plan, SyrelinTimePeriod period)
         {
-            return plan.State == PlanState.Running &&
+            return plan.State == PlanState.Started &&
                    plan.BaseStartTime != null &&
                    plan.BaseEndTime != null &&
                    IntervalCalculator.Instanse.IsInTimeInterval(plan, period);
@@ -52,7 +52,7 @@ namespace Elvedex.SYRELIN.Application.Tools.StateCalculators
         /// </summary>
         public bool IsOutdatedEndPlan(IPlan plan, SyrelinTimePeriod period)
         {
-            return plan.State == PlanState.Running &&
+            return plan.State == PlanState.Started &&
                 plan.BaseStartTime != null &&
                 plan.BaseEndTime != null &&
                 plan.BaseEndTime.Value.Date >= period.BeginDate &&
@@ -62,7 +62,7 @@ namespace Elvedex.SYRELIN.Application.Tools.StateCalculators
 
         public bool IsCompletedPlan(IPlan plan, SyrelinTimePeriod period)
         {
-            return plan.State == PlanState.Running &&
+            return plan.State == PlanState.Started &&
                 IntervalCalculator.Instanse.IsInTimeInterval(plan, period) &&
                 IsAllTasksCompleted(plan);
         }
@@ -75,7 +75,7 @@ namespace Elvedex.SYRELIN.Application.Tools.StateCalculators
 
         private static bool IsNotRunningPlan(IShortPlan plan)
         {
-            return plan.State == PlanState.NotStarted || plan.State == PlanState.Approved;
+            return plan.State == PlanState.Planned || plan.State == PlanState.Booked;
         }
 
         /// <summary>
@@ -96,9 +96,9 @@ namespace Elvedex.SYRELIN.Application.Tools.StateCalculators
             var resultState = FilteredPlanState.None;
             switch (plan.State)
             {
-                case PlanState.NotStarted:
-                case PlanState.Approved:
-                case PlanState.Running:
+                case PlanState.Planned:
+                case PlanState.Booked:
+                case PlanState.Started:
                     {
                         resultState = GetActualPlanState(plan, period, resultState);
                     }
@@ -115,7 +115,7 @@ namespace Elvedex.SYRELIN.Application.Tools.StateCalculators
                     }
 
                     break;
-                case PlanState.Cancelled:
+                case PlanState.Archived:
                     resultState = FilteredPlanState.Archived;
                     break;
                 case PlanState.Template:
@@ -140,7 +140,7 @@ namespace Elvedex.SYRELIN.Application.Tools.StateCalculators
                     resultState |= FilteredPlanState.OutOfDateStart;
                 }
             }
-            else if (plan.State == PlanState.Running)
+            else if (plan.State == PlanState.Started)
             {
                 if (IsStartedPlan(plan, period))
                 {

@@ -2,6 +2,8 @@ using System;
 using System.Linq;
 using MelleRa.Windows.Controls.Gantt.Model;
 using Elvedex.SYRELIN.Application.ViewModel;
+using Elvedex.SYRELIN.GanttControl.Interfaces;
+using Elvedex.SYRELIN.GanttControl.Models;
 
 namespace Elvedex.SYRELIN.Application.View.Extensions
 {
@@ -23,6 +25,30 @@ namespace Elvedex.SYRELIN.Application.View.Extensions
         }
 
         public static WorkViewModel GetDataSource(this IActivity activity)
+        {
+            return activity.GetDataSource<WorkViewModel>();
+        }
+
+        /// <summary>
+        /// Источник данных активности плана (гантт РПМ); как и для IActivity, бросает
+        /// InvalidCastException, если активность не DataBoundPlanActivity или источник не T.
+        /// </summary>
+        public static T GetDataSource<T>(this IPlanActivity activity) where T : class
+        {
+            if (!(activity is DataBoundPlanActivity dataBoundActivity))
+            {
+                throw new InvalidCastException("Данная activity не является классом DataBoundPlanActivity.");
+            }
+
+            if (!((object)dataBoundActivity.DataSource is T castedDataSource))
+            {
+                throw new InvalidCastException($"Не удалось получить источник данных типа '{typeof(T).Name}'.");
+            }
+
+            return castedDataSource;
+        }
+
+        public static WorkViewModel GetDataSource(this IPlanActivity activity)
         {
             return activity.GetDataSource<WorkViewModel>();
         }

@@ -10,6 +10,8 @@ using Elvedex.SYRELIN.GanttControl.Models;
 
 namespace Elvedex.SYRELIN.Application.View.Extensions
 {
+    using GanttControl = MelleRa.Windows.Controls.Gantt.GanttControl;
+
     /// <summary>
     /// Класс-раширение компонета гантт
     /// </summary>

@@ -11,7 +11,6 @@ using Elvedex.SYRELIN.Application.ViewModel.Chat;
 using Elvedex.SYRELIN.Application.ViewModel.TaskJournalViewModels;
 using Elvedex.SYRELIN.Application.ViewModel.UserRights;
 using Elvedex.SYRELIN.CommonInterfaces;
-using Elvedex.SYRELIN.Data.Helper;
 using Elvedex.SYRELIN.Data.Models;
 using Elvedex.SYRELIN.DatabaseCache;
 using Elvedex.SYRELIN.GanttControl.Interfaces;

@@ -1,0 +1,6 @@
+namespace Elvedex.SYRELIN.Application.Tools
+{
+    public class PlanBackupManager
+    {
+    }
+}

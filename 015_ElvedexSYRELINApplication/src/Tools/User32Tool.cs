@@ -1,0 +1,14 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace Elvedex.SYRELIN.Application.Tools
+{
+    /// <summary>
+    /// Вызовы user32.dll.
+    /// </summary>
+    public static class User32Tool
+    {
+        [DllImport("user32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
+        public static extern bool SetWindowText(IntPtr hWnd, string lpString);
+    }
+}

@@ -1,0 +1,6 @@
+namespace Elvedex.SYRELIN.Application.ViewModel.WorkDialogViewModels
+{
+    public class WorkPropertiesViewModel : BaseViewModel
+    {
+    }
+}
