@@ -277,7 +277,7 @@ namespace Elvedex.SYRELIN.Data
 			return result;
 		}
 
-		public static string GetHoursMinutesString(double hours)
+		public static string GetHoursMinutesString(this double hours)
 		{
 			int intHour = (int) hours;
 			// Treats the first two decimals as hundredths of an hour and scales them by 0.6 into

@@ -54,6 +54,15 @@ namespace Ru.SYRELIN.Localization.Properties {
         }
         
         /// <summary>
+        ///   Находит локализованную строку, похожую на Вернуться к списку планов.
+        /// </summary>
+        public static string ReturnToPlanListNetwork {
+            get {
+                return ResourceManager.GetString("ReturnToPlanListNetwork", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Находит локализованную строку, похожую на Отозвана.
         /// </summary>
         public static string Revoked {

@@ -26,6 +26,11 @@ namespace Elvedex.SYRELIN.Application.Dialogs
             Title = model.IsTemplate ? LocalizationResources.SelectTemplateHeader : LocalizationResources.SelectPlanHeader.PlanToProject(LocalizationResources.SelectPlanHeaderNetwork);
         }
 
+        private void OkOnClick(object sender, RoutedEventArgs e)
+        {
+            DialogResult = true;
+        }
+
         /// <summary>
         /// Restores the saved grid layout each time the list opens, so column changes made in one
         /// opening carry over to the next.
@@ -34,7 +39,7 @@ namespace Elvedex.SYRELIN.Application.Dialogs
         {
             if (sender is PlanComboBox ctrl)
             {
-                ctrl.ApplySettings(GridViewSettings.Deserialize(Settings.Default.AddSubplanDialogGridViewSettings));
+                ctrl.ApplySettings(GridViewSettings.Deserialize(Properties.Settings.Default.AddSubplanDialogGridViewSettings));
             }
         }
 
@@ -46,7 +51,7 @@ namespace Elvedex.SYRELIN.Application.Dialogs
         {
             if (sender is PlanComboBox ctrl)
             {
-                Settings.Default.AddSubplanDialogGridViewSettings = GridViewSettings.Serialize(ctrl.Settings());
+                Properties.Settings.Default.AddSubplanDialogGridViewSettings = GridViewSettings.Serialize(ctrl.Settings());
             }
         }
     }

@@ -5,6 +5,7 @@ using System.Windows.Input;
 using Elvedex.SYRELIN.Application.Controls;
 using Elvedex.SYRELIN.Application.Navigation;
 using Elvedex.SYRELIN.Application.ViewModel;
+using Elvedex.SYRELIN.Application.ViewModel.Scheduler;
 using Elvedex.SYRELIN.Common.Helpers;
 using Elvedex.SYRELIN.Controls;
 using Elvedex.SYRELIN.Controls.Controls;
@@ -38,7 +39,7 @@ namespace Elvedex.SYRELIN.Application.Dialogs
         {
             currentPlan.IsOpened = true;
             this.DataContext = new EditPlanViewModel(data, currentPlan, NavigationManager.Instance.Services, isReadOnly);
-            this.Title = this.Model.IsTemplate ? Resources.TemplateProperties : ResourceHelper.PlanToProject(Resources.PlanProperties, Resources.PlanPropertiesNetwork);
+            this.Title = this.Model.IsTemplate ? Ru.SYRELIN.Localization.Properties.Resources.TemplateProperties : ResourceHelper.PlanToProject(Ru.SYRELIN.Localization.Properties.Resources.PlanProperties, Ru.SYRELIN.Localization.Properties.Resources.PlanPropertiesNetwork);
         }
 
         /// <summary>

@@ -67,7 +67,7 @@ namespace Elvedex.SYRELIN.Application.Dialogs
             var q = new ProjectToProjectStructureConverter();
             // The title comes from the converter, given the project title as the value and the
             // structure title as the parameter.
-            Title = (string)q.Convert(Resources.ProjectTitle, typeof(string), Resources.ProjectStructureTitle, null);
+            Title = (string)q.Convert(Ru.SYRELIN.Localization.Properties.Resources.ProjectTitle, typeof(string), Ru.SYRELIN.Localization.Properties.Resources.ProjectStructureTitle, null);
         }
 
         void OnSelectProject(object sender, ExecutedRoutedEventArgs e)

@@ -625,7 +625,7 @@ namespace Elvedex.SYRELIN.Application.Helpers
 
                 // The duplicate-id log runs before the access check, so duplicates are logged even
                 // for plans the user cannot see. Denied plans add no rows to any table.
-                if(plan.UserRights.GetCurrentUserAccessLevel() == AccessLevel.Denied)
+                if(plan.UserRights.GetCurrentUserAccessLevel() == AccessLevel.Deny)
                     continue;
 
                 AddCustomFieldsToTaskTable(taskTable, shortPlan.Model);
@@ -694,7 +694,7 @@ namespace Elvedex.SYRELIN.Application.Helpers
 
                 if(shortPlan.TaskItems.Count > 0 && _options.IncludeActivities) {
                     foreach(WorkViewModel taskItem in shortPlan.TaskItems) {
-                        if(taskItem.UserRights.GetCurrentUserAccessLevel() == AccessLevel.Denied)
+                        if(taskItem.UserRights.GetCurrentUserAccessLevel() == AccessLevel.Deny)
                             continue;
 
                         var outerTask = taskItem.OuterTaskId ?? taskItem.OuterTaskToPlanningId;

@@ -98,7 +98,7 @@ namespace Elvedex.SYRELIN.Application.Helpers
         /// <param name="treeItem"></param>
         /// <param name="projectService"></param>
         /// <returns></returns>
-        public static IProjectTreeItem GetTreeItemModel(ITreeItem treeItem, IProjectService projectService)
+        public static IProjectTreeItem GetTreeItemModel(this ITreeItem treeItem, IProjectService projectService)
         {
             Project project = treeItem as Project;
             if (project != null)
@@ -763,17 +763,17 @@ namespace Elvedex.SYRELIN.Application.Helpers
             }
 
             //// если Operation name ReadOnly
-            if (selectedWork.IsReadOnlyName && columnType == PlanColumnType.Name)
+            if (selectedWork.IsReadOnlyName && columnType == PlanColumnType.Task)
             {
                 return true;
             }
 
             ////Если план не в состоянии черновика то только некоторые поля могут быть открыты для редактирования
-            if (planState != PlanState.Project && !selectedWork.IsUnplannedWork)
+            if (planState != PlanState.Planned && !selectedWork.IsUnplannedWork)
             {
-                if (columnType == PlanColumnType.PercentCompletion && selectedWork.CanEditPercent
-                    || columnType == PlanColumnType.RealStart && selectedWork.CanEditTimes
-                    || columnType == PlanColumnType.RealEnd && selectedWork.CanEditTimes
+                if (columnType == PlanColumnType.Progress && selectedWork.CanEditPercent
+                    || columnType == PlanColumnType.RealStartTime && selectedWork.CanEditTimes
+                    || columnType == PlanColumnType.RealEndTime && selectedWork.CanEditTimes
                     || columnType == PlanColumnType.RealEffort && selectedWork.CanEditRealEffort)
                 {
                     return false;
@@ -781,11 +781,11 @@ namespace Elvedex.SYRELIN.Application.Helpers
             }
 
             // Операции, выпадающие за границу плана можно менять только если открыть Project целиком
-            if (planState == PlanState.Project || selectedWork.IsUnplannedWork)
+            if (planState == PlanState.Planned || selectedWork.IsUnplannedWork)
             {
-                if (columnType == PlanColumnType.PercentCompletion && selectedWork.CanEditPercent
-                    || columnType == PlanColumnType.RealStart && selectedWork.CanEditTimes
-                    || columnType == PlanColumnType.RealEnd && selectedWork.CanEditTimes
+                if (columnType == PlanColumnType.Progress && selectedWork.CanEditPercent
+                    || columnType == PlanColumnType.RealStartTime && selectedWork.CanEditTimes
+                    || columnType == PlanColumnType.RealEndTime && selectedWork.CanEditTimes
                     || columnType == PlanColumnType.RealEffort && selectedWork.CanEditRealEffort)
                 {
                     return true;
@@ -804,16 +804,16 @@ namespace Elvedex.SYRELIN.Application.Helpers
                 {
                     ////Start Plan, End Plan, Duration
                     ////Start Earned, End Earned, Duration Earned,
-                    case PlanColumnType.PlanStart:
-                    case PlanColumnType.PlanFinish:
+                    case PlanColumnType.StartTime:
+                    case PlanColumnType.EndTime:
                     case PlanColumnType.Duration:
-                    case PlanColumnType.RealStart:
-                    case PlanColumnType.RealEnd:
+                    case PlanColumnType.RealStartTime:
+                    case PlanColumnType.RealEndTime:
                     case PlanColumnType.RealEffort:
                     case PlanColumnType.EarnedStart:
                     case PlanColumnType.EarnedEnd:
                     case PlanColumnType.EarnedDuration:
-                    case PlanColumnType.PlanedEffort:
+                    case PlanColumnType.Effort:
                     case PlanColumnType.IR:
                     case PlanColumnType.IRDAsDuration:
                     ////float
@@ -821,9 +821,9 @@ namespace Elvedex.SYRELIN.Application.Helpers
                     //// ресурсы показывают только для конечных операций
                     case PlanColumnType.Resource:
                     ////% Выполнения для плана
-                    case PlanColumnType.PercentCompletion:
+                    case PlanColumnType.Progress:
                     ////затраты 
-                    case PlanColumnType.TotalCost:
+                    case PlanColumnType.Cost:
                     case PlanColumnType.RealCost:
                         return true;
                 }

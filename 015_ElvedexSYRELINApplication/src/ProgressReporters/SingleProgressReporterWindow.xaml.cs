@@ -36,7 +36,7 @@ namespace Elvedex.SYRELIN.Application.ProgressReporters
             SelfUpdate(
                 () => {
                     CancelButton.IsEnabled = false;
-                    CancelButton.Content = Resources.Cancelation;
+                    CancelButton.Content = Ru.SYRELIN.Localization.Properties.Resources.Cancelation;
                     // Cancel only raises a flag on the report; the work must check it and stop by
                     // itself.
                     Report.IsCancel = true;

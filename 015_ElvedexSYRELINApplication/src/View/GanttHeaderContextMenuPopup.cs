@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
-using Ru.SYRELIN.Localization.Properties;
+using LocalizationResources = Ru.SYRELIN.Localization.Properties.Resources;
 
 namespace Elvedex.SYRELIN.Application.View
 {
@@ -58,7 +58,7 @@ namespace Elvedex.SYRELIN.Application.View
 
             if (_showCustomFields)
             {
-                var customFields = new MenuItem { Header = Resources.NewCustomizableField };
+                var customFields = new MenuItem { Header = LocalizationResources.NewCustomizableField };
                 customFields.Click += (s, args) =>
                 {
                     IsOpen = false;

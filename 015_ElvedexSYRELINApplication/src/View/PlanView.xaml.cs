@@ -657,7 +657,7 @@ namespace Elvedex.SYRELIN.Application.View {
         gantt.GanttModel.ProjectActivity.ChildActivities.IndexOf(gantt.SelectedActivity) + 1);
       // The selected task then moves under the new summary. Selection is restored to it
       // afterwards.
-      ViewModel.GanttModel.ReparentActivity(selectedActivity, activity);
+      ViewModel.GanttModel.ReparentActivity(selectedActivity, activity, -1);
       gantt.SelectedActivity = selectedActivity;
     }
 
@@ -1531,7 +1531,7 @@ namespace Elvedex.SYRELIN.Application.View {
       else {
         column = CreateCustomColumn(planCustomField, width);
       }
-      column.SetPlanColumnType(PlanColumnType.CustomField);
+      column.SetPlanColumnType(PlanColumnType.CustomFields);
       column.SetColumnGuid(planCustomField.Guid);
       switch (planCustomField.Type) {
       case CustomFieldType.String:

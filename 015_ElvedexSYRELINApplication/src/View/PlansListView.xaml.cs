@@ -51,6 +51,7 @@ using static Telerik.Windows.Controls.Windows8Palette;
 using Xceed.Wpf.Toolkit.Primitives;
 
 using GanttGridHelper = Elvedex.SYRELIN.Application.Helpers.Helper;
+using Helper = Elvedex.SYRELIN.Application.Helpers.Helper;
 using Path = System.Windows.Shapes.Path;
 
 namespace Elvedex.SYRELIN.Application.View
@@ -251,7 +252,7 @@ namespace Elvedex.SYRELIN.Application.View
 
 		private void OnLaunchResourceSchedulers(object o, EventArg<ResourceShedulesViewModel> args)
 		{
-			ResourceShedulesDialog dialog = new ResourceShedulesDialog(args.Data);
+			ResourceHierarchyShedulesDialog dialog = new ResourceHierarchyShedulesDialog(args.Data);
 			// A cancelled dialog clears the data, so the requester can tell it was not accepted.
 			if(!(Helper.LaunchDialog(dialog) ?? false)) args.Data = null;
 		}
@@ -1377,6 +1378,17 @@ namespace Elvedex.SYRELIN.Application.View
 			fxGantt.ScaleToFitDatesOnVisibleView(startTime, endTime, 1.2);
 		}
 
+		/// <summary>
+		/// Масштабирует диаграмму по срокам показанных планов.
+		/// </summary>
+		private void OnScaleEvent(object sender, EventArgs args)
+		{
+			var plans = ViewModel.FiltredProjects?.Where(plan => plan.BaseStartTime.HasValue && plan.BaseEndTime.HasValue).ToList();
+			if (plans == null || plans.Count == 0)
+				return;
+			ScaleGantt(plans.Min(plan => plan.BaseStartTime.Value), plans.Max(plan => plan.BaseEndTime.Value));
+		}
+
 		#region Text Filters
 
 		private void TextColumnClick(object sender, RoutedEventArgs e)
@@ -1460,8 +1472,8 @@ namespace Elvedex.SYRELIN.Application.View
 
 		private void SetFilterIcon(DataGridColumnHeader column, bool isFiltered)
 		{
-			Path noFilterIcon = column?.GetVisualChild<Path>();
-			DpiImage filterIcon = column?.GetVisualChild<DpiImage>();
+			Path noFilterIcon = column?.FindVisualChild<Path>();
+			DpiImage filterIcon = column?.FindVisualChild<DpiImage>();
 			
 			// Headers without both icon elements are left unchanged.
 			if(noFilterIcon == null || filterIcon == null) return;

@@ -1,11 +1,13 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Elvedex.SYRELIN.Application.ViewModel
 {
     /// <summary>
     /// Именованная группа команд и переключателей, показываемая одним элементом.
     /// </summary>
-    public class CommandGroupViewModel
+    public class CommandGroupViewModel : IDisposable
     {
         public CommandGroupViewModel()
         {
@@ -15,5 +17,16 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         public string Name { get; set; }
 
         public List<object> Items { get; set; }
+
+        /// <summary>
+        /// Освобождает элементы группы, которым это нужно.
+        /// </summary>
+        public void Dispose()
+        {
+            foreach (IDisposable item in Items.OfType<IDisposable>())
+            {
+                item.Dispose();
+            }
+        }
     }
 }

@@ -98,7 +98,20 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         /// </summary>
         public List<IGrouping<string, ShortPlanViewModel>> Groups { get; private set; } = new List<IGrouping<string, ShortPlanViewModel>>();
 
-        public PlanListGroupType? GroupType => _groupType;
+        /// <summary>
+        /// Группировка планов; установка группирует заново, как команда группировки.
+        /// </summary>
+        public PlanListGroupType? GroupType
+        {
+            get { return _groupType; }
+            set
+            {
+                if (value != null)
+                {
+                    DoGrouping(null, value.Value);
+                }
+            }
+        }
 
         public CommandGroupViewModel GroupingCommands { get; private set; }
 

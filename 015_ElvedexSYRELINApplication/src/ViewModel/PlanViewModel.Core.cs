@@ -232,6 +232,14 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             return viewModel;
         }
 
+        /// <summary>
+        /// Редактор плана вне списка планов (например, для расчёта загрузки ресурсов).
+        /// </summary>
+        public static Task<PlanViewModel> CreateAsync(ShortPlanViewModel plan, bool needReload, IServiceProvider services)
+        {
+            return CreateAsync(plan, needReload, null, PlanListNavigationState.Plans, services);
+        }
+
         private async Task InitAsync()
         {
             SyrelinUserInfo userInfo = ResourceCache.CurrentUserInfo;
@@ -260,7 +268,34 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             UpdateFilteredResources();
             _allGivenTaskForCurrentUser = await _taskService.GetAllTasksForCurrentUserAsync();
             SubscribeToTaskItems();
+            CreateGanttModel();
             PlanInfo.IsOpened = true;
+
+            var dataBaseService = Services.GetService<IDataBaseService>();
+            if (IsPartialEditable && dataBaseService != null)
+            {
+                _planBackupManager = new PlanBackupManager(PlanInfo, dataBaseService, () => _allowSave);
+                _planBackupManager.Start();
+            }
+        }
+
+        /// <summary>
+        /// Модель диаграммы над работами плана; работы, добавленные или удалённые в диаграмме,
+        /// попадают в TaskItems. Гантт плана получает модель через привязку к GanttModel.
+        /// </summary>
+        private void CreateGanttModel()
+        {
+            DataBoundPlanGantt oldModel = GanttModel;
+            DateTime start = PlanInfo.BaseStartTime ?? PlanInfo.TasksStartTime ?? DateTime.Today;
+            DateTime end = PlanInfo.BaseEndTime ?? PlanInfo.TasksEndTime ?? start;
+            MelleRa.GanttControls.HierarchicalModel.WorkTimeSchedule schedule = PlanInfo.Calendar == null || PlanInfo.Calendar.IsDefaultShedule
+                ? Elvedex.SYRELIN.Data.Settings.GlobalSettings.DefaultPlanShedule.Schedule
+                : PlanInfo.Calendar.Schedule;
+            GanttModel = new DataBoundPlanGantt(TaskItems.Cast<IPlanActivityBoundObject>().ToList(), start, end, _projectResources, schedule, null,
+                obj => TaskItems.Add((WorkViewModel)obj), obj => TaskItems.Remove((WorkViewModel)obj));
+            GanttModel.FilteredResources = FilteredResources;
+            OnPropertyChanged(nameof(GanttModel));
+            oldModel?.Dispose();
         }
 
         #endregion
@@ -303,7 +338,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             CallEvent(OpenWorkChatEvent);
         }
 
-        private void UpdateChatProperties()
+        public void UpdateChatProperties()
         {
             OnPropertyChanged(nameof(IsSelectedTasksEditable));
             OnPropertyChanged(nameof(IsSelectedTaskCanBeDecomposed));
@@ -398,6 +433,12 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                 }
 
                 _allowSave = false;
+                var dataBaseService = Services.GetService<IDataBaseService>();
+                if (saved && dataBaseService != null)
+                {
+                    PlanBackupManager.DeleteBackup(PlanInfo.SaveId, dataBaseService);
+                }
+
                 if (saved && needUpdate)
                 {
                     await RefreshProjectAsync();
@@ -446,6 +487,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             await PlanInfo.LoadProjectAsync(plan);
             TaskItems = await PlanInfo.GetTaskItemsAsync();
             SubscribeToTaskItems();
+            CreateGanttModel();
             _isPartialEditable = null;
             UndoRedoManager.UndoRedoManager.Instance().Clear();
             OnPropertyChanged(nameof(TaskItems));
@@ -473,20 +515,33 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             await (ShowProjectTask.UpdateValueTask ?? Task.CompletedTask);
         }
 
-        public void OnPluginUnLoaded(object sender, EventArgs args)
+        public void OnPluginUnLoaded()
         {
             _planBackupManager?.Stop();
         }
 
         public void Dispose()
         {
+            Dispose(false);
+        }
+
+        /// <summary>
+        /// Освобождает редактор; с saveCommands команды остаются рабочими (страница уходит, а
+        /// модель ещё используется).
+        /// </summary>
+        public void Dispose(bool saveCommands)
+        {
             TaskItems.CollectionChanged -= TaskItemsCollectionChanged;
             foreach (WorkViewModel work in TaskItems)
             {
                 work.PropertyChanged -= TaskPropertyChanged;
             }
+            _planBackupManager?.Stop();
             CallEvent(DisposeEvent);
-            _commandsFactory.DisposeCommands();
+            if (!saveCommands)
+            {
+                _commandsFactory.DisposeCommands();
+            }
         }
 
         #endregion
@@ -863,13 +918,15 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                     return;
                 using (new UndoTransaction("Add works from dictionary"))
                 {
-                    foreach (Work dictionaryWork in dialog.SelectedWorks)
+                    foreach (WorkDictionaryRecord record in dialog.SelectedWorks)
                     {
                         WorkViewModel work = GetNewTask(true);
-                        work.TaskName = dictionaryWork.TaskName;
-                        work.RequiredEffort = dictionaryWork.RequiredEffort;
-                        work.Resources = dictionaryWork.Resources;
-                        work.Description = dictionaryWork.Description;
+                        work.TaskName = record.Name;
+                        work.RequiredEffort = TimeSpan.FromHours(record.Effort);
+                        if (record.Executor != null)
+                        {
+                            work.ConstraintedResource = record.Executor;
+                        }
                         OnAddTask(work);
                     }
                 }
@@ -1307,12 +1364,15 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             }
         }
 
-        public void SetBasePlan(BasePlanViewModel basePlan)
+        /// <summary>
+        /// Показывает у работ сроки выбранного базового плана (Guid.Empty — без базового плана).
+        /// </summary>
+        public void SetBasePlan(Guid basePlanId)
         {
-            if (basePlan == null)
-                return;
-            PlanInfo.UpdateTasksBaselines(basePlan.Id);
-            CallEvent(RebindEvent);
+            foreach (WorkViewModel work in TaskItems)
+            {
+                work.SelectedBasePlanId = basePlanId;
+            }
         }
 
         #endregion
@@ -1381,20 +1441,15 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         }
 
         /// <summary>
-        /// Перемещение строк перетаскиванием: работы встают перед целевой (отменяемо).
+        /// Перемещает работу на позицию index среди детей parent (вверх или вниз по списку); отмену
+        /// записывает вызывающий.
         /// </summary>
-        public void MoveRows(IList<IPlanActivity> activities, IPlanActivity target)
+        public void MoveRows(IPlanActivity activity, IPlanActivity parent, int index)
         {
-            if (target == null || activities == null || activities.Count == 0)
+            if (activity == null)
                 return;
-            using (new UndoTransaction("Move works"))
-            {
-                int index = target.Parent?.Children.Cast<IPlanActivity>().ToList().IndexOf(target) ?? 0;
-                foreach (IPlanActivity activity in activities.Where(act => act != target))
-                {
-                    ((DataBoundPlanGantt)GanttModel).MoveActivity(activity, target.Parent, index++);
-                }
-            }
+            ((DataBoundPlanGantt)GanttModel).MoveActivity(activity, parent, index);
+            _allowSave = true;
             SynchTaskItems();
         }
 

@@ -483,6 +483,11 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         /// </summary>
         public bool CanBeModified => CanModifiedBy(ResourceCache.CurrentUserId);
 
+        /// <summary>
+        /// The plan denies the current user any access.
+        /// </summary>
+        public bool HasCurrentUserBlocked => IsDeniedFor(ResourceCache.CurrentUserId);
+
         public bool CanEditByUserRights => CanBeModified;
 
         /// <summary>

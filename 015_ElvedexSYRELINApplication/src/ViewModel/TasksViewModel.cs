@@ -37,7 +37,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         /// Tasks are copies of the incoming works, so the renumbering, indent changes and resource
         /// replacement done below never touch the objects owned by their plans.
         /// </summary>
-        public TasksViewModel(IEnumerable<WorkViewModel> tasks, IServiceProvider services) : base(NavigationType.TaskList, services)
+        public TasksViewModel(IEnumerable<WorkViewModel> tasks, IServiceProvider services) : base(NavigationType.Launcher, services)
         {
             _resources = ResourceCache.AllResourcesList;
             _resourcesFactory = Services.GetService<IResourcesFactory>();
@@ -99,7 +99,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             // usage, so every row still has a resource.
             if (oldResource == null)
             {
-                resource = _resourcesFactory.CreateFakeResource(ResourceRole.SystemRole);
+                resource = _resourcesFactory.CreateFakeResource(ResourceRole.None);
                 usageValue = 100;
             }
             else
@@ -218,7 +218,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
 
             // The plan is refreshed from storage before its view is built; if the update reports
             // failure, navigation stops here and the task list stays on screen.
-            if (!await PlanUpdater.UpdatePlanAsync(navigatedPlan, updateListPlan: true, Services.GetService<IPlanService>(), Services.GetService<IDataBaseService>()))
+            if (!await PlanUpdater.UpdatePlanAsync(navigatedPlan, needCheckBackUp: true, Services.GetService<IPlanService>(), Services.GetService<IDataBaseService>()))
             {
                 return;
             }
@@ -622,9 +622,9 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         {
             _treeTasksGroups = new List<WorkViewModel>();
 
-            foreach (var dateGroup in Tasks.Select(x => x.StartTime.GetTimeGroupName()).Distinct())
+            foreach (var dateGroup in Tasks.Select(x => GroupTimesConverter.GetTimeGroupName(x.StartTime)).Distinct())
             {
-                _treeTasksGroups.Add(GetTaskGroup(dateGroup, Tasks.Where(x => x.StartTime.GetTimeGroupName() == dateGroup).ToList()));
+                _treeTasksGroups.Add(GetTaskGroup(dateGroup, Tasks.Where(x => GroupTimesConverter.GetTimeGroupName(x.StartTime) == dateGroup).ToList()));
             }
         }
 
@@ -632,9 +632,9 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         {
             _treeTasksGroups = new List<WorkViewModel>();
 
-            foreach (var dateGroup in Tasks.Select(x => x.EndTime.GetTimeGroupName()).Distinct())
+            foreach (var dateGroup in Tasks.Select(x => GroupTimesConverter.GetTimeGroupName(x.EndTime)).Distinct())
             {
-                _treeTasksGroups.Add(GetTaskGroup(dateGroup, Tasks.Where(x => x.EndTime.GetTimeGroupName() == dateGroup).ToList()));
+                _treeTasksGroups.Add(GetTaskGroup(dateGroup, Tasks.Where(x => GroupTimesConverter.GetTimeGroupName(x.EndTime) == dateGroup).ToList()));
             }
         }
 
@@ -704,10 +704,9 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             switch (DataGridExtension.GetPlanColumnType(SortColumn))
             {
                 case PlanColumnType.None:
-                case PlanColumnType.Percent:
                 default:
                     return;
-                case PlanColumnType.TaskId:
+                case PlanColumnType.Number:
                     _treeTasksGroups = IsAscending
                         ? _treeTasksGroups.OrderBy(x => x.TaskID).ToList()
                         : _treeTasksGroups.OrderByDescending(x => x.TaskID).ToList();
@@ -721,9 +720,9 @@ namespace Elvedex.SYRELIN.Application.ViewModel
 
                     break;
                 case PlanColumnType.InfoTask:
-                case PlanColumnType.State:
+                case PlanColumnType.Status:
                     return;
-                case PlanColumnType.TaskName:
+                case PlanColumnType.Task:
                     _treeTasksGroups = IsAscending
                         ? _treeTasksGroups.OrderBy(x => x.FullName).ToList()
                         : _treeTasksGroups.OrderByDescending(x => x.FullName).ToList();
@@ -736,7 +735,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                     }
 
                     break;
-                case PlanColumnType.BaseStart:
+                case PlanColumnType.BaseStartTime:
                     _treeTasksGroups = IsAscending
                         ? _treeTasksGroups.OrderBy(x => x.BaseStartTime).ToList()
                         : _treeTasksGroups.OrderByDescending(x => x.BaseStartTime).ToList();
@@ -749,7 +748,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                     }
 
                     break;
-                case PlanColumnType.BaseFinish:
+                case PlanColumnType.BaseEndTime:
                     _treeTasksGroups = IsAscending
                         ? _treeTasksGroups.OrderBy(x => x.BaseEndTime).ToList()
                         : _treeTasksGroups.OrderByDescending(x => x.BaseEndTime).ToList();
@@ -761,7 +760,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                             : group.ChildTasks.OrderByDescending(x => x.BaseEndTime).ToList();
                     }
                     break;
-                case PlanColumnType.PlanEffort:
+                case PlanColumnType.Effort:
                     _treeTasksGroups = IsAscending
                         ? _treeTasksGroups.OrderBy(x => x.Effort).ToList()
                         : _treeTasksGroups.OrderByDescending(x => x.Effort).ToList();
@@ -774,7 +773,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                     }
 
                     break;
-                case PlanColumnType.Start:
+                case PlanColumnType.StartTime:
                     _treeTasksGroups = IsAscending
                         ? _treeTasksGroups.OrderBy(x => x.StartTime).ToList()
                         : _treeTasksGroups.OrderByDescending(x => x.StartTime).ToList();
@@ -787,7 +786,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                     }
 
                     break;
-                case PlanColumnType.Finish:
+                case PlanColumnType.EndTime:
                     _treeTasksGroups = IsAscending
                         ? _treeTasksGroups.OrderBy(x => x.EndTime).ToList()
                         : _treeTasksGroups.OrderByDescending(x => x.EndTime).ToList();
@@ -813,7 +812,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                     }
 
                     break;
-                case PlanColumnType.PercentComplete:
+                case PlanColumnType.Progress:
                     _treeTasksGroups = IsAscending
                         ? _treeTasksGroups.OrderBy(x => x.ComplitePercent).ToList()
                         : _treeTasksGroups.OrderByDescending(x => x.ComplitePercent).ToList();
@@ -826,7 +825,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                     }
 
                     break;
-                case PlanColumnType.Initiator:
+                case PlanColumnType.Iniciator:
                     _treeTasksGroups = IsAscending
                         ? _treeTasksGroups.OrderBy(x => x.Iniciator?.Name).ToList()
                         : _treeTasksGroups.OrderByDescending(x => x.Iniciator?.Name).ToList();
@@ -865,7 +864,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                     }
 
                     break;
-                case PlanColumnType.PlanCost:
+                case PlanColumnType.Cost:
                     _treeTasksGroups = IsAscending
                         ? _treeTasksGroups.OrderBy(x => x.Cost).ToList()
                         : _treeTasksGroups.OrderByDescending(x => x.Cost).ToList();
@@ -880,7 +879,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                     break;
                 case PlanColumnType.Notification:
                     return;
-                case PlanColumnType.FactStart:
+                case PlanColumnType.RealStartTime:
                     _treeTasksGroups = IsAscending
                         ? _treeTasksGroups.OrderBy(x => x.RealStartTime).ToList()
                         : _treeTasksGroups.OrderByDescending(x => x.RealStartTime).ToList();
@@ -893,7 +892,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                     }
 
                     break;
-                case PlanColumnType.FactFinish:
+                case PlanColumnType.RealEndTime:
                     _treeTasksGroups = IsAscending
                         ? _treeTasksGroups.OrderBy(x => x.RealEndTime).ToList()
                         : _treeTasksGroups.OrderByDescending(x => x.RealEndTime).ToList();
@@ -906,7 +905,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                     }
 
                     break;
-                case PlanColumnType.FactEffort:
+                case PlanColumnType.RealEffort:
                     _treeTasksGroups = IsAscending
                         ? _treeTasksGroups.OrderBy(x => x.RealEffort).ToList()
                         : _treeTasksGroups.OrderByDescending(x => x.RealEffort).ToList();
@@ -919,7 +918,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                     }
 
                     break;
-                case PlanColumnType.FactCost:
+                case PlanColumnType.RealCost:
                     _treeTasksGroups = IsAscending
                         ? _treeTasksGroups.OrderBy(x => x.RealCost).ToList()
                         : _treeTasksGroups.OrderByDescending(x => x.RealCost).ToList();
@@ -934,7 +933,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                     PrepareTaskGroupForView(-1, 0, _treeTasksGroups);
                     LinearTasksGroups(_treeTasksGroups);
                     break;
-                case PlanColumnType.PlanName:
+                case PlanColumnType.Plan:
                     _treeTasksGroups = IsAscending
                         ? _treeTasksGroups.OrderBy(x => x.ParentPlan?.PlanName).ToList()
                         : _treeTasksGroups.OrderByDescending(x => x.ParentPlan?.PlanName).ToList();
@@ -1136,7 +1135,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
 
         private bool ActiveTasksFilter(IActivity activity)
         {
-            return activity.GetDataSource().Status == Elvedex.SYRELIN.Data.Models.TaskStatus.Work;
+            return activity.GetDataSource().Status == Elvedex.SYRELIN.Data.Models.TaskStatus.Start;
         }
 
         private bool MilestoneTaskFilter(IActivity activity)

@@ -59,6 +59,31 @@ namespace Elvedex.SYRELIN.GanttControl.Tools
 
         ScheduleVariance,
 
-        SchedulePerformanceIndex
+        SchedulePerformanceIndex,
+
+        BaseExecCost,
+        BaseExecCostUnit,
+        BaseCost,
+        BaseCostUnit,
+        CostUnit,
+        CalendarDurationUnit,
+        ResourceCodes,
+        Outline,
+        BasePlanNumber,
+        PlanNumber,
+        TotalEffort,
+        CumulativeEffort,
+        EarnedStart,
+        EarnedEnd,
+        EarnedDuration,
+        IR,
+        IRDAsDuration,
+        Float,
+        InitiatorFullName,
+        ResourceFullName,
+        Status,
+        SubStatus,
+        InfoTask,
+        Notification
     }
 }

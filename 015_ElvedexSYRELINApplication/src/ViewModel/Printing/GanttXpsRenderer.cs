@@ -11,7 +11,8 @@ namespace Elvedex.SYRELIN.Application.ViewModel.Printing
 {
     /// <summary>
     /// Строит XPS предпросмотра гантта с текущими настройками печати. Каждый построенный файл
-    /// запоминается, RemoveTempFiles удаляет их.
+    /// запоминается, RemoveTempFiles удаляет их. Файл, построенный с теми же настройками,
+    /// используется снова, пока InvalidateGanttCache не скажет, что гантт изменился.
     /// </summary>
     public class GanttXpsRenderer : IDisposable
     {
@@ -20,6 +21,8 @@ namespace Elvedex.SYRELIN.Application.ViewModel.Printing
         private readonly object _dataContext;
         private readonly List<string> _tempFiles = new List<string>();
         private GanttXpsRendererInternal _internalRenderer = new GanttXpsRendererInternal();
+        private string _cachedSettings;
+        private string _cachedFile;
 
         public GanttXpsRenderer(SyrelinGanttControl gantt, string planName, object dataContext)
         {
@@ -57,6 +60,12 @@ namespace Elvedex.SYRELIN.Application.ViewModel.Printing
             }
 
             GanttArea area = PrintOption?.Area ?? GanttArea.AllAreas;
+            string settings = string.Join("|", area, PageSize, PageMargin, IncludeHeader, IncludePageNumber, IsFitOnPage);
+            if (settings == _cachedSettings && File.Exists(_cachedFile))
+            {
+                return Task.FromResult(_cachedFile);
+            }
+
             string file = _internalRenderer.GenerateResultingXps(_gantt, Path.GetTempPath(), PageSize, PageSize, PageMargin,
                 IncludeHeader, IncludePageNumber, _planName, area, IsFitOnPage);
             lock (_tempFiles)
@@ -64,7 +73,17 @@ namespace Elvedex.SYRELIN.Application.ViewModel.Printing
                 _tempFiles.Add(file);
             }
 
+            _cachedSettings = settings;
+            _cachedFile = file;
             return Task.FromResult(file);
+        }
+
+        /// <summary>
+        /// Гантт изменился: следующий запрос строит файл заново.
+        /// </summary>
+        public void InvalidateGanttCache()
+        {
+            _cachedSettings = null;
         }
 
         private void OnInternalXpsMerging(object sender, PageRenderingEventArgs e)

@@ -694,12 +694,12 @@ namespace Elvedex.SYRELIN.Application.ViewModel.Printing
         {
             try
             {
-                SelectedPrintQueue = GetSelectedValue(Settings.Default.SelectPrinter, PrintQueueCollection);
-                _selectedPageMediaSize = GetSelectedValue(Settings.Default.SelectPaperSize, PageMediaSizes);
-                _selectedPageOrientation = GetSelectedValue(Settings.Default.SelectOrientationIndex, PageOrientations);
-                _selectedPrintOption = GetSelectedValue(Settings.Default.SelectGanttPrintOptionIndex, GanttPrintOptions);
-                _showHeader = Settings.Default.PrintingShowHeader;
-                _showFooter = Settings.Default.PrintingShowFooter;
+                SelectedPrintQueue = GetSelectedValue(Properties.Settings.Default.SelectPrinter, PrintQueueCollection);
+                _selectedPageMediaSize = GetSelectedValue(Properties.Settings.Default.SelectPaperSize, PageMediaSizes);
+                _selectedPageOrientation = GetSelectedValue(Properties.Settings.Default.SelectOrientationIndex, PageOrientations);
+                _selectedPrintOption = GetSelectedValue(Properties.Settings.Default.SelectGanttPrintOptionIndex, GanttPrintOptions);
+                _showHeader = Properties.Settings.Default.PrintingShowHeader;
+                _showFooter = Properties.Settings.Default.PrintingShowFooter;
                 _isFitToOnePage = true;
             }
             catch (Exception)
@@ -717,13 +717,13 @@ namespace Elvedex.SYRELIN.Application.ViewModel.Printing
         {
             if (SelectedPrintQueue == null)
                 return;
-            Settings.Default.SelectPrinter = PrintQueueCollection.IndexOf(SelectedPrintQueue);
-            Settings.Default.SelectGanttPrintOptionIndex = GanttPrintOptions.IndexOf(SelectedGanttOption);
-            Settings.Default.SelectPaperSize = PageMediaSizes.IndexOf(SelectedPageMediaSize);
-            Settings.Default.SelectOrientationIndex = PageOrientations.IndexOf(SelectedPageOrientation);
-            Settings.Default.PrintFitToOnePage = IsFitToOnePage;
-            Settings.Default.PrintingShowFooter = ShowFooter;
-            Settings.Default.PrintingShowHeader = ShowHeader;
+            Properties.Settings.Default.SelectPrinter = PrintQueueCollection.IndexOf(SelectedPrintQueue);
+            Properties.Settings.Default.SelectGanttPrintOptionIndex = GanttPrintOptions.IndexOf(SelectedGanttOption);
+            Properties.Settings.Default.SelectPaperSize = PageMediaSizes.IndexOf(SelectedPageMediaSize);
+            Properties.Settings.Default.SelectOrientationIndex = PageOrientations.IndexOf(SelectedPageOrientation);
+            Properties.Settings.Default.PrintFitToOnePage = IsFitToOnePage;
+            Properties.Settings.Default.PrintingShowFooter = ShowFooter;
+            Properties.Settings.Default.PrintingShowHeader = ShowHeader;
         }
 
         /// <summary>

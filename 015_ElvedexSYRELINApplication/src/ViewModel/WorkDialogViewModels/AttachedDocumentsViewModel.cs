@@ -98,7 +98,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel.WorkDialogViewModels
         private void OnExecuteAddFiles()
         {
             // Without a parent project an empty Guid is passed instead.
-            var newAttachedDocuments = _attachDocumentService.GetFilesDialog(_parentProjectDocument?.Id ?? new Guid());
+            var newAttachedDocuments = _attachDocumentService.GetFilesDialog(_parentProjectDocument?.Id.Value ?? new Guid());
             if (newAttachedDocuments == null || newAttachedDocuments.Count == 0) return;
             foreach (var attachedDocument in newAttachedDocuments)
             {

@@ -124,7 +124,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel.WorkDialogViewModels
         public bool IsStartedTask
         {
             // Started means tracker info is present and its state has moved past Planned.
-            get { return ShowTaskInfo && _work.TaskInfo.State > TaskAcceptState.Planned; }
+            get { return ShowTaskInfo && _work.TaskInfo.State > Data.Models.TaskStatus.DontHand; }
         }
 
         public BaseChatViewModel Chat
@@ -357,7 +357,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel.WorkDialogViewModels
         {
             // Only the figure matching the plan's report type flows back from the journal; the
             // other one is left untouched.
-            if (WorkPropertiesViewModel.Plan.TaskReportType == TaskReportType.PercentOfCompleteness)
+            if (WorkPropertiesViewModel.Plan.TaskReportType == TaskReportType.PercentReport)
             {
                 WorkPropertiesViewModel.ComplitePercent = TaskJournalViewModel.TaskComplitePercent;
             }
@@ -370,7 +370,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel.WorkDialogViewModels
 
         private void UpdateWorkRealEffort()
         {
-            if (WorkPropertiesViewModel.Plan.TaskReportType == TaskReportType.RealEffort)
+            if (WorkPropertiesViewModel.Plan.TaskReportType == TaskReportType.RealHoursReport)
             {
                 WorkPropertiesViewModel.RealEffort = TaskJournalViewModel.TaskRealEffort;
             }
@@ -446,10 +446,10 @@ namespace Elvedex.SYRELIN.Application.ViewModel.WorkDialogViewModels
                     // exception.
                     switch (_work.ParentPlan.TaskReportType)
                     {
-                        case TaskReportType.PercentOfCompleteness:
+                        case TaskReportType.PercentReport:
                             _work.ComplitePercent = TaskJournalViewModel.TaskComplitePercent;
                             break;
-                        case TaskReportType.RealEffort:
+                        case TaskReportType.RealHoursReport:
                             _work.RealEffort = TaskJournalViewModel.TaskRealEffort;
                             break;
                         default:
