@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Linq;
 using ClosedXML.Excel;
+using XLCellValues = ClosedXML.Excel.XLDataType;
 using Elvedex.Common.Collection;
 using Elvedex.Common.ReportServices;
 using Elvedex.SYRELIN.Application.View.Extensions;
@@ -106,7 +107,7 @@ namespace Elvedex.SYRELIN.Reports.DateTasks
 			{
 				HorizontalAlign = ReportSheetCellHorizontalAlign.Center,
 				VerticalAlign = ReportSheetCellVerticalAlign.Center,
-				Rotation = ReportSheetCellRotation.Default,
+				Rotation = ReportSheetCellRotation.None,
 				IsBold = true,
 				FontSize = 8,
 				FontName = "Calibri",
@@ -191,7 +192,7 @@ namespace Elvedex.SYRELIN.Reports.DateTasks
 			{
 				HorizontalAlign = ReportSheetCellHorizontalAlign.Left,
 				VerticalAlign = ReportSheetCellVerticalAlign.Center,
-				Rotation = ReportSheetCellRotation.Default,
+				Rotation = ReportSheetCellRotation.None,
 				IsBold = false,
 				FontSize = 8,
 				FontName = "Calibri",

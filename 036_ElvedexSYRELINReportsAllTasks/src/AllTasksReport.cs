@@ -53,13 +53,13 @@ namespace Elvedex.SYRELIN.Reports.AllTasks
             _rows = GenerateRows();
         }
 
-        private ReportSheetCellOptions GetHeaderStyleOptions(ClosedXML.Excel.XLCellValues cellType = ClosedXML.Excel.XLCellValues.Text)
+        private ReportSheetCellOptions GetHeaderStyleOptions(ClosedXML.Excel.XLDataType cellType = ClosedXML.Excel.XLDataType.Text)
         {
             return new ReportSheetCellOptions
             {
                 HorizontalAlign = ReportSheetCellHorizontalAlign.Center,
                 VerticalAlign = ReportSheetCellVerticalAlign.Center,
-                Rotation = ReportSheetCellRotation.Horizontal,
+                Rotation = ReportSheetCellRotation.None,
                 IsBold = true,
                 FontSize = 8,
                 FontName = "Calibri",
@@ -74,7 +74,7 @@ namespace Elvedex.SYRELIN.Reports.AllTasks
             {
                 HorizontalAlign = ReportSheetCellHorizontalAlign.Left,
                 VerticalAlign = ReportSheetCellVerticalAlign.Center,
-                Rotation = ReportSheetCellRotation.Horizontal,
+                Rotation = ReportSheetCellRotation.None,
                 IsBold = false,
                 FontSize = 8,
                 FontName = "Calibri",
@@ -298,27 +298,27 @@ namespace Elvedex.SYRELIN.Reports.AllTasks
 
             // The cell type set here controls how ClosedXML writes each value. For example, Num
             // and ActivityLevel are stored as numbers and WBS is stored as text.
-            reportRow.Options["Num"].CellType = ClosedXML.Excel.XLCellValues.Number;
-            reportRow.Options["Wbs"].CellType = ClosedXML.Excel.XLCellValues.Text;
-            reportRow.Options["ActivityLevel"].CellType = ClosedXML.Excel.XLCellValues.Number;
-            reportRow.Options["SummaryActivity"].CellType = ClosedXML.Excel.XLCellValues.Text;
-            reportRow.Options["Activity"].CellType = ClosedXML.Excel.XLCellValues.Text;
-            reportRow.Options["Effort"].CellType = ClosedXML.Excel.XLCellValues.Number;
-            reportRow.Options["Start"].CellType = ClosedXML.Excel.XLCellValues.DateTime;
-            reportRow.Options["End"].CellType = ClosedXML.Excel.XLCellValues.DateTime;
-            reportRow.Options["Duration"].CellType = ClosedXML.Excel.XLCellValues.Number;
-            reportRow.Options["Progress"].CellType = ClosedXML.Excel.XLCellValues.Number;
-            reportRow.Options["Initiator"].CellType = ClosedXML.Excel.XLCellValues.Text;
-            reportRow.Options["Resource"].CellType = ClosedXML.Excel.XLCellValues.Text;
-            reportRow.Options["BaseCost"].CellType = ClosedXML.Excel.XLCellValues.Number;
-            reportRow.Options["Predecessors"].CellType = ClosedXML.Excel.XLCellValues.Text;
+            reportRow.Options["Num"].CellType = ClosedXML.Excel.XLDataType.Number;
+            reportRow.Options["Wbs"].CellType = ClosedXML.Excel.XLDataType.Text;
+            reportRow.Options["ActivityLevel"].CellType = ClosedXML.Excel.XLDataType.Number;
+            reportRow.Options["SummaryActivity"].CellType = ClosedXML.Excel.XLDataType.Text;
+            reportRow.Options["Activity"].CellType = ClosedXML.Excel.XLDataType.Text;
+            reportRow.Options["Effort"].CellType = ClosedXML.Excel.XLDataType.Number;
+            reportRow.Options["Start"].CellType = ClosedXML.Excel.XLDataType.DateTime;
+            reportRow.Options["End"].CellType = ClosedXML.Excel.XLDataType.DateTime;
+            reportRow.Options["Duration"].CellType = ClosedXML.Excel.XLDataType.Number;
+            reportRow.Options["Progress"].CellType = ClosedXML.Excel.XLDataType.Number;
+            reportRow.Options["Initiator"].CellType = ClosedXML.Excel.XLDataType.Text;
+            reportRow.Options["Resource"].CellType = ClosedXML.Excel.XLDataType.Text;
+            reportRow.Options["BaseCost"].CellType = ClosedXML.Excel.XLDataType.Number;
+            reportRow.Options["Predecessors"].CellType = ClosedXML.Excel.XLDataType.Text;
             // ActualStart and ActualEnd are typed DateTime only when a value exists. Otherwise
             // they are typed Text, which matches the empty string written in
             // SetReportSheetRowValue.
-            reportRow.Options["ActualStart"].CellType = (workViewModel.RealStartTime != null) ? ClosedXML.Excel.XLCellValues.DateTime : ClosedXML.Excel.XLCellValues.Text;
-            reportRow.Options["ActualEnd"].CellType = (workViewModel.RealEndTime != null) ? ClosedXML.Excel.XLCellValues.DateTime : ClosedXML.Excel.XLCellValues.Text;
-            reportRow.Options["ActualEffort"].CellType = ClosedXML.Excel.XLCellValues.Number;
-            reportRow.Options["ActualCost"].CellType = ClosedXML.Excel.XLCellValues.Number;
+            reportRow.Options["ActualStart"].CellType = (workViewModel.RealStartTime != null) ? ClosedXML.Excel.XLDataType.DateTime : ClosedXML.Excel.XLDataType.Text;
+            reportRow.Options["ActualEnd"].CellType = (workViewModel.RealEndTime != null) ? ClosedXML.Excel.XLDataType.DateTime : ClosedXML.Excel.XLDataType.Text;
+            reportRow.Options["ActualEffort"].CellType = ClosedXML.Excel.XLDataType.Number;
+            reportRow.Options["ActualCost"].CellType = ClosedXML.Excel.XLDataType.Number;
         }
 
 

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using ClosedXML.Excel;
+using XLCellValues = ClosedXML.Excel.XLDataType;
 using Elvedex.Common.ReportServices;
 using Elvedex.SYRELIN.Application.View.Extensions;
 using Elvedex.SYRELIN.Application.ViewModel;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Linq;
 using ClosedXML.Excel;
+using XLCellValues = ClosedXML.Excel.XLDataType;
 using Elvedex.Common.ReportServices;
 using Elvedex.SYRELIN.Application.Tools;
 using Elvedex.SYRELIN.Application.View.Extensions;

@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Markup;
 using ClosedXML.Excel;
+using XLCellValues = ClosedXML.Excel.XLDataType;
 using Microsoft.Extensions.DependencyInjection;
 using Ru.SYRELIN.Localization.Properties;
 using Elvedex.Common.ReportServices;
@@ -694,7 +695,7 @@ namespace Elvedex.SYRELIN.Reports.QuarterlyReport
             {
                 HorizontalAlign = ReportSheetCellHorizontalAlign.Center,
                 VerticalAlign = ReportSheetCellVerticalAlign.Center,
-                Rotation = ReportSheetCellRotation.Horizontal,
+                Rotation = ReportSheetCellRotation.None,
                 IsBold = true,
                 FontSize = 8,
                 FontName = "Calibri",
@@ -709,7 +710,7 @@ namespace Elvedex.SYRELIN.Reports.QuarterlyReport
             {
                 HorizontalAlign = ReportSheetCellHorizontalAlign.Center,
                 VerticalAlign = ReportSheetCellVerticalAlign.Center,
-                Rotation = ReportSheetCellRotation.Horizontal,
+                Rotation = ReportSheetCellRotation.None,
                 IsBold = false,
                 FontSize = 8,
                 FontName = "Calibri",

@@ -1,4 +1,3 @@
-using Elvedex.SYRELIN.Reports.QuarterlyReport.ViewModel;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -5,6 +5,7 @@ using System.ComponentModel.Composition;
 using System.Linq;
 using System.Windows.Controls;
 using ClosedXML.Excel;
+using XLCellValues = ClosedXML.Excel.XLDataType;
 using MelleRa.Windows.Controls.Gantt.Model;
 using Elvedex.Common.ReportServices;
 using Elvedex.SYRELIN.Application.View.Extensions;
@@ -116,7 +117,7 @@ namespace Elvedex.SYRELIN.Reports.ResourceTasks
             {
                 HorizontalAlign = ReportSheetCellHorizontalAlign.Center,
                 VerticalAlign = ReportSheetCellVerticalAlign.Center,
-                Rotation = ReportSheetCellRotation.Normal,
+                Rotation = ReportSheetCellRotation.None,
                 IsBold = true,
                 FontSize = 8,
                 FontName = "Calibri",
@@ -180,7 +181,7 @@ namespace Elvedex.SYRELIN.Reports.ResourceTasks
             {
                 HorizontalAlign = ReportSheetCellHorizontalAlign.Left,
                 VerticalAlign = ReportSheetCellVerticalAlign.Center,
-                Rotation = ReportSheetCellRotation.Normal,
+                Rotation = ReportSheetCellRotation.None,
                 IsBold = false,
                 FontSize = 8,
                 FontName = "Calibri",
