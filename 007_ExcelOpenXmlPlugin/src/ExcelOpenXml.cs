@@ -214,7 +214,8 @@ namespace ExcelOpenXmlPlugin
                     Process.Start(
                             new ProcessStartInfo
                             {
-                                FileName = this.ResultFileName
+                                FileName = this.ResultFileName,
+                                UseShellExecute = true
                             });
                 }
                 catch

@@ -392,7 +392,7 @@ namespace WordOpenXmlPlugin
       {
         // Starting a process on a document path relies on shell execution, which is the default on
         // .NET Framework. The file then opens in its associated application.
-        var process = new Process { StartInfo = { FileName = ResultFileName } };
+        var process = new Process { StartInfo = { FileName = ResultFileName, UseShellExecute = true } };
         process.Start();
       }
       catch (Exception ex)

@@ -64,7 +64,7 @@ namespace Elvedex.SYRELIN.Reports.BaseReport
 				}
 			}
 			else if (!progressReporter.IsCancel && showWhenDone)
-				Process.Start(fileName);
+				Process.Start(new ProcessStartInfo(fileName) { UseShellExecute = true });
 		}
 
 		public virtual Task PrepareReportData()

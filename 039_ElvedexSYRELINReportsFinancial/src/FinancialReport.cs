@@ -74,7 +74,7 @@ namespace Elvedex.SYRELIN.Reports.Financial
             GenerateExcelDocument.CreateDocument(CreateDataTable(), fileName);
             if (showWhenDone)
             {
-                Process.Start(fileName);
+                Process.Start(new ProcessStartInfo(fileName) { UseShellExecute = true });
             }
         }
 

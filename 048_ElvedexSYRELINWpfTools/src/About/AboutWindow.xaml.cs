@@ -282,7 +282,7 @@ namespace Elvedex.SYRELIN.WpfTools.About
                 // handler.
                 if (e.Uri != null && !string.IsNullOrEmpty(e.Uri.OriginalString))
                 {
-                    Process.Start(new ProcessStartInfo(e.Uri.AbsoluteUri));
+                    Process.Start(new ProcessStartInfo(e.Uri.AbsoluteUri) { UseShellExecute = true });
                     e.Handled = true;
                 }
             }
