@@ -20,6 +20,7 @@ namespace Elvedex.SYRELIN.Application
             serviceCollection.AddSingleton<IPlanFileService, PlanFileService>();
             serviceCollection.AddSingleton<IResourceCacheProvider, ResourceCacheProvider>();
             serviceCollection.AddSingleton<IGlobalProgressBarService, ProgressBarTrickService>();
+            serviceCollection.AddSingleton<IChatNotificationService, ChatNotificationService>();
         }
     }
 }

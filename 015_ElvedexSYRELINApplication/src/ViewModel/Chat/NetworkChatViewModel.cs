@@ -86,6 +86,15 @@ namespace Elvedex.SYRELIN.Application.ViewModel.Chat
             _isSubscribedToNotifications = true;
         }
 
+        /// <summary>
+        /// A network chat is opened from its plan and work, whose author, responsible, initiator
+        /// and executor become the participants of a new chat; ids alone are not enough.
+        /// </summary>
+        public override Task Init(string planId, Guid workId, int? taskId = null)
+        {
+            throw new NotSupportedException();
+        }
+
         public override async Task Init(Plan plan, Work work, int? taskId = null)
         {
             _taskId = taskId;

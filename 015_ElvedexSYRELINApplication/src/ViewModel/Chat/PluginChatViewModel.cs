@@ -48,6 +48,25 @@ namespace Elvedex.SYRELIN.Application.ViewModel.Chat
             return newInstance;
         }
 
+        /// <summary>
+        /// The chat of a Pilot task is bound to the task loaded at creation.
+        /// </summary>
+        public override Task Init(string planId, Guid workId, int? taskId = null)
+        {
+            throw new NotSupportedException();
+        }
+
+        public override Task Init(Plan plan, Work work, int? taskId = null)
+        {
+            throw new NotSupportedException();
+        }
+
+        public override void Reset()
+        {
+            Messages = new ObservableCollection<IChatMessageItem>();
+            MessageToSend = string.Empty;
+        }
+
         public override Task RetrieveMessages(bool loadAll = true)
         {
             IsBusy = true;
