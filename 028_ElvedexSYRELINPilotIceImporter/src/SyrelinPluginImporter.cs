@@ -30,6 +30,7 @@ namespace Elvedex.SYRELIN.PilotIce.Importer
         private readonly ITaskModifier _taskModifier;
         private readonly ILicenseManager _licenseManager;
         private readonly ISearchService _searchService;
+        private readonly IFileProvider _fileProvider;
         private readonly EventSubscriber _subscriber;
         private bool _inFinilizing = false;
         private MainView _mainView;
@@ -47,8 +48,9 @@ namespace Elvedex.SYRELIN.PilotIce.Importer
         /// <param name="taskModifier">Изменялка задач</param>
         /// <param name="licenseManager">Менеджер лицензирования</param>
         /// <param name="searchService"> сервис поиска</param>
+        /// <param name="fileProvider">Провайдер файлов</param>
 		[ImportingConstructor]
-        public SyrelinPluginImporter(IObjectsRepository repository, IObjectModifier modifier, ITabServiceProvider tabServiceProvider, IEventAggregator eventAggregator, IPilotDialogService dialogService, ITaskModifier taskModifier, ILicenseManager licenseManager, ISearchService searchService)
+        public SyrelinPluginImporter(IObjectsRepository repository, IObjectModifier modifier, ITabServiceProvider tabServiceProvider, IEventAggregator eventAggregator, IPilotDialogService dialogService, ITaskModifier taskModifier, ILicenseManager licenseManager, ISearchService searchService, IFileProvider fileProvider)
         {
             _repository = repository;
             _modifier = modifier;
@@ -57,9 +59,10 @@ namespace Elvedex.SYRELIN.PilotIce.Importer
             _taskModifier = taskModifier;
             _licenseManager = licenseManager;
             _searchService = searchService;
+            _fileProvider = fileProvider;
 
             // подписываемся на события плагина
-            _subscriber = new EventSubscriber(GetPluginName, eventAggregator);
+            _subscriber = new EventSubscriber(() => new[] { GetPluginName() }, eventAggregator);
             // Handlers are attached before Subscribe so no early event is missed.
             _subscriber.PluginLoaded += PluginLoadedHandler;
             _subscriber.TabClose += TabCloseHandler;
@@ -92,7 +95,7 @@ namespace Elvedex.SYRELIN.PilotIce.Importer
                 return;
 
 		    string name = Constants.PluginName;
-		    host.AddButton(name, Constants.PluginCommand, Constants.PluginHint, IconLoader.GetIcon2("/Resources/plugin_icon.svg"));
+		    host.AddButton(name, Constants.PluginCommand, Constants.PluginHint, IconLoader.GetIcon("/Resources/plugin_icon.svg"));
 		}
 
         /// <summary>
@@ -168,7 +171,7 @@ namespace Elvedex.SYRELIN.PilotIce.Importer
 
                 // инициализируем сервисы
                 await PilotIceServiceInitializer.InitPilotServicesAsync(_repository, _modifier, _dialogService, _taskModifier,
-                    _licenseManager, _tabServiceProvider, _searchService, true);
+                    _licenseManager, _tabServiceProvider, _searchService, _fileProvider, true);
 
                 // отписываемся
                 _subscriber.PluginLoaded -= PluginLoadedHandler;
