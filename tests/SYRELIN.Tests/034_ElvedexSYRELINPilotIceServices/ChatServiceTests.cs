@@ -1,0 +1,137 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using Ascon.Pilot.SDK;
+using Elvedex.SYRELIN.CommonInterfaces;
+using Elvedex.SYRELIN.Data.Models;
+using Elvedex.SYRELIN.Data.Models.Chat;
+using Elvedex.SYRELIN.DatabaseCache;
+using Elvedex.SYRELIN.PilotIce.Services;
+using Elvedex.SYRELIN.PilotIce.Services.AsconApi;
+using Microsoft.Extensions.DependencyInjection;
+using SYRELIN.Tests.DatabaseCache;
+using Xunit;
+
+namespace SYRELIN.Tests.PilotIceServices
+{
+    [Collection(nameof(ResourceCache))]
+    public class ChatServiceTests
+    {
+        private static readonly ResourceId Me = new ResourceId(4, ResourceRole.Resource);
+        private static readonly ResourceId Colleague = new ResourceId(5, ResourceRole.Resource);
+
+        /// <summary>
+        /// A plan object in an in-memory Pilot client, with the employee of the resource cache as
+        /// the current user.
+        /// </summary>
+        private static async Task<(ChatService service, string planId)> CreateAsync()
+        {
+            // Only the current user is loaded: with the resources loaded too the cache would look
+            // the user up through a method that shows a message box.
+            IUserService userService = DispatchProxy.Create<IUserService, UserServiceDouble>();
+            ((UserServiceDouble)(object)userService).CurrentUser = new SyrelinUserInfo { PrimaryResourceId = Me, Name = "Me" };
+            ResourceCache.ClearCache();
+            ResourceCache.SetServices(new ServiceCollection().AddSingleton(userService).BuildServiceProvider());
+            await ResourceCache.RefreshCurrentUserInfoAsync();
+
+            var client = new PilotConfiguration().Client;
+            var asconApi = new AsconApiFacade(client.Repository, client.Modifier, client.DialogService, client.TaskModifier,
+                client.LicenseManager, client.TabServiceProvider, client.SearchService, client.FileProvider);
+            var planId = Guid.NewGuid();
+            asconApi.CreateObject(planId, SystemObjectIds.RootObjectId, asconApi.GetType("SYRELIN_Plan"));
+            asconApi.Apply();
+            return (new ChatService(asconApi), planId.ToString());
+        }
+
+        private static ChatMessage Message(string text, Guid author, DateTime date)
+        {
+            return new ChatMessage { Message = text, ResourceId = author, UserName = "x", Date = date };
+        }
+
+        /// <summary>
+        /// Job 6.1: a work chat made in the plan is found again by plan and work; a message sent
+        /// in it is stored in the plan object with an id of its own, and reading the chat marks
+        /// it read.
+        /// </summary>
+        [Fact]
+        public async Task WorkChatKeepsItsMessagesInThePlanObject()
+        {
+            var (service, planId) = await CreateAsync();
+            var workId = Guid.NewGuid();
+            var chatId = await service.Add(planId, workId, new List<ResourceId> { Me, Colleague });
+
+            var chat = await service.Get(planId, workId);
+            chat.AddMessage(Message("first", Guid.NewGuid(), DateTime.Now.AddMinutes(-1)));
+            chat.AddMessage(Message("second", Guid.NewGuid(), DateTime.Now.AddMinutes(-1)));
+            await service.Update(chat);
+
+            var messages = await service.GetAllMessages(chatId);
+            Assert.Equal(new[] { "first", "second" }, messages.Select(m => m.Message));
+            Assert.Equal(2, messages.Select(m => m.Id).Distinct().Count(id => id != Guid.Empty));
+            Assert.All(messages, m => Assert.True(m.IsNotSeen));
+            Assert.Equal(new[] { Me, Colleague }, await service.GetChatParticipants(chatId));
+            Assert.Null(await service.Get(planId, Guid.NewGuid()));
+
+            await service.SetChatLastSeen(Me, chatId);
+            Assert.All(await service.GetAllMessages(chatId), m => Assert.False(m.IsNotSeen));
+        }
+
+        /// <summary>
+        /// Job 6.3: a chat counts as unread for the user when they take part in it, are notified
+        /// of it, and it has messages newer than their last reading and than the time asked.
+        /// </summary>
+        [Fact]
+        public async Task OnlyNewMessagesOfOthersInNotifiedChatsOfTheUserAreUnread()
+        {
+            var (service, planId) = await CreateAsync();
+            var longAgo = DateTime.Now.AddDays(-1);
+            async Task<Guid> ChatWith(List<ResourceId> participants, Guid author)
+            {
+                var id = await service.Add(planId, Guid.NewGuid(), participants);
+                var chat = (await service.GetAllUpdatedChats(DateTime.MinValue, DateTime.MaxValue)).First(c => c.Id == id);
+                chat.AddMessage(Message("hi", author, DateTime.Now.AddMinutes(-1)));
+                await service.Update(chat);
+                return id;
+            }
+
+            var fromColleague = await ChatWith(new List<ResourceId> { Me, Colleague }, Guid.NewGuid());
+            var notMember = await ChatWith(new List<ResourceId> { Colleague }, Guid.NewGuid());
+            var muted = await ChatWith(new List<ResourceId> { Me }, Guid.NewGuid());
+            await service.SetIsNotifiedFlag(Me, muted, false);
+            var read = await ChatWith(new List<ResourceId> { Me }, Guid.NewGuid());
+            await service.SetChatLastSeen(Me, read);
+
+            var unread = service.CheckChatNotification(longAgo, NavigationType.Launcher);
+
+            Assert.Equal(new[] { fromColleague }, unread.Changes.Select(c => c.Id));
+            Assert.False(await service.GetIsNotifiedFlag(Me, muted));
+            Assert.True(await service.GetIsNotifiedFlag(Me, fromColleague));
+            Assert.Empty(service.CheckChatNotification(DateTime.Now, NavigationType.Launcher).Changes);
+            Assert.DoesNotContain(notMember, unread.Changes.Select(c => c.Id));
+        }
+
+        /// <summary>
+        /// A task's chat is found by the task; revoking the task keeps a read-only copy, and the
+        /// chats of a removed work are gone.
+        /// </summary>
+        [Fact]
+        public async Task TaskChatIsCopiedOnRevokeAndRemovedWithItsWork()
+        {
+            var (service, planId) = await CreateAsync();
+            var workId = Guid.NewGuid();
+            await service.Add(planId, workId, new List<ResourceId> { Me });
+            await service.AttachTaskToChat(planId, workId, 42);
+
+            Assert.Equal(workId, (await service.Get(42)).WorkId);
+            await service.CopyChatForRevokedTask(42);
+            Assert.Null(await service.Get(42));
+            Assert.Equal(workId, (await service.GetChatRevokedTask(42)).WorkId);
+
+            await service.RemoveChatFromWork(workId);
+            Assert.Null(await service.Get(planId, workId));
+            Assert.Null(await service.GetChatRevokedTask(42));
+        }
+    }
+}
