@@ -46,7 +46,7 @@ namespace Elvedex.SYRELIN.CommonServices.EmptyServices
 
         public TaskReportType GetTaskReportType(Id taskId)
         {
-            return TaskReportType.TASK_REPORT_TYPE_NONE;
+            return TaskReportType.PercentReport;
         }
         
         public bool IsAttachedTask(Id taskId)
