@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Elvedex.SYRELIN.Application.View.Extensions;
 using Elvedex.SYRELIN.Data.Models;
 using Elvedex.SYRELIN.GanttControl.Interfaces;
 using Elvedex.SYRELIN.GanttControl.Models;
@@ -9,255 +8,230 @@ using Elvedex.SYRELIN.GanttControl.Models;
 namespace Elvedex.SYRELIN.Application.ViewModel.WorkDialogViewModels
 {
     /// <summary>
-    /// Вкладка «Работа» диалога свойств: правки держатся здесь и во временной активности Activity
-    /// (назначения ресурсов) и переносятся в работу только в SavePropertiesChanges. При выделении
-    /// нескольких работ правятся только инициатор и исполнитель всех работ сразу; пустой
-    /// идентификатор у них значит «не менять».
+    /// The "Properties" page of the work dialog. For one work it holds a copy of the work's
+    /// properties, edited in the dialog and written back by SavePropertiesChanges; the resource
+    /// assignments are edited on Activity. For several works only the initiator and the executor
+    /// can be set for all of them; a resource with an empty id means "leave as it is".
     /// </summary>
     public class WorkPropertiesViewModel : BaseViewModel
     {
         private readonly WorkViewModel _work;
-        private readonly IList<IPlanActivity> _selectedActivities;
         private string _taskName;
         private DateTime _startTime;
         private TimeSpan _effort;
         private double _complitePercent;
         private TimeSpan? _realEffort;
+        private DateTime? _realStartTime;
+        private DateTime? _realEndTime;
+        private Resource _iniciator;
+        private int _priority;
         private bool _isStartTimeBlockedForCorrection;
         private bool _isEndTimeBlockedForCorrection;
-        private Resource _iniciator;
-        private Resource _executor;
+        private Resource _selectedActivitiesInitiator;
+        private Resource _selectedActivitiesResource;
 
         /// <summary>
-        /// Свойства нескольких выделенных работ.
+        /// One work.
         /// </summary>
-        public WorkPropertiesViewModel(SimplePlanActivity activity, IList<Resource> filteredResources, IList<IPlanActivity> selectedActivities)
-        {
-            Activity = activity;
-            Resources = filteredResources;
-            _selectedActivities = selectedActivities;
-            List<WorkViewModel> works = SelectedWorks.ToList();
-            Plan = works.FirstOrDefault()?.ParentPlan;
-            SelectedActivitiesInitiator = GetCommonResource(works.Select(work => work.Iniciator));
-            SelectedActivitiesResource = GetCommonResource(works.Select(work => work.ConstraintedResource));
-        }
-
-        /// <summary>
-        /// Свойства одной работы.
-        /// </summary>
-        public WorkPropertiesViewModel(WorkViewModel work, SimplePlanActivity activity, ShortPlanViewModel plan, IList<Resource> filteredResources, IPlanActivity selectedActivity)
+        public WorkPropertiesViewModel(WorkViewModel work, SimplePlanActivity activity, ShortPlanViewModel plan,
+            IList<Resource> filteredResources, IPlanActivity selectedActivity)
         {
             _work = work;
             Activity = activity;
             Plan = plan;
             Resources = filteredResources;
-            _selectedActivities = new List<IPlanActivity> { selectedActivity };
+            SelectedActivity = selectedActivity;
+            IsSingleEdit = true;
+
             _taskName = work.TaskName;
             _startTime = work.StartTime;
-            _effort = work.RequiredEffort;
+            _effort = TimeSpan.FromHours(work.Effort);
             _complitePercent = work.ComplitePercent;
             _realEffort = work.RealEffort;
+            _realStartTime = work.RealStartTime;
+            _realEndTime = work.RealEndTime;
+            _iniciator = work.Iniciator;
+            _priority = work.Priority;
             _isStartTimeBlockedForCorrection = work.IsStartTimeBlockedForCorrection;
             _isEndTimeBlockedForCorrection = work.IsEndTimeBlockedForCorrection;
-            _iniciator = work.Iniciator;
-            _executor = work.ConstraintedResource;
         }
 
         /// <summary>
-        /// Меняется плановая трудоёмкость.
+        /// Several works: the initiator and executor they all share are shown, otherwise "leave
+        /// as it is".
+        /// </summary>
+        public WorkPropertiesViewModel(SimplePlanActivity activity, IList<Resource> filteredResources, IList<IPlanActivity> selectedActivities)
+        {
+            Activity = activity;
+            Resources = filteredResources;
+            IsSingleEdit = false;
+
+            var works = selectedActivities
+                .Select(a => (a as DataBoundPlanActivity)?.DataSource as WorkViewModel)
+                .Where(w => w != null)
+                .ToList();
+            var keep = ResourceExtensions.GetFakeResource(ResourceId.Empty, string.Empty, ResourceRole.Resource);
+            _selectedActivitiesInitiator = Common(works.Select(w => w.Iniciator)) ?? keep;
+            _selectedActivitiesResource = Common(works.Select(w => w.Resource)) ?? keep;
+        }
+
+        /// <summary>
+        /// Raised when the planned effort changes, so the task journal can recount its percent.
         /// </summary>
         public event Action PlannedEffortChanedEvent;
 
+        public bool IsSingleEdit { get; }
+
         public SimplePlanActivity Activity { get; }
+
+        public IPlanActivity SelectedActivity { get; }
 
         public ShortPlanViewModel Plan { get; }
 
         /// <summary>
-        /// Ресурсы для выбора инициатора и исполнителя.
+        /// The resources that may be chosen as initiator or executor.
         /// </summary>
         public IList<Resource> Resources { get; }
 
-        public bool IsSingleEdit => _work != null;
+        /// <summary>
+        /// The properties may be changed: a work not read-only, or several works.
+        /// </summary>
+        public bool IsEditable => !IsSingleEdit || !_work.IsReadOnly;
 
         /// <summary>
-        /// Свойства можно менять: ни одна из работ не только для чтения.
+        /// The user's rights allow changing the work.
         /// </summary>
-        public bool IsEditable => SelectedWorks.All(work => !work.IsReadOnly);
-
-        /// <summary>
-        /// Права текущего пользователя позволяют менять все работы.
-        /// </summary>
-        public bool IsEditableForAccess => SelectedWorks.All(work => work.CanBeModified);
+        public bool IsEditableForAccess => !IsSingleEdit || _work.CanBeModified;
 
         public string TaskName
         {
-            get { return _taskName; }
-            set
-            {
-                _taskName = value;
-                OnPropertyChanged();
-            }
+            get => _taskName;
+            set { _taskName = value; OnPropertyChanged(nameof(TaskName)); }
         }
 
         public DateTime StartTime
         {
-            get { return _startTime; }
-            set
-            {
-                _startTime = value;
-                OnPropertyChanged();
-            }
+            get => _startTime;
+            set { _startTime = value; OnPropertyChanged(nameof(StartTime)); }
         }
 
         public TimeSpan Effort
         {
-            get { return _effort; }
+            get => _effort;
             set
             {
                 if (_effort == value)
                 {
                     return;
                 }
-
                 _effort = value;
-                OnPropertyChanged();
+                OnPropertyChanged(nameof(Effort));
                 PlannedEffortChanedEvent?.Invoke();
             }
         }
 
         public double ComplitePercent
         {
-            get { return _complitePercent; }
-            set
-            {
-                _complitePercent = value;
-                OnPropertyChanged();
-            }
+            get => _complitePercent;
+            set { _complitePercent = value; OnPropertyChanged(nameof(ComplitePercent)); }
         }
 
         public TimeSpan? RealEffort
         {
-            get { return _realEffort; }
-            set
-            {
-                _realEffort = value;
-                OnPropertyChanged();
-            }
+            get => _realEffort;
+            set { _realEffort = value; OnPropertyChanged(nameof(RealEffort)); }
         }
 
-        public bool IsStartTimeBlockedForCorrection
+        public DateTime? RealStartTime
         {
-            get { return _isStartTimeBlockedForCorrection; }
-            set
-            {
-                _isStartTimeBlockedForCorrection = value;
-                OnPropertyChanged();
-            }
+            get => _realStartTime;
+            set { _realStartTime = value; OnPropertyChanged(nameof(RealStartTime)); }
         }
 
-        public bool IsEndTimeBlockedForCorrection
+        public DateTime? RealEndTime
         {
-            get { return _isEndTimeBlockedForCorrection; }
-            set
-            {
-                _isEndTimeBlockedForCorrection = value;
-                OnPropertyChanged();
-            }
+            get => _realEndTime;
+            set { _realEndTime = value; OnPropertyChanged(nameof(RealEndTime)); }
         }
 
         public Resource Iniciator
         {
-            get { return _iniciator; }
-            set
-            {
-                _iniciator = value;
-                OnPropertyChanged();
-            }
+            get => _iniciator;
+            set { _iniciator = value; OnPropertyChanged(nameof(Iniciator)); }
         }
 
-        /// <summary>
-        /// Исполнитель работы.
-        /// </summary>
-        public Resource Executor
+        public int Priority
         {
-            get { return _executor; }
-            set
-            {
-                _executor = value;
-                OnPropertyChanged();
-            }
+            get => _priority;
+            set { _priority = value; OnPropertyChanged(nameof(Priority)); }
+        }
+
+        public bool IsStartTimeBlockedForCorrection
+        {
+            get => _isStartTimeBlockedForCorrection;
+            set { _isStartTimeBlockedForCorrection = value; OnPropertyChanged(nameof(IsStartTimeBlockedForCorrection)); }
+        }
+
+        public bool IsEndTimeBlockedForCorrection
+        {
+            get => _isEndTimeBlockedForCorrection;
+            set { _isEndTimeBlockedForCorrection = value; OnPropertyChanged(nameof(IsEndTimeBlockedForCorrection)); }
+        }
+
+        public Resource SelectedActivitiesInitiator
+        {
+            get => _selectedActivitiesInitiator;
+            set { _selectedActivitiesInitiator = value; OnPropertyChanged(nameof(SelectedActivitiesInitiator)); }
+        }
+
+        public Resource SelectedActivitiesResource
+        {
+            get => _selectedActivitiesResource;
+            set { _selectedActivitiesResource = value; OnPropertyChanged(nameof(SelectedActivitiesResource)); }
         }
 
         /// <summary>
-        /// Общий инициатор выделенных работ (пустой идентификатор — у работ разные инициаторы).
-        /// </summary>
-        public Resource SelectedActivitiesInitiator { get; set; }
-
-        /// <summary>
-        /// Общий исполнитель выделенных работ (пустой идентификатор — у работ разные исполнители).
-        /// </summary>
-        public Resource SelectedActivitiesResource { get; set; }
-
-        private IEnumerable<WorkViewModel> SelectedWorks =>
-            _selectedActivities.Select(activity => activity.GetDataSource());
-
-        /// <summary>
-        /// Переносит правки в работу: сначала исполнитель и инициатор, затем сроки, трудоёмкость
-        /// и итоги выполнения. Новый старт становится и предпочтительным.
+        /// Writes the changed properties back to the work; only values that differ are set, so
+        /// an unchanged work raises no change (and no undo step) of its own.
         /// </summary>
         public void SavePropertiesChanges()
         {
-            if (_work == null)
+            if (!IsSingleEdit)
             {
                 return;
             }
-
             if (_work.TaskName != TaskName)
-            {
                 _work.TaskName = TaskName;
-            }
-
-            if (_work.Iniciator != Iniciator)
-            {
-                _work.Iniciator = Iniciator;
-            }
-
-            if (_work.ConstraintedResource != Executor)
-            {
-                _work.ConstraintedResource = Executor;
-            }
-
             if (_work.StartTime != StartTime)
-            {
                 _work.StartTime = StartTime;
-                _work.PreferredStartTime = StartTime;
-            }
-
-            if (_work.RequiredEffort != Effort)
-            {
-                _work.RequiredEffort = Effort;
-            }
-
-            _work.IsStartTimeBlockedForCorrection = IsStartTimeBlockedForCorrection;
-            _work.IsEndTimeBlockedForCorrection = IsEndTimeBlockedForCorrection;
-
-            if (_work.ComplitePercent != ComplitePercent)
-            {
-                _work.ComplitePercent = ComplitePercent;
-            }
-
+            if (Math.Abs(_work.Effort - Effort.TotalHours) > 0.0001)
+                _work.Effort = Effort.TotalHours;
+            if (_work.Priority != Priority)
+                _work.Priority = Priority;
+            if (!Equals(_work.Iniciator, Iniciator))
+                _work.Iniciator = Iniciator;
+            if (_work.RealStartTime != RealStartTime)
+                _work.RealStartTime = RealStartTime;
+            if (_work.RealEndTime != RealEndTime)
+                _work.RealEndTime = RealEndTime;
             if (_work.RealEffort != RealEffort)
-            {
                 _work.RealEffort = RealEffort;
-            }
+            if (Math.Abs(_work.ComplitePercent - ComplitePercent) > 0.0001)
+                _work.ComplitePercent = ComplitePercent;
+            if (_work.IsStartTimeBlockedForCorrection != IsStartTimeBlockedForCorrection)
+                _work.IsStartTimeBlockedForCorrection = IsStartTimeBlockedForCorrection;
+            if (_work.IsEndTimeBlockedForCorrection != IsEndTimeBlockedForCorrection)
+                _work.IsEndTimeBlockedForCorrection = IsEndTimeBlockedForCorrection;
         }
 
-        private static Resource GetCommonResource(IEnumerable<Resource> resources)
+        /// <summary>
+        /// The resource all the works share, or null when they differ.
+        /// </summary>
+        private static Resource Common(IEnumerable<Resource> resources)
         {
-            List<Resource> distinct = resources.Distinct().ToList();
-            return distinct.Count == 1 && distinct[0] != null
-                ? distinct[0]
-                : ResourceExtensions.GetFakeResource(ResourceId.Empty, string.Empty, ResourceRole.None);
+            var list = resources.ToList();
+            var first = list.FirstOrDefault();
+            return first != null && list.All(r => r != null && r.ResourceId == first.ResourceId) ? first : null;
         }
     }
 }
