@@ -25,6 +25,11 @@ namespace Elvedex.SYRELIN.Application.Dialogs
             MaxHeight = SystemParameters.PrimaryScreenHeight * 0.9;
         }
 
+        private void OkOnClick(object sender, RoutedEventArgs e)
+        {
+            DialogResult = true;
+        }
+
         public AllTasksReportDialog(HoursWorkedForResourcesReportViewModel viewModel)
         {
             InitializeComponent();

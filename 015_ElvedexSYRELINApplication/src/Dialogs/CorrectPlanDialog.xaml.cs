@@ -20,5 +20,10 @@ namespace Elvedex.SYRELIN.Application.Dialogs
             InitializeComponent();
             Title = viewModel.IsTemplate ? LocalizationResources.TemplateCorrectionHeader : LocalizationResources.PlanCorrectionHeader.PlanToProject(LocalizationResources.PlanCorrectionHeaderNetwork);
         }
+
+        private void OkOnClick(object sender, RoutedEventArgs e)
+        {
+            DialogResult = true;
+        }
     }
 }

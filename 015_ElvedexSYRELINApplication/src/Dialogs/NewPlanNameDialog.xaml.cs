@@ -53,6 +53,15 @@ namespace Elvedex.SYRELIN.Application.Dialogs
 
         #region ================== Event Handlers ======================================
 
+        private void OkOnClick(object sender, RoutedEventArgs e)
+        {
+            // The name is accepted only when the validation finds no error.
+            if (string.IsNullOrEmpty(this[nameof(NewName)]))
+            {
+                DialogResult = true;
+            }
+        }
+
         private void NewPlanNameDialogOnLoaded(object sender, RoutedEventArgs e)
         {
             txtName.Focus();

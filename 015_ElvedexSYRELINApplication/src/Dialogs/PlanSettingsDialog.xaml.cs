@@ -145,6 +145,12 @@ namespace Elvedex.SYRELIN.Application.Dialogs
         {
         }
 
+        private void OkOnClick(object sender, System.Windows.RoutedEventArgs e)
+        {
+            // A read-only dialog only shows the plan; it is closed without applying anything.
+            DialogResult = !Model.IsReadOnly;
+        }
+
         /// <summary>
         /// Referenced only from XAML Click handlers, hence the unused-member suppression.
         /// </summary>
