@@ -82,7 +82,7 @@ namespace Elvedex.SYRELIN.Application.Tools.StateCalculators
 
         public bool IsFinishedTask(ITask task, SyrelinTimePeriod period)
         {
-            return IsCompletedTask(task, period) && task.Status == TaskStatus.Finished;
+            return IsCompletedTask(task, period) && task.Status == TaskStatus.Finish;
         }
     }
 }
