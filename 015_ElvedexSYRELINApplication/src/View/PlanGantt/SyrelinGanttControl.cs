@@ -14,6 +14,7 @@ using Elvedex.SYRELIN.GanttControl.Interfaces;
 using Elvedex.SYRELIN.GanttControl.Models;
 using Elvedex.SYRELIN.GanttControl.Models.Addings;
 using Elvedex.SYRELIN.GanttControl.Tools;
+using MelleRa.Windows.Controls.Gantt;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GanttView;
 using Telerik.Windows.Controls.Scheduling;
@@ -31,7 +32,7 @@ namespace Elvedex.SYRELIN.Application.View.PlanGantt
         private static readonly TimeSpan BaseTimeUnit = TimeSpan.FromHours(1);
 
         public static readonly DependencyProperty BaseTimeUnitWidthProperty =
-            DependencyProperty.Register(nameof(BaseTimeUnitWidth), typeof(double), typeof(SyrelinGanttControl), new PropertyMetadata(25d));
+            DependencyProperty.Register(nameof(BaseTimeUnitWidth), typeof(double), typeof(SyrelinGanttControl), new PropertyMetadata(25d, OnBaseTimeUnitWidthChanged));
 
         /// <summary>
         /// Колонки финансового контура: скрываются, когда контур выключен или финансы не видны
@@ -65,6 +66,11 @@ namespace Elvedex.SYRELIN.Application.View.PlanGantt
         /// Меняется выделение работ.
         /// </summary>
         public event SelectionChangedEventHandler SelectionChanged;
+
+        /// <summary>
+        /// Изменился масштаб диаграммы.
+        /// </summary>
+        public event ZoomedEventHandler Zoomed;
 
         /// <summary>
         /// Модель плана (DataContext гантта).
@@ -249,6 +255,12 @@ namespace Elvedex.SYRELIN.Application.View.PlanGantt
                     this.Hide(column);
                 }
             }, DispatcherPriority.Render);
+        }
+
+        private static void OnBaseTimeUnitWidthChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var gantt = (SyrelinGanttControl)d;
+            gantt.Zoomed?.Invoke(gantt, new ZoomedEventArgs((double)e.NewValue > (double)e.OldValue));
         }
 
         private void OnModelExpandActivity(IPlanActivity activity)
