@@ -164,6 +164,7 @@ namespace Elvedex.SYRELIN.PilotIce.Services
             serviceCollection.AddSingleton<IObjectNavigationService, ObjectNavigationService>();
             serviceCollection.AddSingleton<IOuterTaskService, OuterTaskService>();
             serviceCollection.AddSingleton<IGlobalSettingsService, GlobalSettingsService>();
+            serviceCollection.AddSingleton<IChatService, ChatService>();
 
             var serviceProvider = serviceCollection.BuildServiceProvider();
             ServiceLocator.SetLocatorProvider(() => new ServiceProviderLocator(serviceProvider));
