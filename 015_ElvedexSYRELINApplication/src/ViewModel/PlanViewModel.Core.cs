@@ -401,7 +401,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         /// </summary>
         /// <param name="needUpdate">После сохранения перечитать план и перестроить диаграмму.</param>
         /// <returns>false, если план не удалось взять на изменение или сохранить.</returns>
-        public async Task<bool> SaveProjectAsync(bool needUpdate)
+        public async Task<bool> SaveProjectAsync(bool needUpdate = false)
         {
             if (!IsPartialEditable)
             {
@@ -547,6 +547,20 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         #endregion
 
         #region Выделение
+
+        /// <summary>
+        /// После перехода к плану выделяется работа, к которой шли (NavigationWorkGuid), если
+        /// она задана; затем ссылка сбрасывается.
+        /// </summary>
+        public override async Task OnNavigatedAsync()
+        {
+            await base.OnNavigatedAsync();
+            if (NavigationWorkGuid != Guid.Empty)
+            {
+                SetSelection(NavigationWorkGuid);
+                NavigationWorkGuid = Guid.Empty;
+            }
+        }
 
         /// <summary>
         /// Выделяет работу по идентификатору.
