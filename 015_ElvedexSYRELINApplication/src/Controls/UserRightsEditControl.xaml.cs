@@ -1,4 +1,5 @@
 using System.Collections.ObjectModel;
+using Elvedex.Common.Annotations;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;

@@ -21,7 +21,6 @@ using Elvedex.SYRELIN.Data.Interfaces;
 using Elvedex.SYRELIN.WpfTools.Extensions;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;
-using Telerik.Windows.Controls.Input;
 
 namespace Elvedex.SYRELIN.Application.View.TaskDashBoard
 {

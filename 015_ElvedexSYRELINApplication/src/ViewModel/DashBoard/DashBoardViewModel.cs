@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Extensions.DependencyInjection;
+using Elvedex.Common.Annotations;
 using Elvedex.SYRELIN.Application.Async;
 using Elvedex.SYRELIN.Application.Interfaces;
 using Elvedex.SYRELIN.Application.Navigation;
