@@ -35,7 +35,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         private readonly CancellableTask<List<WorkViewModel>> _resourcesLoadRecalculationTask;
 
         private NavigationResourcesLoadViewModel(SyrelinTimePeriod timePeriod, IServiceProvider services)
-            : base(NavigationType.Dashboard, services)
+            : base(NavigationType.Launcher, services)
         {
             _timePeriod = timePeriod;
             _resourcesLoadRecalculationTask =

@@ -195,6 +195,16 @@ namespace Elvedex.SYRELIN.Application.ViewModel.Chat
             OnPropertyChanged(nameof(CanSaveParticipants));
         }
 
+        /// <summary>
+        /// The rights to write and to change participants come from the participants model just
+        /// made, so the properties that depend on them are refreshed.
+        /// </summary>
+        private void InitRights()
+        {
+            OnPropertyChanged(nameof(IsEditable));
+            OnPropertyChanged(nameof(CanSaveParticipants));
+        }
+
         private List<ResourceId> GetPartisipantsForCreating()
         {
             var participantIds = new List<ResourceId>();

@@ -34,7 +34,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel.Permissions
         public event EventHandler<EventArg<string>> FilterRoles;
         public event EventHandler<EventArg<RoleViewModel>> NeedSelectRole;
 
-        public PermissionsRolesViewModel(IServiceProvider services) : base(NavigationType.MyWorkspace, services)
+        public PermissionsRolesViewModel(IServiceProvider services) : base(NavigationType.Configurator, services)
         {
             _userService = Services.GetService<IUserService>();
             IsNetworkConfigurator = false;
@@ -199,12 +199,12 @@ namespace Elvedex.SYRELIN.Application.ViewModel.Permissions
                 var accessDenyTypes = PermissionUtils.GetAvailableAccessDenyTypes();
                 var newPermissions = readWriteTypes
                     .Select<PermissionType, BasePermission>(permissionType =>
-                        PermissionUtils.CreatePermission(permissionType, ReadWritePermissionValue.None))
+                        PermissionUtils.CreatePermission(permissionType, ReadWritePermissionValue.Deny))
                     .ToList();
 
                 newPermissions.AddRange(accessDenyTypes
                     .Select(permissionType =>
-                        PermissionUtils.CreatePermission(permissionType, AccessDenyPermissionValue.No)));
+                        PermissionUtils.CreatePermission(permissionType, AccessDenyPermissionValue.Deny)));
 
                 await _userService.SetRolePermissionsAsync(newRole, newPermissions);
 

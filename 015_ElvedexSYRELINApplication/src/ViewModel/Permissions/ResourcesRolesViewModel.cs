@@ -55,7 +55,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel.Permissions
 		/// the view model is handed out.
 		/// </summary>
 		private ResourcesRolesViewModel(IServiceProvider services)
-			: base(NavigationType.Hard, services)
+			: base(NavigationType.Configurator, services)
 		{
 			_userService = Services.GetService<IUserService>();
 			_eventLogService = Services.GetService<IEventLogService>();

@@ -66,7 +66,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel.ResourcePlan
         /// <param name="projects">Список проектов для расчета.</param>
         /// <param name="services">Поставщик сервисов.</param>
         public ResourcesLoadViewModel(ShortPlanViewModel projectInfo, IEnumerable<Resource> resourcesPool, IEnumerable<ShortPlanViewModel> projects, IServiceProvider services)
-            : base(NavigationType.ResourcesLoad, services)
+            : base(NavigationType.Launcher, services)
         {
             // Resources is the observer's own list, so resources and tasks the observer adds or
             // removes show up here without copying.

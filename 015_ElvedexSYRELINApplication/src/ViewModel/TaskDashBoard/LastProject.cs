@@ -112,9 +112,9 @@ namespace Elvedex.SYRELIN.Application.ViewModel.TaskDashBoard
                                   Name = name
                               };
 
-            // Back navigation and an empty id skip the check, so IsActiveLink stays false and the
-            // navigation command does nothing.
-            if (lastProject.Id != Id.Empty && navigationType == NavigationType.Forward)
+            // Outside the planning tab (Launcher) and for an empty id the check is skipped, so
+            // IsActiveLink stays false and the navigation command does nothing.
+            if (lastProject.Id != Id.Empty && navigationType == NavigationType.Launcher)
             {
                 await lastProject.CheckUserRightsToPlan(plan);
             }
@@ -129,7 +129,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel.TaskDashBoard
                                   Id = id,
                                   Name = name
                               };
-            if (lastProject.Id != Id.Empty && navigationType == NavigationType.Forward)
+            if (lastProject.Id != Id.Empty && navigationType == NavigationType.Launcher)
             {
                 await lastProject.CheckUserRightsToPlan();
             }

@@ -122,9 +122,9 @@ namespace Elvedex.SYRELIN.Application.ViewModel.TaskJournalViewModels
 		}
 
 		/// <summary>
-		/// Relies on the enum order: every status declared after Issued counts as started.
+		/// Relies on the enum order: every status declared after Hand (given) counts as started.
 		/// </summary>
-		public bool IsStartedTask => State > TaskStatus.Issued;
+		public bool IsStartedTask => State > TaskStatus.Hand;
 
 		public bool IsJournalReadOnly
 		{
@@ -133,8 +133,8 @@ namespace Elvedex.SYRELIN.Application.ViewModel.TaskJournalViewModels
 				// The journal is editable only after the task has started and is not stopped; a
 				// closed task stays editable only for its initiator.
 				var res = !IsStartedTask ||
-				       Model.State == TaskStatus.Stopped ||
-				       (Model.State == TaskStatus.Closed && 
+				       Model.State == TaskStatus.Break ||
+				       (Model.State == TaskStatus.Finish && 
 				        ResourceCache.CurrentUserId != Model.IniciatorId);
 				return res;
 			}
@@ -310,17 +310,17 @@ namespace Elvedex.SYRELIN.Application.ViewModel.TaskJournalViewModels
 				{
 					case TaskStatus.None:
 						return "task_circle";
-					case TaskStatus.InDevelopment:
+					case TaskStatus.DontHand:
 						return "task_circle";
-					case TaskStatus.Issued:
+					case TaskStatus.Hand:
 						return "task_issued";
-					case TaskStatus.InWork:
+					case TaskStatus.Start:
 						return "task_start";
-					case TaskStatus.Completed:
+					case TaskStatus.Ready:
 						return "task_Complete";
-					case TaskStatus.Closed:
+					case TaskStatus.Finish:
 						return "task_Close";
-					case TaskStatus.Stopped:
+					case TaskStatus.Break:
 						return "task_Stop";
 				}
 				return string.Empty;
@@ -370,22 +370,22 @@ namespace Elvedex.SYRELIN.Application.ViewModel.TaskJournalViewModels
 					          (
 						          isAssignment &&
 						          (
-							          Model.State == TaskStatus.Issued ||
-							          Model.State == TaskStatus.Closed ||
-							          Model.State == TaskStatus.Stopped ||
+							          Model.State == TaskStatus.Hand ||
+							          Model.State == TaskStatus.Finish ||
+							          Model.State == TaskStatus.Break ||
 							          (
-								          Model.State == TaskStatus.InWork &&
-								          Model.PreviousState == TaskStatus.Completed
+								          Model.State == TaskStatus.Start &&
+								          Model.PreviousState == TaskStatus.Ready
 							          )
 						          )
 					          ) ||
 					          (
 						          isResponce &&
 						          (
-							          Model.State == TaskStatus.Completed ||
+							          Model.State == TaskStatus.Ready ||
 							          (
-								          Model.State == TaskStatus.InWork &&
-								          Model.PreviousState == TaskStatus.Issued
+								          Model.State == TaskStatus.Start &&
+								          Model.PreviousState == TaskStatus.Hand
 							          )
 						          )
 					          )
@@ -488,7 +488,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel.TaskJournalViewModels
 		    // Percent is saved after every record change; real effort is saved only for summary
 		    // reports and requires TaskJournal to be set.
 		    await _taskJournalDataSource.SaveTaskComplitePercentAsync(Id, ComplitePercent);
-            if (TaskJournal.TaskReportType == TaskReportType.TaskSummaryReport) // только если отчеты по продолжительности
+            if (TaskJournal.TaskReportType == TaskReportType.RealHoursReport) // только если отчеты по продолжительности
                 await _taskJournalDataSource.SaveTaskRealEffortAsync(Id, TaskJournal.TaskRealEffort.TotalHours);
         }
 
