@@ -625,7 +625,7 @@ namespace Elvedex.SYRELIN.Application.Helpers
 
                 // The duplicate-id log runs before the access check, so duplicates are logged even
                 // for plans the user cannot see. Denied plans add no rows to any table.
-                if(plan.UserRights.GetCurrentUserAccessLevel() == AccessLevel.Denied)
+                if(plan.UserRights.GetCurrentUserAccessLevel() == AccessLevel.Deny)
                     continue;
 
                 AddCustomFieldsToTaskTable(taskTable, shortPlan.Model);
@@ -694,7 +694,7 @@ namespace Elvedex.SYRELIN.Application.Helpers
 
                 if(shortPlan.TaskItems.Count > 0 && _options.IncludeActivities) {
                     foreach(WorkViewModel taskItem in shortPlan.TaskItems) {
-                        if(taskItem.UserRights.GetCurrentUserAccessLevel() == AccessLevel.Denied)
+                        if(taskItem.UserRights.GetCurrentUserAccessLevel() == AccessLevel.Deny)
                             continue;
 
                         var outerTask = taskItem.OuterTaskId ?? taskItem.OuterTaskToPlanningId;
@@ -900,12 +900,12 @@ namespace Elvedex.SYRELIN.Application.Helpers
                 return ResourceHelper.PlanToProject(Ru.SYRELIN.Localization.Properties.Resources.ApprovedPlan, Ru.SYRELIN.Localization.Properties.Resources.ApprovedPlanNetwork);
 
             switch(model.State) {
-                case PlanState.InDeveloping: return Ru.SYRELIN.Localization.Properties.Resources.InDeveloping;
-                case PlanState.IsApproved:
+                case PlanState.Planned: return Ru.SYRELIN.Localization.Properties.Resources.InDeveloping;
+                case PlanState.Booked:
                     return ResourceHelper.PlanToProject(Ru.SYRELIN.Localization.Properties.Resources.ApprovedPlan, Ru.SYRELIN.Localization.Properties.Resources.ApprovedPlanNetwork);
-                case PlanState.IsRun: return Ru.SYRELIN.Localization.Properties.Resources.InWork;
-                case PlanState.IsFinished: return Ru.SYRELIN.Localization.Properties.Resources.FinishHeader;
-                case PlanState.InArchive: return Ru.SYRELIN.Localization.Properties.Resources.InArchive;
+                case PlanState.Started: return Ru.SYRELIN.Localization.Properties.Resources.InWork;
+                case PlanState.Finished: return Ru.SYRELIN.Localization.Properties.Resources.FinishHeader;
+                case PlanState.Archived: return Ru.SYRELIN.Localization.Properties.Resources.InArchive;
             }
             return string.Empty;
         }
