@@ -312,7 +312,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel.Permissions
 				var eventType = new ResourceStateEventType
 				{
 					ResourceId = SelectedResource.ResourceId,
-					NewResourceState = SelectedResource.IsDismissed ? ResourceStateType.Empoyee : ResourceStateType.Dismissed,
+					NewResourceState = SelectedResource.IsDismissed ? ResourceStateType.IsRestored : ResourceStateType.IsDismissed,
 					NewResourceStateDate = SelectedResource.DismissalDate
 				};
 				await _eventLogService.LogEvent(eventType);
