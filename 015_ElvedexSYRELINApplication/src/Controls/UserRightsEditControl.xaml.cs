@@ -104,7 +104,7 @@ namespace Elvedex.SYRELIN.Application.Controls
             var allowedUserRights = ResourceCache.AllowedResourcesList.Select(GetUserRightForResourse).ToList();
             var userRightsViewModel = new UserRightsViewModel(allowedUserRights, OwnerResourceId);
             var editUserRightsDialog = new UserRightsDialog(userRightsViewModel, ShowReadDecomposeAccess);
-            if (Helper.LaunchDialog(editUserRightsDialog) == true)
+            if (Helpers.Helper.LaunchDialog(editUserRightsDialog) == true)
             {
                 var correctUserRights = userRightsViewModel.GetCorrectUserRights();
 

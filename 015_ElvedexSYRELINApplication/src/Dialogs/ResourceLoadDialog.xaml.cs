@@ -72,7 +72,7 @@ namespace Elvedex.SYRELIN.Application.Dialogs
                 _popupTimer.Stop();
             };
 
-            Helper.InitCustomTimeScaleHeaders(fxgantt, false);
+            Helpers.Helper.InitCustomTimeScaleHeaders(fxgantt, false);
         }
 
         private void Fxgantt_OnLoaded(object sender, RoutedEventArgs e)
