@@ -31,7 +31,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel.TaskDashBoard
                     return _tabDashBoardCommand;
                 }
                 _tabDashBoardCommand = new CommandViewModel(_commandsFactory.CreateAsyncRelayCommand(OnDashBoardTabSelectAsync,  
-                    o => CanDashBoardTabSelect, GetType().FullName), Resources.DashBoard);
+                    o => CanDashBoardTabSelect, GetType().FullName, nameof(TabDashBoardCommand)), Resources.DashBoard);
                 return _tabDashBoardCommand;
             }
         }
@@ -46,7 +46,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel.TaskDashBoard
                     return _tabReportingCommand;
                 }
                 _tabReportingCommand = new CommandViewModel(_commandsFactory.CreateAsyncRelayCommand(OnReportingTabSelectAsync,  
-                    o => CanReportingTabSelect, GetType().FullName), Resources.Timesheet);
+                    o => CanReportingTabSelect, GetType().FullName, nameof(TabReportingCommand)), Resources.Timesheet);
                 return _tabReportingCommand;
             }
         }
@@ -61,7 +61,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel.TaskDashBoard
                     return _tabTimesheetCommand;
                 }
                 _tabTimesheetCommand = new CommandViewModel(_commandsFactory.CreateAsyncRelayCommand(OnTimesheetTabSelectAsync, o => CanTimesheetTabSelect,
-                    GetType().FullName), Resources.Reporting);
+                    GetType().FullName, nameof(TabTimesheetCommand)), Resources.Reporting);
                 return _tabTimesheetCommand;
             }
         }
