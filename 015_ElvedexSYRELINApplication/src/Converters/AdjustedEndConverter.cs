@@ -47,7 +47,7 @@ namespace Elvedex.SYRELIN.Application.Converters
             }
             else
             {
-                var motherFucker = value as MelleRa.Windows.Controls.Gantt.Model.IActivity;
+                var motherFucker = value as MelleRa.Windows.Controls.Gantt.Model.BaseActivity;
                 if (motherFucker != null)
                 {
                     DateTime end = motherFucker.ConstraintedEndTime;
@@ -88,7 +88,7 @@ namespace Elvedex.SYRELIN.Application.Converters
             }
             else
             {
-                var motherFucker1 = _latestEdited as MelleRa.Windows.Controls.Gantt.Model.IActivity;
+                var motherFucker1 = _latestEdited as MelleRa.Windows.Controls.Gantt.Model.BaseActivity;
                 if (motherFucker1 != null)
                 {
                     motherFucker1.ConstraintedEndTime = end;

@@ -30,7 +30,7 @@ namespace Elvedex.SYRELIN.Application.Converters
                     _lastActivity = activity;
                     return result;
                 }
-                var activity2 = value as IActivity;
+                var activity2 = value as BaseActivity;
                 if (activity2 != null)
                 {
                     var result = activity2.ConstraintedStartTime;
@@ -70,7 +70,7 @@ namespace Elvedex.SYRELIN.Application.Converters
                 {
                     activity.ConstraintedStart = date;
                 }
-                var activity2 = _lastActivity as IActivity;
+                var activity2 = _lastActivity as BaseActivity;
                 if (activity2 != null)
                 {
                     activity2.ConstraintedStartTime = date;
