@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
-using Ru.SYRELIN.Localization.Properties;
 
 namespace Elvedex.SYRELIN.Application.View
 {
@@ -58,7 +57,7 @@ namespace Elvedex.SYRELIN.Application.View
 
             if (_showCustomFields)
             {
-                var customFields = new MenuItem { Header = Resources.NewCustomizableField };
+                var customFields = new MenuItem { Header = Ru.SYRELIN.Localization.Properties.Resources.NewCustomizableField };
                 customFields.Click += (s, args) =>
                 {
                     IsOpen = false;
