@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
+using Ru.SYRELIN.Localization.Properties;
 
 namespace Elvedex.SYRELIN.Application.View
 {
@@ -57,7 +58,7 @@ namespace Elvedex.SYRELIN.Application.View
 
             if (_showCustomFields)
             {
-                var customFields = new MenuItem { Header = Ru.SYRELIN.Localization.Properties.Resources.NewCustomizableField };
+                var customFields = new MenuItem { Header = Resources.NewCustomizableField };
                 customFields.Click += (s, args) =>
                 {
                     IsOpen = false;
