@@ -6,7 +6,7 @@ using System.Runtime.InteropServices;
 namespace Elvedex.SYRELIN.Application.Tools
 {
     /// <summary>
-    /// Окно настроек драйвера принтера (winspool DocumentProperties) над билетом печати очереди.
+    /// Диалог настроек драйвера принтера над билетом печати очереди.
     /// </summary>
     public static class PrintSetting
     {
@@ -16,60 +16,42 @@ namespace Elvedex.SYRELIN.Application.Tools
         private const int IdOk = 1;
 
         [DllImport("winspool.drv", CharSet = CharSet.Unicode, SetLastError = true)]
-        private static extern bool OpenPrinter(string printerName, out IntPtr printerHandle, IntPtr printerDefaults);
-
-        [DllImport("winspool.drv", SetLastError = true)]
-        private static extern bool ClosePrinter(IntPtr printerHandle);
-
-        [DllImport("winspool.drv", CharSet = CharSet.Unicode, SetLastError = true)]
-        private static extern int DocumentProperties(IntPtr windowHandle, IntPtr printerHandle, string deviceName, IntPtr devModeOutput, IntPtr devModeInput, int mode);
+        private static extern int DocumentProperties(IntPtr hwnd, IntPtr hPrinter, string pDeviceName, IntPtr pDevModeOutput, IntPtr pDevModeInput, int fMode);
 
         /// <summary>
-        /// Показывает окно настроек драйвера, начиная с пользовательского билета очереди, и
-        /// возвращает билет с выбранными настройками; отмена даёт null.
+        /// Показывает диалог драйвера для пользовательского билета очереди; возвращает изменённый
+        /// билет или null, если пользователь отказался.
         /// </summary>
-        public static PrintTicket GetPrintTicket(PrintQueue printQueue, IntPtr windowHandle)
+        public static PrintTicket GetPrintTicket(PrintQueue printQueue, IntPtr ownerHandle)
         {
             using (var converter = new PrintTicketConverter(printQueue.FullName, printQueue.ClientPrintSchemaVersion))
             {
-                byte[] devModeIn = converter.ConvertPrintTicketToDevMode(printQueue.UserPrintTicket, BaseDevModeType.UserDefault);
-                if (!OpenPrinter(printQueue.FullName, out IntPtr printerHandle, IntPtr.Zero))
+                byte[] devMode = converter.ConvertPrintTicketToDevMode(printQueue.UserPrintTicket, BaseDevModeType.UserDefault);
+                int outputSize = DocumentProperties(ownerHandle, IntPtr.Zero, printQueue.FullName, IntPtr.Zero, IntPtr.Zero, 0);
+                if (outputSize <= 0)
                 {
-                    throw new PrintQueueException(Marshal.GetLastWin32Error(), "OpenPrinter", printQueue.FullName);
+                    return null;
                 }
 
-                IntPtr input = IntPtr.Zero;
-                IntPtr output = IntPtr.Zero;
+                IntPtr input = Marshal.AllocHGlobal(devMode.Length);
+                IntPtr output = Marshal.AllocHGlobal(outputSize);
                 try
                 {
-                    int outputSize = DocumentProperties(windowHandle, printerHandle, printQueue.FullName, IntPtr.Zero, IntPtr.Zero, 0);
-                    input = Marshal.AllocHGlobal(devModeIn.Length);
-                    Marshal.Copy(devModeIn, 0, input, devModeIn.Length);
-                    output = Marshal.AllocHGlobal(outputSize);
-                    int result = DocumentProperties(windowHandle, printerHandle, printQueue.FullName, output, input, DmInBuffer | DmInPrompt | DmOutBuffer);
+                    Marshal.Copy(devMode, 0, input, devMode.Length);
+                    int result = DocumentProperties(ownerHandle, IntPtr.Zero, printQueue.FullName, output, input, DmInBuffer | DmInPrompt | DmOutBuffer);
                     if (result != IdOk)
                     {
                         return null;
                     }
 
-                    var devModeOut = new byte[outputSize];
-                    Marshal.Copy(output, devModeOut, 0, outputSize);
-
-                    return converter.ConvertDevModeToPrintTicket(devModeOut);
+                    var changedDevMode = new byte[outputSize];
+                    Marshal.Copy(output, changedDevMode, 0, outputSize);
+                    return converter.ConvertDevModeToPrintTicket(changedDevMode);
                 }
                 finally
                 {
-                    if (input != IntPtr.Zero)
-                    {
-                        Marshal.FreeHGlobal(input);
-                    }
-
-                    if (output != IntPtr.Zero)
-                    {
-                        Marshal.FreeHGlobal(output);
-                    }
-
-                    ClosePrinter(printerHandle);
+                    Marshal.FreeHGlobal(input);
+                    Marshal.FreeHGlobal(output);
                 }
             }
         }
