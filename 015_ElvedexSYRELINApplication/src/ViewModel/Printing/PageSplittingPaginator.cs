@@ -67,7 +67,11 @@ namespace Elvedex.SYRELIN.Application.ViewModel.Printing
             int column = pageNumber % _columns;
             int row = pageNumber / _columns;
             var content = new ContainerVisual();
-            content.Children.Add(_source.GetPage(0).Visual);
+            Visual whole = _source.GetPage(0).Visual;
+            // Every sheet shows the same source page; a visual has one parent, so it leaves the
+            // previous sheet (already written) first.
+            (VisualTreeHelper.GetParent(whole) as ContainerVisual)?.Children.Remove(whole);
+            content.Children.Add(whole);
             content.Transform = new TranslateTransform(-column * _tileSize.Width, -row * _tileSize.Height);
 
             var tile = new ContainerVisual
