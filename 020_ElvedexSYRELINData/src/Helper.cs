@@ -56,6 +56,18 @@ namespace Elvedex.SYRELIN.Data
         }
 
         /// <summary>
+        /// Готовит план к сохранению, the reverse of <see cref="DeployPlansTasks"/>: each task's saved
+        /// parent id is taken from its ParentTask, so the id written and the one read back agree.
+        /// </summary>
+        public static void PreparePlanForSave(Plan plan)
+        {
+            foreach (var task in plan.TaskItems)
+            {
+                task.SavedParentTaskId = task.ParentTaskId;
+            }
+        }
+
+        /// <summary>
         /// Удаляет из текста символы, недопустимые в XML 1.0; valid surrogate pairs are kept.
         /// </summary>
         public static string CleanInvalidXmlChars(string text)

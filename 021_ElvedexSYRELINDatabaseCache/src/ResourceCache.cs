@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows;
 using Microsoft.Extensions.DependencyInjection;
@@ -232,9 +233,7 @@ namespace Elvedex.SYRELIN.DatabaseCache {
 
             // This is a modal box, so it blocks until dismissed and must run where WPF allows UI,
             // normally on the dispatcher thread.
-            MessageBox.Show(Ru.SYRELIN.Localization.Properties.Resources.CurrentUserNotFound,
-                Ru.SYRELIN.Localization.Properties.Resources.Warning,
-                MessageBoxButton.OK, MessageBoxImage.Warning);
+            ShowCurrentUserNotFound();
 
             IResourcesFactory resourcesFactory;
             lock (_servicesLocker) {
@@ -245,6 +244,14 @@ namespace Elvedex.SYRELIN.DatabaseCache {
             currentUserResource.Login = userInfo.Login;
 
             return currentUserResource;
+        }
+
+        // Kept apart so that the lookup itself loads no WPF type where no dialog can be shown.
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void ShowCurrentUserNotFound() {
+            MessageBox.Show(Ru.SYRELIN.Localization.Properties.Resources.CurrentUserNotFound,
+                Ru.SYRELIN.Localization.Properties.Resources.Warning,
+                MessageBoxButton.OK, MessageBoxImage.Warning);
         }
 
         public static bool IsCurrentUser(Resource? resource) {
