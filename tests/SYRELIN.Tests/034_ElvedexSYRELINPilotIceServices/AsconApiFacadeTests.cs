@@ -1,4 +1,7 @@
+using System;
+using System.Linq;
 using System.Threading.Tasks;
+using Elvedex.SYRELIN.Data.Models;
 using Elvedex.SYRELIN.PilotIce.Services.AsconApi;
 using PilotHost;
 using Xunit;
@@ -35,6 +38,23 @@ namespace SYRELIN.Tests.PilotIceServices
             Assert.True(asconApi.CanTransitState(assigned, inProgress, "&responsible"));
             Assert.False(asconApi.CanTransitState(assigned, inProgress));
             Assert.False(asconApi.CanTransitState(inProgress, assigned, "&responsible"));
+        }
+
+        [Fact]
+        public async Task ObjectRightsFollowItsAccessTable()
+        {
+            var services = await PilotServices.CreateAsync();
+            var asconApi = services.AsconApi;
+            var folderId = services.Get<FolderObjectsProc>().ActualId;
+            var builder = asconApi.EditObject(await asconApi.SubscribeObjectAsync(folderId));
+            builder.SetAccessRights(services.Engineer.MainPosition.Position, Ascon.Pilot.SDK.AccessLevel.View, DateTime.MaxValue, false);
+            asconApi.Apply(builder);
+
+            var rights = await asconApi.GetUserRightsForObjectAsync(new Id(folderId));
+
+            // The department got full access when the folder was made; the engineer may look and add.
+            Assert.Equal(AccessLevel.ReadWrite, rights.Single(r => r.User.Name == "Design department").Access);
+            Assert.Equal(AccessLevel.ReadDecompose, rights.Single(r => r.User.Name == "Egor Engineer").Access);
         }
     }
 }

@@ -1,0 +1,61 @@
+using System;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Elvedex.SYRELIN.CommonInterfaces;
+using Elvedex.SYRELIN.Data.Models;
+using Xunit;
+using TaskStatus = Elvedex.SYRELIN.Data.Models.TaskStatus;
+
+namespace SYRELIN.Tests.PilotIceServices
+{
+    public class TaskServiceTests
+    {
+        [Fact]
+        public async Task TaskGivenForAWorkIsTakenFinishedAndKeepsItsJournal()
+        {
+            var services = await PilotServices.CreateAsync();
+            var taskService = services.Get<ITaskService>();
+            var planId = new Id(Guid.NewGuid());
+            var workId = Guid.NewGuid();
+
+            var given = await taskService.GiveTaskAsync("Survey", "Survey the site", new ResourceId(services.Engineer.Id, ResourceRole.Resource),
+                new DateTime(2024, 3, 29), null, 16, TaskReportType.RealHoursReport, planId.Value.ToString(), workId);
+            Assert.Equal(TaskStatus.Hand, given.State);
+            Assert.Equal("Egor Engineer", given.ExecutorFullName);
+            Assert.Equal(workId, (await taskService.GetTaskInfoAsync(given.Id)).WorkId);
+            Assert.Equal(new[] { given.Id }, (await taskService.GetAllTasksForPlan(planId)).Select(t => t.Id));
+
+            await taskService.TakeTaskToExecuteAsync(given.Id, "&responsible");
+            Assert.Equal(TaskStatus.Start, (await taskService.GetTaskInfoAsync(given.Id)).State);
+            await taskService.FinishTaskAsync(given.Id, "&responsible");
+            Assert.Equal(TaskStatus.Ready, (await taskService.GetTaskInfoAsync(given.Id)).State);
+            await taskService.ConfirmFinishedTaskStateAsync(given.Id, "&initiator");
+            Assert.Equal(TaskStatus.Finish, (await taskService.GetTaskInfoAsync(given.Id)).State);
+
+            await services.Get<ITaskRecordService>().CreateTaskJournalRecordAsync(new TaskJournalRecord
+            {
+                TaskId = given.Id,
+                PlanId = planId,
+                RecordDate = new DateTime(2024, 3, 5),
+                RealEffortHours = 6,
+                Description = "Site visit"
+            });
+            var journal = await services.Get<ITaskJournalDataSource>().GetTaskJournalAsync(given.Id, CancellationToken.None);
+            Assert.Equal(TimeSpan.FromHours(16), journal.TaskPlannedEffort);
+            var record = Assert.Single(journal.TaskJournalRecords);
+            Assert.Equal("Site visit", record.Description);
+            Assert.Equal(6, record.RealEffortHours);
+        }
+
+        [Fact]
+        public async Task OnlyAUserCanBeGivenATask()
+        {
+            var services = await PilotServices.CreateAsync();
+            var department = new ResourceId(services.Department.Id, ResourceRole.Department);
+
+            Assert.Null(await services.Get<ITaskService>().GiveTaskAsync("Survey", null, department, DateTime.Today, null, 8,
+                TaskReportType.RealHoursReport, Guid.NewGuid().ToString(), Guid.NewGuid()));
+        }
+    }
+}

@@ -1,0 +1,50 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Elvedex.SYRELIN.CommonInterfaces;
+using Elvedex.SYRELIN.Data.Models;
+using Elvedex.SYRELIN.Data.Models.Shedule;
+using Xunit;
+
+namespace SYRELIN.Tests.PilotIceServices
+{
+    public class UserServiceTests
+    {
+        [Fact]
+        public async Task ResourcesKeepTheirPoolRecordRoleAndDepartmentSchedule()
+        {
+            var services = await PilotServices.CreateAsync();
+            var userService = services.Get<IUserService>();
+            var department = new ResourceId(services.Department.Id, ResourceRole.Department);
+            var engineer = new ResourceId(services.Engineer.Id, ResourceRole.Resource);
+
+            var all = (await userService.GetAllResourcesAsync()).All.ResourcesTreeToList();
+            Assert.Equal(department, all.Single(r => r.Name == "Egor Engineer").ParentResourceId);
+
+            await userService.SaveGlobalResourcePoolAsync(new Dictionary<ResourceId, GlobalResourcePoolRecord>
+            {
+                [engineer] = new GlobalResourcePoolRecord { ResourceId = engineer.Serialize(), InPool = false }
+            });
+            Assert.False((await userService.GetGlobalResourcePoolAsync())[engineer].InPool);
+            var allowed = (await userService.GetAllResourcesAsync()).Allowed.ResourcesTreeToList();
+            Assert.DoesNotContain(allowed, r => r.ResourceId == engineer);
+
+            var planner = await userService.CreateRoleAsync("Planner", 3);
+            await userService.AssignRoleAsync(planner, engineer);
+            Assert.Equal(new[] { "Planner" }, (await userService.GetAssignedRolesAsync(engineer)).Select(r => r.Name));
+            Assert.True((await userService.GetAssignedRolesAsync(new ResourceId(services.Admin.Id, ResourceRole.Resource))).Single().IsDefaultRole);
+
+            // A schedule saved for the department is the calendar of its people.
+            var shortWeek = WorkingDay.CreateDefaultWorkingWeek();
+            shortWeek.ForEach(day => day.WorkTime = day.WorkTime > 0 ? 6 : 0);
+            await services.Get<IScheduleService>().SaveResourceWorkSchedulesAsync(new List<ResourceShedule>
+            {
+                new ResourceShedule { ResourceId = department, Name = "Short week", WorkTime = shortWeek }
+            });
+            Assert.Equal("Short week", (await services.Get<IScheduleService>().GetResourceWorkSchedulesAsync()).Single().Name);
+            var calendar = services.Get<IResourceCacheProvider>().GetResourceById(engineer).Calendar;
+            Assert.Equal(shortWeek.Select(d => d.WorkTime), calendar.WorkTime.Select(d => d.WorkTime));
+        }
+    }
+}
