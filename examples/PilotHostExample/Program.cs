@@ -74,8 +74,14 @@ namespace PilotHostExample
             // Each button is pressed on its own new-tab page, which the plug-in closes before it opens its tab.
             foreach (var page in newTabPages)
             {
+                // The client builds the page each time it is shown; a plug-in that is still starting adds nothing yet.
                 var host = new NewTabPageHost();
-                page.BuildNewTabPage(host);
+                for (var i = 0; i < 50 && host.Buttons.Count == 0; i++)
+                {
+                    page.BuildNewTabPage(host);
+                    await Task.Delay(host.Buttons.Count == 0 ? 100 : 0);
+                }
+
                 foreach (var button in host.Buttons)
                 {
                     Console.WriteLine($"Button {button.Title} ({button.Name})");

@@ -69,15 +69,16 @@ namespace Elvedex.SYRELIN.PilotICE.ProgressReporter.View
             // Cancels pending navigation work before the database service is told the plugin is
             // unloading and before the content is disposed.
             NavigationManager.CancelOnCloseCancellationToken();
-            _serviceProvider.GetDataBaseService()?.RaisePluginUnload();
+            _serviceProvider?.GetDataBaseService()?.RaisePluginUnload();
 
             (MainContentControl.Content as IDisposable)?.Dispose();
             BindingOperations.ClearAllBindings(this);
             MainContentControl.Content = null;
 
             // Uses the same license id as ConsumeLicense in CheckLicenseStatus, so the license
-            // taken at start is given back on close.
-            _serviceProvider.GetAsconApi().ReleaseLicense(_progressReporterLicenseId);
+            // taken at start is given back on close; the facade is taken as there, because the
+            // services are not built when the data needed migrating.
+            _serviceCollection.BuildServiceProvider().GetAsconApi().ReleaseLicense(_progressReporterLicenseId);
 
             FileLogger.Log("Закрытие MainView - окончание", "ProgressReporter");
         }
