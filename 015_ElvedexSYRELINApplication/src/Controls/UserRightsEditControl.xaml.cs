@@ -1,4 +1,5 @@
 using System.Collections.ObjectModel;
+using Elvedex.Common.Annotations;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -103,7 +104,7 @@ namespace Elvedex.SYRELIN.Application.Controls
             var allowedUserRights = ResourceCache.AllowedResourcesList.Select(GetUserRightForResourse).ToList();
             var userRightsViewModel = new UserRightsViewModel(allowedUserRights, OwnerResourceId);
             var editUserRightsDialog = new UserRightsDialog(userRightsViewModel, ShowReadDecomposeAccess);
-            if (Helper.LaunchDialog(editUserRightsDialog) == true)
+            if (Helpers.Helper.LaunchDialog(editUserRightsDialog) == true)
             {
                 var correctUserRights = userRightsViewModel.GetCorrectUserRights();
 
