@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.Windows.Controls;
 using System.Windows.Data;
+using MelleRa.Windows.Controls.Gantt;
 using MelleRa.Windows.Controls.Gantt.Model;
 using MelleRa.Windows.Controls.Gantt.View;
 using Elvedex.SYRELIN.Application.View.Extensions;

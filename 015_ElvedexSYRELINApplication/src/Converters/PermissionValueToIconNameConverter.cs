@@ -19,11 +19,11 @@ namespace Elvedex.SYRELIN.Application.Converters
                 switch ((ReadWritePermissionValue)value)
                 {
                     case ReadWritePermissionValue.Deny:
-                        // Both enums share the names Deny and Edit, so the same icons serve both.
+                        // The full level of either enum (ReadWrite, Access) shows the Edit icon.
                         return "Deny";
                     case ReadWritePermissionValue.Read:
                         return "Read";
-                    case ReadWritePermissionValue.Edit:
+                    case ReadWritePermissionValue.ReadWrite:
                         return "Edit";
                 }
             }
@@ -34,7 +34,7 @@ namespace Elvedex.SYRELIN.Application.Converters
                 {
                     case AccessDenyPermissionValue.Deny:
                         return "Deny";
-                    case AccessDenyPermissionValue.Edit:
+                    case AccessDenyPermissionValue.Access:
                         return "Edit";
                 }
             }

@@ -32,7 +32,7 @@ namespace Elvedex.SYRELIN.Application.Converters
                 {
                     switch (right.Value)
                     {
-                        case AccessLevel.Denied: return DenyImage;
+                        case AccessLevel.Deny: return DenyImage;
                         case AccessLevel.Read: return ReadImage;
                         case AccessLevel.ReadDecompose: return ReadDecomposeImage;
                         case AccessLevel.ReadWrite: return ReadWriteImage;

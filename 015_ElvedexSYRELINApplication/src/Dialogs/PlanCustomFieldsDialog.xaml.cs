@@ -7,6 +7,7 @@ namespace Elvedex.SYRELIN.Application.Dialogs
     using System.Windows.Input;
     using Telerik.Windows.Controls;
     using ViewModel.CustomFields;
+    using Elvedex.SYRELIN.CommonInterfaces;
 
     public partial class PlanCustomFieldsDialog : Window, IDisposable
     {

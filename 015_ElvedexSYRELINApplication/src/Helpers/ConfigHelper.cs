@@ -48,7 +48,7 @@ namespace Elvedex.SYRELIN.Application.Helpers
 		/// <summary>
 		/// Текущая культура интерфейса.
 		/// </summary>
-		public static CultureInfo CurrentCulture => GetCurrentCultureByName(Settings.Default.CurrentCulture);
+		public static CultureInfo CurrentCulture => GetCurrentCultureByName(Properties.Settings.Default.CurrentCulture);
 
 		/// <summary>
 		/// Возвращает команду для открытия окна настроек.
@@ -79,8 +79,8 @@ namespace Elvedex.SYRELIN.Application.Helpers
 		{
 			// Only the two-letter language code is stored, for example "ru", which matches how
 			// GetCurrentCultureByName reads it back.
-			Settings.Default.CurrentCulture = cultureInfo.TwoLetterISOLanguageName;
-			Settings.Default.Save();
+			Properties.Settings.Default.CurrentCulture = cultureInfo.TwoLetterISOLanguageName;
+			Properties.Settings.Default.Save();
 		}
 
 		private static void ShowSyrelinSettings(object owner)
@@ -146,13 +146,13 @@ namespace Elvedex.SYRELIN.Application.Helpers
 
 		private static CultureInfo GetCurrentCultureFromSettings()
 		{
-			if (string.IsNullOrWhiteSpace(Settings.Default.CurrentCulture))
+			if (string.IsNullOrWhiteSpace(Properties.Settings.Default.CurrentCulture))
 			{
 				return null;
 			}
 			try
 			{
-				return new CultureInfo(Settings.Default.CurrentCulture);
+				return new CultureInfo(Properties.Settings.Default.CurrentCulture);
 			}
 			catch (CultureNotFoundException)
 			{

@@ -11,5 +11,6 @@ namespace Elvedex.SYRELIN.Data.Models
         Finished,
         Archived,
         Template,
+        Base,
     }
 }

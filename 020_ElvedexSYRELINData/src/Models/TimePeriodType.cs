@@ -10,6 +10,7 @@ namespace Elvedex.SYRELIN.Data.Models
         Week,
         Month,
         Quarter,
-        Year
+        Year,
+        Past
     }
 }

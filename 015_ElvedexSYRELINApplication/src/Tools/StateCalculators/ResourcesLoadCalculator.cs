@@ -110,7 +110,7 @@ namespace Elvedex.SYRELIN.Application.Tools.StateCalculators
             {
                 var task = taskViewModel;
 
-                if (task.ParentPlan.State == PlanState.InWork || task.ParentPlan.State == PlanState.CommandWork)
+                if (task.ParentPlan.State == PlanState.Started || task.ParentPlan.State == PlanState.Booked)
                 {
                     if (IntervalCalculator.Instanse.IsInTimeIntervalWithoutBounds(task, timePeriod))
                     {

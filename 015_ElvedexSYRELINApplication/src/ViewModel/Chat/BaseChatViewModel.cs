@@ -112,7 +112,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel.Chat
             get
             {
                 return _sendMessageCommand ??= _commandsFactory.CreateAsyncRelayCommand(DoSendMessageCommand,
-                    CanExecuteSendMessageCommand, GetType().FullName, nameof(SendMessageCommand), raiseCanExecutedByDefault: false);
+                    CanExecuteSendMessageCommand, GetType().FullName, nameof(SendMessageCommand));
             }
         }
 

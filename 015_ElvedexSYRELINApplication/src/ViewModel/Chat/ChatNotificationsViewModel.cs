@@ -178,7 +178,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel.Chat
             {
                 var viewModel = NavigationManager.Instance.GetCurrentPageViewModel();
                 NavigationManager.Instance.PlanList.UpdateChangePlanStateCommand(shortPlanViewModel);
-                await NavigationManager.Instance.NavigatePlanListAsync(FilteredPlanState.None);
+                await NavigationManager.Instance.NavigatePlanListAsync(FilteredPlanState.None, TimePeriodType.None);
                 shortPlanViewModel.NotifyHasNewChatMessage();
                 if (viewModel is PlanListViewModel)
                 {

@@ -52,7 +52,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel.DashBoard
             NavigationCommand = _commandsFactory.CreateAsyncRelayCommand(
                 OnNavigateExecutedAsync,
                 p => CanNavigateNext(), GetType().FullName,
-                methodName: nameof(NavigationCommand));
+                commandName: nameof(NavigationCommand));
             var commands = new CommandGroupViewModel
             {
                 Name = Ru.SYRELIN.Localization.Properties.Resources.Period,
@@ -61,7 +61,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel.DashBoard
                     new StateViewModel(
                         Ru.SYRELIN.Localization.Properties.Resources.NotDefined1,
                         UpdateTimePeriodAsync,
-                        isActive: true)
+                        startState: true)
                     {
                         // NotDefined is the state marked active at start. It matches the default
                         // value of _timePeriodType.
@@ -371,7 +371,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel.DashBoard
             // Task.Dispose throws on a task that has not completed, so only finished tasks are
             // disposed. Because the field is static, this also affects other dashboards that read
             // AllWorksTask.
-            if (_allWorksTask != null && (_allWorksTask.Status == TaskStatus.RanToCompletion || _allWorksTask.Status == TaskStatus.Canceled || _allWorksTask.Status == TaskStatus.Faulted))
+            if (_allWorksTask != null && (_allWorksTask.Status == System.Threading.Tasks.TaskStatus.RanToCompletion || _allWorksTask.Status == System.Threading.Tasks.TaskStatus.Canceled || _allWorksTask.Status == System.Threading.Tasks.TaskStatus.Faulted))
             {
                 _allWorksTask?.Dispose();
             }

@@ -166,7 +166,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel.TaskDashBoard
             UserRight userRight = plan.UserRights.GetUserRightForResource(ResourceCache.CurrentUserId);
             if (userRight != null && userRight.Access != null)
             {
-                return userRight.GetRealAccess() > UserRightAccess.Deny;
+                return userRight.GetRealAccess() > AccessLevel.Deny;
             }
 
             List<Role> assignedRoles = ResourceCache.GetAssignedRole(ResourceCache.CurrentUserId);
@@ -220,20 +220,20 @@ namespace Elvedex.SYRELIN.Application.ViewModel.TaskDashBoard
                 return;
             }
 
-            // Active, planning and disabled plans all open the ordinary plan list; any state not
+            // Running, planned and booked plans all open the ordinary plan list; any state not
             // listed also falls back to it.
             var state = PlanListNavigationState.Plans;
             switch (shortPlan.State)
             {
-                case PlanState.Active:
-                case PlanState.Planning:
-                case PlanState.Disabled:
+                case PlanState.Started:
+                case PlanState.Planned:
+                case PlanState.Booked:
                     state = PlanListNavigationState.Plans;
                     break;
                 case PlanState.Template:
                     state = PlanListNavigationState.Templates;
                     break;
-                case PlanState.Archive:
+                case PlanState.Archived:
                     state = PlanListNavigationState.Arhived;
                     break;
             }
