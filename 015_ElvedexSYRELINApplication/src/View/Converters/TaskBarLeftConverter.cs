@@ -27,7 +27,7 @@ namespace Elvedex.SYRELIN.Application.View.Converters
             if (bar == null)
             { return new Thickness(0, 0, 0, 0); }
 
-            var activity = bar.ActivityView.Activity;
+            var activity = (BaseActivity)bar.ActivityView.Activity;
             return ComputeOffsets(bar, activity, marker);
         }
 
@@ -36,7 +36,7 @@ namespace Elvedex.SYRELIN.Application.View.Converters
         /// children, recursing into child parents; leaves are plotted directly. Max and Min throw
         /// on a parent with no children.
         /// </summary>
-        public static Thickness ComputeOffsets(GanttTaskItemBar bar, IActivity activity, string marker)
+        public static Thickness ComputeOffsets(GanttTaskItemBar bar, BaseActivity activity, string marker)
         {
             if (bar.IsParent)
             {
@@ -52,7 +52,7 @@ namespace Elvedex.SYRELIN.Application.View.Converters
                     // All children that share the latest end are updated, not just one, because
                     // the parent takes the largest of their right X values.
                     var maxEndTime = activity.ChildActivities.Max(x => x.EndTime);
-                    var lastActivities = activity.ChildActivities.Where(x => x.EndTime == maxEndTime).ToList();
+                    var lastActivities = activity.ChildActivities.Where(x => x.EndTime == maxEndTime).Cast<BaseActivity>().ToList();
 
                     foreach (var a in lastActivities)
                     {
@@ -87,7 +87,7 @@ namespace Elvedex.SYRELIN.Application.View.Converters
                 }
 
                 var minStartTime = activity.ChildActivities.Min(x => x.StartTime);
-                var firstActivities = activity.ChildActivities.Where(x => x.StartTime == minStartTime).ToList();
+                var firstActivities = activity.ChildActivities.Where(x => x.StartTime == minStartTime).Cast<BaseActivity>().ToList();
 
                 foreach (var a in firstActivities)
                 {

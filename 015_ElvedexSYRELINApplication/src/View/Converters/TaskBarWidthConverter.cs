@@ -28,7 +28,7 @@ namespace Elvedex.SYRELIN.Application.View.Converters
                 return 0;
 
 
-            var activity = bar.ActivityView.Activity;
+            var activity = (BaseActivity)bar.ActivityView.Activity;
             // Refreshes both X offsets before reading them; the width depends on this call.
             TaskBarLeftConverter.ComputeOffsets(bar, activity, "");
 
