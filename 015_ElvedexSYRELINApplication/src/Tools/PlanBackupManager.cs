@@ -80,19 +80,23 @@ namespace Elvedex.SYRELIN.Application.Tools
 
         /// <summary>
         /// План из резервной копии; null, если копии нет, она не читается или плана больше нет в
-        /// сервисе.
+        /// сервисе. Сведения о плане (имя, состояние, сроки) хранятся не в его XML, а у объекта
+        /// плана, поэтому берутся у плана из сервиса.
         /// </summary>
         public static async Task<Plan> RestorePlanAsync(IPlanService planService, IDataBaseService dataBaseService, string saveId)
         {
             string path = GetBackupPath(saveId, dataBaseService, false);
-            if (!File.Exists(path) || await planService.GetPlanAsync(saveId) == null)
+            Plan current = File.Exists(path) ? await planService.GetPlanAsync(saveId) : null;
+            if (current == null)
             {
                 return null;
             }
 
             try
             {
-                return DataSerializer.DeserializeData<Plan>(File.ReadAllText(path));
+                var restored = DataSerializer.DeserializeData<Plan>(File.ReadAllText(path));
+                restored.PlanInfo = current.PlanInfo;
+                return restored;
             }
             catch (Exception exception)
             {
