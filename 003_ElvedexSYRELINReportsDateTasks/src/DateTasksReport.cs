@@ -340,7 +340,7 @@ namespace Elvedex.SYRELIN.Reports.DateTasks
 			reportRow.Data.Add("HEADER_NUMBER", row);
 			// PlanActivity is dereferenced without a check, so every listed task must have one.
 			reportRow.Data.Add("HEADER_WBS", record.PlanActivity.Wbsid ?? string.Empty);
-			reportRow.Data.Add("HEADER_ACTIVITY_LEVEL", record.PlanActivity.GetLevel());
+			reportRow.Data.Add("HEADER_ACTIVITY_LEVEL", record.PlanActivity.IndentLevel);
 			reportRow.Data.Add("HEADER_TASK_NAME", record.TaskName);
 			reportRow.Data.Add("HEADER_EFFORT", DisplayEffort(record.CumulativeEffort));
 			reportRow.Data.Add("HEADER_START_TIME", DisplayDateTime(record.StartTime));

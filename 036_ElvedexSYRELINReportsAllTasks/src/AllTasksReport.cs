@@ -211,7 +211,7 @@ namespace Elvedex.SYRELIN.Reports.AllTasks
         {
             reportRow.Data.Add("Num", activity.SortOrder);
             reportRow.Data.Add("Wbs", activity.Wbsid ?? string.Empty);
-            reportRow.Data.Add("ActivityLevel", activity.GetLevel());
+            reportRow.Data.Add("ActivityLevel", activity.IndentLevel);
             reportRow.Data.Add("SummaryActivity", activity.IsSummary ? Ru.SYRELIN.Localization.Properties.Resources.Yes.ToLower() : string.Empty);
             reportRow.Data.Add("Activity", activity.Title ?? string.Empty);
             reportRow.Data.Add("Effort", DisplayEffort(workViewModel.CumulativeEffort));

@@ -152,10 +152,10 @@ namespace Elvedex.SYRELIN.Reports.FinishedTasks
             // Keeps failed and completed tasks whatever their percentage, but a task with the
             // default status only once it reaches 100 percent; the project-level item is always
             // left out. Rows follow the plan's sort order, not the order of the task list.
-            var works = _works.Where(x => (x.Status == TaskStatus.Failed ||
-                                           x.Status == TaskStatus.Complited ||
+            var works = _works.Where(x => (x.Status == TaskStatus.Break ||
+                                           x.Status == TaskStatus.Finish ||
                                            (x.ComplitePercent >= 100.0f &&
-                                            x.Status == TaskStatus.Default)) && !x.IsProjectActivity).OrderBy(x => x.SortOrder).ToList();
+                                            x.Status == TaskStatus.None)) && !x.IsProjectActivity).OrderBy(x => x.SortOrder).ToList();
             var rows = new System.Collections.ObjectModel.ObservableCollection<ReportSheetRow>();
             for (var i = 0; i < works.Count; i++)
             {
@@ -277,7 +277,7 @@ namespace Elvedex.SYRELIN.Reports.FinishedTasks
             reportRow.Data.Add("HEADER_NUMBER", row);
             // A null WBS id becomes an empty cell. PlanActivity itself must not be null here.
             reportRow.Data.Add("HEADER_WBS", record.PlanActivity.Wbsid ?? string.Empty);
-            reportRow.Data.Add("HEADER_ACTIVITY_LEVEL", record.PlanActivity.GetLevel());
+            reportRow.Data.Add("HEADER_ACTIVITY_LEVEL", record.PlanActivity.IndentLevel);
             reportRow.Data.Add("HEADER_TASK_NAME", record.TaskName);
             reportRow.Data.Add("HEADER_EFFORT", DisplayEffort(record.CumulativeEffort));
             reportRow.Data.Add("HEADER_START_TIME", DisplayDateTime(record.StartTime));

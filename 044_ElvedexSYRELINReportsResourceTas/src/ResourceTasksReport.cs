@@ -280,7 +280,7 @@ namespace Elvedex.SYRELIN.Reports.ResourceTasks
             // Keys must match those given in GenerateColumns, or the value has no column.
             reportRow.Data.Add("HEADER_NUMBER", row);
             reportRow.Data.Add("HEADER_WBS", record.PlanActivity.Wbsid ?? string.Empty);
-            reportRow.Data.Add("HEADER_ACTIVITY_LEVEL", record.PlanActivity.GetLevel());
+            reportRow.Data.Add("HEADER_ACTIVITY_LEVEL", record.PlanActivity.IndentLevel);
             reportRow.Data.Add("HEADER_TASK_NAME", record.TaskName);
             reportRow.Data.Add("HEADER_EFFORT", DisplayEffort(record.CumulativeEffort));
             reportRow.Data.Add("HEADER_START_TIME", DisplayDateTime(record.StartTime));
