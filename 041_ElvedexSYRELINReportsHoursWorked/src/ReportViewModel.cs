@@ -3,7 +3,7 @@ using System.Linq;
 using Elvedex.SYRELIN.Application.ViewModel;
 using Elvedex.SYRELIN.Common.Extensions;
 using Elvedex.SYRELIN.Data.Models;
-using Elvedex.SYRELIN.WpfTools.Mvvm;
+using BaseViewModel = Elvedex.SYRELIN.WpfTools.Mvvm.BaseViewModel;
 
 namespace Elvedex.SYRELIN.Reports.HoursWorkedForResources
 {

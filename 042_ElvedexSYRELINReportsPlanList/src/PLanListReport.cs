@@ -109,22 +109,22 @@ namespace Elvedex.SYRELIN.Reports.PlanList
 				case PlanListColumnType.Priority:
 					headerBuilder[columnId].CellOptions.Width = 8.14;
 					break;
-				case PlanListColumnType.TasksStartDate:
-				case PlanListColumnType.TasksEndDate:
+				case PlanListColumnType.BaseStartTime:
+				case PlanListColumnType.BaseEndTime:
+				case PlanListColumnType.DurationPlaned:
+				case PlanListColumnType.TasksStartTime:
+				case PlanListColumnType.TasksEndTime:
 				case PlanListColumnType.TasksDuration:
-				case PlanListColumnType.BaseStartDate:
-				case PlanListColumnType.BaseEndDate:
-				case PlanListColumnType.BaseDuration:
 				case PlanListColumnType.ComplitePercent:
-				case PlanListColumnType.ProjectRealStartDate:
-				case PlanListColumnType.ProjectRealEndDate:
-				case PlanListColumnType.BasePersonDays:
+				case PlanListColumnType.ProjectRealStartTime:
+				case PlanListColumnType.ProjectRealEndTime:
+				case PlanListColumnType.BaseEffort:
 					headerBuilder[columnId].CellOptions.Width = 11.57;
 					break;
 				case PlanListColumnType.PlanName:
-				case PlanListColumnType.ProjectShowabeName:
-				case PlanListColumnType.Autor:
-				case PlanListColumnType.ResponsiblePerson:
+				case PlanListColumnType.Project:
+				case PlanListColumnType.Author:
+				case PlanListColumnType.Responsible:
 					headerBuilder[columnId].CellOptions.Width = 26.57;
 					break;
 				case PlanListColumnType.PlannedCost:
@@ -135,11 +135,11 @@ namespace Elvedex.SYRELIN.Reports.PlanList
 				case PlanListColumnType.EarnedValue:
 				case PlanListColumnType.CostVariance:
 				case PlanListColumnType.CostPerformance:
-				case PlanListColumnType.SheduleVariance:
-				case PlanListColumnType.SheduleIndex:
+				case PlanListColumnType.ScheduleVariance:
+				case PlanListColumnType.SchedulePerformanceIndex:
 					headerBuilder[columnId].CellOptions.Width = 11.57;
 					break;
-				case PlanListColumnType.CustomField:
+				case PlanListColumnType.CustomFields:
 					headerBuilder[columnId].CellOptions.Width = 16.57;
 					break;
 			}
@@ -198,26 +198,26 @@ namespace Elvedex.SYRELIN.Reports.PlanList
 				{
 					case PlanListColumnType.CostVariance:
 					case PlanListColumnType.Priority:
-					case PlanListColumnType.SheduleIndex:
-					case PlanListColumnType.BasePersonDays:
-					case PlanListColumnType.SheduleVariance:
+					case PlanListColumnType.SchedulePerformanceIndex:
+					case PlanListColumnType.BaseEffort:
+					case PlanListColumnType.ScheduleVariance:
 					case PlanListColumnType.CostPerformance:
-					case PlanListColumnType.TasksDuration:
+					case PlanListColumnType.DurationPlaned:
 					case PlanListColumnType.ComplitePercent:
-					case PlanListColumnType.TasksStartDate:
-					case PlanListColumnType.TasksEndDate:
-					case PlanListColumnType.BaseStartDate:
-					case PlanListColumnType.BaseEndDate:
-					case PlanListColumnType.BaseDuration:
+					case PlanListColumnType.BaseStartTime:
+					case PlanListColumnType.BaseEndTime:
+					case PlanListColumnType.TasksStartTime:
+					case PlanListColumnType.TasksEndTime:
+					case PlanListColumnType.TasksDuration:
 					case PlanListColumnType.PlannedValue:
 					case PlanListColumnType.PlannedCost:
 					case PlanListColumnType.PaidCost:
 					case PlanListColumnType.ActualCost:
 					case PlanListColumnType.EarnedValue:
 					case PlanListColumnType.Budget:
-					case PlanListColumnType.ProjectRealStartDate:
-					case PlanListColumnType.ProjectRealEndDate:
-					case PlanListColumnType.CustomField:
+					case PlanListColumnType.ProjectRealStartTime:
+					case PlanListColumnType.ProjectRealEndTime:
+					case PlanListColumnType.CustomFields:
 						// Each column gets its own copy, because the second switch changes
 						// CellType and NumberFormat per column. A shared instance would leak one
 						// column's format into the others. Dictionary.Add throws if two columns
@@ -225,9 +225,9 @@ namespace Elvedex.SYRELIN.Reports.PlanList
 						reportRow.Options.Add(columnId, numberCellStyleOptions.Copy());
 						break;
 					case PlanListColumnType.PlanName:
-					case PlanListColumnType.Autor:
-					case PlanListColumnType.ProjectShowabeName:
-					case PlanListColumnType.ResponsiblePerson:
+					case PlanListColumnType.Author:
+					case PlanListColumnType.Project:
+					case PlanListColumnType.Responsible:
 						reportRow.Options.Add(columnId, defaultStyleOptions.Copy());
 						break;
 				}
@@ -235,8 +235,8 @@ namespace Elvedex.SYRELIN.Reports.PlanList
 				switch (columnType)
 				{
 					case PlanListColumnType.Priority:
+					case PlanListColumnType.DurationPlaned:
 					case PlanListColumnType.TasksDuration:
-					case PlanListColumnType.BaseDuration:
 					case PlanListColumnType.ComplitePercent:
 						reportRow.Options[columnId].CellType = XLCellValues.Number;
 						// "0" shows whole numbers only. A duration of 36 hours has TotalDays 1.5
@@ -244,9 +244,9 @@ namespace Elvedex.SYRELIN.Reports.PlanList
 						reportRow.Options[columnId].NumberFormat = "0";
 						break;
 					case PlanListColumnType.CostVariance:
-					case PlanListColumnType.BasePersonDays:
-					case PlanListColumnType.SheduleIndex:
-					case PlanListColumnType.SheduleVariance:
+					case PlanListColumnType.BaseEffort:
+					case PlanListColumnType.SchedulePerformanceIndex:
+					case PlanListColumnType.ScheduleVariance:
 					case PlanListColumnType.CostPerformance:
 					case PlanListColumnType.PlannedValue:
 					case PlanListColumnType.PlannedCost:
@@ -257,30 +257,30 @@ namespace Elvedex.SYRELIN.Reports.PlanList
 						reportRow.Options[columnId].CellType = XLCellValues.Number;
 						reportRow.Options[columnId].NumberFormat = "#,##0.00";
 						break;
-					case PlanListColumnType.TasksStartDate:
-					case PlanListColumnType.TasksEndDate:
-					case PlanListColumnType.BaseStartDate:
-					case PlanListColumnType.BaseEndDate:
-					case PlanListColumnType.ProjectRealStartDate:
-					case PlanListColumnType.ProjectRealEndDate:
+					case PlanListColumnType.BaseStartTime:
+					case PlanListColumnType.BaseEndTime:
+					case PlanListColumnType.TasksStartTime:
+					case PlanListColumnType.TasksEndTime:
+					case PlanListColumnType.ProjectRealStartTime:
+					case PlanListColumnType.ProjectRealEndTime:
 						// No number format is set here. The values are DateTime with the time part
 						// removed, or null.
 						reportRow.Options[columnId].CellType = XLCellValues.DateTime;
 						break;
 					case PlanListColumnType.PlanName:
-					case PlanListColumnType.Autor:
-					case PlanListColumnType.ProjectShowabeName:
-					case PlanListColumnType.ResponsiblePerson:
+					case PlanListColumnType.Author:
+					case PlanListColumnType.Project:
+					case PlanListColumnType.Responsible:
 						reportRow.Options[columnId].CellType = XLCellValues.Text;
 						break;
-					case PlanListColumnType.CustomField:
+					case PlanListColumnType.CustomFields:
 						// The custom field is matched by comparing its Guid string with the column
 						// id. If the field is not a Number, or no match is found, the
 						// right-aligned default options stay as they are.
 						if (customFields != null)
 						{
 							var customField = customFields.FirstOrDefault(c => c.Guid.ToString() == columnId);
-							if (customField != null && customField.Type == CustomFieldType.Number)
+							if (customField != null && customField.Type == CustomFieldType.Double)
 							{
 								reportRow.Options[columnId].CellType = XLCellValues.Number;
 								reportRow.Options[columnId].NumberFormat = "#,##0.00";
@@ -314,49 +314,49 @@ namespace Elvedex.SYRELIN.Reports.PlanList
 					case PlanListColumnType.Priority:
 						reportRow.Data.Add(columnId, plan.Priority);
 						break;
-					case PlanListColumnType.TasksStartDate:
+					case PlanListColumnType.BaseStartTime:
 						reportRow.Data.Add(columnId, plan.BaseStartTime?.Date);
 						break;
-					case PlanListColumnType.TasksEndDate:
+					case PlanListColumnType.BaseEndTime:
 						reportRow.Data.Add(columnId, plan.BaseEndTime?.Date);
 						break;
-					case PlanListColumnType.TasksDuration:
+					case PlanListColumnType.DurationPlaned:
 						reportRow.Data.Add(columnId, plan.BaseDuration?.TotalDays);
 						break;
-					case PlanListColumnType.BaseStartDate:
+					case PlanListColumnType.TasksStartTime:
 						reportRow.Data.Add(columnId, plan.TasksStartTime?.Date);
 						break;
-					case PlanListColumnType.BaseEndDate:
+					case PlanListColumnType.TasksEndTime:
 						reportRow.Data.Add(columnId, plan.TasksEndTime?.Date);
 						break;
-					case PlanListColumnType.BaseDuration:
+					case PlanListColumnType.TasksDuration:
 						reportRow.Data.Add(columnId, plan.TasksDuration?.TotalDays);
 						break;
-					case PlanListColumnType.ProjectShowabeName:
+					case PlanListColumnType.Project:
 						reportRow.Data.Add(columnId, plan.ProjectShowabeName);
 						break;
-					case PlanListColumnType.Autor:
+					case PlanListColumnType.Author:
 						// A missing author or responsible person becomes an empty string rather
 						// than null.
 						reportRow.Data.Add(columnId, plan.Autor?.Name ?? string.Empty);
 						break;
-					case PlanListColumnType.ResponsiblePerson:
+					case PlanListColumnType.Responsible:
 						reportRow.Data.Add(columnId, DisplayResource(plan.Responsible));
 						break;
 					case PlanListColumnType.ComplitePercent:
 						reportRow.Data.Add(columnId, plan.ComplitePercent);
 						break;
-					case PlanListColumnType.ProjectRealStartDate:
+					case PlanListColumnType.ProjectRealStartTime:
 						reportRow.Data.Add(columnId, plan.ProjectRealStartTime?.Date);
 						break;
-					case PlanListColumnType.ProjectRealEndDate:
+					case PlanListColumnType.ProjectRealEndTime:
 						reportRow.Data.Add(columnId, plan.ProjectRealEndTime?.Date);
 						break;
-					case PlanListColumnType.BasePersonDays:
+					case PlanListColumnType.BaseEffort:
 						reportRow.Data.Add(columnId, plan.BaseEffort);
 						break;
-					case PlanListColumnType.CustomField:
-						reportRow.Data.Add(columnId, plan.CustomFieldsDictionary[columnId].Value);
+					case PlanListColumnType.CustomFields:
+						reportRow.Data.Add(columnId, plan.CustomFieldsDictionary[columnId].Model.Value);
 						break;
 					case PlanListColumnType.PlannedCost:
 						// Null costs and indices are written as 0 and show as 0.00. A null date or
@@ -384,15 +384,15 @@ namespace Elvedex.SYRELIN.Reports.PlanList
 					case PlanListColumnType.CostPerformance:
 						reportRow.Data.Add(columnId, plan.CostPerformance ?? 0);
 						break;
-					case PlanListColumnType.SheduleVariance:
+					case PlanListColumnType.ScheduleVariance:
 						reportRow.Data.Add(columnId, plan.ScheduleVariance ?? 0);
 						break;
-					case PlanListColumnType.SheduleIndex:
+					case PlanListColumnType.SchedulePerformanceIndex:
 						reportRow.Data.Add(columnId, plan.SchedulePerformanceIndex ?? 0);
 						break;
 					// These columns carry no data, so they get neither a value nor a style.
 					case PlanListColumnType.None:
-					case PlanListColumnType.ActionsImage:
+					case PlanListColumnType.Icon:
 						break;
 					default:
 						throw new ArgumentOutOfRangeException();

@@ -22,7 +22,7 @@ namespace Elvedex.SYRELIN.Reports.PlanList
 			foreach (var column in flexyTable.Columns)
 			{
 				// The actions column cannot be exported, so it is never offered for selection.
-				if (column.GetColumnType() == PlanListColumnType.ActionsImage) continue;
+				if (column.GetColumnType() == PlanListColumnType.Icon) continue;
 				CheckableColumns.Add(new CheckableColumn(column, OnCheckedColumn));
 			}
 		}

@@ -372,7 +372,7 @@ namespace Elvedex.SYRELIN.Reports.QuarterlyReport
             DateTime endRunningDate = DateTime.MinValue;
             // The first Run event opens the running span. When no Completed event follows, the
             // span is left open by setting its end to MaxValue.
-            var startRunningDates = planEvents.Where(log => ((PlanStateEventType) log.EventType).State == PlanState.Run)
+            var startRunningDates = planEvents.Where(log => ((PlanStateEventType) log.Event).NewPlanState == PlanStateType.IsRunning)
                 .Select(log => log.CreationDate).ToList();
             if (startRunningDates.Any())
             {
@@ -381,7 +381,7 @@ namespace Elvedex.SYRELIN.Reports.QuarterlyReport
             }
             // The earliest Completed event closes the running span. Without any Run event,
             // endRunningDate stays MinValue, so it cannot win the Max below.
-            var endRunningDates = planEvents.Where(log => ((PlanStateEventType) log.EventType).State == PlanState.Completed)
+            var endRunningDates = planEvents.Where(log => ((PlanStateEventType) log.Event).NewPlanState == PlanStateType.IsCompleted)
                 .Select(log => log.CreationDate).ToList();
             if (endRunningDates.Any())
             {
@@ -418,7 +418,7 @@ namespace Elvedex.SYRELIN.Reports.QuarterlyReport
                 }
             }
 
-            if(plan.State == PlanState.Archive || plan.State == PlanState.Completed)
+            if(plan.State == PlanState.Archived || plan.State == PlanState.Finished)
                 return false;
 
             return false;
@@ -481,14 +481,14 @@ namespace Elvedex.SYRELIN.Reports.QuarterlyReport
         }
 
         /// <summary>
-        /// History works are excluded here but not in IsActiveWorkState. Unlike there, only planned
-        /// dates decide the overlap, and real dates and journal entries are ignored.
+        /// Unlike IsActiveWorkState, only planned dates decide the overlap, and real dates and journal
+        /// entries are ignored.
         /// </summary>
         private async Task<bool> IsEmptyWorkState(WorkViewModel work)
         {
             if (work.IsParent)
                 return false;
-            if(work.IsUnplannedWork || work.History)
+            if(work.IsUnplannedWork)
                 return false;
 
             var minStartDate = work.StartTime;

@@ -2,6 +2,7 @@ using Elvedex.SYRELIN.Application.ViewModel;
 using Elvedex.SYRELIN.Common.Extensions;
 using Elvedex.SYRELIN.Data.Models;
 using Elvedex.SYRELIN.WpfTools.Mvvm;
+using BaseViewModel = Elvedex.SYRELIN.WpfTools.Mvvm.BaseViewModel;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -40,7 +41,7 @@ namespace Elvedex.SYRELIN.Reports.TimeSheetRecords
             // data model.
             AllResources = resources.Select(resource => new SelectableResource(resource)).ToList();
             AllPlans = plans.Select(plan => new PlanInfoViewModel(plan, projects.Where(x => x.Id == plan.ProjectId)
-                                                                                .FirstOrDefault()))
+                                                                                .FirstOrDefault(), null))
                             .ToList();
             // All plans start in the selection and none are ticked, so an empty choice means
             // "every plan".

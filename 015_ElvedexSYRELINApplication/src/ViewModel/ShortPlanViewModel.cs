@@ -26,7 +26,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
     /// rules of what the current user and the plan state allow, and the plan main data the
     /// properties dialog edits. A row that groups plans in the list has PlanList set.
     /// </summary>
-    public class ShortPlanViewModel : BaseViewModel, IPlan
+    public partial class ShortPlanViewModel : BaseViewModel, IPlan
     {
         #region Fields
 
