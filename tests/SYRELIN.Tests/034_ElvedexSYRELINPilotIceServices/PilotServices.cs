@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using Elvedex.SYRELIN.CommonInterfaces;
 using Elvedex.SYRELIN.CommonServices.Services;
+using Elvedex.SYRELIN.CommonServices.Services.PlanServices;
 using Elvedex.SYRELIN.DatabaseCache;
 using Elvedex.SYRELIN.PilotIce.Services;
 using Elvedex.SYRELIN.PilotIce.Services.AsconApi;
@@ -10,9 +11,10 @@ using Microsoft.Extensions.DependencyInjection;
 namespace SYRELIN.Tests.PilotIceServices
 {
     /// <summary>
-    /// The SYRELIN services over an in-memory Pilot-ICE client holding the SYRELIN configuration, registered
-    /// as PilotIceServiceInitializer does (it stays out of the build until 015's Helper compiles; its dialog
-    /// owner setup and the message box service of WpfApplicationInitializer name WPF types).
+    /// The SYRELIN services over an in-memory Pilot-ICE client holding the SYRELIN configuration, built by
+    /// PilotIceServiceInitializer.InitSyrelinServicesAsync over the Pilot services that InitPilotServicesAsync
+    /// registers. That method is followed here step by step but for its dialog owner setup and the message box
+    /// and progress bar services, whose WPF types do not load here.
     /// </summary>
     public class PilotServices : PilotConfiguration
     {
@@ -42,30 +44,21 @@ namespace SYRELIN.Tests.PilotIceServices
             builder.SetAttribute("Type", 1);
             f.Apply(builder);
 
+            // What WpfApplicationInitializer.InitServices registers but its WPF message box and progress bar.
+            collection.AddSingleton<IPlanFileService, PlanFileService>();
             collection.AddSingleton<IResourceCacheProvider, ResourceCacheProvider>();
             collection.AddSingleton<IActiveUserService, ActiveUserService>();
             collection.AddSingleton<IPluginDataVersionService, PluginDataVersionService>();
             collection.AddSingleton<IDataBaseService, DataBaseService>();
-            collection.AddSingleton<IResourcesFactory, ResourceFactory>();
-            collection.AddSingleton<IScheduleService, ScheduleService>();
-            collection.AddSingleton<IUserService, UserService>();
-            collection.AddSingleton<ITaskService, TaskService>();
-            collection.AddSingleton<ITaskRecordService, TaskRecordService>();
-            collection.AddSingleton<ITaskJournalDataSource, TaskJournalDataSource>();
-            collection.AddSingleton<ICustomFieldsService, CustomFieldsService>();
-            collection.AddSingleton<IEventLogService, EventLogService>();
-            collection.AddSingleton<IPlanService, PlanService>();
-            collection.AddSingleton<IWorkDictionaryService, WorkDictionaryService>();
-            collection.AddSingleton<ILayoutService, LayoutService>();
 
             // The resource cache is process-wide: what another test left there goes first.
             ResourceCache.ClearCache();
-            services.Services = collection.BuildServiceProvider();
-            ResourceCache.SetServices(services.Services);
-            await ResourceCache.RefreshCurrentUserInfoAsync();
-            await ResourceCache.RefreshResourcesAsync();
+            services.Services = await PilotIceServiceInitializer.InitSyrelinServicesAsync(collection);
+            services.Collection = collection;
             return services;
         }
+
+        public IServiceCollection Collection { get; private set; }
 
         public T Get<T>()
         {
