@@ -726,6 +726,8 @@ namespace Elvedex.SYRELIN.PilotIce.Services
             var pilotResource = new PilotResource(ResourceRole.Resource)
             {
                 ResourceId = resourceId,
+                // Chat messages name their author by this Guid; a Pilot person has only its int id.
+                ResourceGuid = new Guid(person.Id, 0, 0, new byte[8]),
                 ParentResourceId = parentResource?.ResourceId,
                 Name = person.ActualName,
                 Login = person.Login,

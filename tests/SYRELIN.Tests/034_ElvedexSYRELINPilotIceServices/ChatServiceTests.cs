@@ -113,6 +113,35 @@ namespace SYRELIN.Tests.PilotIceServices
         }
 
         /// <summary>
+        /// Over the program's services: a message carries its author's resource Guid (as the chat view
+        /// model writes it), which names the author, and the user's own messages are not unread for them.
+        /// </summary>
+        [Fact]
+        public async Task MessagesNameTheirAuthorAndOwnOnesAreNotUnread()
+        {
+            var services = await PilotServices.CreateAsync();
+            var planId = Guid.NewGuid();
+            services.AsconApi.CreateObject(planId, SystemObjectIds.RootObjectId, services.AsconApi.GetType("SYRELIN_Plan"));
+            services.AsconApi.Apply();
+            var service = services.Get<IChatService>();
+            var me = ResourceCache.CurrentUser;
+            var colleague = ResourceCache.AllResourcesList.Single(r => r.Name == "Egor Engineer");
+            var id = await service.Add(planId.ToString(), Guid.NewGuid(), new List<ResourceId> { me.ResourceId, colleague.ResourceId });
+            var chat = (await service.GetAllUpdatedChats(DateTime.MinValue, DateTime.MaxValue)).First(c => c.Id == id);
+
+            chat.AddMessage(Message("mine", me.ResourceGuid, DateTime.Now.AddMinutes(-2)));
+            await service.Update(chat);
+            Assert.Empty(service.CheckChatNotification(DateTime.Now.AddDays(-1), NavigationType.Launcher).Changes);
+
+            chat.AddMessage(Message("theirs", colleague.ResourceGuid, DateTime.Now.AddMinutes(-1)));
+            await service.Update(chat);
+            var unread = service.CheckChatNotification(DateTime.Now.AddDays(-1), NavigationType.Launcher).Changes.Single();
+            Assert.Equal(new[] { "theirs" }, unread.NewChatMessages.Select(m => m.Message));
+            Assert.Equal(new[] { "Anna Admin", "Egor Engineer" },
+                (await service.GetAllMessages(id)).Select(m => ResourceCache.GetResourceByGuId(m.ResourceId)?.Name));
+        }
+
+        /// <summary>
         /// A task's chat is found by the task; revoking the task keeps a read-only copy, and the
         /// chats of a removed work are gone.
         /// </summary>
