@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using Elvedex.SYRELIN.Data.Models;
 
 namespace Elvedex.SYRELIN.Reports.QuarterlyReport
 {
@@ -23,6 +24,15 @@ namespace Elvedex.SYRELIN.Reports.QuarterlyReport
     {
       // Null when DataContext is null or is not a ReportViewModel.
       get { return DataContext as ReportViewModel; }
+    }
+
+    /// <summary>
+    /// The department chosen in the list is the one the report covers, with its subdivisions.
+    /// </summary>
+    private void ResourceSelectionComboBox_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
+    {
+      var resource = ResourceSelectionComboBox.SelectedItem as Resource;
+      Model.SelectedResources = resource == null ? null : new[] { resource };
     }
   }
 }
