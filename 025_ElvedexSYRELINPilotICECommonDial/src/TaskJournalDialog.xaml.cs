@@ -25,6 +25,11 @@ namespace Elvedex.SYRELIN.PilotICE.Common.Dialogs
             DataContext = viewModel;
         }
 
+        private void OkOnClick(object sender, RoutedEventArgs e)
+        {
+            DialogResult = true;
+        }
+
         private void Window_Closing(object sender, CancelEventArgs e)
         {
             // Closing can be cancelled by an earlier handler; the journal is prepared for saving

@@ -32,6 +32,7 @@ using System.Windows.Threading;
 using Microsoft.Extensions.DependencyInjection;
 
 using Resources = Ru.SYRELIN.Localization.Properties;
+using ConfigHelper = Elvedex.SYRELIN.Application.Helpers.ConfigHelper;
 
 namespace Elvedex.SYRELIN.PilotICE.Integrator.Plugins
 {
@@ -564,7 +565,7 @@ namespace Elvedex.SYRELIN.PilotICE.Integrator.Plugins
             if (shortPlan?.IsDeniedFor(ResourceCache.CurrentUserId) != false)
             {
                 NavigationManager.Instance.Services.GetService<IMessageBoxService>().ShowWarning(Resources.Resources.Warning,
-                    Common.Helpers.ResourceHelper.PlanToProject(Resources.Resources.AccessPlanDenied, Resources.Resources.AccessPlanDeniedNetwork));
+                    ResourceHelper.PlanToProject(Resources.Resources.AccessPlanDenied, Resources.Resources.AccessPlanDeniedNetwork));
                 return;
             }
 

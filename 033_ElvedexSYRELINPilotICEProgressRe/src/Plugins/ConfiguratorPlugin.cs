@@ -15,6 +15,7 @@ using Elvedex.SYRELIN.PilotICE.ProgressReporter.View;
 using Elvedex.SYRELIN.PilotIce.Common;
 using Elvedex.SYRELIN.PilotIce.Common.Views;
 using Elvedex.SYRELIN.PilotIce.Services;
+using ConfigHelper = Elvedex.SYRELIN.Application.Helpers.ConfigHelper;
 
 namespace Elvedex.SYRELIN.PilotIce.ProgressReporter.Plugins
 {
