@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.IO;
@@ -9,14 +10,14 @@ using System.Windows.Controls;
 using Ascon.Pilot.SDK;
 using Ascon.Pilot.SDK.Menu;
 using PilotHost;
-using IDataObject = Ascon.Pilot.SDK.IDataObject;
 
 namespace PilotHostExample
 {
     /// <summary>
     /// Does the Pilot-ICE client's part for the SYRELIN plug-ins and no more: it composes the plug-in
     /// assemblies with MEF over the in-memory client of stubs/PilotHost, tells them the client has
-    /// loaded, builds the new-tab page and the menus, presses every button, and shows the opened tabs.
+    /// loaded, builds the new-tab page and the menus, presses every button, and shows the opened tabs
+    /// under a menu bar whose items call the plug-ins that added them.
     /// </summary>
     public static class Program
     {
@@ -60,16 +61,16 @@ namespace PilotHostExample
             var taskMenus = container.GetExportedValues<IMenu<TasksViewContext2>>().ToList();
             client.EventAggregator.Publish(new LoadedEventArgs());
 
-            var mainMenu = new MenuBuilder();
-            mainMenus.ForEach(menu => menu.Build(mainMenu, new MainViewContext()));
-            var taskMenu = new MenuBuilder();
+            // The menus: each plug-in builds its part on the client's menu, and a click goes to the plug-in that added the item.
             var task = client.Modifier.Create(SystemObjectIds.RootObjectId, client.Types.Single(t => t.Name == "task_simple"));
             task.SetAttribute("title", "Example task");
+            var project = client.Modifier.Create(SystemObjectIds.RootObjectId, client.Types.Single(t => t.Name == "project"));
+            project.SetAttribute("title", "Example project");
             client.Modifier.Apply();
-            taskMenus.ForEach(menu => menu.Build(taskMenu, new TasksViewContext2(new[] { task.DataObject })));
-            objectMenus.ForEach(menu => menu.Build(new MenuBuilder(), new ObjectsViewContext(new IDataObject[0])));
-            Console.WriteLine("Main menu: " + string.Join(", ", mainMenu.Items.SelectMany(i => i.SubMenu.Items.Prepend(i)).Select(i => i.Header)));
-            Console.WriteLine("Task menu: " + string.Join(", ", taskMenu.Items.Select(i => i.Header)));
+            var menuBar = new Menu();
+            AddMenu(menuBar, null, mainMenus, new MainViewContext());
+            AddMenu(menuBar, "Task: Example task", taskMenus, new TasksViewContext2(new[] { task.DataObject }));
+            AddMenu(menuBar, "Project: Example project", objectMenus, new ObjectsViewContext(new[] { project.DataObject }));
 
             // Each button is pressed on its own new-tab page, which the plug-in closes before it opens its tab.
             foreach (var page in newTabPages)
@@ -103,11 +104,67 @@ namespace PilotHostExample
                 tabs.Items.Add(new TabItem { Header = title, Content = client.TabServiceProvider.GetTabPageContent(title) });
             }
 
-            var window = new Window { Title = "Pilot-ICE (PilotHostExample)", Content = tabs, Width = 1200, Height = 800 };
+            var content = new DockPanel();
+            DockPanel.SetDock(menuBar, Dock.Top);
+            content.Children.Add(menuBar);
+            content.Children.Add(tabs);
+            var window = new Window { Title = "Pilot-ICE (PilotHostExample)", Content = content, Width = 1200, Height = 800 };
             // Closing the window closes the tabs, as the client does, so the plug-ins release their views.
             window.Closing += (sender, args) => client.TabServiceProvider.GetTabPageTitles().ToList().ForEach(client.TabServiceProvider.CloseTabPage);
             Application.Current.MainWindow = window;
             window.Show();
+        }
+
+        /// <summary>
+        /// Builds the plug-ins' menus on one menu, as the client does, and shows it in the menu bar: under
+        /// <paramref name="header"/>, or at the top for the main menu. A click calls OnMenuItemClick of the
+        /// plug-in whose Build added the item.
+        /// </summary>
+        private static void AddMenu<TContext>(Menu menuBar, string header, IEnumerable<IMenu<TContext>> menus, TContext context)
+        {
+            var builder = new MenuBuilder();
+            var clicks = new Dictionary<string, Action>();
+            foreach (var menu in menus)
+            {
+                var before = ItemNames(builder).ToList();
+                menu.Build(builder, context);
+                foreach (var name in ItemNames(builder).Except(before))
+                {
+                    clicks[name] = () => menu.OnMenuItemClick(name, context);
+                }
+            }
+
+            Console.WriteLine((header ?? "Main menu") + ": " + string.Join(", ", ItemNames(builder)));
+            var items = ToMenuItems(builder, clicks);
+            if (header == null)
+            {
+                items.ForEach(item => menuBar.Items.Add(item));
+                return;
+            }
+
+            var parent = new System.Windows.Controls.MenuItem { Header = header };
+            items.ForEach(item => parent.Items.Add(item));
+            menuBar.Items.Add(parent);
+        }
+
+        private static IEnumerable<string> ItemNames(MenuBuilder builder)
+        {
+            return builder.Items.SelectMany(item => ItemNames(item.SubMenu).Prepend(item.Name));
+        }
+
+        private static List<System.Windows.Controls.MenuItem> ToMenuItems(MenuBuilder builder, Dictionary<string, Action> clicks)
+        {
+            return builder.Items.Select(item =>
+            {
+                var menuItem = new System.Windows.Controls.MenuItem { Header = item.Header };
+                ToMenuItems(item.SubMenu, clicks).ForEach(subItem => menuItem.Items.Add(subItem));
+                if (item.SubMenu.Count == 0)
+                {
+                    menuItem.Click += (sender, args) => clicks[item.Name]();
+                }
+
+                return menuItem;
+            }).ToList();
         }
 
         /// <summary>
@@ -128,6 +185,8 @@ namespace PilotHostExample
             {
                 client.AddType(name);
             }
+
+            client.AddType("project", isProject: true);
 
             var company = client.AddOrganisationUnit("Company");
             var chief = client.AddOrganisationUnit("Chief", company.Id, isPosition: true, isChief: true);
