@@ -323,7 +323,7 @@ namespace Elvedex.SYRELIN.PilotIce.Services
             }
 
             // Removing a type drops it from the saved list. On the next read it falls back to its
-            // default NoAccess or NotDenied value.
+            // default Deny value.
             role.Permissions.Remove(permission.PermissionType);
             var roleBuilder = this.AsconApi.EditObject(roleObject);
             this.SaveRolePermissions(roleBuilder, role.Permissions.Values);
@@ -559,7 +559,7 @@ namespace Elvedex.SYRELIN.PilotIce.Services
         }
 
         /// <summary>
-        /// Every known permission type starts at NoAccess or NotDenied, and the stored records then
+        /// Every known permission type starts at Deny, and the stored records then
         /// overwrite entries by type. A role with no stored data therefore has every type at its
         /// lowest value. A stored type outside the known lists is still added as a new entry.
         /// </summary>

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Elvedex.SYRELIN.CommonInterfaces;
 using Elvedex.SYRELIN.Data.Models;
+using Elvedex.SYRELIN.Data.Models.Permissions;
 using Elvedex.SYRELIN.Data.Models.Shedule;
 using Xunit;
 
@@ -45,6 +46,40 @@ namespace SYRELIN.Tests.PilotIceServices
             Assert.Equal("Short week", (await services.Get<IScheduleService>().GetResourceWorkSchedulesAsync()).Single().Name);
             var calendar = services.Get<IResourceCacheProvider>().GetResourceById(engineer).Calendar;
             Assert.Equal(shortWeek.Select(d => d.WorkTime), calendar.WorkTime.Select(d => d.WorkTime));
+        }
+
+        /// <summary>
+        /// Job 7.1: a role keeps the read/write and access permissions given to it; one taken away falls
+        /// back to no access; the admin role's permissions and the default role stay as they are.
+        /// </summary>
+        [Fact]
+        public async Task RolesKeepTheirPermissionsUntilTakenAwayOrDeleted()
+        {
+            var services = await PilotServices.CreateAsync();
+            var userService = services.Get<IUserService>();
+            var planner = await userService.CreateRoleAsync("Planner", 3);
+
+            await userService.SetRolePermissionsAsync(planner, new BasePermission[]
+            {
+                new SchedulesPermission(ReadWritePermissionValue.ReadWrite),
+                new FutureEffortsPermission(AccessDenyPermissionValue.Access)
+            });
+            var stored = (await userService.GetRolesAsync()).Single(r => r.Name == "Planner");
+            Assert.True(((SchedulesPermission)stored.Permissions[PermissionType.Schedules]).CanEditSchedules);
+            Assert.True(((FutureEffortsPermission)stored.Permissions[PermissionType.FutureEfforts]).CanReportToFuture);
+            Assert.False(((TemplatesPermission)stored.Permissions[PermissionType.Templates]).CanReadTemplates);
+
+            await userService.RemoveRolePermissionAsync(stored, stored.Permissions[PermissionType.Schedules]);
+            stored = (await userService.GetRolesAsync()).Single(r => r.Name == "Planner");
+            Assert.False(((SchedulesPermission)stored.Permissions[PermissionType.Schedules]).CanReadSchedules);
+            Assert.True(((FutureEffortsPermission)stored.Permissions[PermissionType.FutureEfforts]).CanReportToFuture);
+
+            await Assert.ThrowsAsync<InvalidOperationException>(() =>
+                userService.SetRolePermissionAsync(new Role(stored.Id, RoleType.Admin), new SchedulesPermission(ReadWritePermissionValue.Read)));
+            var defaultRole = (await userService.GetRolesAsync()).Single(r => r.IsDefaultRole);
+            await Assert.ThrowsAsync<InvalidOperationException>(() => userService.DeleteRoleAsync(defaultRole));
+            await userService.DeleteRoleAsync(stored);
+            Assert.Equal(new[] { "Default" }, (await userService.GetRolesAsync()).Select(r => r.Name));
         }
     }
 }
