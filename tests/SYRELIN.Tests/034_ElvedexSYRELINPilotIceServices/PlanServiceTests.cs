@@ -42,6 +42,29 @@ namespace SYRELIN.Tests.PilotIceServices
             Assert.Equal(new[] { "Survey", "Design" }, reloaded.TaskItems.Select(w => w.TaskName));
         }
 
+        /// <summary>
+        /// Job 3.5: two users save their edits of the same plan one after the other; the second save
+        /// merges with what the first stored instead of overwriting it.
+        /// </summary>
+        [Fact]
+        public async Task ConcurrentEditsOfAPlanAreBothKept()
+        {
+            var services = await PilotServices.CreateAsync();
+            var planService = services.Get<IPlanService>();
+            var plan = NewPlan(services, "Bridge");
+            await planService.CreatePlanAsync(plan);
+            var first = await planService.GetPlanAsync(plan.SaveId);
+            var second = await planService.GetPlanAsync(plan.SaveId);
+
+            first.TaskItems.Add(new Work { TaskId = 2, TaskName = "Design", StartTime = new DateTime(2024, 3, 11) });
+            Assert.True(await planService.SavePlanAsync(first, planService.CheckPlanOut(first)));
+            second.TaskItems.Single().TaskName = "Site survey";
+            Assert.True(await planService.SavePlanAsync(second, planService.CheckPlanOut(second)));
+
+            var reloaded = await planService.GetPlanAsync(plan.SaveId);
+            Assert.Equal(new[] { "Site survey", "Design" }, reloaded.TaskItems.Select(w => w.TaskName));
+        }
+
         [Fact]
         public async Task PlanMovesThroughLaunchArchiveDeleteAndRestore()
         {
