@@ -25,9 +25,11 @@ namespace SYRELIN.Tests.PilotIceServices
 
             await userService.SaveGlobalResourcePoolAsync(new Dictionary<ResourceId, GlobalResourcePoolRecord>
             {
-                [engineer] = new GlobalResourcePoolRecord { ResourceId = engineer.Serialize(), InPool = false }
+                [engineer] = new GlobalResourcePoolRecord { ResourceId = engineer.Serialize(), InPool = false, DismissalDate = new DateTime(2024, 1, 31) }
             });
             Assert.False((await userService.GetGlobalResourcePoolAsync())[engineer].InPool);
+            var dismissed = (await userService.GetAllResourcesAsync()).All.ResourcesTreeToList().Single(r => r.ResourceId == engineer);
+            Assert.Equal(new DateTime(2024, 1, 31), dismissed.DismissalDate);
             var allowed = (await userService.GetAllResourcesAsync()).Allowed.ResourcesTreeToList();
             Assert.DoesNotContain(allowed, r => r.ResourceId == engineer);
 
