@@ -9,7 +9,7 @@ namespace Elvedex.SYRELIN.Application
     /// </summary>
     public class CustomLocalizationManager : LocalizationManager
     {
-        public string GetStringOverride(string key)
+        public override string GetStringOverride(string key)
         {
             return Ru.SYRELIN.Localization.Properties.Resources.ResourceManager.GetString(key,
                 Ru.SYRELIN.Localization.Properties.Resources.Culture);

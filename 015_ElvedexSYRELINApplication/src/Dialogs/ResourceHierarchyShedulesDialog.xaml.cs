@@ -46,7 +46,8 @@ namespace Elvedex.SYRELIN.Application.Dialogs
         }
 
         /// <summary>
-        /// This applies the pending changes to the model only; nothing here sets DialogResult.
+        /// This applies the pending changes to the model and closes the dialog as accepted; the
+        /// caller saves them.
         /// </summary>
         private void ButtonOk_OnClick(object sender, RoutedEventArgs e)
         {
@@ -78,6 +79,7 @@ namespace Elvedex.SYRELIN.Application.Dialogs
             {
                 shedule.ExceptionSchedule = shedule.TemporaryPeriods.CreateExceptionSchedule();
             }
+            DialogResult = true;
         }
 
         private void DeleteButton_OnClick(object sender, RoutedEventArgs e)
@@ -111,6 +113,7 @@ namespace Elvedex.SYRELIN.Application.Dialogs
         {
             // Cancel rolls back the view model's changes.
             Model.Restore();
+            DialogResult = false;
         }
 
         private void NameDropDownButton_OnDropDownOpened(object sender, EventArgs e)

@@ -37,6 +37,57 @@ namespace Elvedex.SYRELIN.Application.View
             }
         }
 
+        /// <summary>
+        /// The roles are read each time the page is shown.
+        /// </summary>
+        private async void OnLoaded(object sender, RoutedEventArgs e)
+        {
+            if (_viewModel != null)
+            {
+                await _viewModel.RefreshRolesAsync();
+            }
+        }
+
+        /// <summary>
+        /// A valid new name of a role that may be renamed is saved when the name box is left.
+        /// </summary>
+        private async void OnRoleNameLostFocus(object sender, RoutedEventArgs e)
+        {
+            var role = _viewModel?.SelectedRole;
+            if (role == null || role.CannotRename || !string.IsNullOrEmpty(role[nameof(RoleViewModel.Name)]))
+            {
+                return;
+            }
+            try
+            {
+                await role.SaveRoleNameAsync();
+            }
+            catch (Exception ex)
+            {
+                ErrorHandler.HandleError(ex);
+            }
+        }
+
+        /// <summary>
+        /// A value chosen by the user (not the first one shown) is saved at once.
+        /// </summary>
+        private async void OnPermissionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            var role = _viewModel?.SelectedRole;
+            if (e.RemovedItems.Count == 0 || role == null || !((sender as FrameworkElement)?.DataContext is IPermissionViewModel permission))
+            {
+                return;
+            }
+            try
+            {
+                await role.SavePermissionAsync(permission.PermissionType);
+            }
+            catch (Exception ex)
+            {
+                ErrorHandler.HandleError(ex);
+            }
+        }
+
         private void OnUnloaded(object sender, RoutedEventArgs e)
         {
             Unsubscribe();

@@ -2,12 +2,14 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
+using Microsoft.Extensions.DependencyInjection;
 using Elvedex.SYRELIN.Application.Dialogs;
 using Elvedex.SYRELIN.Application.Helpers;
 using Elvedex.SYRELIN.Application.Navigation;
 using Elvedex.SYRELIN.Application.ViewModel.Permissions;
 using Elvedex.SYRELIN.Application.ViewModel.ResourceSheet;
 using Elvedex.SYRELIN.Common;
+using Elvedex.SYRELIN.CommonInterfaces;
 
 namespace Elvedex.SYRELIN.Application.View
 {
@@ -88,6 +90,42 @@ namespace Elvedex.SYRELIN.Application.View
         private void OnDismissResource(object sender, EventArg<ResourceSheetViewModel> e)
         {
             Helper.LaunchDialog(new DismissResourceDialog(e.Data) { Owner = Window.GetWindow(this) });
+        }
+
+        /// <summary>
+        /// The pool flags of the whole tree are stored together, as dismissing does.
+        /// </summary>
+        private async void OnPoolClick(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                await _viewModel.Services.GetService<IUserService>().SaveGlobalResourcePoolAsync(_viewModel.GetGlobalResourcePool());
+            }
+            catch (Exception ex)
+            {
+                ErrorHandler.HandleError(ex);
+            }
+        }
+
+        /// <summary>
+        /// The resource's role list assigns or unassigns the role itself when it changes.
+        /// </summary>
+        private void OnAddRole(object sender, RoutedEventArgs e)
+        {
+            var role = AvailableRolesList.SelectedItem as RoleViewModel;
+            var resource = _viewModel?.SelectedResource;
+            if (role != null && resource != null && !resource.AssignedRoles.Contains(role))
+            {
+                resource.AssignedRoles.Add(role);
+            }
+        }
+
+        private void OnRemoveRole(object sender, RoutedEventArgs e)
+        {
+            if (AssignedRolesList.SelectedItem is RoleViewModel role)
+            {
+                _viewModel?.SelectedResource?.AssignedRoles.Remove(role);
+            }
         }
     }
 }

@@ -826,7 +826,16 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             Resources.NewCustomizableField, "CustomFields"));
 
         public CommandViewModel ResourceSchedulersCommand => _resourceSchedulersCommand ?? (_resourceSchedulersCommand = new CommandViewModel(
-            _commandsFactory.CreateRelayCommand(param => LaunchResourceSchedulers?.Invoke(this, new EventArg<ResourceShedulesViewModel>(new ResourceShedulesViewModel(ResourceCache.AllowedResourcesList, _scheduleService)))),
+            _commandsFactory.CreateRelayCommand(async param =>
+            {
+                // The dialog clears Data when it is not accepted.
+                var args = new EventArg<ResourceShedulesViewModel>(new ResourceShedulesViewModel(ResourceCache.AllowedResourcesList, _scheduleService));
+                LaunchResourceSchedulers?.Invoke(this, args);
+                if (args.Data != null)
+                {
+                    await args.Data.SaveSchedulesAsync();
+                }
+            }),
             Resources.PlanCalendar, "Calendars"));
 
         public StateViewModel ShowChatCommand => _showChatCommand;

@@ -6,6 +6,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
+using Microsoft.Extensions.DependencyInjection;
 using MelleRa.GanttControls.HierarchicalModel;
 using MelleRa.Windows.Controls.Gantt.Model;
 using Elvedex.SYRELIN.Application.Interfaces;
@@ -387,7 +388,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                 var work = HasLinkedPlannigWork ? LinkedPlannigWork : this;
                 if (Chat == null)
                 {
-                    Chat = await NetworkChatViewModel.CreateAsync(null, ParentPlan.Model, work.Model,
+                    Chat = await NetworkChatViewModel.CreateAsync(NavigationManager.Instance.Services.GetService<IChatService>(), ParentPlan.Model, work.Model,
                         work.UpdateHasNewChatMessage);
                 }
                 else

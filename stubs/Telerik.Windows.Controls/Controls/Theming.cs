@@ -39,5 +39,13 @@ namespace Telerik.Windows.Controls
     public class LocalizationManager
     {
         public static LocalizationManager Manager { get; set; } = new LocalizationManager();
+
+        /// <summary>
+        /// The text of a control's key; null keeps the control's built-in text.
+        /// </summary>
+        public virtual string GetStringOverride(string key)
+        {
+            return null;
+        }
     }
 }
