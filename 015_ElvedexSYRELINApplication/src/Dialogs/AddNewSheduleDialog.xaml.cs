@@ -46,6 +46,7 @@ namespace Elvedex.SYRELIN.Application.Dialogs
             // already selected.
             Model.SelectedShedule = null;
             Model.SelectedShedule = Model.Shedules.LastOrDefault();
+            DialogResult = true;
 
         }
     }

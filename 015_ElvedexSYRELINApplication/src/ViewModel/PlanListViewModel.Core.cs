@@ -828,8 +828,10 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         public CommandViewModel ResourceSchedulersCommand => _resourceSchedulersCommand ?? (_resourceSchedulersCommand = new CommandViewModel(
             _commandsFactory.CreateRelayCommand(async param =>
             {
-                // The dialog clears Data when it is not accepted.
-                var args = new EventArg<ResourceShedulesViewModel>(new ResourceShedulesViewModel(ResourceCache.AllowedResourcesList, _scheduleService));
+                // The dialog edits the stored calendars and clears Data when it is not accepted.
+                var schedules = new System.Collections.ObjectModel.ObservableCollection<ResourceSheet.SheduleViewModel>(
+                    (await _scheduleService.GetResourceWorkSchedulesAsync()).Select(schedule => new ResourceSheet.SheduleViewModel(schedule)));
+                var args = new EventArg<ResourceShedulesViewModel>(new ResourceShedulesViewModel(ResourceCache.AllowedResourcesList, schedules, _scheduleService));
                 LaunchResourceSchedulers?.Invoke(this, args);
                 if (args.Data != null)
                 {

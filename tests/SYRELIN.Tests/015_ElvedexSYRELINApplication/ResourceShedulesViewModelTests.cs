@@ -1,0 +1,52 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Threading.Tasks;
+using Elvedex.SYRELIN.Application.ViewModel.ResourceSheet;
+using Elvedex.SYRELIN.Application.ViewModel.Scheduler;
+using Elvedex.SYRELIN.CommonInterfaces;
+using Elvedex.SYRELIN.Data.Models.Shedule;
+using Elvedex.SYRELIN.DatabaseCache;
+using SYRELIN.Tests.PilotIceServices;
+using Xunit;
+
+namespace SYRELIN.Tests.ElvedexSYRELINApplication
+{
+    [Collection(nameof(ResourceCache))]
+    public class ResourceShedulesViewModelTests
+    {
+        /// <summary>
+        /// Job 4.2: the global calendars dialog opens on the stored calendars; a calendar added
+        /// in it gets a name of its own, a deletion the user refuses keeps the calendar, and on
+        /// saving the list is stored in Pilot.
+        /// </summary>
+        [Fact]
+        public async Task AddedCalendarIsStoredAndARefusedDeletionKeepsIt()
+        {
+            var pilot = await PilotServices.CreateAsync();
+            var scheduleService = pilot.Get<IScheduleService>();
+            var standard = new SheduleViewModel { Name = "Standard" };
+            await scheduleService.SaveResourceWorkSchedulesAsync(new List<ResourceShedule> { standard.Model });
+
+            var stored = await scheduleService.GetResourceWorkSchedulesAsync();
+            var viewModel = new ResourceShedulesViewModel(ResourceCache.AllowedResourcesList,
+                new ObservableCollection<SheduleViewModel>(stored.Select(schedule => new SheduleViewModel(schedule))), scheduleService);
+            Assert.Equal("Standard", viewModel.SelectedShedule.Name);
+
+            var added = new SheduleViewModel { Name = viewModel.SetUniqNameForSelectedShedule("Standard") };
+            viewModel.Shedules.Add(added);
+            Assert.Equal("Standard 1", added.Name);
+
+            viewModel.SelectedShedule = added;
+            viewModel.DeleteSheduleEvent += (sender, args) => args.Data = false;
+            viewModel.OnDeleteShedule();
+            Assert.Equal(2, viewModel.Shedules.Count);
+
+            await viewModel.SaveSchedulesAsync();
+            var saved = await scheduleService.GetResourceWorkSchedulesAsync();
+            Assert.Equal(new[] { "Standard", "Standard 1" }, saved.Select(schedule => schedule.Name));
+            Assert.Contains(saved, schedule => schedule.Id == added.Id);
+        }
+    }
+}
