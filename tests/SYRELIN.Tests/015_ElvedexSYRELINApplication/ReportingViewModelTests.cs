@@ -1,0 +1,54 @@
+using System;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Elvedex.SYRELIN.Application.ViewModel.TaskDashBoard;
+using Elvedex.SYRELIN.CommonInterfaces;
+using Elvedex.SYRELIN.Data.Models;
+using Elvedex.SYRELIN.DatabaseCache;
+using SYRELIN.Tests.PilotIceServices;
+using Xunit;
+
+namespace SYRELIN.Tests.ElvedexSYRELINApplication
+{
+    [Collection(nameof(ResourceCache))]
+    public class ReportingViewModelTests
+    {
+        /// <summary>
+        /// Job 5.3 (effort reporting): a valid row of the day is saved as a journal record of its
+        /// task when its edit ends and the task's real effort becomes the sum of its records; a
+        /// row left invalid is not saved; deleting the saved row takes it out of the journal and
+        /// the effort again.
+        /// </summary>
+        [Fact]
+        public async Task RowOfTheDayIsSavedToTheTaskJournalAndItsEffort()
+        {
+            var pilot = await PilotServices.CreateAsync();
+            var planId = new Id(Guid.NewGuid());
+            var task = await pilot.Get<ITaskService>().GiveTaskAsync("Survey", "Survey the site",
+                new ResourceId(pilot.Engineer.Id, ResourceRole.Resource), new DateTime(2024, 3, 29), null, 16,
+                TaskReportType.RealHoursReport, planId.Value.ToString(), Guid.NewGuid());
+            var viewModel = await ReportingViewModel.CreateAsync(pilot.Services);
+            var journal = pilot.Get<ITaskJournalDataSource>();
+
+            var row = await viewModel.CreateNewRecordAsync();
+            row.Activity = task;
+            row.Hours = 6;
+            var unfinished = await viewModel.CreateNewRecordAsync();
+            viewModel.Records.Add(row);
+            viewModel.Records.Add(unfinished);
+            await viewModel.UpdateRealEfforts(task.Id);
+
+            Assert.True(row.IsSaved);
+            Assert.False(unfinished.IsSaved);
+            var saved = Assert.Single(await pilot.Get<ITaskRecordService>().GetTaskJournalRecords(task.Id));
+            Assert.Equal(6, saved.RealEffortHours);
+            Assert.Equal(TimeSpan.FromHours(6), (await journal.GetTaskJournalAsync(task.Id, CancellationToken.None)).TaskRealEffort);
+            Assert.Equal(6, viewModel.TotalHours);
+
+            await viewModel.OnDeleteCommand(row);
+            Assert.Empty(await pilot.Get<ITaskRecordService>().GetTaskJournalRecords(task.Id));
+            Assert.Equal(TimeSpan.Zero, (await journal.GetTaskJournalAsync(task.Id, CancellationToken.None)).TaskRealEffort);
+        }
+    }
+}
