@@ -1,9 +1,5 @@
-using System.Linq;
 using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Input;
-using Elvedex.SYRELIN.Application.ViewModel;
-using Elvedex.SYRELIN.Data.Models;
 
 namespace Elvedex.SYRELIN.Application.View
 {
@@ -15,24 +11,6 @@ namespace Elvedex.SYRELIN.Application.View
         public ResourcesCalendarDialog()
         {
             InitializeComponent();
-        }
-
-        private ResourcesCalendarDialogViewModel ViewModel => DataContext as ResourcesCalendarDialogViewModel;
-
-        /// <summary>
-        /// The chosen resource becomes the dialog's selection; its calendar row is made anew.
-        /// </summary>
-        private void ResourceSelectionComboBox_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
-        {
-            if (ViewModel != null && ViewModel.CanChangeResource)
-            {
-                ViewModel.Resources = e.AddedItems.OfType<Resource>().ToList();
-            }
-        }
-
-        private void OkButton_OnClick(object sender, RoutedEventArgs e)
-        {
-            DialogResult = true;
         }
 
         private void WageRateValidation(object sender, TextCompositionEventArgs e)
