@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -42,6 +44,31 @@ namespace Elvedex.SYRELIN.Application.Controls
             {
                 e.Handled = true;
             }
+        }
+
+        /// <summary>
+        /// "1-3,5" gives pages 1, 2, 3 and 5; an empty line prints every page.
+        /// </summary>
+        private void PageRangeOnTextChanged(object sender, TextChangedEventArgs e)
+        {
+            if (_model == null)
+            {
+                return;
+            }
+
+            var pages = new List<int>();
+            foreach (string part in rangeTextBox.Text.Split(new[] {','}, StringSplitOptions.RemoveEmptyEntries))
+            {
+                string[] bounds = part.Split('-');
+                if (int.TryParse(bounds[0], out int first) && int.TryParse(bounds[bounds.Length - 1], out int last))
+                {
+                    for (int page = first; page <= last; page++)
+                    {
+                        pages.Add(page);
+                    }
+                }
+            }
+            _model.PageRange = pages;
         }
 
         private void PageRangeOnPreviewKeyDown(object sender, KeyEventArgs e)

@@ -57,6 +57,15 @@ namespace Telerik.Windows.Controls
 
     public class RadNumericUpDown : Control
     {
+        public static readonly DependencyProperty ValueProperty =
+            DependencyProperty.Register("Value", typeof(double?), typeof(RadNumericUpDown),
+                new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+
+        public double? Value
+        {
+            get { return (double?)GetValue(ValueProperty); }
+            set { SetValue(ValueProperty, value); }
+        }
     }
 
     /// <summary>

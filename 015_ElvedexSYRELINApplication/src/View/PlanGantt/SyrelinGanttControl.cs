@@ -73,6 +73,11 @@ namespace Elvedex.SYRELIN.Application.View.PlanGantt
         public event ZoomedEventHandler Zoomed;
 
         /// <summary>
+        /// Работы добавлены в модель или удалены из неё (на любом уровне).
+        /// </summary>
+        public event EventHandler<NotifyCollectionChangedEventArgs> GanttActivitiesCollectionChanged;
+
+        /// <summary>
         /// Модель плана (DataContext гантта).
         /// </summary>
         public IPlanGanttModel GanttModel => DataContext as IPlanGanttModel;
@@ -222,6 +227,8 @@ namespace Elvedex.SYRELIN.Application.View.PlanGantt
                 _subscribedModel.OnCollapseActivity -= OnModelCollapseActivity;
                 _subscribedModel.OnDateRangeChanged -= OnModelDateRangeChanged;
                 _subscribedModel.ActivityRemoved -= OnModelActivityRemoved;
+                _subscribedModel.Activities.CollectionChanged -= OnModelActivitiesChanged;
+                _subscribedModel.Activities.ChildCollectionChanged -= OnModelActivitiesChanged;
             }
 
             _subscribedModel = GanttModel;
@@ -231,6 +238,8 @@ namespace Elvedex.SYRELIN.Application.View.PlanGantt
                 _subscribedModel.OnCollapseActivity += OnModelCollapseActivity;
                 _subscribedModel.OnDateRangeChanged += OnModelDateRangeChanged;
                 _subscribedModel.ActivityRemoved += OnModelActivityRemoved;
+                _subscribedModel.Activities.CollectionChanged += OnModelActivitiesChanged;
+                _subscribedModel.Activities.ChildCollectionChanged += OnModelActivitiesChanged;
             }
         }
 
@@ -285,6 +294,11 @@ namespace Elvedex.SYRELIN.Application.View.PlanGantt
             {
                 VisibleRange = range;
             }
+        }
+
+        private void OnModelActivitiesChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            GanttActivitiesCollectionChanged?.Invoke(this, e);
         }
 
         private void OnModelActivityRemoved(object sender, ActivityEventArgs e)
