@@ -24,6 +24,11 @@ namespace Elvedex.SYRELIN.Application.Dialogs
 
         private WorkEditViewModel _viewModel => (WorkEditViewModel)this.DataContext;
 
+        private void OkOnClick(object sender, RoutedEventArgs e)
+        {
+            DialogResult = true;
+        }
+
         private async void TabTaskChat_OnGotFocus(object sender, RoutedEventArgs e)
         {
         }

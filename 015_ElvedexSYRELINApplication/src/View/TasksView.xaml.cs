@@ -1,6 +1,8 @@
 using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using Elvedex.SYRELIN.Application.Navigation;
 using Elvedex.SYRELIN.Application.ViewModel;
 
@@ -29,6 +31,28 @@ namespace Elvedex.SYRELIN.Application.View
             if (ViewModel != null)
             {
                 ViewModel.GC = gantt;
+                // The works reach the gantt only once it is known to the model.
+                ViewModel.ClickGrouping(ViewModel.GroupType);
+            }
+        }
+
+        private void OnGanttSelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (ViewModel != null)
+            {
+                ViewModel.SelectedActivity = gantt.SelectedActivity;
+            }
+        }
+
+        /// <summary>
+        /// A double click opens the plan of the chosen work at that work.
+        /// </summary>
+        private void OnGanttMouseDoubleClick(object sender, MouseButtonEventArgs e)
+        {
+            WorkViewModel work = ViewModel?.Tasks.FirstOrDefault(task => task.TaskID == gantt.SelectedActivity?.ID);
+            if (work != null && ViewModel.NavigationCommand.CanExecute(work))
+            {
+                ViewModel.NavigationCommand.Execute(work);
             }
         }
 
