@@ -1,0 +1,50 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Elvedex.SYRELIN.Application.ViewModel;
+using Elvedex.SYRELIN.Data.Models;
+using Elvedex.SYRELIN.Data.Models.Shedule;
+using Elvedex.SYRELIN.DatabaseCache;
+using SYRELIN.Tests.DatabaseCache;
+using Xunit;
+
+namespace SYRELIN.Tests.ElvedexSYRELINApplication
+{
+    /// <summary>
+    /// Correcting a plan to a date (job 3.7).
+    /// </summary>
+    [Collection(nameof(ResourceCache))]
+    public class CorrectDialogViewModelTests
+    {
+        /// <summary>
+        /// Works not yet started move to the correction date, a started work that would end before
+        /// it is stretched to the end of that day, and a finished work keeps its dates.
+        /// </summary>
+        [Fact]
+        public async Task UnstartedWorksMoveStartedOnesStretchFinishedOnesStay()
+        {
+            await UserServiceDouble.LoadAsync(service => service.CurrentUser = new SyrelinUserInfo { PrimaryResourceId = UserServiceDouble.Employee.ResourceId, Name = "Employee" });
+            await ResourceCache.RefreshCurrentUserInfoAsync();
+            var plan = new Plan { SaveId = Guid.NewGuid().ToString(), State = PlanState.Started };
+            plan.Calendar = new PlanShedule { WorkingDays = WorkingDay.CreateDefaultWorkingWeek(), IsDefaultShedule = false };
+            var day = TimeSpan.FromHours(8).Ticks;
+            plan.TaskItems.Add(new Work { TaskId = 1, TaskName = "Design", StartTime = new DateTime(2024, 3, 4, 9, 0, 0), DurationTicks = day });
+            plan.TaskItems.Add(new Work { TaskId = 2, TaskName = "Survey", StartTime = new DateTime(2024, 3, 1, 9, 0, 0), DurationTicks = day, RealStartTime = new DateTime(2024, 3, 1, 9, 0, 0) });
+            plan.TaskItems.Add(new Work { TaskId = 3, TaskName = "Permit", StartTime = new DateTime(2024, 2, 26, 9, 0, 0), DurationTicks = day, RealStartTime = new DateTime(2024, 2, 26, 9, 0, 0), RealEndTime = new DateTime(2024, 2, 26, 18, 0, 0) });
+            ShortPlanViewModel planViewModel = await ShortPlanViewModel.CreateAsync(plan, null);
+            WorkViewModel Work(string name) => planViewModel.TaskItems.Single(work => work.TaskName == name);
+            DateTime permitEnd = Work("Permit").EndTime;
+
+            var dialog = new CorrectDialogViewModel(planViewModel) { CorrectionDate = new DateTime(2024, 3, 11) };
+            dialog.CorrectPlan();
+
+            Assert.Equal(new DateTime(2024, 3, 11), dialog.CorrectionDate.Date);
+            Assert.Equal(dialog.CorrectionDate, Work("Design").StartTime);
+            Assert.True(Work("Design").StartTimeCorrected);
+            Assert.Equal(new DateTime(2024, 3, 1, 9, 0, 0), Work("Survey").StartTime);
+            Assert.Equal(new DateTime(2024, 3, 11), Work("Survey").EndTime.Date);
+            Assert.Equal(new DateTime(2024, 2, 26, 9, 0, 0), Work("Permit").StartTime);
+            Assert.Equal(permitEnd, Work("Permit").EndTime);
+        }
+    }
+}
