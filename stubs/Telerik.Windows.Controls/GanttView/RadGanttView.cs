@@ -1,5 +1,7 @@
 // Stand-in for Telerik UI for WPF: RadGanttView, the Gantt control that 023's extensions and 015's Gantt views work with.
+using System.Collections;
 using System.Collections.ObjectModel;
+using System.Windows;
 using System.Windows.Controls;
 using Telerik.Windows.Controls.GanttView;
 using Telerik.Windows.Controls.GanttView.Scrolling;
@@ -9,6 +11,9 @@ namespace Telerik.Windows.Controls
 {
     public class RadGanttView : Control
     {
+        public static readonly DependencyProperty TasksSourceProperty =
+            DependencyProperty.Register("TasksSource", typeof(IEnumerable), typeof(RadGanttView), new PropertyMetadata(null));
+
         public RadGanttView()
         {
             Columns = new ObservableCollection<ColumnDefinitionBase>();
@@ -22,6 +27,12 @@ namespace Telerik.Windows.Controls
         /// The table columns, frozen ones included.
         /// </summary>
         public ObservableCollection<ColumnDefinitionBase> Columns { get; }
+
+        public IEnumerable TasksSource
+        {
+            get { return (IEnumerable)GetValue(TasksSourceProperty); }
+            set { SetValue(TasksSourceProperty, value); }
+        }
 
         public object SelectedItem { get; set; }
 
