@@ -1364,17 +1364,16 @@ namespace Elvedex.SYRELIN.Application.ViewModel
 
         /// <summary>
         /// Редактирование базовых планов; выбранный базовый план становится базовой линией работ.
+        /// Диалог меняет базовые планы сразу (кнопки подтверждения у него нет).
         /// </summary>
         private void EditBasePlans()
         {
             var basePlans = new BasePlanListViewModel(PlanInfo);
             using (var dialog = new BasePlanListDialog(basePlans))
             {
-                if (Helpers.Helper.LaunchDialog(dialog) == true)
-                {
-                    _allowSave = true;
-                    OnPropertyChanged(nameof(PlanInfo));
-                }
+                Helpers.Helper.LaunchDialog(dialog);
+                _allowSave = true;
+                OnPropertyChanged(nameof(PlanInfo));
             }
         }
 
