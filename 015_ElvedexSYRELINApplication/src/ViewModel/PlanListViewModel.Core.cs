@@ -56,6 +56,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         private CommandViewModel _customFieldsCommand;
         private CommandViewModel _resourceSchedulersCommand;
         private CommandViewModel _importPlanCommand;
+        private System.Windows.Input.ICommand _rollbackCommand;
 
         #endregion
 
@@ -270,7 +271,16 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                 if (_selectedPlans == null)
                 {
                     _selectedPlans = new ObservableCollection<ShortPlanViewModel>();
-                    _selectedPlans.CollectionChanged += (sender, args) => UpdateCommandsState();
+                    _selectedPlans.CollectionChanged += (sender, args) =>
+                    {
+                        // Запуск или откат - по состоянию выделенных планов.
+                        if (_changePlanStateCommand != null && (_changePlanStateCommand.Command == _rollbackCommand) != IsRollback())
+                        {
+                            _changePlanStateCommand = null;
+                            OnPropertyChanged(nameof(ChangePlanStateCommand));
+                        }
+                        UpdateCommandsState();
+                    };
                 }
                 return _selectedPlans;
             }
@@ -757,7 +767,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         /// Запуск планов (или откат завершённых планов в работу).
         /// </summary>
         public CommandViewModel ChangePlanStateCommand => _changePlanStateCommand ?? (_changePlanStateCommand = IsRollback()
-            ? new CommandViewModel(_commandsFactory.CreateAsyncRelayCommand(RollbackPlansAsync, CanRollbackPlans, GetType().FullName, nameof(ChangePlanStateCommand)),
+            ? new CommandViewModel(_rollbackCommand = _commandsFactory.CreateAsyncRelayCommand(RollbackPlansAsync, CanRollbackPlans, GetType().FullName, nameof(ChangePlanStateCommand)),
                 Resources.Rollback, "Rollback")
             : new CommandViewModel(_commandsFactory.CreateAsyncRelayCommand(LaunchPlansAsync, CanLaunchPlans, GetType().FullName, nameof(ChangePlanStateCommand)),
                 ResourceHelper.PlanToProject(Resources.PlanLaunch, Resources.PlanLaunchNetwork), "Launch"));
