@@ -6,6 +6,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Elvedex.SYRELIN.Application.ViewModel.Scheduler;
 using Elvedex.SYRELIN.CommonInterfaces;
 using Elvedex.SYRELIN.Data.Models;
+using Elvedex.SYRELIN.DatabaseCache;
 
 namespace Elvedex.SYRELIN.Application.ViewModel
 {
@@ -104,6 +105,21 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             }
         }
 
+        public Resource Iniciator
+        {
+            get => _data.Iniciator;
+            set
+            {
+                _data.Iniciator = value;
+                OnPropertyChanged(nameof(Iniciator));
+            }
+        }
+
+        /// <summary>
+        /// The resources the responsible and the initiator are chosen from.
+        /// </summary>
+        public IList<Resource> Resources => ResourceCache.AllowedResourcesList;
+
         public ProjectViewModel Project
         {
             get => _data.Project;
@@ -131,6 +147,16 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             {
                 _data.PlannedCost = value;
                 OnPropertyChanged(nameof(PlannedCost));
+            }
+        }
+
+        public double BaseEffort
+        {
+            get => _data.BaseEffort;
+            set
+            {
+                _data.BaseEffort = value;
+                OnPropertyChanged(nameof(BaseEffort));
             }
         }
 
@@ -163,6 +189,16 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             {
                 _data.IsAutoCalculateSummaryTask = value;
                 OnPropertyChanged(nameof(IsAutoCalculateSummaryTask));
+            }
+        }
+
+        public TaskType TaskType
+        {
+            get => _data.TaskType;
+            set
+            {
+                _data.TaskType = value;
+                OnPropertyChanged(nameof(TaskType));
             }
         }
 

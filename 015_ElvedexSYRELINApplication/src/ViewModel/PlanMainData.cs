@@ -27,6 +27,8 @@ namespace Elvedex.SYRELIN.Application.ViewModel
 
         public Resource Responsible { get; set; }
 
+        public Resource Iniciator { get; set; }
+
         public ProjectViewModel Project { get; set; }
 
         public int Priority { get; set; }
@@ -44,6 +46,11 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         public bool AutocalcRealEffortAndProgress { get; set; }
 
         public bool IsAutoCalculateSummaryTask { get; set; }
+
+        /// <summary>
+        /// Which works may be added to the plan: any, or only from the work dictionary.
+        /// </summary>
+        public TaskType TaskType { get; set; }
 
         /// <summary>
         /// Plans or templates a new plan can be made from.

@@ -528,6 +528,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                 BaseEndTime = Model.BaseEndTime,
                 BaseEffort = Model.BaseEffort,
                 Responsible = Responsible,
+                Iniciator = ResourceCache.GetResourceById(Model.PlanInfo.IniciatorId),
                 Project = Project,
                 Priority = Model.Priority,
                 PlannedCost = Model.PlannedCost,
@@ -536,7 +537,8 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                 PlanSchedule = Model.Calendar,
                 TaskReportType = Model.TaskReportType,
                 AutocalcRealEffortAndProgress = Model.AutocalcRealEffortAndProgress,
-                IsAutoCalculateSummaryTask = Model.IsAutoCalculateSummaryTask
+                IsAutoCalculateSummaryTask = Model.IsAutoCalculateSummaryTask,
+                TaskType = Model.IsDisableAddTask ? TaskType.FromDictionary : TaskType.All
             });
         }
 
@@ -552,6 +554,10 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             Model.BaseEffort = data.BaseEffort;
             Model.ResponsibleId = data.Responsible?.ResourceId;
             Responsible = data.Responsible;
+            if (data.Iniciator != null)
+            {
+                Model.PlanInfo.IniciatorId = data.Iniciator.ResourceId;
+            }
             Project = data.Project ?? new ProjectViewModel(SYRELIN.Data.Models.Project.Empty, _projectService);
             Model.Priority = data.Priority;
             Model.PlannedCost = data.PlannedCost;
@@ -565,6 +571,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             Model.TaskReportType = data.TaskReportType;
             Model.AutocalcRealEffortAndProgress = data.AutocalcRealEffortAndProgress;
             Model.IsAutoCalculateSummaryTask = data.IsAutoCalculateSummaryTask;
+            Model.IsDisableAddTask = data.TaskType == TaskType.FromDictionary;
 
             if (data.Mode != PlanDialogMode.Simple && data.SelectedBasePlan != null)
             {
