@@ -1,0 +1,85 @@
+using System;
+using System.Threading.Tasks;
+using Elvedex.SYRELIN.Application.ViewModel;
+using Elvedex.SYRELIN.Data.Models;
+using Elvedex.SYRELIN.Data.Models.Shedule;
+using Elvedex.SYRELIN.DatabaseCache;
+using Microsoft.Extensions.DependencyInjection;
+using SYRELIN.Tests.DatabaseCache;
+using Xunit;
+
+namespace SYRELIN.Tests.ElvedexSYRELINApplication
+{
+    /// <summary>
+    /// The plan properties dialog's model over the plan's main data (job 3.6).
+    /// </summary>
+    [Collection(nameof(ResourceCache))]
+    public class EditPlanViewModelTests
+    {
+        private static async Task<ShortPlanViewModel> PlanAsync(Action<Plan> setUp = null)
+        {
+            await UserServiceDouble.LoadAsync(service => service.CurrentUser = new SyrelinUserInfo { PrimaryResourceId = UserServiceDouble.Employee.ResourceId, Name = "Employee" });
+            await ResourceCache.RefreshCurrentUserInfoAsync();
+            var plan = new Plan { SaveId = Guid.NewGuid().ToString(), State = PlanState.Planned };
+            plan.Calendar = new PlanShedule { WorkingDays = WorkingDay.CreateDefaultWorkingWeek() };
+            setUp?.Invoke(plan);
+            return await ShortPlanViewModel.CreateAsync(plan, null);
+        }
+
+        /// <summary>
+        /// Job 3.6: what the dialog edits (name, responsible, initiator, dictionary-only works,
+        /// report type, effort, a payment) is written into the plan when the dialog's data is set
+        /// back; a payment added raises the paid cost at once.
+        /// </summary>
+        [Fact]
+        public async Task DialogEditsAreWrittenIntoThePlan()
+        {
+            ShortPlanViewModel plan = await PlanAsync();
+            PlanMainData data = await plan.GetPlanMainDataAsync();
+            var dialog = new EditPlanViewModel(data, plan, new ServiceCollection().BuildServiceProvider(), false);
+            Resource employee = Assert.Single(dialog.Resources, r => r.ResourceId == UserServiceDouble.Employee.ResourceId);
+
+            dialog.Name = "Bridge";
+            dialog.Responsible = employee;
+            dialog.Iniciator = employee;
+            dialog.TaskType = TaskType.FromDictionary;
+            dialog.TaskReportType = TaskReportType.RealHoursReport;
+            dialog.BaseEffort = 120;
+            dialog.Payments.Payments.Add(new Payment { Amount = 500 });
+            await plan.SetPlanMainDataAsync(data);
+
+            Assert.Equal(500, dialog.PaidCost);
+            Assert.Equal("Bridge", plan.PlanName);
+            Assert.Equal(employee.ResourceId, plan.Model.ResponsibleId);
+            Assert.Equal(employee.ResourceId, plan.Model.PlanInfo.IniciatorId);
+            Assert.True(plan.IsDisableAddTask);
+            Assert.Equal(TaskReportType.RealHoursReport, plan.TaskReportType);
+            Assert.Equal(120, plan.Model.BaseEffort);
+            Assert.Equal(500, Assert.Single(plan.Model.Payments).Amount);
+        }
+
+        /// <summary>
+        /// A dictionary-only plan opens as such; an initiator the cache does not know shows as
+        /// none and is kept when the dialog is confirmed.
+        /// </summary>
+        [Fact]
+        public async Task UnknownInitiatorIsKeptAndTaskTypeFollowsThePlan()
+        {
+            var stranger = new ResourceId(99, ResourceRole.Resource);
+            ShortPlanViewModel plan = await PlanAsync(p =>
+            {
+                p.PlanInfo.IniciatorId = stranger;
+                p.IsDisableAddTask = true;
+            });
+            PlanMainData data = await plan.GetPlanMainDataAsync();
+
+            Assert.Null(data.Iniciator);
+            Assert.Equal(TaskType.FromDictionary, data.TaskType);
+            data.TaskType = TaskType.All;
+            await plan.SetPlanMainDataAsync(data);
+
+            Assert.Equal(stranger, plan.Model.PlanInfo.IniciatorId);
+            Assert.False(plan.IsDisableAddTask);
+        }
+    }
+}
