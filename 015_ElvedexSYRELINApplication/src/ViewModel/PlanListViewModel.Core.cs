@@ -941,6 +941,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             try
             {
                 await _planService.SavePlanAsync(plan.Model, transaction);
+                await _planService.UpdatePlanAttributesAsync(transaction, plan.Model, plan.Model.PlanInfo.GetSettingsAttributeForSave());
             }
             finally
             {

@@ -426,6 +426,8 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                 try
                 {
                     saved = await _planService.SavePlanAsync(PlanInfo.Model, transaction);
+                    // The plan's settings (name, dates, initiator, responsible...) are the object's attributes, apart from its XML.
+                    await _planService.UpdatePlanAttributesAsync(transaction, PlanInfo.Model, PlanInfo.Model.PlanInfo.GetSettingsAttributeForSave());
                 }
                 finally
                 {

@@ -528,7 +528,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                 BaseEndTime = Model.BaseEndTime,
                 BaseEffort = Model.BaseEffort,
                 Responsible = Responsible,
-                Iniciator = ResourceCache.GetResourceById(Model.PlanInfo.IniciatorId),
+                Iniciator = Autor,
                 Project = Project,
                 Priority = Model.Priority,
                 PlannedCost = Model.PlannedCost,
@@ -556,7 +556,8 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             Responsible = data.Responsible;
             if (data.Iniciator != null)
             {
-                Model.PlanInfo.IniciatorId = data.Iniciator.ResourceId;
+                Model.AutorId = data.Iniciator.ResourceId;
+                Autor = data.Iniciator;
             }
             Project = data.Project ?? new ProjectViewModel(SYRELIN.Data.Models.Project.Empty, _projectService);
             Model.Priority = data.Priority;

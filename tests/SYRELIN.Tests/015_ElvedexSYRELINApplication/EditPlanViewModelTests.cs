@@ -1,11 +1,13 @@
 using System;
 using System.Threading.Tasks;
 using Elvedex.SYRELIN.Application.ViewModel;
+using Elvedex.SYRELIN.CommonInterfaces;
 using Elvedex.SYRELIN.Data.Models;
 using Elvedex.SYRELIN.Data.Models.Shedule;
 using Elvedex.SYRELIN.DatabaseCache;
 using Microsoft.Extensions.DependencyInjection;
 using SYRELIN.Tests.DatabaseCache;
+using SYRELIN.Tests.PilotIceServices;
 using Xunit;
 
 namespace SYRELIN.Tests.ElvedexSYRELINApplication
@@ -80,6 +82,36 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
 
             Assert.Equal(stranger, plan.Model.PlanInfo.IniciatorId);
             Assert.False(plan.IsDisableAddTask);
+        }
+
+        /// <summary>
+        /// The plan list and a reload read the plan's settings from the Pilot object's attributes,
+        /// not from its XML: on saving, the settings changed since loading are written there too.
+        /// </summary>
+        [Fact]
+        public async Task SavedSettingsReachThePlanObjectsAttributes()
+        {
+            var pilot = await PilotServices.CreateAsync();
+            var planService = pilot.Get<IPlanService>();
+            var plan = new Plan { ProjectName = "Bridge", AutorId = new ResourceId(pilot.Admin.Id, ResourceRole.Resource), State = PlanState.Planned };
+            await planService.CreatePlanAsync(plan);
+            Plan loaded = await planService.GetPlanAsync(plan.SaveId);
+            ShortPlanViewModel shortPlan = await ShortPlanViewModel.CreateAsync(loaded, pilot.Services);
+            PlanMainData data = await shortPlan.GetPlanMainDataAsync();
+            data.Name = "Bridge, stage 2";
+            data.TaskType = TaskType.FromDictionary;
+            data.PlannedCost = 1000;
+            await shortPlan.SetPlanMainDataAsync(data);
+
+            Transaction transaction = planService.CheckPlanOut(loaded);
+            await planService.SavePlanAsync(loaded, transaction);
+            await planService.UpdatePlanAttributesAsync(transaction, loaded, loaded.PlanInfo.GetSettingsAttributeForSave());
+            planService.CheckPlanIn(transaction);
+
+            PlanInfo info = Assert.Single(await planService.GetPlansInfosAsync(PlanServiceFolder.Actual));
+            Assert.Equal("Bridge, stage 2", info.Name);
+            Assert.True(info.IsDictionaryAdding);
+            Assert.Equal(1000, info.PlannedCost);
         }
     }
 }
