@@ -140,5 +140,38 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
             Assert.Equal(2, work.TaskJournal.TaskJournalRecords.Count);
             Assert.Equal(PilotTask, work.TaskJournal.TaskId);
         }
+
+        /// <summary>
+        /// Several works edited at once: an initiator they do not share shows as "leave as it
+        /// is" and keeps each work's own; one chosen in the dialog is set on all of them.
+        /// </summary>
+        [Fact]
+        public async Task SeveralWorksTakeTheInitiatorOnlyWhenOneIsChosen()
+        {
+            await UserServiceDouble.LoadAsync(service => service.CurrentUser = new SyrelinUserInfo { PrimaryResourceId = UserServiceDouble.Employee.ResourceId, Name = "Employee" });
+            await ResourceCache.RefreshCurrentUserInfoAsync();
+            Resource employee = ResourceCache.GetResourceById(UserServiceDouble.Employee.ResourceId);
+            var plan = new Plan { SaveId = Guid.NewGuid().ToString(), State = PlanState.Planned };
+            plan.TaskItems.Add(new Work { TaskId = 1, TaskName = "Design", StartTime = new DateTime(2024, 3, 4, 9, 0, 0), Iniciator = employee });
+            plan.TaskItems.Add(new Work { TaskId = 2, TaskName = "Survey", StartTime = new DateTime(2024, 3, 4, 9, 0, 0) });
+            plan.Calendar = new PlanShedule { WorkingDays = WorkingDay.CreateDefaultWorkingWeek() };
+            ShortPlanViewModel planViewModel = await ShortPlanViewModel.CreateAsync(plan, null);
+            var gantt = new SimplePlanGanttModel();
+            List<IPlanActivity> rows = planViewModel.TaskItems.Select(w => (IPlanActivity)new DataBoundPlanActivity(gantt, w)).ToList();
+
+            async Task<WorkEditViewModel> OpenAsync() => await WorkEditViewModel.CreateAsync(planViewModel.TaskItems[0], ResourceCache.AllowedResourcesList,
+                new SimplePlanActivity(gantt), rows, planViewModel, new ServiceCollection().BuildServiceProvider(), rows[0]);
+
+            WorkEditViewModel dialog = await OpenAsync();
+            Assert.Equal(ResourceId.Empty, dialog.WorkPropertiesViewModel.SelectedActivitiesInitiator.ResourceId);
+            dialog.SaveChanges();
+            Assert.Same(employee, planViewModel.TaskItems[0].Iniciator);
+            Assert.Null(planViewModel.TaskItems[1].Iniciator);
+
+            dialog = await OpenAsync();
+            dialog.WorkPropertiesViewModel.SelectedActivitiesInitiator = employee;
+            dialog.SaveChanges();
+            Assert.All(planViewModel.TaskItems, w => Assert.Same(employee, w.Iniciator));
+        }
     }
 }
