@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Elvedex.SYRELIN.Common.Extensions;
 using Elvedex.SYRELIN.Data.Models;
+using Elvedex.SYRELIN.Reports.BaseReport;
 using Elvedex.SYRELIN.WpfTools.Mvvm;
 
 namespace Elvedex.SYRELIN.Reports.ResourceTasks
@@ -89,10 +90,5 @@ namespace Elvedex.SYRELIN.Reports.ResourceTasks
         {
             get { return _report.Resource != null; }
         }
-    }
-
-    public interface IReportViewModel
-    {
-        bool IsValid { get; }
     }
 }

@@ -1,6 +1,7 @@
 using System.Windows;
 using Elvedex.SYRELIN.Application.ViewModel;
 using Elvedex.SYRELIN.Common.Helpers;
+using Elvedex.SYRELIN.Reports.BaseReport;
 using LocalizationResources = Ru.SYRELIN.Localization.Properties.Resources;
 
 namespace Elvedex.SYRELIN.Application.Dialogs
@@ -23,8 +24,10 @@ namespace Elvedex.SYRELIN.Application.Dialogs
 
         private void OkOnClick(object sender, RoutedEventArgs e)
         {
-            // Без выбранного отчёта формировать нечего: окно остаётся открытым.
-            if (_viewModel.ActiveReport == null)
+            // Без выбранного отчёта или с неверными настройками отчёта (IsValid модели его
+            // представления) формировать нечего: окно остаётся открытым.
+            if (_viewModel.ActiveReport == null
+                || (_viewModel.ActiveReport.ReportView as FrameworkElement)?.DataContext is IReportViewModel { IsValid: false })
             {
                 return;
             }
