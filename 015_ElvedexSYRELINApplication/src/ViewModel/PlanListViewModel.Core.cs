@@ -95,9 +95,14 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         }
 
         /// <summary>
-        /// Группы планов (при группировке) в порядке показа.
+        /// Строки групп (при группировке) в порядке показа; планы группы - в её PlanList.
         /// </summary>
-        public List<IGrouping<string, ShortPlanViewModel>> Groups { get; private set; } = new List<IGrouping<string, ShortPlanViewModel>>();
+        public List<ShortPlanViewModel> Groups { get; private set; } = new List<ShortPlanViewModel>();
+
+        /// <summary>
+        /// Строки таблицы: при группировке - строка группы, за ней её планы; иначе показанные планы.
+        /// </summary>
+        public IList<ShortPlanViewModel> TableRows => Groups.Any() ? Groups.SelectMany(group => group.PlanList.Prepend(group)).ToList() : FiltredProjects;
 
         /// <summary>
         /// Группировка планов; установка группирует заново, как команда группировки.
@@ -616,20 +621,25 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         {
             if (_filtred == null)
             {
-                Groups = new List<IGrouping<string, ShortPlanViewModel>>();
+                Groups = new List<ShortPlanViewModel>();
                 OnPropertyChanged(nameof(Groups));
+                OnPropertyChanged(nameof(TableRows));
                 return;
             }
 
             Func<ShortPlanViewModel, object> key = GetSortKey(SortedColumnType, SortedColumnGuid);
             IEnumerable<ShortPlanViewModel> sorted = IsAscending ? _filtred.OrderBy(key, SortKeyComparer.Instance) : _filtred.OrderByDescending(key, SortKeyComparer.Instance);
             List<ShortPlanViewModel> list = sorted.ToList();
-            Groups = _groupType == null || _groupType == PlanListGroupType.Unknown
-                ? new List<IGrouping<string, ShortPlanViewModel>>()
-                : list.GroupBy(GetGroupName).ToList();
+            Groups = new List<ShortPlanViewModel>();
+            if (_groupType != null && _groupType != PlanListGroupType.Unknown)
+            {
+                Groups.AddRange(list.GroupBy(GetGroupName).Select(group => ShortPlanViewModel.CreateGroup(group.Key, group.ToList())));
+                Groups.Sort(new Tools.GroupedProjectsComparers.GroupedProjectsSorter(IsAscending, _groupType.Value, IsAscending, SortedColumnType, SortedColumnGuid));
+            }
             _filtred = list;
             OnPropertyChanged(nameof(Groups));
             OnPropertyChanged(nameof(FiltredProjects));
+            OnPropertyChanged(nameof(TableRows));
         }
 
         private static Func<ShortPlanViewModel, object> GetSortKey(PlanListColumnType column, Guid customColumnGuid)
@@ -680,15 +690,15 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             switch (_groupType)
             {
                 case PlanListGroupType.ProjectStructure:
-                    return plan.ProjectShowabeName;
+                    return plan.Project?.Id == null ? Tools.GroupedProjectsComparers.GroupedProjectsSorter.ProjectNotDefined : plan.ProjectShowabeName;
                 case PlanListGroupType.Creator:
-                    return plan.Autor?.Name ?? string.Empty;
+                    return plan.Autor?.Name ?? Tools.GroupedProjectsComparers.GroupedProjectsSorter.PersonNotDefined;
                 case PlanListGroupType.Responsible:
-                    return plan.Responsible?.Name ?? string.Empty;
+                    return plan.Responsible?.Name ?? Tools.GroupedProjectsComparers.GroupedProjectsSorter.PersonNotDefined;
                 case PlanListGroupType.AgreedStart:
-                    return plan.BaseStartTime?.ToString("dd.MM.yyyy") ?? string.Empty;
+                    return Application.Converters.GroupTimesConverter.GetTimeGroupName(plan.BaseStartTime);
                 case PlanListGroupType.AgreedFinal:
-                    return plan.BaseEndTime?.ToString("dd.MM.yyyy") ?? string.Empty;
+                    return Application.Converters.GroupTimesConverter.GetTimeGroupName(plan.BaseEndTime);
                 case PlanListGroupType.State:
                     return plan.State.ToString();
                 default:

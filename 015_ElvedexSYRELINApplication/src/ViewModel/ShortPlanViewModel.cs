@@ -601,6 +601,14 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         public bool IsGroup => PlanList != null;
 
         /// <summary>
+        /// A group row of the plan list: its Name is the group's name, its plans are in PlanList.
+        /// </summary>
+        public static ShortPlanViewModel CreateGroup(string name, List<ShortPlanViewModel> plans)
+        {
+            return new ShortPlanViewModel(null, null) { Model = new Plan { PlanInfo = { Name = name } }, PlanList = plans };
+        }
+
+        /// <summary>
         /// The plan is open in the editor or in its properties dialog.
         /// </summary>
         public bool IsOpened
