@@ -268,6 +268,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             }
 
             task.Chat = await PluginChatViewModel.CreateAsync(taskId.Value, _taskService);
+            OnPropertyChanged(nameof(SelectedWorkChat));
         }
     }
 }

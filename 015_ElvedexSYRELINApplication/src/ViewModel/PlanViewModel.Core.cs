@@ -277,6 +277,8 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                 _planBackupManager = new PlanBackupManager(PlanInfo, dataBaseService, () => _allowSave);
                 _planBackupManager.Start();
             }
+
+            _ = InitPlanChatAsync();
         }
 
         /// <summary>
@@ -303,6 +305,11 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         #region Свойства ядра
 
         public BaseChatViewModel PlanChat { get; private set; }
+
+        /// <summary>
+        /// Chat of the selected work; the project row has none.
+        /// </summary>
+        public BaseChatViewModel SelectedWorkChat => SelectedActivity == null || SelectedActivity.IsProjectActivity ? null : SelectedActivity.GetDataSource().Chat;
 
         public bool ShowChat
         {
@@ -342,6 +349,29 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         {
             OnPropertyChanged(nameof(IsSelectedTasksEditable));
             OnPropertyChanged(nameof(IsSelectedTaskCanBeDecomposed));
+            OnPropertyChanged(nameof(SelectedWorkChat));
+            _ = InitSelectedWorkChatAsync();
+        }
+
+        /// <summary>
+        /// The plan's own chat; like a work chat it is created on first open if the server has none.
+        /// </summary>
+        private async Task InitPlanChatAsync()
+        {
+            PlanChat = await NetworkChatViewModel.CreateAsync(_chatService, PlanInfo.Model);
+            OnPropertyChanged(nameof(PlanChat));
+        }
+
+        /// <summary>
+        /// Loads (on first open creates) the chat of the selected work while the chat panel is shown.
+        /// </summary>
+        private async Task InitSelectedWorkChatAsync()
+        {
+            if (SelectedActivity == null || SelectedActivity.IsProjectActivity || !IsNotShowTemplateChat)
+                return;
+
+            await SelectedActivity.GetDataSource().ChatInitializingAsync();
+            OnPropertyChanged(nameof(SelectedWorkChat));
         }
 
         #endregion
