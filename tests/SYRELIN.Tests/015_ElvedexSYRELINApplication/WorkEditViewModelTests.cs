@@ -59,16 +59,27 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
             return service;
         }
 
-        private static async Task<(WorkEditViewModel dialog, WorkViewModel work, IPlanActivity row)> OpenAsync(Action<Plan, Work> setUp, TaskInfo task = null, TaskJournal journal = null)
+        /// <summary>
+        /// A started plan of the given works, with the cache's employee as the current user.
+        /// </summary>
+        private static async Task<ShortPlanViewModel> PlanAsync(Action<Plan> setUp, params Work[] works)
         {
             await UserServiceDouble.LoadAsync(service => service.CurrentUser = new SyrelinUserInfo { PrimaryResourceId = UserServiceDouble.Employee.ResourceId, Name = "Employee" });
             await ResourceCache.RefreshCurrentUserInfoAsync();
             var plan = new Plan { SaveId = Guid.NewGuid().ToString(), State = PlanState.Started };
-            var work = new Work { TaskId = 1, TaskName = "Design", StartTime = new DateTime(2024, 3, 4, 9, 0, 0), DurationTicks = TimeSpan.FromHours(8).Ticks };
-            plan.TaskItems.Add(work);
-            setUp?.Invoke(plan, work);
+            foreach (Work work in works)
+            {
+                plan.TaskItems.Add(work);
+            }
+            setUp?.Invoke(plan);
             plan.Calendar = new PlanShedule { WorkingDays = WorkingDay.CreateDefaultWorkingWeek() };
-            ShortPlanViewModel planViewModel = await ShortPlanViewModel.CreateAsync(plan, null);
+            return await ShortPlanViewModel.CreateAsync(plan, null);
+        }
+
+        private static async Task<(WorkEditViewModel dialog, WorkViewModel work, IPlanActivity row)> OpenAsync(Action<Plan, Work> setUp, TaskInfo task = null, TaskJournal journal = null)
+        {
+            var work = new Work { TaskId = 1, TaskName = "Design", StartTime = new DateTime(2024, 3, 4, 9, 0, 0), DurationTicks = TimeSpan.FromHours(8).Ticks };
+            ShortPlanViewModel planViewModel = await PlanAsync(plan => setUp?.Invoke(plan, work), work);
             WorkViewModel workViewModel = planViewModel.TaskItems.Single();
 
             var services = new ServiceCollection();
@@ -148,14 +159,10 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
         [Fact]
         public async Task SeveralWorksTakeTheInitiatorOnlyWhenOneIsChosen()
         {
-            await UserServiceDouble.LoadAsync(service => service.CurrentUser = new SyrelinUserInfo { PrimaryResourceId = UserServiceDouble.Employee.ResourceId, Name = "Employee" });
-            await ResourceCache.RefreshCurrentUserInfoAsync();
+            var initiated = new Work { TaskId = 1, TaskName = "Design", StartTime = new DateTime(2024, 3, 4, 9, 0, 0) };
+            ShortPlanViewModel planViewModel = await PlanAsync(null, initiated, new Work { TaskId = 2, TaskName = "Survey", StartTime = new DateTime(2024, 3, 4, 9, 0, 0) });
             Resource employee = ResourceCache.GetResourceById(UserServiceDouble.Employee.ResourceId);
-            var plan = new Plan { SaveId = Guid.NewGuid().ToString(), State = PlanState.Planned };
-            plan.TaskItems.Add(new Work { TaskId = 1, TaskName = "Design", StartTime = new DateTime(2024, 3, 4, 9, 0, 0), Iniciator = employee });
-            plan.TaskItems.Add(new Work { TaskId = 2, TaskName = "Survey", StartTime = new DateTime(2024, 3, 4, 9, 0, 0) });
-            plan.Calendar = new PlanShedule { WorkingDays = WorkingDay.CreateDefaultWorkingWeek() };
-            ShortPlanViewModel planViewModel = await ShortPlanViewModel.CreateAsync(plan, null);
+            planViewModel.TaskItems[0].Model.Iniciator = employee;
             var gantt = new SimplePlanGanttModel();
             List<IPlanActivity> rows = planViewModel.TaskItems.Select(w => (IPlanActivity)new DataBoundPlanActivity(gantt, w)).ToList();
 
