@@ -200,10 +200,8 @@ namespace Elvedex.SYRELIN.Data.Models
                 // IsDeleted, are skipped and never reported.
                 var attr = result.FirstOrDefault(x => x.Type == initialAttributeValue.Type);
                 if (attr == null) continue;
-                // != here compares references unless Value's type overloads it; boxed numbers,
-                // dates and bools compare by reference, so they may be reported as changed even
-                // when equal.
-                if (initialAttributeValue.Value != attr.Value)
+                // Values are boxed, so they are compared by value, not by reference.
+                if (!Equals(initialAttributeValue.Value, attr.Value))
                     diffAttributes.Add(attr);
             }
             return diffAttributes.ToArray();
