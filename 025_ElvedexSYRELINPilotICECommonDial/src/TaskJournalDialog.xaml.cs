@@ -1,6 +1,8 @@
 using System.ComponentModel;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using Telerik.Windows.Controls;
 using Elvedex.SYRELIN.Application;
 using Elvedex.SYRELIN.Application.ViewModel.TaskJournalViewModels;
@@ -28,6 +30,29 @@ namespace Elvedex.SYRELIN.PilotICE.Common.Dialogs
         private void OkOnClick(object sender, RoutedEventArgs e)
         {
             DialogResult = true;
+        }
+
+        /// <summary>
+        /// A journal record may be changed only by the user who made it, the finish record by
+        /// nobody (TaskJournalViewModel.CanEdit); a new row is the user's own once added.
+        /// </summary>
+        private void TaskJournal_OnBeginningEdit(object sender, DataGridBeginningEditEventArgs e)
+        {
+            e.Cancel = (DataContext as TaskJournalDialogViewModel)?.TaskJournalViewModel.CanEdit(e.Row.Item as TaskJournalRecordViewModel) != true;
+        }
+
+        /// <summary>
+        /// Deleting rows follows the same rule: not while a selected record may not be changed.
+        /// </summary>
+        private void TaskJournal_OnPreviewCanExecute(object sender, CanExecuteRoutedEventArgs e)
+        {
+            var journal = (DataContext as TaskJournalDialogViewModel)?.TaskJournalViewModel;
+            if (e.Command == DataGrid.DeleteCommand && ((DataGrid)sender).SelectedItems.OfType<TaskJournalRecordViewModel>()
+                    .Any(r => journal?.CanEdit(r) != true))
+            {
+                e.CanExecute = false;
+                e.Handled = true;
+            }
         }
 
         private void Window_Closing(object sender, CancelEventArgs e)
