@@ -70,14 +70,10 @@ namespace Elvedex.SYRELIN.CommonInterfaces
 
         Task<bool> GetIsNotifiedFlag(ResourceId resourceId, Guid chatId);
 
-        /// <summary>
-        /// Plan ids are strings elsewhere in this interface but int in this method and
-        /// RemoveResourceFromPlanChat.
-        /// </summary>
-        Task RemoveResourceFromPlanAndTasksChats(ResourceId resourceId, int planId);
+        Task RemoveResourceFromPlanAndTasksChats(ResourceId resourceId, string planId);
 
         Task RemoveResourceFromTaskChat(ResourceId resourceId, IEnumerable<Guid> workIds);
 
-        Task RemoveResourceFromPlanChat(ResourceId resourceId, int planId);
+        Task RemoveResourceFromPlanChat(ResourceId resourceId, string planId);
     }
 }

@@ -17,7 +17,7 @@ namespace Elvedex.SYRELIN.PilotIce.Services
     /// task link and messages) in its "Chats" attribute and, per chat and participant, the time the
     /// participant last read it and whether they are notified of new messages, in "ChatStates".
     /// Calls that name only a chat find its plan among the chats read since start; plans are
-    /// known by their object Guid, so the calls that take an int plan id name no plan here.
+    /// known by their object Guid, so the calls that take an int task id find only known chats.
     /// </summary>
     public sealed class ChatService : StoreBase, IChatService
     {
@@ -362,9 +362,10 @@ namespace Elvedex.SYRELIN.PilotIce.Services
             return chats.States.FirstOrDefault(s => s.ChatId == chatId && s.ResourceId == key)?.IsNotified ?? true;
         }
 
-        public Task RemoveResourceFromPlanAndTasksChats(ResourceId resourceId, int planId)
+        public Task RemoveResourceFromPlanAndTasksChats(ResourceId resourceId, string planId)
         {
-            throw new NotSupportedException();
+            var key = resourceId.Serialize();
+            return ModifyAsync(new Guid(planId), chats => chats.Chats.ForEach(record => record.Participants.Remove(key)));
         }
 
         public async Task RemoveResourceFromTaskChat(ResourceId resourceId, IEnumerable<Guid> workIds)
@@ -383,9 +384,11 @@ namespace Elvedex.SYRELIN.PilotIce.Services
             }
         }
 
-        public Task RemoveResourceFromPlanChat(ResourceId resourceId, int planId)
+        public Task RemoveResourceFromPlanChat(ResourceId resourceId, string planId)
         {
-            throw new NotSupportedException();
+            var key = resourceId.Serialize();
+            return ModifyAsync(new Guid(planId), chats => chats.Chats.Where(record => record.WorkId == Guid.Empty)
+                .ToList().ForEach(record => record.Participants.Remove(key)));
         }
 
         #endregion

@@ -51,6 +51,27 @@ namespace SYRELIN.Tests.PilotIceServices
         }
 
         /// <summary>
+        /// Job 6.3: a participant who can't read the plan leaves the plan's own chat, and with the
+        /// tasks' call the work chats too; the plan is named by its object id.
+        /// </summary>
+        [Fact]
+        public async Task ResourceIsRemovedFromThePlanChatAndThenFromTheWorkChats()
+        {
+            var (service, planId) = await CreateAsync();
+            var planChatId = await service.Add(planId, Guid.Empty, new List<ResourceId> { Me, Colleague });
+            var workChatId = await service.Add(planId, Guid.NewGuid(), new List<ResourceId> { Me, Colleague });
+
+            await service.RemoveResourceFromPlanChat(Colleague, planId);
+
+            Assert.Equal(new[] { Me }, await service.GetChatParticipants(planChatId));
+            Assert.Contains(Colleague, await service.GetChatParticipants(workChatId));
+
+            await service.RemoveResourceFromPlanAndTasksChats(Colleague, planId);
+
+            Assert.Equal(new[] { Me }, await service.GetChatParticipants(workChatId));
+        }
+
+        /// <summary>
         /// Job 6.1: a work chat made in the plan is found again by plan and work; a message sent
         /// in it is stored in the plan object with an id of its own, and reading the chat marks
         /// it read.

@@ -363,11 +363,10 @@ namespace Elvedex.SYRELIN.Application.ViewModel.Chat
                     // At plan level, a user without read access is also removed on the server.
                     // This covers the plan chat and the chats of tasks where the user is initiator
                     // or assignee. Tasks with an outer task id or outer planning id are left out.
-                    // int.Parse throws if SaveId is not a decimal integer.
                     if (work == null)
                     {
                         await _chatStorageService.RemoveResourceFromPlanChat(resource.ResourceId,
-                            int.Parse(plan.SaveId));
+                            plan.SaveId);
                         var taskGuids = new List<Guid>();
                         foreach (var work1 in plan.TaskItems)
                         {
