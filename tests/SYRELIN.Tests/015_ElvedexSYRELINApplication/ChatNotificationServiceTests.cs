@@ -1,18 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using System.Threading.Tasks;
-using Ascon.Pilot.SDK;
 using Elvedex.SYRELIN.Application.Services;
 using Elvedex.SYRELIN.CommonInterfaces;
 using Elvedex.SYRELIN.Data.Models;
 using Elvedex.SYRELIN.Data.Models.Chat;
 using Elvedex.SYRELIN.DatabaseCache;
 using Elvedex.SYRELIN.PilotIce.Services;
-using Elvedex.SYRELIN.PilotIce.Services.AsconApi;
 using Microsoft.Extensions.DependencyInjection;
-using SYRELIN.Tests.DatabaseCache;
 using SYRELIN.Tests.PilotIceServices;
 using Xunit;
 
@@ -33,19 +29,7 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
         [Fact]
         public async Task UnreadChatStaysUntilRemovedAndGathersLaterMessages()
         {
-            IUserService userService = DispatchProxy.Create<IUserService, UserServiceDouble>();
-            ((UserServiceDouble)(object)userService).CurrentUser = new SyrelinUserInfo { PrimaryResourceId = Me, Name = "Me" };
-            ResourceCache.ClearCache();
-            ResourceCache.SetServices(new ServiceCollection().AddSingleton(userService).BuildServiceProvider());
-            await ResourceCache.RefreshCurrentUserInfoAsync();
-
-            var client = new PilotConfiguration().Client;
-            var asconApi = new AsconApiFacade(client.Repository, client.Modifier, client.DialogService, client.TaskModifier,
-                client.LicenseManager, client.TabServiceProvider, client.SearchService, client.FileProvider);
-            var planId = Guid.NewGuid();
-            asconApi.CreateObject(planId, SystemObjectIds.RootObjectId, asconApi.GetType("SYRELIN_Plan"));
-            asconApi.Apply();
-            var chatService = new ChatService(asconApi);
+            var (chatService, planId) = await ChatServiceTests.CreateAsync();
             var services = new ServiceCollection()
                 .AddSingleton<IChatService>(chatService)
                 .AddSingleton<IChatNotificationService, ChatNotificationService>()
@@ -53,10 +37,10 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
             var notifications = services.GetService<IChatNotificationService>();
 
             var workId = Guid.NewGuid();
-            var chatId = await chatService.Add(planId.ToString(), workId, new List<ResourceId> { Me, Colleague });
+            var chatId = await chatService.Add(planId, workId, new List<ResourceId> { Me, Colleague });
             async Task SayAsync(string text, DateTime date)
             {
-                var chat = await chatService.Get(planId.ToString(), workId);
+                var chat = await chatService.Get(planId, workId);
                 chat.AddMessage(new ChatMessage { Message = text, ResourceId = Guid.NewGuid(), UserName = "Colleague", Date = date });
                 await chatService.Update(chat);
             }

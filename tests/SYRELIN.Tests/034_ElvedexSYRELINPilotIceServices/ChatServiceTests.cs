@@ -26,7 +26,7 @@ namespace SYRELIN.Tests.PilotIceServices
         /// A plan object in an in-memory Pilot client, with the employee of the resource cache as
         /// the current user.
         /// </summary>
-        private static async Task<(ChatService service, string planId)> CreateAsync()
+        internal static async Task<(ChatService service, string planId)> CreateAsync()
         {
             // Only the current user is loaded: with the resources loaded too the cache would look
             // the user up through a method that shows a message box.
