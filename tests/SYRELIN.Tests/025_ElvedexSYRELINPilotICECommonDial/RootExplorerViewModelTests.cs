@@ -2,7 +2,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Ascon.Pilot.SDK;
 using Elvedex.SYRELIN.PilotIce.Common.ViewModels;
-using Elvedex.SYRELIN.PilotIce.Services.AsconApi;
 using SYRELIN.Tests.PilotIceServices;
 using Xunit;
 
@@ -20,8 +19,7 @@ namespace SYRELIN.Tests.PilotIceCommon
             client.Modifier.Create(SystemObjectIds.RootObjectId, client.Types.Single(t => t.Name == "SYRELIN_Plan_Folder"));
             client.Modifier.Create(first, rootType);
             client.Modifier.Apply();
-            var asconApi = new AsconApiFacade(client.Repository, client.Modifier, client.DialogService, client.TaskModifier,
-                client.LicenseManager, client.TabServiceProvider, client.SearchService, client.FileProvider);
+            var asconApi = AsconApiFacadeTests.CreateFacade(client);
 
             var viewModel = await RootExplorerViewModel.CreateAsync(asconApi);
 

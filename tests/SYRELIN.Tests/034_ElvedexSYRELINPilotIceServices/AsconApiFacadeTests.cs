@@ -10,7 +10,10 @@ namespace SYRELIN.Tests.PilotIceServices
 {
     public class AsconApiFacadeTests
     {
-        private static AsconApiFacade CreateFacade(PilotClient client)
+        /// <summary>
+        /// The facade over the given in-memory Pilot-ICE client, as the plug-in makes it over the client's services.
+        /// </summary>
+        internal static AsconApiFacade CreateFacade(PilotClient client)
         {
             return new AsconApiFacade(client.Repository, client.Modifier, client.DialogService, client.TaskModifier,
                 client.LicenseManager, client.TabServiceProvider, client.SearchService, client.FileProvider);

@@ -36,9 +36,7 @@ namespace SYRELIN.Tests.PilotIceServices
             ResourceCache.SetServices(new ServiceCollection().AddSingleton(userService).BuildServiceProvider());
             await ResourceCache.RefreshCurrentUserInfoAsync();
 
-            var client = new PilotConfiguration().Client;
-            var asconApi = new AsconApiFacade(client.Repository, client.Modifier, client.DialogService, client.TaskModifier,
-                client.LicenseManager, client.TabServiceProvider, client.SearchService, client.FileProvider);
+            var asconApi = AsconApiFacadeTests.CreateFacade(new PilotConfiguration().Client);
             var planId = Guid.NewGuid();
             asconApi.CreateObject(planId, SystemObjectIds.RootObjectId, asconApi.GetType("SYRELIN_Plan"));
             asconApi.Apply();

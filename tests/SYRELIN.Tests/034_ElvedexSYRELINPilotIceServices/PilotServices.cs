@@ -26,9 +26,7 @@ namespace SYRELIN.Tests.PilotIceServices
         {
             var services = new PilotServices();
             var collection = new ServiceCollection();
-            var client = services.Client;
-            var f = new AsconApiFacade(client.Repository, client.Modifier, client.DialogService, client.TaskModifier,
-                client.LicenseManager, client.TabServiceProvider, client.SearchService, client.FileProvider);
+            var f = AsconApiFacadeTests.CreateFacade(services.Client);
             services.AsconApi = f;
             collection.AddSingleton<IAsconApiFacade>(f);
             var globalObjects = new GlobalObjectsProc(f);
