@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Elvedex.SYRELIN.Application.ViewModel;
 using Elvedex.SYRELIN.Data.Models;
 using Elvedex.SYRELIN.DatabaseCache;
-using SYRELIN.Tests.DatabaseCache;
 using Xunit;
 
 namespace SYRELIN.Tests.ElvedexSYRELINApplication
@@ -22,12 +21,10 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
         [Fact]
         public async Task BaselinesAreAddedTakenFromTheWorksAndDeleted()
         {
-            await UserServiceDouble.LoadAsync(service => service.CurrentUser = new SyrelinUserInfo { PrimaryResourceId = UserServiceDouble.Employee.ResourceId, Name = "Employee" });
-            await ResourceCache.RefreshCurrentUserInfoAsync();
-            var plan = new Plan { SaveId = Guid.NewGuid().ToString(), State = PlanState.Planned };
-            plan.TaskItems.Add(new Work { TaskId = 1, TaskName = "Survey", StartTime = new DateTime(2024, 3, 4, 9, 0, 0), DurationTicks = TimeSpan.FromHours(8).Ticks });
-            plan.TaskItems.Add(new Work { TaskId = 2, TaskName = "Design", StartTime = new DateTime(2024, 3, 5, 9, 0, 0), DurationTicks = TimeSpan.FromHours(16).Ticks });
-            ShortPlanViewModel planViewModel = await ShortPlanViewModel.CreateAsync(plan, null);
+            ShortPlanViewModel planViewModel = await ShortPlanViewModelTests.PlanAsync(PlanState.Planned, null,
+                new Work { TaskId = 1, TaskName = "Survey", StartTime = new DateTime(2024, 3, 4, 9, 0, 0), DurationTicks = TimeSpan.FromHours(8).Ticks },
+                new Work { TaskId = 2, TaskName = "Design", StartTime = new DateTime(2024, 3, 5, 9, 0, 0), DurationTicks = TimeSpan.FromHours(16).Ticks });
+            Plan plan = planViewModel.Model;
             var dialog = new BasePlanListViewModel(planViewModel);
 
             dialog.AddBasePlanCommand.Execute(null);

@@ -3,9 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Elvedex.SYRELIN.Application.ViewModel;
 using Elvedex.SYRELIN.Data.Models;
-using Elvedex.SYRELIN.Data.Models.Shedule;
 using Elvedex.SYRELIN.DatabaseCache;
-using SYRELIN.Tests.DatabaseCache;
 using Xunit;
 
 namespace SYRELIN.Tests.ElvedexSYRELINApplication
@@ -23,15 +21,11 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
         [Fact]
         public async Task UnstartedWorksMoveStartedOnesStretchFinishedOnesStay()
         {
-            await UserServiceDouble.LoadAsync(service => service.CurrentUser = new SyrelinUserInfo { PrimaryResourceId = UserServiceDouble.Employee.ResourceId, Name = "Employee" });
-            await ResourceCache.RefreshCurrentUserInfoAsync();
-            var plan = new Plan { SaveId = Guid.NewGuid().ToString(), State = PlanState.Started };
-            plan.Calendar = new PlanShedule { WorkingDays = WorkingDay.CreateDefaultWorkingWeek(), IsDefaultShedule = false };
             var day = TimeSpan.FromHours(8).Ticks;
-            plan.TaskItems.Add(new Work { TaskId = 1, TaskName = "Design", StartTime = new DateTime(2024, 3, 4, 9, 0, 0), DurationTicks = day });
-            plan.TaskItems.Add(new Work { TaskId = 2, TaskName = "Survey", StartTime = new DateTime(2024, 3, 1, 9, 0, 0), DurationTicks = day, RealStartTime = new DateTime(2024, 3, 1, 9, 0, 0) });
-            plan.TaskItems.Add(new Work { TaskId = 3, TaskName = "Permit", StartTime = new DateTime(2024, 2, 26, 9, 0, 0), DurationTicks = day, RealStartTime = new DateTime(2024, 2, 26, 9, 0, 0), RealEndTime = new DateTime(2024, 2, 26, 18, 0, 0) });
-            ShortPlanViewModel planViewModel = await ShortPlanViewModel.CreateAsync(plan, null);
+            ShortPlanViewModel planViewModel = await ShortPlanViewModelTests.PlanAsync(PlanState.Started, null,
+                new Work { TaskId = 1, TaskName = "Design", StartTime = new DateTime(2024, 3, 4, 9, 0, 0), DurationTicks = day },
+                new Work { TaskId = 2, TaskName = "Survey", StartTime = new DateTime(2024, 3, 1, 9, 0, 0), DurationTicks = day, RealStartTime = new DateTime(2024, 3, 1, 9, 0, 0) },
+                new Work { TaskId = 3, TaskName = "Permit", StartTime = new DateTime(2024, 2, 26, 9, 0, 0), DurationTicks = day, RealStartTime = new DateTime(2024, 2, 26, 9, 0, 0), RealEndTime = new DateTime(2024, 2, 26, 18, 0, 0) });
             WorkViewModel Work(string name) => planViewModel.TaskItems.Single(work => work.TaskName == name);
             DateTime permitEnd = Work("Permit").EndTime;
 

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using Elvedex.SYRELIN.Application.ViewModel;
 using Elvedex.SYRELIN.CommonInterfaces;
 using Elvedex.SYRELIN.Data.Models;
-using Elvedex.SYRELIN.Data.Models.Shedule;
 using Elvedex.SYRELIN.DatabaseCache;
 using Microsoft.Extensions.DependencyInjection;
 using SYRELIN.Tests.DatabaseCache;
@@ -18,16 +17,6 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
     [Collection(nameof(ResourceCache))]
     public class EditPlanViewModelTests
     {
-        private static async Task<ShortPlanViewModel> PlanAsync(Action<Plan> setUp = null)
-        {
-            await UserServiceDouble.LoadAsync(service => service.CurrentUser = new SyrelinUserInfo { PrimaryResourceId = UserServiceDouble.Employee.ResourceId, Name = "Employee" });
-            await ResourceCache.RefreshCurrentUserInfoAsync();
-            var plan = new Plan { SaveId = Guid.NewGuid().ToString(), State = PlanState.Planned };
-            plan.Calendar = new PlanShedule { WorkingDays = WorkingDay.CreateDefaultWorkingWeek() };
-            setUp?.Invoke(plan);
-            return await ShortPlanViewModel.CreateAsync(plan, null);
-        }
-
         /// <summary>
         /// Job 3.6: what the dialog edits (name, responsible, initiator, dictionary-only works,
         /// report type, effort, a payment) is written into the plan when the dialog's data is set
@@ -36,7 +25,7 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
         [Fact]
         public async Task DialogEditsAreWrittenIntoThePlan()
         {
-            ShortPlanViewModel plan = await PlanAsync();
+            ShortPlanViewModel plan = await ShortPlanViewModelTests.PlanAsync(PlanState.Planned);
             PlanMainData data = await plan.GetPlanMainDataAsync();
             var dialog = new EditPlanViewModel(data, plan, new ServiceCollection().BuildServiceProvider(), false);
             Resource employee = Assert.Single(dialog.Resources, r => r.ResourceId == UserServiceDouble.Employee.ResourceId);
@@ -68,7 +57,7 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
         public async Task UnknownInitiatorIsKeptAndTaskTypeFollowsThePlan()
         {
             var stranger = new ResourceId(99, ResourceRole.Resource);
-            ShortPlanViewModel plan = await PlanAsync(p =>
+            ShortPlanViewModel plan = await ShortPlanViewModelTests.PlanAsync(PlanState.Planned, p =>
             {
                 p.PlanInfo.IniciatorId = stranger;
                 p.IsDisableAddTask = true;

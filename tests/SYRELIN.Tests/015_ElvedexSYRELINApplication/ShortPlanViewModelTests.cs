@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Elvedex.SYRELIN.Application.Tools.StateCalculators;
 using Elvedex.SYRELIN.Application.ViewModel;
 using Elvedex.SYRELIN.Data.Models;
+using Elvedex.SYRELIN.Data.Models.Shedule;
 using Elvedex.SYRELIN.DatabaseCache;
 using SYRELIN.Tests.DatabaseCache;
 using Xunit;
@@ -18,11 +19,20 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
     [Collection(nameof(ResourceCache))]
     public class ShortPlanViewModelTests
     {
-        private static async Task<ShortPlanViewModel> PlanAsync(PlanState state, Action<Plan> setUp = null)
+        /// <summary>
+        /// A plan of the given works in the given state on the default working week, with the cache's
+        /// employee as the current user.
+        /// </summary>
+        internal static async Task<ShortPlanViewModel> PlanAsync(PlanState state, Action<Plan> setUp = null, params Work[] works)
         {
             await UserServiceDouble.LoadAsync(service => service.CurrentUser = new SyrelinUserInfo { PrimaryResourceId = UserServiceDouble.Employee.ResourceId, Name = "Employee" });
             await ResourceCache.RefreshCurrentUserInfoAsync();
             var plan = new Plan { SaveId = Guid.NewGuid().ToString(), State = state };
+            foreach (Work work in works)
+            {
+                plan.TaskItems.Add(work);
+            }
+            plan.Calendar = new PlanShedule { WorkingDays = WorkingDay.CreateDefaultWorkingWeek() };
             setUp?.Invoke(plan);
             return await ShortPlanViewModel.CreateAsync(plan, null);
         }

@@ -8,7 +8,6 @@ using Elvedex.SYRELIN.Application.ViewModel.TaskJournalViewModels;
 using Elvedex.SYRELIN.Application.ViewModel.WorkDialogViewModels;
 using Elvedex.SYRELIN.CommonInterfaces;
 using Elvedex.SYRELIN.Data.Models;
-using Elvedex.SYRELIN.Data.Models.Shedule;
 using Elvedex.SYRELIN.DatabaseCache;
 using Elvedex.SYRELIN.GanttControl.Interfaces;
 using Elvedex.SYRELIN.GanttControl.Models;
@@ -59,27 +58,10 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
             return service;
         }
 
-        /// <summary>
-        /// A started plan of the given works, with the cache's employee as the current user.
-        /// </summary>
-        private static async Task<ShortPlanViewModel> PlanAsync(Action<Plan> setUp, params Work[] works)
-        {
-            await UserServiceDouble.LoadAsync(service => service.CurrentUser = new SyrelinUserInfo { PrimaryResourceId = UserServiceDouble.Employee.ResourceId, Name = "Employee" });
-            await ResourceCache.RefreshCurrentUserInfoAsync();
-            var plan = new Plan { SaveId = Guid.NewGuid().ToString(), State = PlanState.Started };
-            foreach (Work work in works)
-            {
-                plan.TaskItems.Add(work);
-            }
-            setUp?.Invoke(plan);
-            plan.Calendar = new PlanShedule { WorkingDays = WorkingDay.CreateDefaultWorkingWeek() };
-            return await ShortPlanViewModel.CreateAsync(plan, null);
-        }
-
         private static async Task<(WorkEditViewModel dialog, WorkViewModel work, IPlanActivity row)> OpenAsync(Action<Plan, Work> setUp, TaskInfo task = null, TaskJournal journal = null)
         {
             var work = new Work { TaskId = 1, TaskName = "Design", StartTime = new DateTime(2024, 3, 4, 9, 0, 0), DurationTicks = TimeSpan.FromHours(8).Ticks };
-            ShortPlanViewModel planViewModel = await PlanAsync(plan => setUp?.Invoke(plan, work), work);
+            ShortPlanViewModel planViewModel = await ShortPlanViewModelTests.PlanAsync(PlanState.Started, plan => setUp?.Invoke(plan, work), work);
             WorkViewModel workViewModel = planViewModel.TaskItems.Single();
 
             var services = new ServiceCollection();
@@ -160,7 +142,7 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
         public async Task SeveralWorksTakeTheInitiatorOnlyWhenOneIsChosen()
         {
             var initiated = new Work { TaskId = 1, TaskName = "Design", StartTime = new DateTime(2024, 3, 4, 9, 0, 0) };
-            ShortPlanViewModel planViewModel = await PlanAsync(null, initiated, new Work { TaskId = 2, TaskName = "Survey", StartTime = new DateTime(2024, 3, 4, 9, 0, 0) });
+            ShortPlanViewModel planViewModel = await ShortPlanViewModelTests.PlanAsync(PlanState.Started, null, initiated, new Work { TaskId = 2, TaskName = "Survey", StartTime = new DateTime(2024, 3, 4, 9, 0, 0) });
             Resource employee = ResourceCache.GetResourceById(UserServiceDouble.Employee.ResourceId);
             planViewModel.TaskItems[0].Model.Iniciator = employee;
             var gantt = new SimplePlanGanttModel();
