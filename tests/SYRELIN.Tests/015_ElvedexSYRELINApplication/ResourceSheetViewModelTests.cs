@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Reflection;
 using System.Threading.Tasks;
 using Elvedex.SYRELIN.Application.ViewModel.ResourceSheet;
 using Elvedex.SYRELIN.CommonInterfaces;
@@ -33,11 +32,7 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
         [Fact]
         public async Task PoolFlagGoesDownToMembersAndUpWhileAMemberStaysIn()
         {
-            IUserService userService = DispatchProxy.Create<IUserService, UserServiceDouble>();
-            ((UserServiceDouble)(object)userService).CurrentUser = new SyrelinUserInfo { PrimaryResourceId = new ResourceId(99, ResourceRole.Resource) };
-            ResourceCache.ClearCache();
-            ResourceCache.SetServices(new ServiceCollection().AddSingleton(userService).BuildServiceProvider());
-            await ResourceCache.RefreshCurrentUserInfoAsync();
+            await UserServiceDouble.LoadCurrentUserAsync(new SyrelinUserInfo { PrimaryResourceId = new ResourceId(99, ResourceRole.Resource) });
 
             var company = Node(1, ResourceRole.GroupCompany,
                 Node(2, ResourceRole.Department, Node(3, ResourceRole.Resource), Node(4, ResourceRole.Resource)));

@@ -44,16 +44,37 @@ namespace SYRELIN.Tests.DatabaseCache
         /// </summary>
         public static async Task<UserServiceDouble> LoadAsync(Action<UserServiceDouble> setUp = null)
         {
+            UserServiceDouble service = Install(s =>
+            {
+                s.Resources = new List<Resource> { Department };
+                Department.Resources = new List<Resource> { Employee };
+                Employee.ParentResourceId = Department.ResourceId;
+                setUp?.Invoke(s);
+            });
+            await ResourceCache.RefreshResourcesAsync();
+            return service;
+        }
+
+        /// <summary>
+        /// Only the given user loaded into the cache, as the current user: with the resources loaded too
+        /// the cache would look the user up through a method that shows a message box.
+        /// </summary>
+        public static async Task LoadCurrentUserAsync(SyrelinUserInfo user)
+        {
+            Install(s => s.CurrentUser = user);
+            await ResourceCache.RefreshCurrentUserInfoAsync();
+        }
+
+        /// <summary>
+        /// A cleared cache reading the double that setUp fills.
+        /// </summary>
+        private static UserServiceDouble Install(Action<UserServiceDouble> setUp)
+        {
             IUserService userService = Create<IUserService, UserServiceDouble>();
             var service = (UserServiceDouble)(object)userService;
-            service.Resources = new List<Resource> { Department };
-            Department.Resources = new List<Resource> { Employee };
-            Employee.ParentResourceId = Department.ResourceId;
-            setUp?.Invoke(service);
-
+            setUp(service);
             ResourceCache.ClearCache();
             ResourceCache.SetServices(new ServiceCollection().AddSingleton(userService).BuildServiceProvider());
-            await ResourceCache.RefreshResourcesAsync();
             return service;
         }
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using System.Threading.Tasks;
 using Ascon.Pilot.SDK;
 using Elvedex.SYRELIN.CommonInterfaces;
@@ -9,8 +8,6 @@ using Elvedex.SYRELIN.Data.Models;
 using Elvedex.SYRELIN.Data.Models.Chat;
 using Elvedex.SYRELIN.DatabaseCache;
 using Elvedex.SYRELIN.PilotIce.Services;
-using Elvedex.SYRELIN.PilotIce.Services.AsconApi;
-using Microsoft.Extensions.DependencyInjection;
 using SYRELIN.Tests.DatabaseCache;
 using Xunit;
 
@@ -28,14 +25,7 @@ namespace SYRELIN.Tests.PilotIceServices
         /// </summary>
         internal static async Task<(ChatService service, string planId)> CreateAsync()
         {
-            // Only the current user is loaded: with the resources loaded too the cache would look
-            // the user up through a method that shows a message box.
-            IUserService userService = DispatchProxy.Create<IUserService, UserServiceDouble>();
-            ((UserServiceDouble)(object)userService).CurrentUser = new SyrelinUserInfo { PrimaryResourceId = Me, Name = "Me" };
-            ResourceCache.ClearCache();
-            ResourceCache.SetServices(new ServiceCollection().AddSingleton(userService).BuildServiceProvider());
-            await ResourceCache.RefreshCurrentUserInfoAsync();
-
+            await UserServiceDouble.LoadCurrentUserAsync(new SyrelinUserInfo { PrimaryResourceId = Me, Name = "Me" });
             var asconApi = AsconApiFacadeTests.CreateFacade(new PilotConfiguration().Client);
             var planId = Guid.NewGuid();
             asconApi.CreateObject(planId, SystemObjectIds.RootObjectId, asconApi.GetType("SYRELIN_Plan"));
