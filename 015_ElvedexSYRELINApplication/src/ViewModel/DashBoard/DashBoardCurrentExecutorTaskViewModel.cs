@@ -1,49 +1,15 @@
-using System;
-using System.Collections.Generic;
-using System.Threading;
-using System.Threading.Tasks;
-using Elvedex.SYRELIN.Application.Tools.StateCalculators;
-using Elvedex.SYRELIN.DatabaseCache;
+using Elvedex.SYRELIN.Data.Models;
 
 namespace Elvedex.SYRELIN.Application.ViewModel.DashBoard
 {
     /// <summary>
     /// The not yet completed works of the period that the current user has executed.
     /// </summary>
-    public class DashBoardCurrentExecutorTaskViewModel : DashBoardItem, IDisposable
+    public class DashBoardCurrentExecutorTaskViewModel : DashBoardCurrentTaskViewModel
     {
-        public DashBoardCurrentExecutorTaskViewModel()
+        protected override bool BelongsToUser(WorkViewModel task, ResourceId userId)
         {
-            Tasks = new List<WorkViewModel>();
-        }
-
-        public List<WorkViewModel> Tasks { get; private set; }
-
-        public int TasksCount => Tasks?.Count ?? 0;
-
-        public Task UpdateAsync(List<WorkViewModel> taskList, CancellationToken token)
-        {
-            var currentUserId = ResourceCache.CurrentUserId;
-            var tasks = new List<WorkViewModel>();
-            foreach (var task in taskList)
-            {
-                token.ThrowIfCancellationRequested();
-                if (task.Resource != null && task.Resource.ResourceId == currentUserId && !task.IsCompleted &&
-                    IntervalCalculator.Instanse.IsInTimeIntervalWithoutBounds(task, TimePeriod))
-                {
-                    tasks.Add(task);
-                }
-            }
-
-            Tasks = tasks;
-            OnPropertyChanged(nameof(Tasks));
-            OnPropertyChanged(nameof(TasksCount));
-            return Task.CompletedTask;
-        }
-
-        public void Dispose()
-        {
-            Tasks = null;
+            return task.Resource != null && task.Resource.ResourceId == userId;
         }
     }
 }
