@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.ComponentModel.Composition;
 using System.Linq;
 using System.Windows.Controls;
-using ClosedXML.Excel;
 using Elvedex.Common.ReportServices;
 using Elvedex.SYRELIN.Data.Models;
 using Elvedex.SYRELIN.DatabaseCache;
@@ -96,26 +95,10 @@ namespace Elvedex.SYRELIN.Reports.AllTasksForResources
             return works.Where(x => (StartTime == null || x.EndTime >= StartTime) && (EndTime == null || x.StartTime <= EndTime)).ToList();
         }
 
-        private ReportSheetCellOptions GetHeaderStyleOptions(XLCellValues cellType = XLCellValues.Text)
-        {
-            return new ReportSheetCellOptions
-            {
-                HorizontalAlign = ReportSheetCellHorizontalAlign.Center,
-                VerticalAlign = ReportSheetCellVerticalAlign.Center,
-                Rotation = ReportSheetCellRotation.None,
-                IsBold = true,
-                FontSize = 8,
-                FontName = "Calibri",
-                BackgroundColor = XLColor.White,
-                CellType = cellType,
-                Height = 15
-            };
-        }
-
         private IEnumerable<ReportSheetColumn> GenerateColumns()
         {
             var builder = new ReportSheetHeaderBuilder();
-            var styleOptions = GetHeaderStyleOptions();
+            var styleOptions = HeaderCellOptions();
             builder.AddColumn(Localization.Properties.Resources.Num, "HEADER_NUMBER", styleOptions.Copy());
             builder.AddColumn(Localization.Properties.Resources.ExecutorHeader, "HEADER_RESOURCE", styleOptions.Copy());
             builder.AddColumn(Localization.Properties.Resources.Department1, "HEADER_DEPARTMENT", styleOptions.Copy());
@@ -142,79 +125,56 @@ namespace Elvedex.SYRELIN.Reports.AllTasksForResources
             return builder.GetResult();
         }
 
-        private ReportSheetCellOptions GetRowStyleOptions()
-        {
-            return new ReportSheetCellOptions
-            {
-                HorizontalAlign = ReportSheetCellHorizontalAlign.Left,
-                VerticalAlign = ReportSheetCellVerticalAlign.Center,
-                Rotation = ReportSheetCellRotation.None,
-                IsBold = false,
-                FontSize = 8,
-                FontName = "Calibri",
-                BackgroundColor = XLColor.White
-            };
-        }
-
         private IEnumerable<ReportSheetRow> GenerateRows()
         {
             var records = FilterTasks().ToList();
             var rows = new ObservableCollection<ReportSheetRow>();
             for (var i = 0; i < records.Count; i++)
             {
+                var resource = records[i].Key;
+                var work = records[i].Value;
                 var reportRow = new ReportSheetRow
                 {
-                    Data = new Dictionary<string, object>(),
+                    Data = new Dictionary<string, object>
+                    {
+                        { "HEADER_NUMBER", i + 1 },
+                        { "HEADER_RESOURCE", resource?.Name ?? string.Empty },
+                        { "HEADER_DEPARTMENT", resource?.Department ?? string.Empty },
+                        { "HEADER_PROJECT", work.ProjectName ?? string.Empty },
+                        { "HEADER_PLAN", work.PlanName ?? string.Empty },
+                        { "HEADER_TASK_NAME", work.TaskName },
+                        { "HEADER_START_TIME", work.StartTime },
+                        { "HEADER_END_TIME", work.EndTime },
+                        { "HEADER_EFFORT", work.Effort },
+                        { "HEADER_COMPLITE_PERCENT", (int)work.ComplitePercent },
+                        { "HEADER_REAL_EFFORT", work.RealEffort?.TotalHours ?? 0 }
+                    },
                     Options = new Dictionary<string, ReportSheetCellOptions>()
                 };
                 SetReportSheetRowStyle(reportRow);
-                SetReportSheetRowValue(reportRow, records[i].Key, records[i].Value, i + 1);
                 rows.Add(reportRow);
             }
             return rows;
         }
 
-        private void SetReportSheetRowValue(ReportSheetRow reportRow, Resource resource, Work work, int row)
+        /// <summary>
+        /// Every cell takes ReportSheetCellOptions' defaults (8-pt Calibri on white, left-aligned)
+        /// as text; dates, numbers and hours are retyped.
+        /// </summary>
+        private static void SetReportSheetRowStyle(ReportSheetRow reportRow)
         {
-            reportRow.Data.Add("HEADER_NUMBER", row);
-            reportRow.Data.Add("HEADER_RESOURCE", resource?.Name ?? string.Empty);
-            reportRow.Data.Add("HEADER_DEPARTMENT", resource?.Department ?? string.Empty);
-            reportRow.Data.Add("HEADER_PROJECT", work.ProjectName ?? string.Empty);
-            reportRow.Data.Add("HEADER_PLAN", work.PlanName ?? string.Empty);
-            reportRow.Data.Add("HEADER_TASK_NAME", work.TaskName);
-            reportRow.Data.Add("HEADER_START_TIME", work.StartTime);
-            reportRow.Data.Add("HEADER_END_TIME", work.EndTime);
-            reportRow.Data.Add("HEADER_EFFORT", work.Effort);
-            reportRow.Data.Add("HEADER_COMPLITE_PERCENT", (int)work.ComplitePercent);
-            reportRow.Data.Add("HEADER_REAL_EFFORT", work.RealEffort?.TotalHours ?? 0);
-        }
-
-        private void SetReportSheetRowStyle(ReportSheetRow reportRow)
-        {
-            var styleOptions = GetRowStyleOptions();
-            var numberOptions = styleOptions.Copy();
-            numberOptions.NumberFormat = "#,##0.00";
-
-            foreach (var sid in new[] { "HEADER_RESOURCE", "HEADER_DEPARTMENT", "HEADER_PROJECT", "HEADER_PLAN", "HEADER_TASK_NAME" })
+            foreach (var sid in reportRow.Data.Keys)
             {
-                reportRow.Options.Add(sid, styleOptions.Copy());
-                reportRow.Options[sid].CellType = XLCellValues.Text;
+                reportRow.Options.Add(sid, new ReportSheetCellOptions { CellType = XLCellValues.Text });
             }
-            foreach (var sid in new[] { "HEADER_START_TIME", "HEADER_END_TIME" })
-            {
-                reportRow.Options.Add(sid, styleOptions.Copy());
-                reportRow.Options[sid].CellType = XLCellValues.DateTime;
-            }
-            foreach (var sid in new[] { "HEADER_NUMBER", "HEADER_COMPLITE_PERCENT" })
-            {
-                reportRow.Options.Add(sid, styleOptions.Copy());
-                reportRow.Options[sid].CellType = XLCellValues.Number;
-            }
-            foreach (var sid in new[] { "HEADER_EFFORT", "HEADER_REAL_EFFORT" })
-            {
-                reportRow.Options.Add(sid, numberOptions.Copy());
-                reportRow.Options[sid].CellType = XLCellValues.Number;
-            }
+            reportRow.Options["HEADER_START_TIME"].CellType = XLCellValues.DateTime;
+            reportRow.Options["HEADER_END_TIME"].CellType = XLCellValues.DateTime;
+            reportRow.Options["HEADER_NUMBER"].CellType = XLCellValues.Number;
+            reportRow.Options["HEADER_COMPLITE_PERCENT"].CellType = XLCellValues.Number;
+            reportRow.Options["HEADER_EFFORT"].CellType = XLCellValues.Number;
+            reportRow.Options["HEADER_EFFORT"].NumberFormat = "#,##0.00";
+            reportRow.Options["HEADER_REAL_EFFORT"].CellType = XLCellValues.Number;
+            reportRow.Options["HEADER_REAL_EFFORT"].NumberFormat = "#,##0.00";
         }
     }
 }

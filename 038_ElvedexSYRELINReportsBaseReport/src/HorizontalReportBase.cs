@@ -79,6 +79,22 @@ namespace Elvedex.SYRELIN.Reports.BaseReport
 		}
 
 		/// <summary>
+		/// Header cell of the added sheet reports: bold, centred, 15 high, typed as text; font,
+		/// colours and vertical alignment keep ReportSheetCellOptions' defaults (8-pt Calibri on
+		/// white, centred). Copy it for each column.
+		/// </summary>
+		protected static ReportSheetCellOptions HeaderCellOptions()
+		{
+			return new ReportSheetCellOptions
+			{
+				HorizontalAlign = ReportSheetCellHorizontalAlign.Center,
+				IsBold = true,
+				CellType = XLCellValues.Text,
+				Height = 15
+			};
+		}
+
+		/// <summary>
 		/// Runs the action synchronously on the UI dispatcher, blocking the calling worker thread
 		/// until it finishes.
 		/// </summary>

@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.ComponentModel.Composition;
 using System.Linq;
 using System.Windows.Controls;
-using ClosedXML.Excel;
 using Elvedex.Common.ReportServices;
 using Elvedex.SYRELIN.Application.ViewModel;
 using Elvedex.SYRELIN.Data.Models;
@@ -73,26 +72,10 @@ namespace Elvedex.SYRELIN.Reports.HoursWorkedForResources
                 .Sum(work => work.RealEffort?.TotalHours ?? 0);
         }
 
-        private ReportSheetCellOptions GetHeaderStyleOptions()
-        {
-            return new ReportSheetCellOptions
-            {
-                HorizontalAlign = ReportSheetCellHorizontalAlign.Center,
-                VerticalAlign = ReportSheetCellVerticalAlign.Center,
-                Rotation = ReportSheetCellRotation.None,
-                IsBold = true,
-                FontSize = 8,
-                FontName = "Calibri",
-                BackgroundColor = XLColor.White,
-                CellType = XLCellValues.Text,
-                Height = 15
-            };
-        }
-
         private IEnumerable<ReportSheetColumn> GenerateColumns(IList<Plan> plans)
         {
             var builder = new ReportSheetHeaderBuilder();
-            var styleOptions = GetHeaderStyleOptions();
+            var styleOptions = HeaderCellOptions();
             builder.AddColumn(Localization.Properties.Resources.Num, "HEADER_NUMBER", styleOptions.Copy());
             builder.AddColumn(Localization.Properties.Resources.ExecutorHeader, "HEADER_RESOURCE", styleOptions.Copy(), true);
             builder.AddColumn(Localization.Properties.Resources.Department1, "HEADER_DEPARTMENT", styleOptions.Copy());
@@ -139,17 +122,7 @@ namespace Elvedex.SYRELIN.Reports.HoursWorkedForResources
 
         private void SetReportSheetRowStyle(ReportSheetRow reportRow)
         {
-            var styleOptions = new ReportSheetCellOptions
-            {
-                HorizontalAlign = ReportSheetCellHorizontalAlign.Left,
-                VerticalAlign = ReportSheetCellVerticalAlign.Center,
-                Rotation = ReportSheetCellRotation.None,
-                FontSize = 8,
-                FontName = "Calibri",
-                BackgroundColor = XLColor.White,
-                CellType = XLCellValues.Number,
-                NumberFormat = "#,##0.00"
-            };
+            var styleOptions = new ReportSheetCellOptions { CellType = XLCellValues.Number, NumberFormat = "#,##0.00" };
             foreach (var sid in reportRow.Data.Keys)
             {
                 reportRow.Options.Add(sid, styleOptions.Copy());

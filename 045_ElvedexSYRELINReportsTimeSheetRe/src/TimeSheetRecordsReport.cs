@@ -5,7 +5,6 @@ using System.ComponentModel.Composition;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Controls;
-using ClosedXML.Excel;
 using Elvedex.Common.ReportServices;
 using Elvedex.SYRELIN.Application.ViewModel;
 using Elvedex.SYRELIN.CommonInterfaces;
@@ -101,26 +100,10 @@ namespace Elvedex.SYRELIN.Reports.TimeSheetRecords
                 .Where(pair => pair.Key != null);
         }
 
-        private ReportSheetCellOptions GetHeaderStyleOptions()
-        {
-            return new ReportSheetCellOptions
-            {
-                HorizontalAlign = ReportSheetCellHorizontalAlign.Center,
-                VerticalAlign = ReportSheetCellVerticalAlign.Center,
-                Rotation = ReportSheetCellRotation.None,
-                IsBold = true,
-                FontSize = 8,
-                FontName = "Calibri",
-                BackgroundColor = XLColor.White,
-                CellType = XLCellValues.Text,
-                Height = 15
-            };
-        }
-
         private IEnumerable<ReportSheetColumn> GenerateColumns()
         {
             var builder = new ReportSheetHeaderBuilder();
-            var styleOptions = GetHeaderStyleOptions();
+            var styleOptions = HeaderCellOptions();
             builder.AddColumn(Localization.Properties.Resources.Num, "HEADER_NUMBER", styleOptions.Copy());
             builder.AddColumn(Localization.Properties.Resources.ExecutorHeader, "HEADER_RESOURCE", styleOptions.Copy());
             builder.AddColumn(Localization.Properties.Resources.Department1, "HEADER_DEPARTMENT", styleOptions.Copy());
@@ -177,16 +160,7 @@ namespace Elvedex.SYRELIN.Reports.TimeSheetRecords
 
         private void SetReportSheetRowStyle(ReportSheetRow reportRow)
         {
-            var styleOptions = new ReportSheetCellOptions
-            {
-                HorizontalAlign = ReportSheetCellHorizontalAlign.Left,
-                VerticalAlign = ReportSheetCellVerticalAlign.Center,
-                Rotation = ReportSheetCellRotation.None,
-                FontSize = 8,
-                FontName = "Calibri",
-                BackgroundColor = XLColor.White,
-                CellType = XLCellValues.Text
-            };
+            var styleOptions = new ReportSheetCellOptions { CellType = XLCellValues.Text };
             foreach (var sid in reportRow.Data.Keys)
             {
                 reportRow.Options.Add(sid, styleOptions.Copy());
