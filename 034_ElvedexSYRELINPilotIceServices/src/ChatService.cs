@@ -473,12 +473,7 @@ namespace Elvedex.SYRELIN.PilotIce.Services
 
         private async Task<PlanChats> ReadAsync(Guid planObjectId)
         {
-            var data = await AsconApi.SubscribeObjectAsync(planObjectId);
-            var chats = new PlanChats
-            {
-                Chats = (Deserialize<ChatRecord[]>(data.GetAttribute<string>(ChatsAttribute)) ?? new ChatRecord[0]).ToList(),
-                States = (Deserialize<ChatState[]>(data.GetAttribute<string>(ChatStatesAttribute)) ?? new ChatState[0]).ToList()
-            };
+            var chats = Parse(await AsconApi.SubscribeObjectAsync(planObjectId));
             Remember(planObjectId, chats);
             return chats;
         }
@@ -489,17 +484,25 @@ namespace Elvedex.SYRELIN.PilotIce.Services
         private async Task ModifyAsync(Guid planObjectId, Action<PlanChats> change)
         {
             var data = await AsconApi.SubscribeObjectAsync(planObjectId);
-            var chats = new PlanChats
-            {
-                Chats = (Deserialize<ChatRecord[]>(data.GetAttribute<string>(ChatsAttribute)) ?? new ChatRecord[0]).ToList(),
-                States = (Deserialize<ChatState[]>(data.GetAttribute<string>(ChatStatesAttribute)) ?? new ChatState[0]).ToList()
-            };
+            var chats = Parse(data);
             change(chats);
             var builder = AsconApi.EditObject(data);
             builder.SetAttribute(ChatsAttribute, Serialize(chats.Chats.ToArray()));
             builder.SetAttribute(ChatStatesAttribute, Serialize(chats.States.ToArray()));
             AsconApi.Apply(builder);
             Remember(planObjectId, chats);
+        }
+
+        /// <summary>
+        /// The chats and chat states stored in the plan object; none when an attribute is missing.
+        /// </summary>
+        private PlanChats Parse(Ascon.Pilot.SDK.IDataObject data)
+        {
+            return new PlanChats
+            {
+                Chats = (Deserialize<ChatRecord[]>(data.GetAttribute<string>(ChatsAttribute)) ?? new ChatRecord[0]).ToList(),
+                States = (Deserialize<ChatState[]>(data.GetAttribute<string>(ChatStatesAttribute)) ?? new ChatState[0]).ToList()
+            };
         }
 
         private void Remember(Guid planObjectId, PlanChats chats)
