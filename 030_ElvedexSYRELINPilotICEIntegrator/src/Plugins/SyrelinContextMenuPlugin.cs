@@ -174,11 +174,6 @@ namespace Elvedex.SYRELIN.PilotICE.Integrator.Plugins
                 return PlanListNavigationState.Arhived;
             }
 
-            if (plan.State == PlanState.Finished)
-            {
-                return PlanListNavigationState.Plans;
-            }
-
             return PlanListNavigationState.Plans;
         }
     }
