@@ -627,9 +627,9 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                 return;
             }
 
-            Func<ShortPlanViewModel, object> key = GetSortKey(SortedColumnType, SortedColumnGuid);
-            IEnumerable<ShortPlanViewModel> sorted = IsAscending ? _filtred.OrderBy(key, SortKeyComparer.Instance) : _filtred.OrderByDescending(key, SortKeyComparer.Instance);
-            List<ShortPlanViewModel> list = sorted.ToList();
+            // Тот же сравнитель, которым GroupedProjectsSorter сортирует планы внутри групп.
+            var sorter = new Tools.GroupedProjectsComparers.ShortPlanViewModelSorter(IsAscending, SortedColumnType, SortedColumnGuid);
+            List<ShortPlanViewModel> list = _filtred.OrderBy(plan => plan, sorter).ToList();
             Groups = new List<ShortPlanViewModel>();
             if (_groupType != null && _groupType != PlanListGroupType.Unknown)
             {
@@ -640,49 +640,6 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             OnPropertyChanged(nameof(Groups));
             OnPropertyChanged(nameof(FiltredProjects));
             OnPropertyChanged(nameof(TableRows));
-        }
-
-        private static Func<ShortPlanViewModel, object> GetSortKey(PlanListColumnType column, Guid customColumnGuid)
-        {
-            switch (column)
-            {
-                case PlanListColumnType.Priority:
-                    return plan => plan.Priority;
-                case PlanListColumnType.BaseStartTime:
-                    return plan => plan.BaseStartTime;
-                case PlanListColumnType.BaseEndTime:
-                    return plan => plan.BaseEndTime;
-                case PlanListColumnType.DurationPlaned:
-                    return plan => plan.BaseDuration;
-                case PlanListColumnType.TasksStartTime:
-                    return plan => plan.TasksStartTime;
-                case PlanListColumnType.TasksEndTime:
-                    return plan => plan.TasksEndTime;
-                case PlanListColumnType.TasksDuration:
-                    return plan => plan.TasksDuration;
-                case PlanListColumnType.Project:
-                    return plan => plan.ProjectShowabeName;
-                case PlanListColumnType.Author:
-                    return plan => plan.Autor?.Name;
-                case PlanListColumnType.Responsible:
-                    return plan => plan.Responsible?.Name;
-                case PlanListColumnType.ComplitePercent:
-                    return plan => plan.ComplitePercent;
-                case PlanListColumnType.ProjectRealStartTime:
-                    return plan => plan.ProjectRealStartTime;
-                case PlanListColumnType.ProjectRealEndTime:
-                    return plan => plan.ProjectRealEndTime;
-                case PlanListColumnType.PlannedCost:
-                    return plan => plan.PlannedCost;
-                case PlanListColumnType.PaidCost:
-                    return plan => plan.PaidCost;
-                case PlanListColumnType.BaseEffort:
-                    return plan => plan.BaseEffort;
-                case PlanListColumnType.CustomFields:
-                    return plan => plan.CustomFieldsDictionary.TryGetValue(customColumnGuid.ToString(), out var field) ? field.Model.Value : null;
-                default:
-                    return plan => plan.PlanName;
-            }
         }
 
         private string GetGroupName(ShortPlanViewModel plan)
@@ -703,28 +660,6 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                     return plan.State.ToString();
                 default:
                     return string.Empty;
-            }
-        }
-
-        /// <summary>
-        /// Сравнивает ключи сортировки разных типов: null меньше любого значения, строки - без
-        /// учёта регистра.
-        /// </summary>
-        private class SortKeyComparer : IComparer<object>
-        {
-            public static readonly SortKeyComparer Instance = new SortKeyComparer();
-
-            public int Compare(object x, object y)
-            {
-                if (x == null)
-                    return y == null ? 0 : -1;
-                if (y == null)
-                    return 1;
-                if (x is string xs && y is string ys)
-                    return string.Compare(xs, ys, StringComparison.CurrentCultureIgnoreCase);
-                if (x is IComparable comparable && x.GetType() == y.GetType())
-                    return comparable.CompareTo(y);
-                return string.Compare(Convert.ToString(x, CultureInfo.CurrentCulture), Convert.ToString(y, CultureInfo.CurrentCulture), StringComparison.CurrentCultureIgnoreCase);
             }
         }
 
