@@ -834,34 +834,33 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             ShowLayoutsDialog?.Invoke(this, EventArgs.Empty);
         }
 
-        private async Task RefreshWithBusyAsync()
+        private Task RefreshWithBusyAsync()
         {
-            try
-            {
-                IsBusy = true;
-                await RefreshAsync();
-            }
-            catch (Exception exception)
-            {
-                ErrorHandler.HandleError(exception);
-            }
-            finally
-            {
-                IsBusy = false;
-            }
+            return RunBusyAsync(RefreshAsync);
         }
 
-        private async Task OpenSelectedPlanAsync()
+        private Task OpenSelectedPlanAsync()
         {
             ShortPlanViewModel plan = SelectedPlan;
             if (plan == null)
-                return;
-            try
+                return Task.CompletedTask;
+            return RunBusyAsync(async () =>
             {
-                IsBusy = true;
                 UpdateChangePlanStateCommand(plan);
                 PlanViewModel planViewModel = await PlanViewModel.CreateAsync(plan, true, this, NavigationState, Services);
                 await NavigationManager.Instance.NavigateAsync(planViewModel);
+            });
+        }
+
+        /// <summary>
+        /// Действие под индикатором занятости; ошибка показывается пользователю.
+        /// </summary>
+        private async Task RunBusyAsync(Func<Task> action)
+        {
+            try
+            {
+                IsBusy = true;
+                await action();
             }
             catch (Exception exception)
             {
@@ -955,29 +954,20 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         /// Действие над открытым или выделенными планами под индикатором занятости; после него
         /// списки перефильтровываются.
         /// </summary>
-        private async Task RunPlansActionAsync(Func<List<ShortPlanViewModel>, Task> action)
+        private Task RunPlansActionAsync(Func<List<ShortPlanViewModel>, Task> action)
         {
             List<ShortPlanViewModel> plans = NavigatedOrSelectedPlans.ToList();
             if (plans.Count == 0)
-                return;
-            try
+                return Task.CompletedTask;
+            return RunBusyAsync(async () =>
             {
-                IsBusy = true;
                 await action(plans);
                 // Команда "Запуск/Откат" пересоздаётся под новое состояние.
                 _changePlanStateCommand = null;
                 OnPropertyChanged(nameof(ChangePlanStateCommand));
                 if (PeriodFilterState != null)
                     await FilterPlansAsync();
-            }
-            catch (Exception exception)
-            {
-                ErrorHandler.HandleError(exception);
-            }
-            finally
-            {
-                IsBusy = false;
-            }
+            });
         }
 
         /// <summary>
