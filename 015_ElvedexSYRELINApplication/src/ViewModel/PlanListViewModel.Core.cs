@@ -1329,10 +1329,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         {
             _commandsFactory.DisposeCommands();
             _layoutsCommandsFactory.DisposeCommands();
-            foreach (IDisposable search in _searchFilterCommand?.Items?.OfType<IDisposable>() ?? Enumerable.Empty<IDisposable>())
-            {
-                search.Dispose();
-            }
+            _searchFilterCommand?.Dispose();
         }
 
         #endregion
