@@ -627,9 +627,9 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                 return;
             }
 
-            Func<ShortPlanViewModel, object> key = GetSortKey(SortedColumnType, SortedColumnGuid);
-            IEnumerable<ShortPlanViewModel> sorted = IsAscending ? _filtred.OrderBy(key, SortKeyComparer.Instance) : _filtred.OrderByDescending(key, SortKeyComparer.Instance);
-            List<ShortPlanViewModel> list = sorted.ToList();
+            // Тот же сравнитель, которым GroupedProjectsSorter сортирует планы внутри групп.
+            var sorter = new Tools.GroupedProjectsComparers.ShortPlanViewModelSorter(IsAscending, SortedColumnType, SortedColumnGuid);
+            List<ShortPlanViewModel> list = _filtred.OrderBy(plan => plan, sorter).ToList();
             Groups = new List<ShortPlanViewModel>();
             if (_groupType != null && _groupType != PlanListGroupType.Unknown)
             {
@@ -640,49 +640,6 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             OnPropertyChanged(nameof(Groups));
             OnPropertyChanged(nameof(FiltredProjects));
             OnPropertyChanged(nameof(TableRows));
-        }
-
-        private static Func<ShortPlanViewModel, object> GetSortKey(PlanListColumnType column, Guid customColumnGuid)
-        {
-            switch (column)
-            {
-                case PlanListColumnType.Priority:
-                    return plan => plan.Priority;
-                case PlanListColumnType.BaseStartTime:
-                    return plan => plan.BaseStartTime;
-                case PlanListColumnType.BaseEndTime:
-                    return plan => plan.BaseEndTime;
-                case PlanListColumnType.DurationPlaned:
-                    return plan => plan.BaseDuration;
-                case PlanListColumnType.TasksStartTime:
-                    return plan => plan.TasksStartTime;
-                case PlanListColumnType.TasksEndTime:
-                    return plan => plan.TasksEndTime;
-                case PlanListColumnType.TasksDuration:
-                    return plan => plan.TasksDuration;
-                case PlanListColumnType.Project:
-                    return plan => plan.ProjectShowabeName;
-                case PlanListColumnType.Author:
-                    return plan => plan.Autor?.Name;
-                case PlanListColumnType.Responsible:
-                    return plan => plan.Responsible?.Name;
-                case PlanListColumnType.ComplitePercent:
-                    return plan => plan.ComplitePercent;
-                case PlanListColumnType.ProjectRealStartTime:
-                    return plan => plan.ProjectRealStartTime;
-                case PlanListColumnType.ProjectRealEndTime:
-                    return plan => plan.ProjectRealEndTime;
-                case PlanListColumnType.PlannedCost:
-                    return plan => plan.PlannedCost;
-                case PlanListColumnType.PaidCost:
-                    return plan => plan.PaidCost;
-                case PlanListColumnType.BaseEffort:
-                    return plan => plan.BaseEffort;
-                case PlanListColumnType.CustomFields:
-                    return plan => plan.CustomFieldsDictionary.TryGetValue(customColumnGuid.ToString(), out var field) ? field.Model.Value : null;
-                default:
-                    return plan => plan.PlanName;
-            }
         }
 
         private string GetGroupName(ShortPlanViewModel plan)
@@ -703,28 +660,6 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                     return plan.State.ToString();
                 default:
                     return string.Empty;
-            }
-        }
-
-        /// <summary>
-        /// Сравнивает ключи сортировки разных типов: null меньше любого значения, строки - без
-        /// учёта регистра.
-        /// </summary>
-        private class SortKeyComparer : IComparer<object>
-        {
-            public static readonly SortKeyComparer Instance = new SortKeyComparer();
-
-            public int Compare(object x, object y)
-            {
-                if (x == null)
-                    return y == null ? 0 : -1;
-                if (y == null)
-                    return 1;
-                if (x is string xs && y is string ys)
-                    return string.Compare(xs, ys, StringComparison.CurrentCultureIgnoreCase);
-                if (x is IComparable comparable && x.GetType() == y.GetType())
-                    return comparable.CompareTo(y);
-                return string.Compare(Convert.ToString(x, CultureInfo.CurrentCulture), Convert.ToString(y, CultureInfo.CurrentCulture), StringComparison.CurrentCultureIgnoreCase);
             }
         }
 
@@ -899,34 +834,33 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             ShowLayoutsDialog?.Invoke(this, EventArgs.Empty);
         }
 
-        private async Task RefreshWithBusyAsync()
+        private Task RefreshWithBusyAsync()
         {
-            try
-            {
-                IsBusy = true;
-                await RefreshAsync();
-            }
-            catch (Exception exception)
-            {
-                ErrorHandler.HandleError(exception);
-            }
-            finally
-            {
-                IsBusy = false;
-            }
+            return RunBusyAsync(RefreshAsync);
         }
 
-        private async Task OpenSelectedPlanAsync()
+        private Task OpenSelectedPlanAsync()
         {
             ShortPlanViewModel plan = SelectedPlan;
             if (plan == null)
-                return;
-            try
+                return Task.CompletedTask;
+            return RunBusyAsync(async () =>
             {
-                IsBusy = true;
                 UpdateChangePlanStateCommand(plan);
                 PlanViewModel planViewModel = await PlanViewModel.CreateAsync(plan, true, this, NavigationState, Services);
                 await NavigationManager.Instance.NavigateAsync(planViewModel);
+            });
+        }
+
+        /// <summary>
+        /// Действие под индикатором занятости; ошибка показывается пользователю.
+        /// </summary>
+        private async Task RunBusyAsync(Func<Task> action)
+        {
+            try
+            {
+                IsBusy = true;
+                await action();
             }
             catch (Exception exception)
             {
@@ -1020,29 +954,20 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         /// Действие над открытым или выделенными планами под индикатором занятости; после него
         /// списки перефильтровываются.
         /// </summary>
-        private async Task RunPlansActionAsync(Func<List<ShortPlanViewModel>, Task> action)
+        private Task RunPlansActionAsync(Func<List<ShortPlanViewModel>, Task> action)
         {
             List<ShortPlanViewModel> plans = NavigatedOrSelectedPlans.ToList();
             if (plans.Count == 0)
-                return;
-            try
+                return Task.CompletedTask;
+            return RunBusyAsync(async () =>
             {
-                IsBusy = true;
                 await action(plans);
                 // Команда "Запуск/Откат" пересоздаётся под новое состояние.
                 _changePlanStateCommand = null;
                 OnPropertyChanged(nameof(ChangePlanStateCommand));
                 if (PeriodFilterState != null)
                     await FilterPlansAsync();
-            }
-            catch (Exception exception)
-            {
-                ErrorHandler.HandleError(exception);
-            }
-            finally
-            {
-                IsBusy = false;
-            }
+            });
         }
 
         /// <summary>
@@ -1404,10 +1329,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         {
             _commandsFactory.DisposeCommands();
             _layoutsCommandsFactory.DisposeCommands();
-            foreach (IDisposable search in _searchFilterCommand?.Items?.OfType<IDisposable>() ?? Enumerable.Empty<IDisposable>())
-            {
-                search.Dispose();
-            }
+            _searchFilterCommand?.Dispose();
         }
 
         #endregion
