@@ -1,6 +1,5 @@
-using System.Collections.Generic;
 using System.Windows;
-using System.Windows.Media;
+using Elvedex.SYRELIN.WpfTools.Extensions;
 
 namespace Elvedex.SYRELIN.Application.View
 {
@@ -10,33 +9,12 @@ namespace Elvedex.SYRELIN.Application.View
     public static class VisualTreeExtensions
     {
         /// <summary>
-        /// The nearest descendant of the given type, searched level by level; null for a null
-        /// element or when there is none.
+        /// The first descendant of the given type (DependencyObjectExtension.FindVisualChild); null
+        /// for a null element or when there is none.
         /// </summary>
         public static T FindChildByType<T>(this DependencyObject parent) where T : DependencyObject
         {
-            if (parent == null)
-            {
-                return null;
-            }
-
-            var queue = new Queue<DependencyObject>();
-            queue.Enqueue(parent);
-            while (queue.Count > 0)
-            {
-                var element = queue.Dequeue();
-                for (var i = 0; i < VisualTreeHelper.GetChildrenCount(element); i++)
-                {
-                    var child = VisualTreeHelper.GetChild(element, i);
-                    if (child is T found)
-                    {
-                        return found;
-                    }
-                    queue.Enqueue(child);
-                }
-            }
-
-            return null;
+            return DependencyObjectExtension.FindVisualChild<T>(parent);
         }
     }
 }
