@@ -254,17 +254,9 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             {
                 _projectResources = ResourceCache.AllowedResourcesList.Select(resource => new ResourceViewModel(resource)).ToList();
                 _resourceObserver = new ResourceObserver(_projectResources);
-                foreach (WorkViewModel work in TaskItems)
-                {
-                    work.ResourcesChanged += _resourceObserver.Observe;
-                }
             }
 
-            foreach (WorkViewModel work in TaskItems)
-            {
-                work.PropertyChanged += TaskPropertyChanged;
-            }
-
+            SubscribeToWorks();
             UpdateFilteredResources();
             _allGivenTaskForCurrentUser = await _taskService.GetAllTasksForCurrentUserAsync();
             SubscribeToTaskItems();
@@ -298,6 +290,37 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             GanttModel.FilteredResources = FilteredResources;
             OnPropertyChanged(nameof(GanttModel));
             oldModel?.Dispose();
+        }
+
+        /// <summary>
+        /// Подписывается на работы TaskItems: их изменения разрешают сохранение и ведут этапы,
+        /// изменения ресурсов видит наблюдатель ресурсов. Перечитанный план приходит с новыми
+        /// работами, поэтому подписка повторяется после каждого обновления.
+        /// </summary>
+        private void SubscribeToWorks()
+        {
+            foreach (WorkViewModel work in TaskItems)
+            {
+                work.PropertyChanged -= TaskPropertyChanged;
+                work.PropertyChanged += TaskPropertyChanged;
+                if (_resourceObserver != null)
+                {
+                    work.ResourcesChanged -= _resourceObserver.Observe;
+                    work.ResourcesChanged += _resourceObserver.Observe;
+                }
+            }
+        }
+
+        private void UnsubscribeFromWorks()
+        {
+            foreach (WorkViewModel work in TaskItems)
+            {
+                work.PropertyChanged -= TaskPropertyChanged;
+                if (_resourceObserver != null)
+                {
+                    work.ResourcesChanged -= _resourceObserver.Observe;
+                }
+            }
         }
 
         #endregion
@@ -516,8 +539,10 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             }
 
             CallEvent(SaveUISettings);
+            UnsubscribeFromWorks();
             await PlanInfo.LoadProjectAsync(plan);
             TaskItems = await PlanInfo.GetTaskItemsAsync();
+            SubscribeToWorks();
             SubscribeToTaskItems();
             CreateGanttModel();
             _isPartialEditable = null;
@@ -564,10 +589,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         public void Dispose(bool saveCommands)
         {
             TaskItems.CollectionChanged -= TaskItemsCollectionChanged;
-            foreach (WorkViewModel work in TaskItems)
-            {
-                work.PropertyChanged -= TaskPropertyChanged;
-            }
+            UnsubscribeFromWorks();
             _planBackupManager?.Stop();
             CallEvent(DisposeEvent);
             if (!saveCommands)
