@@ -219,17 +219,25 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         {
             if (needReload)
             {
-                Plan model = await services.GetService<IPlanService>().GetPlanAsync(plan.SaveId);
-                if (model == null)
-                {
-                    throw new Exception(ResourceHelper.PlanToProject(Resources.LoadPlanFailed, Resources.LoadPlanFailedNetwork));
-                }
-                await plan.LoadProjectAsync(model);
+                await plan.LoadProjectAsync(await GetPlanModelAsync(services.GetService<IPlanService>(), plan.SaveId));
             }
 
             var viewModel = new PlanViewModel(plan, planList, navigationState, services);
             await viewModel.InitAsync();
             return viewModel;
+        }
+
+        /// <summary>
+        /// Читает план из сервиса; план, которого сервис не вернул, - ошибка загрузки.
+        /// </summary>
+        private static async Task<Plan> GetPlanModelAsync(IPlanService planService, string planId)
+        {
+            Plan plan = await planService.GetPlanAsync(planId);
+            if (plan == null)
+            {
+                throw new Exception(ResourceHelper.PlanToProject(Resources.LoadPlanFailed, Resources.LoadPlanFailedNetwork));
+            }
+            return plan;
         }
 
         /// <summary>
@@ -303,7 +311,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             {
                 work.PropertyChanged -= TaskPropertyChanged;
                 work.PropertyChanged += TaskPropertyChanged;
-                if (_resourceObserver != null)
+                if (IsNotTemplate)
                 {
                     work.ResourcesChanged -= _resourceObserver.Observe;
                     work.ResourcesChanged += _resourceObserver.Observe;
@@ -316,7 +324,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             foreach (WorkViewModel work in TaskItems)
             {
                 work.PropertyChanged -= TaskPropertyChanged;
-                if (_resourceObserver != null)
+                if (IsNotTemplate)
                 {
                     work.ResourcesChanged -= _resourceObserver.Observe;
                 }
@@ -532,11 +540,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         /// </summary>
         private async Task RefreshProjectAsync()
         {
-            Plan plan = await _planService.GetPlanAsync(PlanInfo.Model.SaveId);
-            if (plan == null)
-            {
-                throw new Exception(ResourceHelper.PlanToProject(Resources.LoadPlanFailed, Resources.LoadPlanFailedNetwork));
-            }
+            Plan plan = await GetPlanModelAsync(_planService, PlanInfo.Model.SaveId);
 
             CallEvent(SaveUISettings);
             UnsubscribeFromWorks();
@@ -1089,14 +1093,9 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             return _subplansIDs.Add(work.SubPlanId);
         }
 
-        private async Task<Plan> GetSubplanAsync(string subPlanId, bool needReference)
+        private Task<Plan> GetSubplanAsync(string subPlanId, bool needReference)
         {
-            Plan plan = await _planService.GetPlanAsync(subPlanId);
-            if (plan == null)
-            {
-                throw new Exception(ResourceHelper.PlanToProject(Resources.LoadPlanFailed, Resources.LoadPlanFailedNetwork));
-            }
-            return plan;
+            return GetPlanModelAsync(_planService, subPlanId);
         }
 
         private int GetNewLowNoTopSubplanRootId(int subplanTasksCount)
