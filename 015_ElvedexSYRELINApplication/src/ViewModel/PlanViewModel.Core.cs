@@ -951,6 +951,19 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             return work;
         }
 
+        /// <summary>
+        /// Новая работа плана со свойствами source, но без выданных по source задач.
+        /// </summary>
+        private WorkViewModel CopyAsNewTask(WorkViewModel source)
+        {
+            WorkViewModel copy = GetNewTask(true);
+            copy.CopyPropertyFromWork(source);
+            copy.TaskInfo = new TaskInfo();
+            copy.OuterTaskId = null;
+            copy.OuterTaskToPlanningId = null;
+            return copy;
+        }
+
         private int GetNewTaskId()
         {
             return TaskItems.Count == 0 ? 1 : TaskItems.Max(task => task.TaskID) + 1;
@@ -1054,11 +1067,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                 var copies = new Dictionary<Guid, WorkViewModel>();
                 foreach (WorkViewModel sourceWork in (await source.GetTaskItemsAsync()).OrderBy(work => work.SortOrder))
                 {
-                    WorkViewModel copy = GetNewTask(true);
-                    copy.CopyPropertyFromWork(sourceWork);
-                    copy.TaskInfo = new TaskInfo();
-                    copy.OuterTaskId = null;
-                    copy.OuterTaskToPlanningId = null;
+                    WorkViewModel copy = CopyAsNewTask(sourceWork);
                     copies[sourceWork.GuidId] = copy;
                     WorkViewModel sourceParent = source.TaskItems.FirstOrDefault(work => work.GuidId.ToString() == sourceWork.Model.SavedParentTaskId);
                     if (sourceParent != null && copies.TryGetValue(sourceParent.GuidId, out WorkViewModel newParent))
@@ -1217,12 +1226,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             {
                 foreach (WorkViewModel source in _clipboardWorks)
                 {
-                    WorkViewModel copy = GetNewTask(true);
-                    copy.CopyPropertyFromWork(source);
-                    copy.TaskInfo = new TaskInfo();
-                    copy.OuterTaskId = null;
-                    copy.OuterTaskToPlanningId = null;
-                    OnAddTask(copy);
+                    OnAddTask(CopyAsNewTask(source));
                 }
             }
             _allowSave = true;
