@@ -546,6 +546,8 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             UnsubscribeFromWorks();
             await PlanInfo.LoadProjectAsync(plan);
             TaskItems = await PlanInfo.GetTaskItemsAsync();
+            // IsPartialEditable, reset below, is counted again from the new top works.
+            TopTaskItems = new ObservableCollection<WorkViewModel>(TaskItems.Where(task => task.IndentLevel <= 0));
             SubscribeToWorks();
             SubscribeToTaskItems();
             CreateGanttModel();
