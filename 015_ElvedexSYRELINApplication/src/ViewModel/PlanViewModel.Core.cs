@@ -219,17 +219,25 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         {
             if (needReload)
             {
-                Plan model = await services.GetService<IPlanService>().GetPlanAsync(plan.SaveId);
-                if (model == null)
-                {
-                    throw new Exception(ResourceHelper.PlanToProject(Resources.LoadPlanFailed, Resources.LoadPlanFailedNetwork));
-                }
-                await plan.LoadProjectAsync(model);
+                await plan.LoadProjectAsync(await GetPlanModelAsync(services.GetService<IPlanService>(), plan.SaveId));
             }
 
             var viewModel = new PlanViewModel(plan, planList, navigationState, services);
             await viewModel.InitAsync();
             return viewModel;
+        }
+
+        /// <summary>
+        /// Читает план из сервиса; план, которого сервис не вернул, - ошибка загрузки.
+        /// </summary>
+        private static async Task<Plan> GetPlanModelAsync(IPlanService planService, string planId)
+        {
+            Plan plan = await planService.GetPlanAsync(planId);
+            if (plan == null)
+            {
+                throw new Exception(ResourceHelper.PlanToProject(Resources.LoadPlanFailed, Resources.LoadPlanFailedNetwork));
+            }
+            return plan;
         }
 
         /// <summary>
@@ -254,17 +262,9 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             {
                 _projectResources = ResourceCache.AllowedResourcesList.Select(resource => new ResourceViewModel(resource)).ToList();
                 _resourceObserver = new ResourceObserver(_projectResources);
-                foreach (WorkViewModel work in TaskItems)
-                {
-                    work.ResourcesChanged += _resourceObserver.Observe;
-                }
             }
 
-            foreach (WorkViewModel work in TaskItems)
-            {
-                work.PropertyChanged += TaskPropertyChanged;
-            }
-
+            SubscribeToWorks();
             UpdateFilteredResources();
             _allGivenTaskForCurrentUser = await _taskService.GetAllTasksForCurrentUserAsync();
             SubscribeToTaskItems();
@@ -298,6 +298,37 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             GanttModel.FilteredResources = FilteredResources;
             OnPropertyChanged(nameof(GanttModel));
             oldModel?.Dispose();
+        }
+
+        /// <summary>
+        /// Подписывается на работы TaskItems: их изменения разрешают сохранение и ведут этапы,
+        /// изменения ресурсов видит наблюдатель ресурсов. Перечитанный план приходит с новыми
+        /// работами, поэтому подписка повторяется после каждого обновления.
+        /// </summary>
+        private void SubscribeToWorks()
+        {
+            foreach (WorkViewModel work in TaskItems)
+            {
+                work.PropertyChanged -= TaskPropertyChanged;
+                work.PropertyChanged += TaskPropertyChanged;
+                if (IsNotTemplate)
+                {
+                    work.ResourcesChanged -= _resourceObserver.Observe;
+                    work.ResourcesChanged += _resourceObserver.Observe;
+                }
+            }
+        }
+
+        private void UnsubscribeFromWorks()
+        {
+            foreach (WorkViewModel work in TaskItems)
+            {
+                work.PropertyChanged -= TaskPropertyChanged;
+                if (IsNotTemplate)
+                {
+                    work.ResourcesChanged -= _resourceObserver.Observe;
+                }
+            }
         }
 
         #endregion
@@ -509,15 +540,15 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         /// </summary>
         private async Task RefreshProjectAsync()
         {
-            Plan plan = await _planService.GetPlanAsync(PlanInfo.Model.SaveId);
-            if (plan == null)
-            {
-                throw new Exception(ResourceHelper.PlanToProject(Resources.LoadPlanFailed, Resources.LoadPlanFailedNetwork));
-            }
+            Plan plan = await GetPlanModelAsync(_planService, PlanInfo.Model.SaveId);
 
             CallEvent(SaveUISettings);
+            UnsubscribeFromWorks();
             await PlanInfo.LoadProjectAsync(plan);
             TaskItems = await PlanInfo.GetTaskItemsAsync();
+            // IsPartialEditable, reset below, is counted again from the new top works.
+            TopTaskItems = new ObservableCollection<WorkViewModel>(TaskItems.Where(task => task.IndentLevel <= 0));
+            SubscribeToWorks();
             SubscribeToTaskItems();
             CreateGanttModel();
             _isPartialEditable = null;
@@ -564,10 +595,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         public void Dispose(bool saveCommands)
         {
             TaskItems.CollectionChanged -= TaskItemsCollectionChanged;
-            foreach (WorkViewModel work in TaskItems)
-            {
-                work.PropertyChanged -= TaskPropertyChanged;
-            }
+            UnsubscribeFromWorks();
             _planBackupManager?.Stop();
             CallEvent(DisposeEvent);
             if (!saveCommands)
@@ -925,6 +953,19 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             return work;
         }
 
+        /// <summary>
+        /// Новая работа плана со свойствами source, но без выданных по source задач.
+        /// </summary>
+        private WorkViewModel CopyAsNewTask(WorkViewModel source)
+        {
+            WorkViewModel copy = GetNewTask(true);
+            copy.CopyPropertyFromWork(source);
+            copy.TaskInfo = new TaskInfo();
+            copy.OuterTaskId = null;
+            copy.OuterTaskToPlanningId = null;
+            return copy;
+        }
+
         private int GetNewTaskId()
         {
             return TaskItems.Count == 0 ? 1 : TaskItems.Max(task => task.TaskID) + 1;
@@ -1028,11 +1069,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                 var copies = new Dictionary<Guid, WorkViewModel>();
                 foreach (WorkViewModel sourceWork in (await source.GetTaskItemsAsync()).OrderBy(work => work.SortOrder))
                 {
-                    WorkViewModel copy = GetNewTask(true);
-                    copy.CopyPropertyFromWork(sourceWork);
-                    copy.TaskInfo = new TaskInfo();
-                    copy.OuterTaskId = null;
-                    copy.OuterTaskToPlanningId = null;
+                    WorkViewModel copy = CopyAsNewTask(sourceWork);
                     copies[sourceWork.GuidId] = copy;
                     WorkViewModel sourceParent = source.TaskItems.FirstOrDefault(work => work.GuidId.ToString() == sourceWork.Model.SavedParentTaskId);
                     if (sourceParent != null && copies.TryGetValue(sourceParent.GuidId, out WorkViewModel newParent))
@@ -1067,14 +1104,9 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             return _subplansIDs.Add(work.SubPlanId);
         }
 
-        private async Task<Plan> GetSubplanAsync(string subPlanId, bool needReference)
+        private Task<Plan> GetSubplanAsync(string subPlanId, bool needReference)
         {
-            Plan plan = await _planService.GetPlanAsync(subPlanId);
-            if (plan == null)
-            {
-                throw new Exception(ResourceHelper.PlanToProject(Resources.LoadPlanFailed, Resources.LoadPlanFailedNetwork));
-            }
-            return plan;
+            return GetPlanModelAsync(_planService, subPlanId);
         }
 
         private int GetNewLowNoTopSubplanRootId(int subplanTasksCount)
@@ -1196,12 +1228,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             {
                 foreach (WorkViewModel source in _clipboardWorks)
                 {
-                    WorkViewModel copy = GetNewTask(true);
-                    copy.CopyPropertyFromWork(source);
-                    copy.TaskInfo = new TaskInfo();
-                    copy.OuterTaskId = null;
-                    copy.OuterTaskToPlanningId = null;
-                    OnAddTask(copy);
+                    OnAddTask(CopyAsNewTask(source));
                 }
             }
             _allowSave = true;
