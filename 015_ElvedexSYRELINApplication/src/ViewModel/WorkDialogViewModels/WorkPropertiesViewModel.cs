@@ -63,7 +63,6 @@ namespace Elvedex.SYRELIN.Application.ViewModel.WorkDialogViewModels
         public WorkPropertiesViewModel(SimplePlanActivity activity, IList<Resource> filteredResources, IList<IPlanActivity> selectedActivities)
         {
             Activity = activity;
-            Resources = filteredResources;
             IsSingleEdit = false;
 
             var works = selectedActivities
@@ -71,6 +70,8 @@ namespace Elvedex.SYRELIN.Application.ViewModel.WorkDialogViewModels
                 .Where(w => w != null)
                 .ToList();
             var keep = ResourceExtensions.GetFakeResource(ResourceId.Empty, string.Empty, ResourceRole.Resource);
+            // "Leave as it is" stands in the lists, so that the dialog's choice of it is not lost.
+            Resources = new[] { keep }.Concat(filteredResources).ToList();
             _selectedActivitiesInitiator = Common(works.Select(w => w.Iniciator)) ?? keep;
             _selectedActivitiesResource = Common(works.Select(w => w.Resource)) ?? keep;
         }
