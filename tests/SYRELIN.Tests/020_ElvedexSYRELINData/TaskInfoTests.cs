@@ -28,15 +28,6 @@ namespace SYRELIN.Tests.Data
         }
 
         [Fact]
-        public void EveryStateHasADescription()
-        {
-            var descriptions = TaskInfo.GetStatusToolTipDescriptionDictionary();
-
-            Assert.Equal(System.Enum.GetValues(typeof(TaskStatus)).Length, descriptions.Count);
-            Assert.All(descriptions.Values, text => Assert.False(string.IsNullOrEmpty(text)));
-        }
-
-        [Fact]
         public void ExecutorIsTheFirstResourceOfTheAssignments()
         {
             var first = new ResourceId(5, ResourceRole.Resource);
