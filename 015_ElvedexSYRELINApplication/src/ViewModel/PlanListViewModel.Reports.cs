@@ -32,7 +32,13 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         public CommandViewModel AllTasksReportCommand => _allTasksReportCommand ?? (_allTasksReportCommand = new CommandViewModel(
             _commandsFactory.CreateAsyncRelayCommand(() =>
             {
-                var reportVm = new AllTasksReportViewModel(ActualPlans.SelectMany(plan => plan.Model.TaskItems).ToList());
+                var reportVm = new AllTasksReportViewModel(ActualPlans.SelectMany(plan => plan.Model.TaskItems.Select(work =>
+                {
+                    // The report's Project and Plan columns are read from the work, which is given them here from its plan.
+                    work.ProjectName = plan.ProjectShowabeName;
+                    work.PlanName = plan.PlanName;
+                    return work;
+                })).ToList());
                 return RunReportAsync(reportVm.ActiveReport, () => new AllTasksReportDialog(reportVm), () => reportVm.ShowWhenDone);
             }, () => !IsDisableReportsRibbon, GetType().FullName, nameof(AllTasksReportCommand)),
             Resources.AllWorksForSelectedResources, "AllTasksReport"));
