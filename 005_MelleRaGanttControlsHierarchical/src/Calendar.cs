@@ -156,7 +156,7 @@ namespace MelleRa.GanttControls.HierarchicalModel
                 timePeriodCollection.Add(new TimePeriod(date.Date + wt.From,
                     date.Date + wt.To));
             }
-            return timePeriodCollection.FirstOrDefault();
+            return new TimePeriod(timePeriodCollection.Start, timePeriodCollection.Duration);
         }
 
         public List<WorkDayWorkingTime> GetWorkDayWorkingTimes(DayOfWeek dayOfWeek)

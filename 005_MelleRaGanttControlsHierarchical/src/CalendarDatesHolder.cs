@@ -231,7 +231,7 @@ namespace MelleRa.GanttControls.HierarchicalModel
 
             baseStartDate = baseStartDate == default(DateTime) ? startDate : baseStartDate;
 
-            if (effort <= 0 || (forward && AdjustedStartTime(startDate, effort).AddHours(effort) == startDate) || (!forward && AdjustedStartTime(startDate, effort) == startDate))
+            if (effort <= 0 || (forward && AdjustedStartTime(startDate, effort).AddHours(effort) == startDate) || (!forward && startDate < AdjustedStartTime(startDate.Date, effort)))
             {
                 // Going backward, one minute before midnight lands inside the previous day.
                 return !forward ? ShiftDateToWorkingDay(startDate.Date.AddMinutes(-1), false, baseStartDate) : ShiftDateToWorkingDay(startDate.Date.AddDays(1), true, baseStartDate);

@@ -196,7 +196,7 @@ namespace MelleRa.GanttControls.HierarchicalModel
 
         /// <summary>
         /// Builds a schedule whose per-day delegate returns a zero-length period on holidays,
-        /// otherwise only the first working period of the day.
+        /// otherwise one period from the day's first start holding all its working hours.
         /// </summary>
         public static WorkTimeSchedule CreateWorkTimeSchedule
             (CalendarWithExceptions expCalendar)
@@ -214,7 +214,7 @@ namespace MelleRa.GanttControls.HierarchicalModel
                         // From and To are both added to midnight of the date.
                         tCollection.Add(new TimePeriod(date.Date + workingTime.From, date.Date + workingTime.To, false));
                     }
-                    return tCollection.FirstOrDefault();
+                    return new TimePeriod(tCollection.Start, tCollection.Duration);
                 }
             }
             );

@@ -74,5 +74,21 @@ namespace SYRELIN.Tests.HierarchicalModel
             Assert.Equal(new DateTime(2024, 3, 11, 12, 0, 0), WorkTimeSchedule.Schedule8X5.GetEnd(FridayNoon, TimeSpan.FromHours(8)));
             Assert.Equal(new DateTime(2024, 3, 11), WorkTimeSchedule.Schedule24X5.ConvertToNextWorkingTime(new DateTime(2024, 3, 9, 12, 0, 0)));
         }
+
+        [Fact]
+        public void BackwardStartInsideAWorkingDayKeepsItsHours()
+        {
+            Assert.Equal(new DateTime(2024, 3, 11, 12, 0, 0), WorkTimeSchedule.Schedule8X5.GetStart(new DateTime(2024, 3, 12, 12, 0, 0), TimeSpan.FromHours(8)));
+        }
+
+        [Fact]
+        public void DayWithTwoPeriodsCountsAllItsHours()
+        {
+            var calendar = new Calendar("Mon 09:00:00 13:00:00,14:00:00 18:00:00;Tue 09:00:00 13:00:00,14:00:00 18:00:00");
+            var schedule = CalendarWithExceptions.CreateWorkTimeSchedule(new CalendarWithExceptions(calendar, ""));
+
+            Assert.Equal(new DateTime(2024, 3, 12, 14, 0, 0), calendar.Schedule.GetEnd(new DateTime(2024, 3, 12, 10, 0, 0), TimeSpan.FromHours(4)));
+            Assert.Equal(TimeSpan.FromHours(8), schedule.GetEffort(new DateTime(2024, 3, 12), new DateTime(2024, 3, 13)));
+        }
     }
 }
