@@ -150,6 +150,23 @@ namespace Telerik.Windows.Controls
             return DataMemberBinding?.Path?.Path;
         }
     }
+
+    /// <summary>
+    /// A column whose cell value is chosen among the items of ItemsSource.
+    /// </summary>
+    public class GridViewComboBoxColumn : GridViewDataColumn
+    {
+        public static readonly DependencyProperty ItemsSourceProperty =
+            DependencyProperty.Register("ItemsSource", typeof(System.Collections.IEnumerable), typeof(GridViewComboBoxColumn), new PropertyMetadata(null));
+
+        public System.Collections.IEnumerable ItemsSource
+        {
+            get { return (System.Collections.IEnumerable)GetValue(ItemsSourceProperty); }
+            set { SetValue(ItemsSourceProperty, value); }
+        }
+
+        public string DisplayMemberPath { get; set; }
+    }
 }
 
 namespace Telerik.Windows.Controls.GridView

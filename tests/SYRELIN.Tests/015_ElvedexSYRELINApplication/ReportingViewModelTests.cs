@@ -50,5 +50,38 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
             Assert.Empty(await pilot.Get<ITaskRecordService>().GetTaskJournalRecords(task.Id));
             Assert.Equal(TimeSpan.Zero, (await journal.GetTaskJournalAsync(task.Id, CancellationToken.None)).TaskRealEffort);
         }
+
+        /// <summary>
+        /// Job 5.3, leaving the page: only a row the user changed on it and left invalid is deleted
+        /// from the journal; saved records of the day that show no task of the user (plan-level
+        /// here) or have 0 hours stay.
+        /// </summary>
+        [Fact]
+        public async Task LeavingThePageDeletesOnlyRowsLeftInvalidOnIt()
+        {
+            var pilot = await PilotServices.CreateAsync();
+            var records = pilot.Get<ITaskRecordService>();
+            var planId = new Id(Guid.NewGuid());
+            var task = await pilot.Get<ITaskService>().GiveTaskAsync("Survey", "Survey the site",
+                new ResourceId(pilot.Engineer.Id, ResourceRole.Resource), new DateTime(2024, 3, 29), null, 16,
+                TaskReportType.RealHoursReport, planId.Value.ToString(), Guid.NewGuid());
+            var planLevel = await records.CreateTaskJournalRecordAsync(new TaskJournalRecord
+                { PlanId = planId, RealEffortHours = 2, RecordCreatorId = ResourceCache.CurrentUserId });
+            var noHours = await records.CreateTaskJournalRecordAsync(new TaskJournalRecord
+                { TaskId = task.Id, PlanId = planId, RecordCreatorId = ResourceCache.CurrentUserId });
+            var viewModel = await ReportingViewModel.CreateAsync(pilot.Services);
+            Assert.Equal(2, viewModel.Records.Count(r => r.IsSaved && !r.IsValid));
+
+            var row = await viewModel.CreateNewRecordAsync();
+            row.Activity = task;
+            row.Hours = 6;
+            viewModel.Records.Add(row);
+            await viewModel.UpdateRealEfforts(task.Id);
+            row.Hours = 0;
+            await viewModel.DeleteFromDbNotValidRecords();
+
+            var left = await records.GetJournalRecordsForDate(DateTime.Today, DateTime.Today.AddDays(1), new[] { ResourceCache.CurrentUserId });
+            Assert.Equal(new[] { planLevel, noHours }.OrderBy(id => id.Value), left.Select(r => r.Id).OrderBy(id => id.Value));
+        }
     }
 }

@@ -156,7 +156,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel.TaskDashBoard
         /// </summary>
         public async Task DeleteFromDbNotValidRecords()
         {
-            foreach (var record in Records.Where(r => r.IsSaved && !r.IsValid).ToList())
+            foreach (var record in Records.Where(r => r.IsSaved && r.Model.IsModified && !r.IsValid).ToList())
             {
                 await _taskRecordService.DeleteTaskJournalRecordAsync(record.Model.Id);
                 record.Model.Id = Id.Empty;

@@ -147,9 +147,9 @@ namespace Elvedex.SYRELIN.Application.ViewModel.TaskDashBoard
             }
         }
 
-        private IEnumerable<SelectedUserViewModel> AllUsers()
+        private IEnumerable<SelectedUserViewModel> AllUsers(IEnumerable<SelectedUserViewModel> roots = null)
         {
-            var stack = new Stack<SelectedUserViewModel>(Users);
+            var stack = new Stack<SelectedUserViewModel>(roots ?? Users);
             while (stack.Count > 0)
             {
                 var user = stack.Pop();
@@ -167,7 +167,8 @@ namespace Elvedex.SYRELIN.Application.ViewModel.TaskDashBoard
         /// </summary>
         private async Task LoadRecordsAsync()
         {
-            var userIds = AllUsers().Where(u => u.IsSelected).Select(u => u.Model.ResourceId).Distinct().ToList();
+            // A ticked group takes its people.
+            var userIds = AllUsers(AllUsers().Where(u => u.IsSelected)).Select(u => u.Model.ResourceId).Distinct().ToList();
             var records = userIds.Count == 0
                 ? new List<TaskJournalRecord>()
                 : await _taskRecordService.GetJournalRecordsForDate(_periodStart, _periodEnd.AddDays(1).AddMilliseconds(-1), userIds);
