@@ -115,7 +115,8 @@ namespace Elvedex.SYRELIN.PilotICE.Integrator
             MainContentControl.Content = null;
 
             //Освобождаем лицензию Pilot ICE
-            PilotIceServiceInitializer.GetAsconApi(ServiceProvider).ReleaseLicense(608);
+            // Through a provider of its own, as the check does: NavigationManager.Dispose has disposed ServiceProvider.
+            PilotIceServiceInitializer.GetAsconApi(_serviceCollection.BuildServiceProvider()).ReleaseLicense(608);
         }
 
         /// <summary>
