@@ -117,11 +117,27 @@ namespace Elvedex.SYRELIN.PilotICE.Common.Plugins
             var dataSource = Services.GetTaskJournalDataSource();
             var taskJournal = await dataSource.GetTaskJournalAsync(taskId, CancellationToken.None) ?? new TaskJournal();
             var viewModel = new TaskJournalDialogViewModel(taskInfo.Subject, taskJournal, ResourceCache.CurrentUserInfo, taskInfo);
+            viewModel.TaskJournalViewModel.InitRecordsCreatorNames();
 
             if (Helper.LaunchDialog(new TaskJournalDialog(viewModel)) == true)
             {
-                await dataSource.SaveTaskJournalToDataBaseAsync(taskId, viewModel.TaskJournalViewModel.GetTaskJournalForSave());
+                await SaveTaskJournalAsync(dataSource, taskInfo, viewModel);
             }
+        }
+
+        /// <summary>
+        /// Rows added in the dialog know no task: every record is stamped with the task and plan, as
+        /// the work dialog's save does, so that the journal of the task reads them back.
+        /// </summary>
+        private static Task SaveTaskJournalAsync(ITaskJournalDataSource dataSource, TaskInfo taskInfo, TaskJournalDialogViewModel viewModel)
+        {
+            var taskJournal = viewModel.TaskJournalViewModel.GetTaskJournalForSave();
+            foreach (var record in taskJournal.TaskJournalRecords)
+            {
+                record.TaskId = taskInfo.Id;
+                record.PlanId = taskInfo.PlanId;
+            }
+            return dataSource.SaveTaskJournalToDataBaseAsync(taskInfo.Id, taskJournal);
         }
 
         /// <summary>

@@ -59,11 +59,11 @@ namespace SYRELIN.Tests.PilotIceServices
         }
 
         /// <summary>
-        /// Job 5.1: the journal the dialog hands back on closing is saved with its new, changed and
-        /// removed records and the task's percent; real effort only for an hours journal.
+        /// Job 5.1: the journal of a percent report is saved with the task's percent but not its real
+        /// effort, which only an hours journal writes (the records: 025 PluginTaskJournalMenuTests).
         /// </summary>
         [Fact]
-        public async Task JournalFromTheDialogIsSavedWithItsRecordsPercentAndEffort()
+        public async Task PercentJournalIsSavedWithoutItsEffort()
         {
             var services = await PilotServices.CreateAsync();
             var dataSource = services.Get<ITaskJournalDataSource>();
@@ -72,32 +72,13 @@ namespace SYRELIN.Tests.PilotIceServices
                 TaskReportType.RealHoursReport, Guid.NewGuid().ToString(), Guid.NewGuid());
 
             var journal = await dataSource.GetTaskJournalAsync(task.Id, CancellationToken.None);
-            journal.TaskJournalRecords.Add(new TaskJournalRecord { TaskId = task.Id, RecordDate = new DateTime(2024, 3, 5), RealEffortHours = 6, Description = "Site visit" });
-            journal.TaskJournalRecords.Add(new TaskJournalRecord { TaskId = task.Id, RecordDate = new DateTime(2024, 3, 6), RealEffortHours = 2, Description = "Report" });
-            journal.TaskRealEffortHours = 8;
-            journal.TaskComplitePercent = 50;
-            await dataSource.SaveTaskJournalToDataBaseAsync(task.Id, journal);
-
-            journal = await dataSource.GetTaskJournalAsync(task.Id, CancellationToken.None);
-            Assert.Equal(new[] { "Report", "Site visit" }, journal.TaskJournalRecords.Select(r => r.Description).OrderBy(d => d));
-            Assert.Equal(8, journal.TaskRealEffortHours);
-            Assert.Equal(50, journal.TaskComplitePercent);
-
-            var report = journal.TaskJournalRecords.Single(r => r.Description == "Report");
-            journal.TaskJournalRecords.Remove(report);
-            journal.RemovedTaskJournalRecords.Add(report);
-            var visit = journal.TaskJournalRecords.Single();
-            visit.Description = "Site visit and survey";
-            visit.IsModified = true;
             journal.TaskReportType = TaskReportType.PercentReport;
             journal.TaskRealEffortHours = 12;
             journal.TaskComplitePercent = 75;
             await dataSource.SaveTaskJournalToDataBaseAsync(task.Id, journal);
 
-            journal = await dataSource.GetTaskJournalAsync(task.Id, CancellationToken.None);
-            Assert.Equal("Site visit and survey", Assert.Single(journal.TaskJournalRecords).Description);
-            Assert.Equal(75, journal.TaskComplitePercent);
-            Assert.Equal(8, await dataSource.GetTaskRealEffortAsync(task.Id));
+            Assert.Equal(75, (await dataSource.GetTaskJournalAsync(task.Id, CancellationToken.None)).TaskComplitePercent);
+            Assert.Equal(0, await dataSource.GetTaskRealEffortAsync(task.Id));
         }
     }
 }
