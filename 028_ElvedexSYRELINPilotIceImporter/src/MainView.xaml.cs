@@ -83,7 +83,7 @@ namespace Elvedex.SYRELIN.PilotIce.Importer
             // queue, and that handle is passed as the progress window's owner.
             _progressReporter.SetOwner(GetActiveWindow());
 
-            _progressReporter.Start(
+            _progressReporter.StartAsync(
                 async (reporter, info) =>
                     {
                         try
@@ -104,8 +104,7 @@ namespace Elvedex.SYRELIN.PilotIce.Importer
                             FileLogger.Log(ex.Message, "Importer");
                             FileLogger.Log(ex.StackTrace, "Importer");
 
-                            // Rethrow after logging so the exception still propagates past this
-                            // delegate.
+                            // Rethrow after logging so that the reporter collects it in Errors.
                             throw;
                         }
                         finally
@@ -120,7 +119,7 @@ namespace Elvedex.SYRELIN.PilotIce.Importer
                     }
                 );
 
-            // Errors collected by the reporter are read once Start returns.
+            // Errors collected by the reporter are read once StartAsync returns, after the import.
             if (_progressReporter.HasErrors)
             {
                 var sb = new StringBuilder();
