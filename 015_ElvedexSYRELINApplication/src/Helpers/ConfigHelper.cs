@@ -63,8 +63,8 @@ namespace Elvedex.SYRELIN.Application.Helpers
 		/// </summary>
 		public static void SetCultureInThread()
 		{
-			// The culture comes from the thread UI culture and is limited to the available ones,
-			// so anything other than Russian or English becomes en-US.
+			// The culture saved in the settings dialog, else the thread UI culture, is limited to the
+			// available ones, so anything other than Russian or English becomes en-US.
 			var culture = GetCurrentCulture();
 			SetDefaultCulture(culture);
 			// Localized resources get the culture explicitly so they do not depend on the thread's
@@ -141,7 +141,7 @@ namespace Elvedex.SYRELIN.Application.Helpers
 		/// </summary>
 		private static CultureInfo GetCurrentCulture()
 		{
-			return GetCurrentCultureByName(Thread.CurrentThread.CurrentUICulture.TwoLetterISOLanguageName);
+			return GetCurrentCultureByName((GetCurrentCultureFromSettings() ?? Thread.CurrentThread.CurrentUICulture).TwoLetterISOLanguageName);
 		}
 
 		private static CultureInfo GetCurrentCultureFromSettings()
