@@ -157,8 +157,8 @@ namespace Elvedex.Common.WpfTools
                 }
                 catch (Exception ex)
                 {
-                    // On a read or decrypt failure the builder stays null and the dialog opens
-                    // without data.
+                    // On a read or decrypt failure the dialog opens on an empty connection.
+                    _sqlConnectionStringBuilder = new SqlConnectionStringBuilder();
                     Dialog.ShowMessage(ex);
                 }
 

@@ -21,6 +21,16 @@ public static class DialogCommands
     public static readonly RoutedUICommand CancelCommand = new ();
 
     /// <summary>
+    /// Binds both commands for every window, so a dialog's buttons that name them work
+    /// </summary>
+    static DialogCommands()
+    {
+        CommandManager.RegisterClassCommandBinding(typeof(Window),
+            new CommandBinding(ButtonApplyCommand, ButtonApplyCommand_Executed, ButtonApplayCommand_CanExecute));
+        CommandManager.RegisterClassCommandBinding(typeof(Window), new CommandBinding(CancelCommand, CancelCommand_Executed));
+    }
+
+    /// <summary>
     /// Закрытие диалога
     /// </summary>
     /// <param name="sender"></param>
