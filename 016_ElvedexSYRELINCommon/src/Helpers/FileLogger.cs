@@ -43,9 +43,7 @@ namespace Elvedex.SYRELIN.Common.Helpers
                     FileAccess.Write))
                 using (var sw = new StreamWriter(fs))
                 {
-                    // Format "hh" is the 12-hour clock with no AM/PM marker, so 09:00 and 21:00
-                    // both print as 09:00:00.
-                    sw.WriteLine("{0:dd.MM.yy hh:mm:ss} {1}", DateTime.Now, message);
+                    sw.WriteLine("{0:dd.MM.yy HH:mm:ss} {1}", DateTime.Now, message);
                 }
             }
             catch (Exception ex)
@@ -126,7 +124,7 @@ namespace Elvedex.SYRELIN.Common.Helpers
                     FileAccess.Write))
                 using (var sw = new StreamWriter(fs))
                 {
-                    sw.WriteLine("{0:dd.MM.yy hh:mm:ss} {1}", DateTime.Now, message);
+                    sw.WriteLine("{0:dd.MM.yy HH:mm:ss} {1}", DateTime.Now, message);
                 }
             }
             catch (Exception ex)
@@ -180,7 +178,7 @@ namespace Elvedex.SYRELIN.Common.Helpers
                             // failure, with the plan name appended after " - ".
                             sw.WriteLine(string.Join("\r\n",
                                 keyValue.Value.Select(
-                                    x => string.Format("{0:dd.MM.yy hh:mm:ss} {1} - {2}", DateTime.Now, x,
+                                    x => string.Format("{0:dd.MM.yy HH:mm:ss} {1} - {2}", DateTime.Now, x,
                                         keyValue.Key))));
                         }
                     }
