@@ -9,8 +9,8 @@ namespace Elvedex.SYRELIN.Application.ViewModel.WorkDialogViewModels
 {
     /// <summary>
     /// The "Properties" page of the work dialog. For one work it holds a copy of the work's
-    /// properties, edited in the dialog and written back by SavePropertiesChanges; the resource
-    /// assignments are edited on Activity. For several works only the initiator and the executor
+    /// properties, edited in the dialog and written back by SavePropertiesChanges (the executor
+    /// through the work's ConstraintedResource). For several works only the initiator and the executor
     /// can be set for all of them; a resource with an empty id means "leave as it is".
     /// </summary>
     public class WorkPropertiesViewModel : BaseViewModel
@@ -24,6 +24,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel.WorkDialogViewModels
         private DateTime? _realStartTime;
         private DateTime? _realEndTime;
         private Resource _iniciator;
+        private Resource _resource;
         private int _priority;
         private bool _isStartTimeBlockedForCorrection;
         private bool _isEndTimeBlockedForCorrection;
@@ -51,6 +52,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel.WorkDialogViewModels
             _realStartTime = work.RealStartTime;
             _realEndTime = work.RealEndTime;
             _iniciator = work.Iniciator;
+            _resource = work.Resource;
             _priority = work.Priority;
             _isStartTimeBlockedForCorrection = work.IsStartTimeBlockedForCorrection;
             _isEndTimeBlockedForCorrection = work.IsEndTimeBlockedForCorrection;
@@ -161,6 +163,15 @@ namespace Elvedex.SYRELIN.Application.ViewModel.WorkDialogViewModels
             set { _iniciator = value; OnPropertyChanged(nameof(Iniciator)); }
         }
 
+        /// <summary>
+        /// The executor of one work.
+        /// </summary>
+        public Resource Resource
+        {
+            get => _resource;
+            set { _resource = value; OnPropertyChanged(nameof(Resource)); }
+        }
+
         public int Priority
         {
             get => _priority;
@@ -211,6 +222,8 @@ namespace Elvedex.SYRELIN.Application.ViewModel.WorkDialogViewModels
                 _work.Priority = Priority;
             if (!Equals(_work.Iniciator, Iniciator))
                 _work.Iniciator = Iniciator;
+            if (!Equals(_work.ConstraintedResource, Resource))
+                _work.ConstraintedResource = Resource;
             if (_work.RealStartTime != RealStartTime)
                 _work.RealStartTime = RealStartTime;
             if (_work.RealEndTime != RealEndTime)
