@@ -447,12 +447,13 @@ namespace Elvedex.SYRELIN.Application.ViewModel.Printing
             IsGoBackEnable = false;
 
             // A one-shot timer, because the period is Timeout.Infinite. Its callback runs on a
-            // thread-pool thread, not the UI thread.
+            // thread-pool thread, so the render is started on the gantt's dispatcher, where the
+            // worker then reports its progress and completion.
             _timer = new Timer(s =>
             {
                 //  because Settings.UserSettingsPath access to the file "user.config" that is locked when print called
                 IsGoBackEnable = true;
-                CreateDocumentAsync();
+                _gantt.Dispatcher.BeginInvoke(new Action(CreateDocumentAsync));
             }, null, 1000, Timeout.Infinite);
         }
 
