@@ -277,8 +277,6 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                 _planBackupManager = new PlanBackupManager(PlanInfo, dataBaseService, () => _allowSave);
                 _planBackupManager.Start();
             }
-
-            _ = InitPlanChatAsync();
         }
 
         /// <summary>
@@ -351,6 +349,8 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                 ShowChatCommand.SetStateWithUpdate(value);
                 OnPropertyChanged(nameof(ShowChat));
                 OnPropertyChanged(nameof(IsNotShowTemplateChat));
+                _ = InitPlanChatAsync();
+                _ = InitSelectedWorkChatAsync();
             }
         }
 
@@ -385,10 +385,14 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         }
 
         /// <summary>
-        /// The plan's own chat; like a work chat it is created on first open if the server has none.
+        /// The plan's own chat, made once the chat panel is shown; like a work chat it is created on
+        /// first open if the server has none.
         /// </summary>
         private async Task InitPlanChatAsync()
         {
+            if (PlanChat != null || !IsNotShowTemplateChat)
+                return;
+
             PlanChat = await NetworkChatViewModel.CreateAsync(_chatService, PlanInfo.Model);
             OnPropertyChanged(nameof(PlanChat));
         }
