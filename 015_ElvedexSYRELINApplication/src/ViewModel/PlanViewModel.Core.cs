@@ -601,6 +601,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             TaskItems.CollectionChanged -= TaskItemsCollectionChanged;
             UnsubscribeFromWorks();
             _planBackupManager?.Stop();
+            _ = _activeUserService.RemoveActiveUserAsync(PlanInfo.Model);
             CallEvent(DisposeEvent);
             if (!saveCommands)
             {
@@ -619,6 +620,10 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         public override async Task OnNavigatedAsync()
         {
             await base.OnNavigatedAsync();
+            if (IsPartialEditable)
+            {
+                await _activeUserService.AddActiveUserAsync(PlanInfo.Model);
+            }
             if (NavigationWorkGuid != Guid.Empty)
             {
                 SetSelection(NavigationWorkGuid);
@@ -1398,6 +1403,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             try
             {
                 await PlanInfo.SetPlanMainDataAsync(info.PlanMainData);
+                PlanInfo.SetProjectInfo();
                 if (info.IsUndoChanging)
                 {
                     foreach (PlanSettingsWorkState state in info.PlanSettingsWorkState)
