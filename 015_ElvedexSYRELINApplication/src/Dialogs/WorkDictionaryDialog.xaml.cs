@@ -22,6 +22,8 @@ namespace Elvedex.SYRELIN.Application.Dialogs
             InitializeComponent();
             _viewModel = new WorkDictionaryViewModel(workDictionary, resources, isEditMode, workDictionaryPermission);
             ExecutorColumn.ItemsSource = resources.ToList();
+            // Only the record columns follow IsReadOnly: in pick mode the works are still ticked.
+            NameColumn.IsReadOnly = EffortColumn.IsReadOnly = ExecutorColumn.IsReadOnly = _viewModel.IsReadOnly;
             Title = LocalizationResources.WorkFromDictionary;
             DataContext = _viewModel;
         }

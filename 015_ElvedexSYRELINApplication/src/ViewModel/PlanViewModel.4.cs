@@ -846,7 +846,9 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                             TaskItems.Add(task);
                         }
 
-                        // The view is rebound once, after all imported works are added.
+                        // The view is rebound once, after all imported works are added, to a
+                        // gantt model rebuilt over them.
+                        CreateGanttModel();
                         CallEvent(RebindEvent);
                     }
                 }

@@ -254,7 +254,8 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             _workDictionaryPermission = userInfo.GetPermission<WorkDictionaryPermission>();
             _templatesPermission = userInfo.GetPermission<TemplatesPermission>();
 
-            TaskItems = await PlanInfo.GetTaskItemsAsync();
+            // The editor's own list: its collection handler copies added works into PlanInfo.TaskItems.
+            TaskItems = new ObservableCollection<WorkViewModel>(await PlanInfo.GetTaskItemsAsync());
             TopTaskItems = new ObservableCollection<WorkViewModel>(TaskItems.Where(task => task.IndentLevel <= 0));
             PlanCustomFields = _planList?.PlanCustomFields ?? new ObservableCollection<PlanCustomFieldViewModel>();
 
@@ -269,6 +270,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             _allGivenTaskForCurrentUser = await _taskService.GetAllTasksForCurrentUserAsync();
             SubscribeToTaskItems();
             CreateGanttModel();
+            await LoadSubplansAsync();
             PlanInfo.IsOpened = true;
 
             var dataBaseService = Services.GetService<IDataBaseService>();
@@ -545,12 +547,13 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             CallEvent(SaveUISettings);
             UnsubscribeFromWorks();
             await PlanInfo.LoadProjectAsync(plan);
-            TaskItems = await PlanInfo.GetTaskItemsAsync();
+            TaskItems = new ObservableCollection<WorkViewModel>(await PlanInfo.GetTaskItemsAsync());
             // IsPartialEditable, reset below, is counted again from the new top works.
             TopTaskItems = new ObservableCollection<WorkViewModel>(TaskItems.Where(task => task.IndentLevel <= 0));
             SubscribeToWorks();
             SubscribeToTaskItems();
             CreateGanttModel();
+            await LoadSubplansAsync();
             _isPartialEditable = null;
             UndoRedoManager.UndoRedoManager.Instance().Clear();
             OnPropertyChanged(nameof(TaskItems));
@@ -1027,8 +1030,9 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         private async Task OnAddSubplanAsync()
         {
             PlanSelectionViewModel selection = await PlanSelectionViewModel.CreateAsync(GetExcludedPlanIds(), IsTemplate);
-            SelectPlan?.Invoke(this, new EventArg<PlanSelectionViewModel>(selection));
-            ShortPlanViewModel subplan = await GetSelectedPlanAsync(selection);
+            var args = new EventArg<PlanSelectionViewModel>(selection);
+            SelectPlan?.Invoke(this, args);
+            ShortPlanViewModel subplan = await GetSelectedPlanAsync(args.Data);
             if (subplan == null || subplan.SaveId == PlanInfo.SaveId)
                 return;
 
@@ -1058,8 +1062,9 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         private async Task AddTasksFromPlanAsync(bool fromTemplate)
         {
             PlanSelectionViewModel selection = await PlanSelectionViewModel.CreateAsync(GetExcludedPlanIds(), IsTemplate, fromTemplate);
-            SelectPlan?.Invoke(this, new EventArg<PlanSelectionViewModel>(selection));
-            ShortPlanViewModel source = await GetSelectedPlanAsync(selection);
+            var args = new EventArg<PlanSelectionViewModel>(selection);
+            SelectPlan?.Invoke(this, args);
+            ShortPlanViewModel source = await GetSelectedPlanAsync(args.Data);
             if (source == null)
                 return;
 
@@ -1093,7 +1098,8 @@ namespace Elvedex.SYRELIN.Application.ViewModel
 
         private async Task<ShortPlanViewModel> GetSelectedPlanAsync(PlanSelectionViewModel selection)
         {
-            if (selection.SelectedPlan == null)
+            // Null when PlanView's dialog was cancelled.
+            if (selection?.SelectedPlan == null)
                 return null;
             return PlanListViewModel.ActualPlans.FirstOrDefault(plan => plan.SaveId == selection.SelectedPlan.Id)
                    ?? await ShortPlanViewModel.CreateAsync(selection.SelectedPlan, Services);
@@ -1102,6 +1108,22 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         private bool TryToAddSubplanId(WorkViewModel work)
         {
             return _subplansIDs.Add(work.SubPlanId);
+        }
+
+        /// <summary>
+        /// Открытие и обновление плана загружают подпланы его корневых работ подпланов, как их
+        /// добавление.
+        /// </summary>
+        private async Task LoadSubplansAsync()
+        {
+            _subplansIDs.Clear();
+            foreach (WorkViewModel work in TaskItems.Where(task => task.IsSubPlanRoot).ToList())
+            {
+                if (TryToAddSubplanId(work))
+                {
+                    await LoadSubplanAsync(work, work.PlanActivity?.SortOrder ?? work.TaskID, true);
+                }
+            }
         }
 
         private Task<Plan> GetSubplanAsync(string subPlanId, bool needReference)
@@ -1349,7 +1371,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             List<IPlanActivity> movable = activities.Where(act => !act.IsProjectActivity && CanMove(act, includeCompletingTasks)).ToList();
             if (movable.Count == 0)
                 return;
-            ((BasePlanGantt)GanttModel).LevelResources(includeCompletingTasks, start);
+            ((BasePlanGantt)GanttModel).LevelResources(includeCompletingTasks, start, movable);
         }
 
         private async void SetAutoPlanModeAsync(RadioButtonViewModel button)

@@ -276,8 +276,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             _basePlans.CollectionChanged += OnBasePlansChanged;
             PlanStages = new PlanStagesViewModel(plan.PlanStages);
 
-            _taskItems = null;
-            WorkDictionary.Clear();
+            _taskItems = new ObservableCollection<WorkViewModel>((plan.TaskItems ?? new ObservableCollection<Work>()).Select(work => new WorkViewModel(work, this)));
             SynchTaskItems();
             UpdateCustomFieldList(plan.PlanCustomFields.Select(field => new PlanCustomFieldViewModel(field)));
             UpdateComplitePercent();
@@ -285,37 +284,16 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         }
 
         /// <summary>
-        /// Brings TaskItems in line with the plan's works: a work keeps its view model, a new work
-        /// gets one, a removed work loses it.
+        /// Brings the plan's works (Model.TaskItems, WorkDictionary) in line with TaskItems, in
+        /// their order: the editor, the import and the backup change the view models, then call it.
         /// </summary>
         public void SynchTaskItems()
         {
-            if (_taskItems == null)
+            Model.TaskItems = new ObservableCollection<Work>(_taskItems.Select(item => item.Model));
+            WorkDictionary.Clear();
+            foreach (WorkViewModel item in _taskItems)
             {
-                _taskItems = new ObservableCollection<WorkViewModel>();
-            }
-
-            var works = Model.TaskItems ?? new ObservableCollection<Work>();
-            var workIds = new HashSet<Guid>(works.Select(work => work.GuidId));
-            foreach (WorkViewModel removed in _taskItems.Where(item => !workIds.Contains(item.GuidId)).ToList())
-            {
-                _taskItems.Remove(removed);
-                WorkDictionary.Remove(removed.GuidId.ToString());
-            }
-
-            for (int i = 0; i < works.Count; i++)
-            {
-                Work work = works[i];
-                if (!WorkDictionary.TryGetValue(work.GuidId.ToString(), out WorkViewModel item))
-                {
-                    item = new WorkViewModel(work, this);
-                    WorkDictionary[work.GuidId.ToString()] = item;
-                    _taskItems.Insert(Math.Min(i, _taskItems.Count), item);
-                }
-                else if (_taskItems.IndexOf(item) != i)
-                {
-                    _taskItems.Move(_taskItems.IndexOf(item), i);
-                }
+                WorkDictionary[item.GuidId.ToString()] = item;
             }
 
             OnPropertyChanged(nameof(TaskItems));
@@ -579,7 +557,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                 Plan basePlan = await _planService.GetPlanAsync(data.SelectedBasePlan.Id);
                 if (basePlan != null)
                 {
-                    Model.TaskItems = new ObservableCollection<Work>(basePlan.TaskItems.Select(work => (Work)work.Clone()));
+                    _taskItems = new ObservableCollection<WorkViewModel>(basePlan.TaskItems.Select(work => new WorkViewModel((Work)work.Clone(), this)));
                 }
             }
 

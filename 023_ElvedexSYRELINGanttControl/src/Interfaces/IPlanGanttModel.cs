@@ -213,9 +213,9 @@ namespace Elvedex.SYRELIN.GanttControl.Interfaces
 
         /// <summary>
         /// Levels resource usage from start; includeCompletingTasks says whether tasks that are
-        /// being completed take part.
+        /// being completed take part; movable, when given, holds the only tasks that may move.
         /// </summary>
-        void LevelResources(Boolean includeCompletingTasks, DateTime start);
+        void LevelResources(Boolean includeCompletingTasks, DateTime start, ICollection<IPlanActivity> movable = null);
 
         Boolean AdjustDurationOnAssignment { get; set; }
         

@@ -220,7 +220,7 @@ namespace Elvedex.SYRELIN.GanttControl.Models
             return d;
         }
 
-        public virtual void LevelResources(bool includeCompletingTasks, DateTime start)
+        public virtual void LevelResources(bool includeCompletingTasks, DateTime start, ICollection<IPlanActivity> movable = null)
         {
             if (!AllActivities.Any())
                 return;
@@ -282,9 +282,9 @@ namespace Elvedex.SYRELIN.GanttControl.Models
                         }
 
                         // Tasks with progress are moved only when includeCompletingTasks is set,
-                        // but their booking is still recorded below so later tasks queue behind
-                        // them.
-                        if (includeCompletingTasks || item.Progress == 0.0)
+                        // and only the given movable ones when a list is given, but their booking
+                        // is still recorded below so later tasks queue behind them.
+                        if ((includeCompletingTasks || item.Progress == 0.0) && (movable == null || movable.Contains(item)))
                             if (theFirstPossibleStart != item.Start)
                             {
                                 // PreferredStart is set along with Start, so the leveled time is
