@@ -17,9 +17,8 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
     [Collection(nameof(ResourceCache))]
     public class ShortPlanViewModelWorksTests
     {
-        private static async Task<(PilotServices Pilot, ShortPlanViewModel Plan)> OpenAsync(params string[] works)
+        private static async Task<ShortPlanViewModel> OpenAsync(PilotServices pilot, params string[] works)
         {
-            var pilot = await PilotServices.CreateAsync();
             var plan = new Plan
             {
                 ProjectName = "Bridge", AutorId = new ResourceId(pilot.Admin.Id, ResourceRole.Resource), State = PlanState.Planned,
@@ -30,13 +29,14 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
                 plan.TaskItems.Add(new Work { TaskId = i + 1, TaskName = works[i], StartTime = new DateTime(2024, 3, 4 + i) });
             }
             await pilot.Get<IPlanService>().CreatePlanAsync(plan);
-            return (pilot, await ShortPlanViewModel.CreateAsync(await pilot.Get<IPlanService>().GetPlanAsync(plan.SaveId), pilot.Services));
+            return await ShortPlanViewModel.CreateAsync(await pilot.Get<IPlanService>().GetPlanAsync(plan.SaveId), pilot.Services);
         }
 
         [Fact]
         public async Task AddedAndRemovedWorksAreSavedInTheirOrder()
         {
-            var (pilot, plan) = await OpenAsync("Survey", "Design", "Build");
+            var pilot = await PilotServices.CreateAsync();
+            ShortPlanViewModel plan = await OpenAsync(pilot, "Survey", "Design", "Build");
             plan.TaskItems.Insert(1, new WorkViewModel(new Work { TaskId = 4, TaskName = "Permit" }, plan));
             plan.TaskItems.Remove(plan.TaskItems.Single(work => work.TaskName == "Design"));
             plan.SynchTaskItems();
@@ -56,12 +56,31 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
         [Fact]
         public async Task WorkAddedInTheEditorReachesThePlanOnce()
         {
-            var (pilot, plan) = await OpenAsync("Survey");
+            var pilot = await PilotServices.CreateAsync();
+            ShortPlanViewModel plan = await OpenAsync(pilot, "Survey");
             PlanViewModel editor = await PlanViewModel.CreateAsync(plan, false, pilot.Services);
 
             editor.TaskItems.Add(new WorkViewModel(new Work { TaskId = 2, TaskName = "Design" }, plan));
 
             Assert.Equal(new[] { "Survey", "Design" }, plan.TaskItems.Select(work => work.TaskName));
+        }
+
+        /// <summary>
+        /// Job 3.1: opening a plan shows the works of its sub-plan under the sub-plan's root work; they are not the plan's own.
+        /// </summary>
+        [Fact]
+        public async Task OpenedPlanShowsItsSubplansWorks()
+        {
+            var pilot = await PilotServices.CreateAsync();
+            ShortPlanViewModel subplan = await OpenAsync(pilot, "Foundation");
+            ShortPlanViewModel plan = await OpenAsync(pilot, "Survey");
+            plan.TaskItems[0].SubPlanId = subplan.SaveId;
+            plan.SynchTaskItems();
+
+            PlanViewModel editor = await PlanViewModel.CreateAsync(plan, false, pilot.Services);
+
+            Assert.Equal(new[] { "Foundation" }, editor.TaskItems.Skip(1).Select(work => work.TaskName));
+            Assert.Single(plan.TaskItems);
         }
     }
 }
