@@ -12,7 +12,7 @@ using Xunit;
 namespace SYRELIN.Tests.ElvedexSYRELINApplication
 {
     /// <summary>
-    /// Jobs 3.2, 3.4, 3.5: works added to and removed from the plan's view models reach the saved plan.
+    /// Jobs 3.1, 3.2, 3.4, 3.5: works added to and removed from the plan's view models reach the saved plan; the editor shows sub-plans.
     /// </summary>
     [Collection(nameof(ResourceCache))]
     public class ShortPlanViewModelWorksTests
