@@ -100,9 +100,9 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         public List<ShortPlanViewModel> Groups { get; private set; } = new List<ShortPlanViewModel>();
 
         /// <summary>
-        /// Строки таблицы: при группировке - строка группы, за ней её планы; иначе показанные планы.
+        /// Строки таблицы: при группировке - группы (их планы - дочерние строки); иначе показанные планы.
         /// </summary>
-        public IList<ShortPlanViewModel> TableRows => Groups.Any() ? Groups.SelectMany(group => group.PlanList.Prepend(group)).ToList() : FiltredProjects;
+        public IList<ShortPlanViewModel> TableRows => Groups.Any() ? Groups : FiltredProjects;
 
         /// <summary>
         /// Группировка планов; установка группирует заново, как команда группировки.

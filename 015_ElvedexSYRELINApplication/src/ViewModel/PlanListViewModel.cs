@@ -147,7 +147,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         /// Выделенные планы.
         /// </summary>
         private ObservableCollection<ShortPlanViewModel> _selectedPlans;
-        private bool _needRefreshOnNavigated;
+        private bool _needRefreshOnNavigated = true;
         private CancellableTask _updateFinancialContourTask;
         private ObservableCollection<PlanCustomFieldViewModel> _planCustomFields;
 

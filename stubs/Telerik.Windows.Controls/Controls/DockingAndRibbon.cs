@@ -18,6 +18,21 @@ namespace Telerik.Windows.Controls
     /// </summary>
     public class RadDocking : ItemsControl
     {
+        /// <summary>
+        /// A plain template: the docked containers (the items) on the right, the DocumentHost filling the rest.
+        /// </summary>
+        public RadDocking()
+        {
+            FrameworkElementFactory panel = new FrameworkElementFactory(typeof(DockPanel));
+            FrameworkElementFactory items = new FrameworkElementFactory(typeof(ItemsPresenter));
+            items.SetValue(DockPanel.DockProperty, Dock.Right);
+            FrameworkElementFactory documentHost = new FrameworkElementFactory(typeof(ContentPresenter));
+            documentHost.SetValue(ContentPresenter.ContentProperty, new TemplateBindingExtension(DocumentHostProperty));
+            panel.AppendChild(items);
+            panel.AppendChild(documentHost);
+            Template = new ControlTemplate(typeof(RadDocking)) { VisualTree = panel };
+        }
+
         public static readonly DependencyProperty DocumentHostProperty =
             DependencyProperty.Register("DocumentHost", typeof(object), typeof(RadDocking), new PropertyMetadata(null));
 
