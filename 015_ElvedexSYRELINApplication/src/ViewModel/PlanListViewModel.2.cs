@@ -325,9 +325,10 @@ namespace Elvedex.SYRELIN.Application.ViewModel
 			await _planService.CreatePlanAsync(plan);
 			ActualPlans.Add(planViewModel);
 			ActualPlansInfo.Add(new PlanInfoViewModel(planViewModel));
-			// The actual state filter is selected so the new plan is visible before it is
-			// selected.
+			// The actual state filter is selected and the list filtered again, so the new plan is
+			// visible before it is selected.
 			_actualStateFilter.SetSelected();
+			await FilterPlansAsync();
 
 			RaiseNeedSelectPlan(planViewModel);
 		}
@@ -347,6 +348,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
 			await _planService.UpdatePlanStateAsync(plan);
 			(await GetTemplatesAsync()).Add(planViewModel);
 			(await GetTemplateInfoDictionaryAsync(Services)).Add(new PlanInfoViewModel(planViewModel));
+			await FilterPlansAsync();
 
 			RaiseNeedSelectPlan(planViewModel);
 		}
@@ -426,6 +428,54 @@ namespace Elvedex.SYRELIN.Application.ViewModel
 				project.Tasks.Add(task);
 			}
 			return project;
+		}
+
+		/// <summary>
+		/// Экспорт выделенного плана в файл .syrelin, путь к которому даёт представление.
+		/// </summary>
+		private async Task ExportSelectedPlanAsync()
+		{
+			var arg = new EventArg<string>(null);
+			ExportPlan(this, arg);
+			if (arg.Data == null)
+				return;
+			// The plan is read again, so the finance stripping of the export leaves the shown plan as it is.
+			Plan plan = await _planService.GetPlanAsync(SelectedPlan.Model.SaveId);
+			var serializablePlan = new SerializablePlan(plan, PlanCustomFields.Select(x => x.Model).ToList(),
+				await _customFieldsService.GetCustomFieldsForPlan(plan.SaveId), _dataBaseService.GetDataBaseName(), Helper.GetSyrelinVersion());
+			_planFileService.SavePlanToFile(arg.Data, PermissionHelper.SetFinancePermissionForExport(ResourceCache.CurrentUserInfo.GetPermission<FinancePermission>(), serializablePlan));
+		}
+
+		/// <summary>
+		/// Импорт плана из файла, путь к которому даёт представление: .syrelin - новым планом
+		/// (шаблоном), XML MS Project - через SetProjectMappingAsync.
+		/// </summary>
+		private async Task ImportPlanFromFileAsync()
+		{
+			var arg = new EventArg<string>(null);
+			ImportPlan(this, arg);
+			if (arg.Data == null)
+				return;
+			if (!arg.Data.EndsWith(".syrelin", StringComparison.OrdinalIgnoreCase))
+			{
+				await SetProjectMappingAsync(File.ReadAllText(arg.Data));
+				return;
+			}
+			SerializablePlan serializablePlan = _planFileService.GetPlanFromFile(arg.Data);
+			PermissionHelper.SetFinancePermissionForImport(ResourceCache.CurrentUserInfo.GetPermission<FinancePermission>(), serializablePlan);
+			PermissionHelper.SetCustomFieldPermissionForImport(ResourceCache.CurrentUserInfo.GetPermission<CustomFieldsPermission>(), serializablePlan);
+			Plan plan = serializablePlan.GetAdjustedForDataBasePlan(_dataBaseService.GetDataBaseName(), ResourceCache.CurrentUser,
+				ResourceCache.AllResourcesList, PlanCustomFields.Select(x => x.Model).ToList());
+			if (!RenamePlanIfNeeded(plan, new HashSet<string>(await PlanCollectionByStateAsync(plan.State))))
+				return;
+			CorrectSubPlans(plan);
+			CorrectTaskJournals(plan);
+			ShortPlanViewModel planViewModel = await ShortPlanViewModel.CreateAsync(plan, Services, null, this);
+			if (planViewModel.IsTemplate)
+				await AddTemplateAsync(planViewModel, plan);
+			else
+				await AddActualPlanAsync(planViewModel, plan);
+			await _customFieldsService.SaveCustomFieldsForPlan(plan.SaveId, serializablePlan.CustomFields);
 		}
 
         private async Task SetProjectMappingAsync(string xml)

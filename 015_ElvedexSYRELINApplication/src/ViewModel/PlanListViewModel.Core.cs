@@ -752,11 +752,11 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             param => AnyPlanSelected && NavigatedOrSelectedPlans.All(plan => plan.State == PlanState.Booked)));
 
         public CommandViewModel ExportPlanCommand => _onExportPlanCommand ?? (_onExportPlanCommand = new CommandViewModel(
-            _commandsFactory.CreateRelayCommand(param => ExportPlan(this, new EventArg<string>(null)), param => SelectedPlans.Count == 1),
+            _commandsFactory.CreateAsyncRelayCommand(ExportSelectedPlanAsync, () => SelectedPlans.Count == 1, GetType().FullName, nameof(ExportPlanCommand)),
             Resources.ExportToPilot, "Export"));
 
         public CommandViewModel ImportPlanCommand => _importPlanCommand ?? (_importPlanCommand = new CommandViewModel(
-            _commandsFactory.CreateRelayCommand(param => ImportPlan(this, new EventArg<string>(null)), param => CanChangeViewState && IsEditable),
+            _commandsFactory.CreateAsyncRelayCommand(ImportPlanFromFileAsync, () => CanChangeViewState && IsEditable, GetType().FullName, nameof(ImportPlanCommand)),
             ResourceHelper.PlanToProject(Resources.ImportPlan, Resources.ImportPlanNetwork), "Import"));
 
         public CommandViewModel ExportAllPlansToMsProjectCommand => _exportAllPlansToMsProjectCommand ?? (_exportAllPlansToMsProjectCommand = new CommandViewModel(
@@ -1010,6 +1010,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                 foreach (ShortPlanViewModel plan in list)
                 {
                     await _planService.MovePlanToDeletedAsync(plan.Model);
+                    plan.Model.IsDeleted = true;
                     RemoveFromLists(plan);
                     if (DeletedPlansWasLoaded)
                     {
@@ -1036,6 +1037,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                     {
                         _planService.CheckPlanIn(transaction);
                     }
+                    plan.Model.IsDeleted = false;
                     RemoveFromLists(plan);
                     AddToList(plan, plan.State);
                 }
