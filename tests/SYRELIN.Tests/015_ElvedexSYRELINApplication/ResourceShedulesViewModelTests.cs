@@ -48,5 +48,23 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
             Assert.Equal(new[] { "Standard", "Standard 1" }, saved.Select(schedule => schedule.Name));
             Assert.Contains(saved, schedule => schedule.Id == added.Id);
         }
+
+        /// <summary>
+        /// Job 4.2: on a database with no calendar yet the dialog opens with none selected, and the
+        /// first calendar added in it is stored.
+        /// </summary>
+        [Fact]
+        public async Task FirstCalendarIsAddedWhereThereIsNone()
+        {
+            var scheduleService = (await PilotServices.CreateAsync()).Get<IScheduleService>();
+            var viewModel = new ResourceShedulesViewModel(ResourceCache.AllowedResourcesList,
+                new ObservableCollection<SheduleViewModel>((await scheduleService.GetResourceWorkSchedulesAsync()).Select(schedule => new SheduleViewModel(schedule))), scheduleService);
+            Assert.Null(viewModel.SelectedShedule);
+
+            viewModel.Shedules.Add(new SheduleViewModel { Id = Guid.NewGuid(), Name = viewModel.SheduleName });
+            await viewModel.SaveSchedulesAsync();
+
+            Assert.Equal(new[] { viewModel.SheduleName }, (await scheduleService.GetResourceWorkSchedulesAsync()).Select(schedule => schedule.Name));
+        }
     }
 }

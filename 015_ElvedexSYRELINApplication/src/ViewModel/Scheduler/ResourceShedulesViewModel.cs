@@ -112,7 +112,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel.Scheduler
                 }
                 else
                 {
-                    SelectedShedule = Shedules.First();
+                    SelectedShedule = Shedules.FirstOrDefault();
                 }
             }
             else
