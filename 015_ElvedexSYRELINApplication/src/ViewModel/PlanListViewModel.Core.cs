@@ -56,6 +56,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         private CommandViewModel _customFieldsCommand;
         private CommandViewModel _resourceSchedulersCommand;
         private CommandViewModel _importPlanCommand;
+        private CommandViewModel _showResourceLoadsCommand;
         private System.Windows.Input.ICommand _rollbackCommand;
 
         #endregion
@@ -779,6 +780,13 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         public CommandViewModel CustomFieldsCommand => _customFieldsCommand ?? (_customFieldsCommand = new CommandViewModel(
             _commandsFactory.CreateRelayCommand(param => OpenCustomFieldsDialog()),
             Resources.NewCustomizableField, "CustomFields"));
+
+        /// <summary>
+        /// Загрузка всех ресурсов по всем планам (ResourceLoadsDialog, который открывает представление).
+        /// </summary>
+        public CommandViewModel ShowResourceLoadsCommand => _showResourceLoadsCommand ?? (_showResourceLoadsCommand = new CommandViewModel(
+            _commandsFactory.CreateRelayCommand(() => ShowResourceLoadsEvent?.Invoke(this, new EventArg<bool>(true))),
+            Resources.EmployeesLoad, "ResourcesLoad"));
 
         public CommandViewModel ResourceSchedulersCommand => _resourceSchedulersCommand ?? (_resourceSchedulersCommand = new CommandViewModel(
             _commandsFactory.CreateRelayCommand(async param =>
