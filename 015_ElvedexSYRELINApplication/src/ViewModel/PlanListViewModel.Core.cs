@@ -56,6 +56,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         private CommandViewModel _customFieldsCommand;
         private CommandViewModel _resourceSchedulersCommand;
         private CommandViewModel _importPlanCommand;
+        private CommandViewModel _showResourceLoadsCommand;
         private System.Windows.Input.ICommand _rollbackCommand;
 
         #endregion
@@ -100,9 +101,9 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         public List<ShortPlanViewModel> Groups { get; private set; } = new List<ShortPlanViewModel>();
 
         /// <summary>
-        /// Строки таблицы: при группировке - строка группы, за ней её планы; иначе показанные планы.
+        /// Строки таблицы: при группировке - группы (их планы - дочерние строки); иначе показанные планы.
         /// </summary>
-        public IList<ShortPlanViewModel> TableRows => Groups.Any() ? Groups.SelectMany(group => group.PlanList.Prepend(group)).ToList() : FiltredProjects;
+        public IList<ShortPlanViewModel> TableRows => Groups.Any() ? Groups : FiltredProjects;
 
         /// <summary>
         /// Группировка планов; установка группирует заново, как команда группировки.
@@ -752,11 +753,11 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             param => AnyPlanSelected && NavigatedOrSelectedPlans.All(plan => plan.State == PlanState.Booked)));
 
         public CommandViewModel ExportPlanCommand => _onExportPlanCommand ?? (_onExportPlanCommand = new CommandViewModel(
-            _commandsFactory.CreateRelayCommand(param => ExportPlan(this, new EventArg<string>(null)), param => SelectedPlans.Count == 1),
+            _commandsFactory.CreateAsyncRelayCommand(ExportSelectedPlanAsync, () => SelectedPlans.Count == 1, GetType().FullName, nameof(ExportPlanCommand)),
             Resources.ExportToPilot, "Export"));
 
         public CommandViewModel ImportPlanCommand => _importPlanCommand ?? (_importPlanCommand = new CommandViewModel(
-            _commandsFactory.CreateRelayCommand(param => ImportPlan(this, new EventArg<string>(null)), param => CanChangeViewState && IsEditable),
+            _commandsFactory.CreateAsyncRelayCommand(ImportPlanFromFileAsync, () => CanChangeViewState && IsEditable, GetType().FullName, nameof(ImportPlanCommand)),
             ResourceHelper.PlanToProject(Resources.ImportPlan, Resources.ImportPlanNetwork), "Import"));
 
         public CommandViewModel ExportAllPlansToMsProjectCommand => _exportAllPlansToMsProjectCommand ?? (_exportAllPlansToMsProjectCommand = new CommandViewModel(
@@ -779,6 +780,13 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         public CommandViewModel CustomFieldsCommand => _customFieldsCommand ?? (_customFieldsCommand = new CommandViewModel(
             _commandsFactory.CreateRelayCommand(param => OpenCustomFieldsDialog()),
             Resources.NewCustomizableField, "CustomFields"));
+
+        /// <summary>
+        /// Загрузка всех ресурсов по всем планам (ResourceLoadsDialog, который открывает представление).
+        /// </summary>
+        public CommandViewModel ShowResourceLoadsCommand => _showResourceLoadsCommand ?? (_showResourceLoadsCommand = new CommandViewModel(
+            _commandsFactory.CreateRelayCommand(() => ShowResourceLoadsEvent?.Invoke(this, new EventArg<bool>(true))),
+            Resources.EmployeesLoad, "ResourcesLoad"));
 
         public CommandViewModel ResourceSchedulersCommand => _resourceSchedulersCommand ?? (_resourceSchedulersCommand = new CommandViewModel(
             _commandsFactory.CreateRelayCommand(async param =>
@@ -1010,6 +1018,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                 foreach (ShortPlanViewModel plan in list)
                 {
                     await _planService.MovePlanToDeletedAsync(plan.Model);
+                    plan.Model.IsDeleted = true;
                     RemoveFromLists(plan);
                     if (DeletedPlansWasLoaded)
                     {
@@ -1036,6 +1045,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                     {
                         _planService.CheckPlanIn(transaction);
                     }
+                    plan.Model.IsDeleted = false;
                     RemoveFromLists(plan);
                     AddToList(plan, plan.State);
                 }
