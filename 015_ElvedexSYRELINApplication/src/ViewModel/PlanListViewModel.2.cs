@@ -516,7 +516,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
 					continue;
 				var work = new WorkViewModel(new Work
 				{
-					TaskId = plan.TaskItems.Count + 1,
+					TaskId = planViewModel.TaskItems.Count + 1,
 					TaskName = projectTask.TaskName,
 					// здесь корректируем время начала работы из-за ограничений Жесткая дата и С учетом зависимостей
 					PreferredStartTime = DateTimeExtendion.GetMin(projectTask.PreferredStartTime, projectTask.StartDate),
