@@ -4,7 +4,6 @@ using Elvedex.SYRELIN.Application.ViewModel;
 using Elvedex.SYRELIN.CommonInterfaces;
 using Elvedex.SYRELIN.Data.Models;
 using Elvedex.SYRELIN.Data.Models.PlanAttributes;
-using Elvedex.SYRELIN.Data.Models.Shedule;
 using Elvedex.SYRELIN.DatabaseCache;
 using Elvedex.SYRELIN.WpfTools.Commands;
 using SYRELIN.Tests.PilotIceServices;
@@ -21,11 +20,7 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
         private static async Task<(PilotServices pilot, PlanViewModel editor)> OpenAsync()
         {
             var pilot = await PilotServices.CreateAsync();
-            var planService = pilot.Get<IPlanService>();
-            var plan = new Plan { ProjectName = "Bridge", AutorId = new ResourceId(pilot.Admin.Id, ResourceRole.Resource), State = PlanState.Planned, Calendar = new PlanShedule() };
-            plan.TaskItems.Add(new Work { TaskId = 1, TaskName = "Design", StartTime = new DateTime(2024, 3, 4, 9, 0, 0) });
-            await planService.CreatePlanAsync(plan);
-            ShortPlanViewModel shortPlan = await ShortPlanViewModel.CreateAsync(await planService.GetPlanAsync(plan.SaveId), pilot.Services);
+            ShortPlanViewModel shortPlan = await ShortPlanViewModelWorksTests.OpenAsync(pilot, "Design");
             return (pilot, await PlanViewModel.CreateAsync(shortPlan, false, pilot.Services));
         }
 

@@ -17,7 +17,7 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
     [Collection(nameof(ResourceCache))]
     public class ShortPlanViewModelWorksTests
     {
-        private static async Task<ShortPlanViewModel> OpenAsync(PilotServices pilot, params string[] works)
+        internal static async Task<ShortPlanViewModel> OpenAsync(PilotServices pilot, params string[] works)
         {
             var plan = new Plan
             {
