@@ -337,16 +337,16 @@ namespace Elvedex.SYRELIN.Application.ViewModel.Scheduler
         }
 
         /// <summary> Сохраняет в БД все календари </summary>
-        public System.Threading.Tasks.Task SaveSchedulesAsync()
+        public async System.Threading.Tasks.Task SaveSchedulesAsync()
         {
             // Saves the models of the calendars currently in the list. Removed calendars are
             // simply absent.
             var shedules = Shedules.Select(schedule => schedule.Model).ToList();
-            _scheduleService.SaveResourceWorkSchedulesAsync(shedules);
-            // The handler is detached once saving starts, so later changes to the list no longer
+            await _scheduleService.SaveResourceWorkSchedulesAsync(shedules);
+            // The handler is detached once saved, so later changes to the list no longer
             // rebind calendars to it.
             Shedules.CollectionChanged -= OnCollectionSheduleChanged;
-            return ResourceCache.RefreshResourcesAsync();
+            await ResourceCache.RefreshResourcesAsync();
         }
 
         /// <summary> Восстанавливает сохраненные календари </summary>
