@@ -133,6 +133,15 @@ namespace Elvedex.SYRELIN.Application.ViewModel.WorkDialogViewModels
             }
         }
 
+        /// <summary>
+        /// The effort in hours, as the page's hours field shows it.
+        /// </summary>
+        public double EffortHours
+        {
+            get => Effort.TotalHours;
+            set => Effort = TimeSpan.FromHours(value);
+        }
+
         public double ComplitePercent
         {
             get => _complitePercent;
