@@ -48,7 +48,7 @@ namespace Elvedex.SYRELIN.Application.Helpers
 		/// <summary>
 		/// Текущая культура интерфейса.
 		/// </summary>
-		public static CultureInfo CurrentCulture => GetCurrentCultureByName(Properties.Settings.Default.CurrentCulture);
+		public static CultureInfo CurrentCulture => GetCurrentCulture();
 
 		/// <summary>
 		/// Возвращает команду для открытия окна настроек.

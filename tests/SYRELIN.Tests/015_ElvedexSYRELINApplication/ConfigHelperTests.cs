@@ -39,5 +39,28 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
                 Resources.Culture = resourcesCulture;
             }
         }
+
+        /// <summary>
+        /// Job 8.2: with no language saved, the settings dialog offers the one in use, so saving its
+        /// other settings keeps that language at the next start.
+        /// </summary>
+        [Fact]
+        public void SettingsDialogOffersTheCultureInUseWhenNoneIsSaved()
+        {
+            string saved = Settings.Default.CurrentCulture;
+            CultureInfo uiCulture = CultureInfo.CurrentUICulture;
+            try
+            {
+                Settings.Default.CurrentCulture = string.Empty;
+                CultureInfo.CurrentUICulture = new CultureInfo("ru-RU");
+
+                Assert.Equal("ru-RU", ConfigHelper.CurrentCulture.Name);
+            }
+            finally
+            {
+                Settings.Default.CurrentCulture = saved;
+                CultureInfo.CurrentUICulture = uiCulture;
+            }
+        }
     }
 }
