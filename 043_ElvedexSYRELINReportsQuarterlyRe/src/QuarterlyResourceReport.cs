@@ -952,9 +952,7 @@ namespace Elvedex.SYRELIN.Reports.QuarterlyReport
             using (var stream = new FileStream(fileName, FileMode.Create, FileAccess.Write))
             using (var writer = new StreamWriter(stream))
             {
-                // hh is the 12-hour clock with no AM/PM marker, so morning and evening times print
-                // the same.
-                writer.WriteLine($"{DateTime.Now:dd.MM.yy hh:mm:ss} {JsonConvert.SerializeObject(_reportLogRecords)}");
+                writer.WriteLine($"{DateTime.Now:dd.MM.yy HH:mm:ss} {JsonConvert.SerializeObject(_reportLogRecords)}");
             }
         }
     }

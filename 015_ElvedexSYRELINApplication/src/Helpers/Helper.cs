@@ -533,9 +533,7 @@ namespace Elvedex.SYRELIN.Application.Helpers
             {
                 using (StreamWriter streamWriter = new StreamWriter(fs))
                 {
-                    // The "hh" format is a 12-hour clock with no AM/PM marker, so morning and
-                    // evening times with the same digits look the same.
-                    streamWriter.WriteLine("{0:dd.MM.yy hh:mm:ss} {1}", DateTime.Now, message);
+                    streamWriter.WriteLine("{0:dd.MM.yy HH:mm:ss} {1}", DateTime.Now, message);
                 }
             }
         }
