@@ -889,6 +889,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             if (arg.Data == null)
                 return;
             await plan.SetPlanMainDataAsync(arg.Data);
+            plan.SetProjectInfo();
             Transaction transaction = _planService.CheckPlanOut(plan.Model);
             try
             {

@@ -75,7 +75,8 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
 
         /// <summary>
         /// The plan list and a reload read the plan's settings from the Pilot object's attributes,
-        /// not from its XML: on saving, the settings changed since loading are written there too.
+        /// not from its XML: on saving, the settings changed since loading are written there too,
+        /// as the plan list's properties command saves them (job 2.2), the project chosen included.
         /// </summary>
         [Fact]
         public async Task SavedSettingsReachThePlanObjectsAttributes()
@@ -90,7 +91,9 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
             data.Name = "Bridge, stage 2";
             data.TaskType = TaskType.FromDictionary;
             data.PlannedCost = 1000;
+            data.Project = new ProjectViewModel(new Project(new Id(Guid.NewGuid()), "Bridges"), null);
             await shortPlan.SetPlanMainDataAsync(data);
+            shortPlan.SetProjectInfo();
 
             Transaction transaction = planService.CheckPlanOut(loaded);
             await planService.SavePlanAsync(loaded, transaction);
@@ -101,6 +104,7 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
             Assert.Equal("Bridge, stage 2", info.Name);
             Assert.True(info.IsDictionaryAdding);
             Assert.Equal(1000, info.PlannedCost);
+            Assert.Equal(data.Project.Id, info.ProjectId);
         }
     }
 }
