@@ -54,7 +54,8 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
         /// <summary>
         /// Job 5.3, leaving the page: only a row the user changed on it and left invalid is deleted
         /// from the journal; saved records of the day that show no task of the user (plan-level
-        /// here) or have 0 hours stay.
+        /// here) or have 0 hours stay. The tab handlers dispose the page's model before the grid's
+        /// Unloaded handler deletes, so the rows are still there then.
         /// </summary>
         [Fact]
         public async Task LeavingThePageDeletesOnlyRowsLeftInvalidOnIt()
@@ -78,6 +79,7 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
             viewModel.Records.Add(row);
             await viewModel.UpdateRealEfforts(task.Id);
             row.Hours = 0;
+            viewModel.Dispose();
             await viewModel.DeleteFromDbNotValidRecords();
 
             var left = await records.GetJournalRecordsForDate(DateTime.Today, DateTime.Today.AddDays(1), new[] { ResourceCache.CurrentUserId });

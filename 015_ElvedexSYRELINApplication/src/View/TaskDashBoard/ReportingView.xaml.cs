@@ -36,6 +36,12 @@ namespace Elvedex.SYRELIN.Application.View.TaskDashBoard
         /// SetNotifyToButtonVisibility from subscribing twice for the same item.
         /// </summary>
         private readonly Dictionary<ReportingRecord, bool> _milledtems = new Dictionary<ReportingRecord, bool>();
+
+        /// <summary>
+        /// The model the page shows; the grid's Unloaded handler still reaches it after the host
+        /// has dropped the DataContext.
+        /// </summary>
+        private ReportingViewModel _shownViewModel;
         
         public ReportingView()
         {
@@ -304,7 +310,7 @@ namespace Elvedex.SYRELIN.Application.View.TaskDashBoard
         /// </summary>
         private async void RadGridView_OnUnloaded(object sender, RoutedEventArgs e)
         { 
-            await ViewModel.DeleteFromDbNotValidRecords();
+            await _shownViewModel.DeleteFromDbNotValidRecords();
         }
 
         private void RadGridView_OnFocusableChanged(object sender, DependencyPropertyChangedEventArgs e)
@@ -318,9 +324,8 @@ namespace Elvedex.SYRELIN.Application.View.TaskDashBoard
         /// </summary>
         public void ShowProgressBar(string caption = null)
         {
-            // Both the navigation manager and the progress service may be absent; then nothing is
-            // shown.
-            NavigationManager.Instance?.Services.GetService<Interfaces.IGlobalProgressBarService>()?.Start(caption);
+            // The progress service may be absent; then nothing is shown.
+            PageNavigationManager.Services.GetService<Interfaces.IGlobalProgressBarService>()?.Start(caption);
         }
 
         /// <summary>
@@ -328,8 +333,16 @@ namespace Elvedex.SYRELIN.Application.View.TaskDashBoard
         /// </summary>
         public void HideProgressBar()
         {
-            NavigationManager.Instance?.Services.GetService<Interfaces.IGlobalProgressBarService>()?.Stop();
+            PageNavigationManager.Services.GetService<Interfaces.IGlobalProgressBarService>()?.Stop();
         }
+
+        /// <summary>
+        /// The launcher's manager, or, in the progress-reporter tab (033), where only the
+        /// task-execution manager exists, that one.
+        /// </summary>
+        private static NavigationManager PageNavigationManager => NavigationManager.InstanceDisposed
+            ? NavigationManager.TaskExecutionInstance
+            : NavigationManager.Instance;
 
         #endregion
 
@@ -341,6 +354,7 @@ namespace Elvedex.SYRELIN.Application.View.TaskDashBoard
         {
             if (ViewModel != null)
             {
+                _shownViewModel = ViewModel;
                 ViewModel.ProgressBar = this;
             }
         }

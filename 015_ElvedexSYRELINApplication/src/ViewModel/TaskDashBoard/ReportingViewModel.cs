@@ -192,7 +192,6 @@ namespace Elvedex.SYRELIN.Application.ViewModel.TaskDashBoard
 
         public void Dispose()
         {
-            Records.Clear();
             ProgressBar = null;
         }
     }
