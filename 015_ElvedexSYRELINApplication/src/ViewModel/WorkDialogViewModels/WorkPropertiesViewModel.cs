@@ -106,6 +106,16 @@ namespace Elvedex.SYRELIN.Application.ViewModel.WorkDialogViewModels
         /// </summary>
         public bool IsEditableForAccess => !IsSingleEdit || _work.CanBeModified;
 
+        /// <summary>
+        /// The executor is written back by the single-work save only, as the grid lets it be set.
+        /// </summary>
+        public bool IsResourceEditable => IsSingleEdit && !_work.IsResourceReadOnly;
+
+        /// <summary>
+        /// The effort too, and not for a summary work, whose effort the grid keeps read-only.
+        /// </summary>
+        public bool IsEffortEditable => IsSingleEdit && !_work.IsEffortReadOnly;
+
         public string TaskName
         {
             get => _taskName;
