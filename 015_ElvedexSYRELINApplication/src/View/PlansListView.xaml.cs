@@ -1576,6 +1576,8 @@ namespace Elvedex.SYRELIN.Application.View
 
 		private void OnPopupFilterOnClosed(object sender, EventArgs args)
 		{
+			// The header's filter toggle is released with its popup, as the resource-load headers do.
+			((ToggleButton) ((Popup) sender).PlacementTarget).IsChecked = false;
 			_popupFilter = null;
 		}
 		#endregion
