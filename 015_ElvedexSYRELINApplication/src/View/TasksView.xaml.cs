@@ -4,7 +4,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Elvedex.SYRELIN.Application.Navigation;
+using Elvedex.SYRELIN.Application.View.Extensions;
 using Elvedex.SYRELIN.Application.ViewModel;
+using Elvedex.SYRELIN.GanttControl.Tools;
 
 namespace Elvedex.SYRELIN.Application.View
 {
@@ -42,6 +44,34 @@ namespace Elvedex.SYRELIN.Application.View
             {
                 ViewModel.SelectedActivity = gantt.SelectedActivity;
             }
+        }
+
+        /// <summary>
+        /// The table's columns (ID, name, start, end, effort, progress, resources, in the order of
+        /// 006's template) sort by their PlanColumnType through the model, which orders the
+        /// chart's rows with them.
+        /// </summary>
+        private void OnGanttTemplateApplied(object sender, EventArgs e)
+        {
+            PlanColumnType[] columnTypes =
+            {
+                PlanColumnType.Number, PlanColumnType.Task, PlanColumnType.StartTime, PlanColumnType.EndTime,
+                PlanColumnType.Effort, PlanColumnType.Progress, PlanColumnType.Resource
+            };
+            for (int i = 0; i < columnTypes.Length; i++)
+            {
+                gantt.GanttTable.Columns[i].SetPlanColumnType(columnTypes[i]);
+            }
+            gantt.GanttTable.Sorting += OnGanttTableSorting;
+        }
+
+        /// <summary>
+        /// The table does not sort its own rows: that would leave the chart in the old order.
+        /// </summary>
+        private void OnGanttTableSorting(object sender, DataGridSortingEventArgs e)
+        {
+            e.Handled = true;
+            ViewModel?.Sort(e.Column);
         }
 
         /// <summary>
