@@ -214,8 +214,10 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         /// плане.</param>
         /// <param name="navigationState">Вкладка списка, из которой открыт план.</param>
         /// <param name="services">Сервисы окна.</param>
+        /// <param name="isShown">Редактор показывается: он загружает подпланы и ставит работы под
+        /// строку проекта (см. LoadTaskItemsAsync).</param>
         public static async Task<PlanViewModel> CreateAsync(ShortPlanViewModel plan, bool needReload, PlanListViewModel planList,
-            PlanListNavigationState navigationState, IServiceProvider services)
+            PlanListNavigationState navigationState, IServiceProvider services, bool isShown = true)
         {
             if (needReload)
             {
@@ -223,7 +225,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             }
 
             var viewModel = new PlanViewModel(plan, planList, navigationState, services);
-            await viewModel.InitAsync();
+            await viewModel.InitAsync(isShown);
             return viewModel;
         }
 
@@ -241,22 +243,21 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         }
 
         /// <summary>
-        /// Редактор плана вне списка планов (например, для расчёта загрузки ресурсов).
+        /// Редактор плана вне списка планов, который не показывается (для расчёта загрузки ресурсов
+        /// по планам списка).
         /// </summary>
         public static Task<PlanViewModel> CreateAsync(ShortPlanViewModel plan, bool needReload, IServiceProvider services)
         {
-            return CreateAsync(plan, needReload, null, PlanListNavigationState.Plans, services);
+            return CreateAsync(plan, needReload, null, PlanListNavigationState.Plans, services, false);
         }
 
-        private async Task InitAsync()
+        private async Task InitAsync(bool isShown)
         {
             SyrelinUserInfo userInfo = ResourceCache.CurrentUserInfo;
             _workDictionaryPermission = userInfo.GetPermission<WorkDictionaryPermission>();
             _templatesPermission = userInfo.GetPermission<TemplatesPermission>();
 
-            // The editor's own list: its collection handler copies added works into PlanInfo.TaskItems.
-            TaskItems = new ObservableCollection<WorkViewModel>(await PlanInfo.GetTaskItemsAsync());
-            TopTaskItems = new ObservableCollection<WorkViewModel>(TaskItems.Where(task => task.IndentLevel <= 0));
+            await LoadTaskItemsAsync(isShown);
             PlanCustomFields = _planList?.PlanCustomFields ?? new ObservableCollection<PlanCustomFieldViewModel>();
 
             if (!IsTemplate)
@@ -265,12 +266,15 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                 _resourceObserver = new ResourceObserver(_projectResources);
             }
 
-            SubscribeToWorks();
             UpdateFilteredResources();
             _allGivenTaskForCurrentUser = await _taskService.GetAllTasksForCurrentUserAsync();
             SubscribeToTaskItems();
             CreateGanttModel();
-            await LoadSubplansAsync();
+            if (isShown)
+            {
+                await LoadSubplansAsync();
+            }
+            SubscribeToWorks();
             PlanInfo.IsOpened = true;
 
             var dataBaseService = Services.GetService<IDataBaseService>();
@@ -279,6 +283,29 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                 _planBackupManager = new PlanBackupManager(PlanInfo, dataBaseService, () => _allowSave);
                 _planBackupManager.Start();
             }
+        }
+
+        /// <summary>
+        /// The editor's own list: the plan's project row, named after the plan, then the plan's works.
+        /// Its collection handler copies added works into PlanInfo.TaskItems; the row is not one of
+        /// them, so it is not saved. In a shown editor the works stand one level below the row, as
+        /// UpdateActivityAttributes takes them back on save (the stored level + 1 here); an editor that
+        /// is not shown leaves the works it shares with the plan list as they are.
+        /// </summary>
+        private async Task LoadTaskItemsAsync(bool isShown)
+        {
+            ObservableCollection<WorkViewModel> works = await PlanInfo.GetTaskItemsAsync();
+            // IsPartialEditable is counted from the plan's top works.
+            TopTaskItems = new ObservableCollection<WorkViewModel>(works.Where(task => task.IndentLevel <= 0));
+            if (isShown)
+            {
+                foreach (WorkViewModel work in works)
+                {
+                    work.IndentLevel++;
+                }
+            }
+            var projectRow = new WorkViewModel(new Work { TaskName = PlanInfo.PlanName }, PlanInfo) { IsProjectActivity = true };
+            TaskItems = new ObservableCollection<WorkViewModel>(new[] { projectRow }.Concat(works));
         }
 
         /// <summary>
@@ -303,7 +330,8 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         /// <summary>
         /// Подписывается на работы TaskItems: их изменения разрешают сохранение и ведут этапы,
         /// изменения ресурсов видит наблюдатель ресурсов. Перечитанный план приходит с новыми
-        /// работами, поэтому подписка повторяется после каждого обновления.
+        /// работами, поэтому подписка повторяется после каждого обновления. Подписка идёт после
+        /// построения диаграммы и загрузки подпланов: они не меняют план.
         /// </summary>
         private void SubscribeToWorks()
         {
@@ -551,13 +579,12 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             CallEvent(SaveUISettings);
             UnsubscribeFromWorks();
             await PlanInfo.LoadProjectAsync(plan);
-            TaskItems = new ObservableCollection<WorkViewModel>(await PlanInfo.GetTaskItemsAsync());
             // IsPartialEditable, reset below, is counted again from the new top works.
-            TopTaskItems = new ObservableCollection<WorkViewModel>(TaskItems.Where(task => task.IndentLevel <= 0));
-            SubscribeToWorks();
+            await LoadTaskItemsAsync(true);
             SubscribeToTaskItems();
             CreateGanttModel();
             await LoadSubplansAsync();
+            SubscribeToWorks();
             _isPartialEditable = null;
             UndoRedoManager.UndoRedoManager.Instance().Clear();
             OnPropertyChanged(nameof(TaskItems));
