@@ -827,6 +827,10 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                     using (myStream)
                     {
                         var Project = MelleRa.ProjectModel.Project.FromStream(myStream);
+                        // Each imported work goes into the gantt under the last imported work one
+                        // level above it, a top one under the project row; the works and sub-plans
+                        // already there stay where they are.
+                        var parents = new Dictionary<int, IPlanActivity>();
                         foreach (var importedTask in Project.Tasks)
                         {
                             var task = new WorkViewModel
@@ -844,11 +848,12 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                                 Resources = string.IsNullOrEmpty(importedTask.AssignedResources) ? null : importedTask.AssignedResources
                             };
                             TaskItems.Add(task);
+                            parents.TryGetValue(importedTask.IndentLevel - 1, out IPlanActivity parent);
+                            parents[importedTask.IndentLevel] = GanttModel.InsertNewItemInParent(task, parent, -1, false);
                         }
 
-                        // The view is rebound once, after all imported works are added, to a
-                        // gantt model rebuilt over them.
-                        CreateGanttModel();
+                        // The view is rebound once, after all imported works are added.
+                        GanttModel.UpdateActivityTree();
                         CallEvent(RebindEvent);
                     }
                 }
