@@ -191,6 +191,12 @@ namespace Elvedex.SYRELIN.Application.ViewModel
 
 				foreach (IPlanActivity activity in GanttModel.AllActivities)
 				{
+					// The project row is the template's summary task (UID 0), which hiding it does
+					// not take out of AllActivities.
+					if (activity.IsProjectActivity)
+					{
+						continue;
+					}
 					ProjectTask task = project.CreateTask();
 					task.ID = activity.Id;
 					project.Tasks.Add(task);
