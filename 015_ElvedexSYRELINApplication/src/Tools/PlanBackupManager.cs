@@ -24,17 +24,21 @@ namespace Elvedex.SYRELIN.Application.Tools
         private readonly ShortPlanViewModel _plan;
         private readonly IDataBaseService _dataBaseService;
         private readonly Func<bool> _hasChanges;
+        private readonly Action _takeWorksBack;
         private SynchronizationContext _context;
         private Timer _timer;
 
         /// <param name="plan">Открытый план.</param>
         /// <param name="dataBaseService">Сервис базы (её имя разделяет копии разных баз).</param>
         /// <param name="hasChanges">Есть ли несохранённые изменения.</param>
-        public PlanBackupManager(ShortPlanViewModel plan, IDataBaseService dataBaseService, Func<bool> hasChanges)
+        /// <param name="takeWorksBack">Забирает работы плана из редактора в том виде, в котором
+        /// план сохраняется.</param>
+        public PlanBackupManager(ShortPlanViewModel plan, IDataBaseService dataBaseService, Func<bool> hasChanges, Action takeWorksBack)
         {
             _plan = plan;
             _dataBaseService = dataBaseService;
             _hasChanges = hasChanges;
+            _takeWorksBack = takeWorksBack;
         }
 
         /// <summary>
@@ -64,6 +68,7 @@ namespace Elvedex.SYRELIN.Application.Tools
 
             try
             {
+                _takeWorksBack();
                 _plan.SynchTaskItems();
                 File.WriteAllText(GetBackupPath(_plan.SaveId, _dataBaseService, true), DataSerializer.SerealizeData(_plan.Model));
             }

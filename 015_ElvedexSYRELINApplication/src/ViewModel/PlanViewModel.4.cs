@@ -508,11 +508,22 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         /// </summary>
         private async Task UpdateTasksInDataBaseAsync()
         {
+            TakeWorksFromGantt();
+            foreach (var work in PlanInfo.TaskItems)
+            {
+                await UpdateGivenTaskInDataBaseAsync(work);
+            }
+        }
+
+        /// <summary>
+        /// Забирает работы плана из диаграммы Ганта в том виде, в котором план сохраняется (и
+        /// резервируется): уровни и порядок берутся у активностей.
+        /// </summary>
+        private void TakeWorksFromGantt()
+        {
             foreach (var work in PlanInfo.TaskItems)
             {
                 UpdateActivityAttributes(work);
-
-                await UpdateGivenTaskInDataBaseAsync(work);
             }
 
             // The sort orders were refreshed from the Gantt activities in the loop, so the items

@@ -280,7 +280,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             var dataBaseService = Services.GetService<IDataBaseService>();
             if (IsPartialEditable && dataBaseService != null)
             {
-                _planBackupManager = new PlanBackupManager(PlanInfo, dataBaseService, () => _allowSave);
+                _planBackupManager = new PlanBackupManager(PlanInfo, dataBaseService, () => _allowSave, TakeWorksFromGantt);
                 _planBackupManager.Start();
             }
         }
