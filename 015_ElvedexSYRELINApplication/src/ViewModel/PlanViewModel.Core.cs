@@ -322,6 +322,12 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                 : PlanInfo.Calendar.Schedule;
             GanttModel = new DataBoundPlanGantt(TaskItems.Cast<IPlanActivityBoundObject>().ToList(), start, end, _projectResources, schedule, null,
                 obj => TaskItems.Add((WorkViewModel)obj), obj => TaskItems.Remove((WorkViewModel)obj));
+            // The gantt shows VisibleActivities: the built model hides the project row, and shows it
+            // where the ribbon's ShowProjectTask says so (after a refresh).
+            if (ShowProjectTask.Value)
+            {
+                GanttModel.ShowProjectActivity();
+            }
             GanttModel.FilteredResources = FilteredResources;
             OnPropertyChanged(nameof(GanttModel));
             oldModel?.Dispose();
