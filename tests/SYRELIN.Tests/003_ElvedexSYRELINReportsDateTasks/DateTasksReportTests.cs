@@ -36,12 +36,12 @@ namespace SYRELIN.Tests.Reports
                 var sheet = workbook.Worksheet(Resources.OnDateWorks);
                 Assert.Equal(Resources.WorkHeader, sheet.Cell(1, 5).GetString());
                 // number, level, summary, name, effort h, start, end, duration d, %, initiator, resources, cost
-                Assert.Equal(new object[] { 1.0, 0.0, "", "Изыскания", 16.0, new DateTime(2024, 3, 4), new DateTime(2024, 3, 6), 2.0, 37.0, "Петров", "Иванов ", 1200.0 },
+                Assert.Equal(new object[] { 1.0, 1.0, "", "Изыскания", 16.0, new DateTime(2024, 3, 4), new DateTime(2024, 3, 6), 2.0, 37.0, "Петров", "Иванов ", 1200.0 },
                     Cells(sheet, 3, 1, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13));
                 // actual start, end (none: text), effort, cost
                 Assert.Equal(new object[] { new DateTime(2024, 3, 4), "", 6.0, 450.0 }, Cells(sheet, 3, 15, 16, 17, 18));
-                Assert.Equal(new object[] { 2.0, 0.0, Resources.Yes, "Проект" }, Cells(sheet, 4, 1, 3, 4, 5));
-                Assert.Equal(new object[] { 3.0, 1.0, "", "Чертежи", "Петров " }, Cells(sheet, 5, 1, 3, 4, 5, 12));
+                Assert.Equal(new object[] { 2.0, 1.0, Resources.Yes, "Проект" }, Cells(sheet, 4, 1, 3, 4, 5));
+                Assert.Equal(new object[] { 3.0, 2.0, "", "Чертежи", "Петров " }, Cells(sheet, 5, 1, 3, 4, 5, 12));
                 // the work of the next week is not on the sheet
                 Assert.True(sheet.Cell(6, 1).IsEmpty());
             }

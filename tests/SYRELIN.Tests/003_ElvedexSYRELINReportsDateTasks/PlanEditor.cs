@@ -3,63 +3,74 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using ClosedXML.Excel;
+using Elvedex.SYRELIN.Application.Navigation;
 using Elvedex.SYRELIN.Application.ViewModel;
 using Elvedex.SYRELIN.Data.Models;
 using Elvedex.SYRELIN.Data.Models.Shedule;
 using Elvedex.SYRELIN.DatabaseCache;
-using Elvedex.SYRELIN.GanttControl.Interfaces;
-using Elvedex.SYRELIN.GanttControl.Models;
 using Elvedex.SYRELIN.Reports.BaseReport;
-using SYRELIN.Tests.DatabaseCache;
+using SYRELIN.Tests.PilotIceServices;
+using Xunit;
 
 namespace SYRELIN.Tests.Reports
 {
     /// <summary>
-    /// The open plan that the works reports are composed with: its works as ShortPlanViewModel makes them, bound
-    /// to the plan chart as PlanViewModel.CreateGanttModel binds them. The rest of the editor is left unbuilt:
-    /// the reports read only its TaskItems, and the chart's resource pool formats assignments through a WPF
-    /// control class, so the chart gets none (the reports read the works' own resource lists).
+    /// The plan editor that the works reports are composed with, opened as the program opens it (PlanViewModel.CreateAsync
+    /// over stubs/PilotHost, whose department gets the people Иванов and Петров): its list starts with the plan's project
+    /// row, and the works stand one level below it. The chart's resource pool is the host's people, and it formats a
+    /// work's assignments through a WPF control class (023 ConverterUtils.AllocationUnitText names 006 GanttBase), which
+    /// does not load here: so the works are opened without their resources and get them back afterwards (the reports
+    /// read the works' own resource lists).
     /// The reports write dates as "dd.MM.yy" text into date cells, read in the program's Russian culture.
     /// </summary>
-    public abstract class PlanEditor : IDisposable
+    public abstract class PlanEditor : IAsyncLifetime
     {
-        protected static readonly Resource Ivanov = Person(31, "Иванов");
-        protected static readonly Resource Petrov = Person(32, "Петров");
         private readonly CultureInfo _culture = CultureInfo.CurrentCulture;
+        private PilotServices _pilot;
+
+        protected Resource Ivanov { get; private set; }
+
+        protected Resource Petrov { get; private set; }
 
         protected PlanEditor()
         {
             CultureInfo.CurrentCulture = new CultureInfo("ru-RU");
         }
 
-        public void Dispose()
+        public async Task InitializeAsync()
+        {
+            _pilot = await PilotServices.CreateAsync();
+            _pilot.Client.AddPerson("ivanov", "Иванов", false, _pilot.Client.AddOrganisationUnit("Инженер", _pilot.Department.Id, true).Id);
+            _pilot.Client.AddPerson("petrov", "Петров", false, _pilot.Client.AddOrganisationUnit("Техник", _pilot.Department.Id, true).Id);
+            await ResourceCache.RefreshResourcesAsync();
+            Ivanov = ResourceCache.AllResourcesList.Single(resource => resource.Name == "Иванов");
+            Petrov = ResourceCache.AllResourcesList.Single(resource => resource.Name == "Петров");
+        }
+
+        public Task DisposeAsync()
         {
             CultureInfo.CurrentCulture = _culture;
             ResourceCache.ClearCache();
+            return Task.CompletedTask;
         }
 
-        protected static async Task<PlanViewModel> OpenAsync(params Work[] works)
+        protected async Task<PlanViewModel> OpenAsync(params Work[] works)
         {
-            await UserServiceDouble.LoadAsync(service => service.Resources = new List<Resource> { Ivanov, Petrov });
             var plan = new Plan
             {
                 ProjectName = "Мост",
                 Calendar = new PlanShedule { IsDefaultShedule = false, WorkingDays = WorkingDay.CreateDefaultWorkingWeek() }
             };
+            var given = works.Select(w => (Work: w, w.Resources, w.Cost, w.RealCost)).ToList();
             foreach (var work in works)
             {
+                work.Resources = null;
                 plan.TaskItems.Add(work);
             }
-            var given = works.Select(w => (Work: w, w.Resources, w.Cost, w.RealCost)).ToList();
-            var editor = (PlanViewModel)RuntimeHelpers.GetUninitializedObject(typeof(PlanViewModel));
-            editor.TaskItems = await (await ShortPlanViewModel.CreateAsync(plan, null)).GetTaskItemsAsync();
-            new DataBoundPlanGantt(editor.TaskItems.Cast<IPlanActivityBoundObject>().ToList(), works.Min(w => w.StartTime), works.Max(w => w.StartTime),
-                null, plan.Calendar.Schedule, null, w => editor.TaskItems.Add((WorkViewModel)w), w => editor.TaskItems.Remove((WorkViewModel)w));
-            // Without a pool the chart writes back empty assignments and recounts the costs from them: the works
-            // get back what the test gave them, as the chart over the pool leaves them.
+            var editor = await PlanViewModel.CreateAsync(await ShortPlanViewModel.CreateAsync(plan, _pilot.Services), false, null, PlanListNavigationState.Plans, _pilot.Services);
+            // The works get back their resources, and the costs that the chart recounted from no assignment.
             foreach (var work in given)
             {
                 work.Work.Resources = work.Resources;
@@ -98,11 +109,6 @@ namespace SYRELIN.Tests.Reports
         protected static object[] Cells(IXLWorksheet sheet, int row, params int[] columns)
         {
             return columns.Select(c => (object)sheet.Cell(row, c).Value).ToArray();
-        }
-
-        private static Resource Person(int id, string name)
-        {
-            return ResourceExtensions.GetFakeResource(new ResourceId(id, ResourceRole.Resource), name, ResourceRole.Resource);
         }
     }
 }

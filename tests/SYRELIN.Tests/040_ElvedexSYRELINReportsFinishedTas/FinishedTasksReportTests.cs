@@ -42,7 +42,7 @@ namespace SYRELIN.Tests.Reports
             {
                 var sheet = workbook.Worksheet(Resources.FinishedWorks);
                 // number, level, name, %, resources, cost, actual start, actual end, actual effort
-                Assert.Equal(new object[] { 1.0, 0.0, "Изыскания", 100.0, "Иванов ", 800.0, new DateTime(2024, 3, 4), new DateTime(2024, 3, 4), 8.0 },
+                Assert.Equal(new object[] { 1.0, 1.0, "Изыскания", 100.0, "Иванов ", 800.0, new DateTime(2024, 3, 4), new DateTime(2024, 3, 4), 8.0 },
                     Cells(sheet, 3, 1, 3, 5, 10, 12, 13, 15, 16, 17));
                 Assert.Equal(new object[] { 2.0, "Экспертиза", 3.0, "Опоры" }, Cells(sheet, 4, 1, 5).Concat(Cells(sheet, 5, 1, 5)).ToArray());
                 // the started work and the half-done one without a task are left out
