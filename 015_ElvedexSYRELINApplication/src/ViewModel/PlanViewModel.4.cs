@@ -508,11 +508,22 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         /// </summary>
         private async Task UpdateTasksInDataBaseAsync()
         {
+            TakeWorksFromGantt();
+            foreach (var work in PlanInfo.TaskItems)
+            {
+                await UpdateGivenTaskInDataBaseAsync(work);
+            }
+        }
+
+        /// <summary>
+        /// Забирает работы плана из диаграммы Ганта в том виде, в котором план сохраняется (и
+        /// резервируется): уровни и порядок берутся у активностей.
+        /// </summary>
+        private void TakeWorksFromGantt()
+        {
             foreach (var work in PlanInfo.TaskItems)
             {
                 UpdateActivityAttributes(work);
-
-                await UpdateGivenTaskInDataBaseAsync(work);
             }
 
             // The sort orders were refreshed from the Gantt activities in the loop, so the items
@@ -827,6 +838,10 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                     using (myStream)
                     {
                         var Project = MelleRa.ProjectModel.Project.FromStream(myStream);
+                        // Each imported work goes into the gantt under the last imported work one
+                        // level above it, a top one under the project row; the works and sub-plans
+                        // already there stay where they are.
+                        var parents = new Dictionary<int, IPlanActivity>();
                         foreach (var importedTask in Project.Tasks)
                         {
                             var task = new WorkViewModel
@@ -844,11 +859,12 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                                 Resources = string.IsNullOrEmpty(importedTask.AssignedResources) ? null : importedTask.AssignedResources
                             };
                             TaskItems.Add(task);
+                            parents.TryGetValue(importedTask.IndentLevel - 1, out IPlanActivity parent);
+                            parents[importedTask.IndentLevel] = GanttModel.InsertNewItemInParent(task, parent, -1, false);
                         }
 
-                        // The view is rebound once, after all imported works are added, to a
-                        // gantt model rebuilt over them.
-                        CreateGanttModel();
+                        // The view is rebound once, after all imported works are added.
+                        GanttModel.UpdateActivityTree();
                         CallEvent(RebindEvent);
                     }
                 }
