@@ -38,8 +38,8 @@ namespace Elvedex.SYRELIN.GanttControl.Models
         public static int IdCounter = 1;
 
         /// <summary>
-        /// Static, so all models share this collection; Dispose on any model sets it to null for
-        /// all of them.
+        /// Static, so all models share this collection: each model fills it as it is built, and a
+        /// disposed model leaves it to the next.
         /// </summary>
         private static GanttResourcesCollection _resources = new GanttResourcesCollection();
 
@@ -112,7 +112,6 @@ namespace Elvedex.SYRELIN.GanttControl.Models
             _actitivites.CollectionChanged -= _actitivites_ChildCollectionChanged;
             _actitivites = null;
             _dependencies = null;
-            _resources = null;
         }
 
         private void _dependencies_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
