@@ -484,9 +484,9 @@ namespace Elvedex.SYRELIN.Application.Navigation
 
         public static void Dispose()
         {
-            Dispose(_instance);
-            Dispose(_configuratorInstance);
-            Dispose(_taskExecutionInstance);
+            Dispose(ref _instance);
+            Dispose(ref _configuratorInstance);
+            Dispose(ref _taskExecutionInstance);
         }
 
         public static void Dispose(NavigationType navigationType)
@@ -494,20 +494,20 @@ namespace Elvedex.SYRELIN.Application.Navigation
             switch (navigationType)
             {
                 case NavigationType.Launcher:
-                    Dispose(_instance);
+                    Dispose(ref _instance);
                     break;
                 case NavigationType.Configurator:
-                    Dispose(_configuratorInstance);
+                    Dispose(ref _configuratorInstance);
                     break;
                 case NavigationType.TaskExecution:
-                    Dispose(_taskExecutionInstance);
+                    Dispose(ref _taskExecutionInstance);
                     break;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(navigationType), navigationType, null);
             }
         }
 
-        private static void Dispose(NavigationManager navigationManager)
+        private static void Dispose(ref NavigationManager navigationManager)
         {
             if (navigationManager == null)
             {
