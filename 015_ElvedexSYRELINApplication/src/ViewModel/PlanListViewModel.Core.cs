@@ -854,6 +854,9 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                 return Task.CompletedTask;
             return RunBusyAsync(async () =>
             {
+                // The plan is read again (or restored from its backup) before it opens; a plan that is gone stays closed.
+                if (!await PlanUpdater.UpdatePlanAsync(plan, true, _planService, _dataBaseService))
+                    return;
                 UpdateChangePlanStateCommand(plan);
                 PlanViewModel planViewModel = await PlanViewModel.CreateAsync(plan, true, this, NavigationState, Services);
                 await NavigationManager.Instance.NavigateAsync(planViewModel);

@@ -208,22 +208,17 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         /// Создаёт редактор плана.
         /// </summary>
         /// <param name="plan">План из списка.</param>
-        /// <param name="needReload">Перечитать план из сервиса перед открытием (план мог
-        /// измениться с момента загрузки списка).</param>
+        /// <param name="needReload">Not read: the editor opens the plan as its caller loaded it
+        /// (PlanUpdater.UpdatePlanAsync, from the plan's backup or from the service).</param>
         /// <param name="planList">Список планов, команды состояния которого показываются в
         /// плане.</param>
         /// <param name="navigationState">Вкладка списка, из которой открыт план.</param>
         /// <param name="services">Сервисы окна.</param>
-        /// <param name="isShown">Редактор показывается: он загружает подпланы и ставит работы под
-        /// строку проекта (см. LoadTaskItemsAsync).</param>
+        /// <param name="isShown">Редактор показывается: он строит диаграмму, загружает подпланы, ставит
+        /// работы под строку проекта (см. LoadTaskItemsAsync) и ведёт резервную копию плана.</param>
         public static async Task<PlanViewModel> CreateAsync(ShortPlanViewModel plan, bool needReload, PlanListViewModel planList,
             PlanListNavigationState navigationState, IServiceProvider services, bool isShown = true)
         {
-            if (needReload)
-            {
-                await plan.LoadProjectAsync(await GetPlanModelAsync(services.GetService<IPlanService>(), plan.SaveId));
-            }
-
             var viewModel = new PlanViewModel(plan, planList, navigationState, services);
             await viewModel.InitAsync(isShown);
             return viewModel;
@@ -269,11 +264,15 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             UpdateFilteredResources();
             _allGivenTaskForCurrentUser = await _taskService.GetAllTasksForCurrentUserAsync();
             SubscribeToTaskItems();
-            CreateGanttModel();
-            if (isShown)
+            if (!isShown)
             {
-                await LoadSubplansAsync();
+                // Only its plan's name is read (LoadResourceConcretePlan): it builds no gantt, which
+                // would bind the works it shares with the plan list to its own activities, and keeps
+                // no backup of the plan.
+                return;
             }
+            CreateGanttModel();
+            await LoadSubplansAsync();
             SubscribeToWorks();
             PlanInfo.IsOpened = true;
 
@@ -289,19 +288,22 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         /// The editor's own list: the plan's project row, named after the plan, then the plan's works.
         /// Its collection handler copies added works into PlanInfo.TaskItems; the row is not one of
         /// them, so it is not saved. In a shown editor the works stand one level below the row, as
-        /// UpdateActivityAttributes takes them back on save (the stored level + 1 here); an editor that
-        /// is not shown leaves the works it shares with the plan list as they are.
+        /// UpdateActivityAttributes takes them back on save (the top works at level 1 here); an editor
+        /// that is not shown leaves the works it shares with the plan list as they are.
         /// </summary>
         private async Task LoadTaskItemsAsync(bool isShown)
         {
             ObservableCollection<WorkViewModel> works = await PlanInfo.GetTaskItemsAsync();
+            // The top works stand at the lowest level: the stored one, or one deeper where an editor
+            // was closed without the save that reloads the plan (a read-only plan).
+            int topLevel = works.Select(task => task.IndentLevel).DefaultIfEmpty().Min();
             // IsPartialEditable is counted from the plan's top works.
-            TopTaskItems = new ObservableCollection<WorkViewModel>(works.Where(task => task.IndentLevel <= 0));
+            TopTaskItems = new ObservableCollection<WorkViewModel>(works.Where(task => task.IndentLevel <= topLevel));
             if (isShown)
             {
                 foreach (WorkViewModel work in works)
                 {
-                    work.IndentLevel++;
+                    work.IndentLevel += 1 - topLevel;
                 }
             }
             var projectRow = new WorkViewModel(new Work { TaskName = PlanInfo.PlanName }, PlanInfo) { IsProjectActivity = true };
