@@ -3,6 +3,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using Elvedex.SYRELIN.Application.Navigation;
+using Elvedex.SYRELIN.Application.Tools;
 using Elvedex.SYRELIN.Application.ViewModel;
 using Elvedex.SYRELIN.CommonInterfaces;
 using Elvedex.SYRELIN.Data.Models;
@@ -30,32 +31,102 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
         }
 
         /// <summary>
-        /// Jobs 3.1, 3.5: the editor shows the plan's works under the plan's project row; saved without a change, the
-        /// works keep their levels and are numbered in order, and the plan opens again with the same tree.
         /// SaveProjectAsync names MessageBox (WPF), so its part that loads no WPF type runs: the works are taken back
-        /// from the gantt, then the plan is saved.
+        /// from the gantt, then the plan is saved; gives the works as stored.
         /// </summary>
-        [Fact]
-        public async Task SavedPlanOpensAgainWithTheSameTree()
+        private static async Task<(string, int)[]> SaveAsync(PilotServices pilot, PlanViewModel editor)
         {
-            var (pilot, editor) = await OpenAsync("Survey", "Piling", " Pile cap");
             var planService = pilot.Get<IPlanService>();
-
             await (Task)typeof(PlanViewModel).GetMethod("UpdateTasksInDataBaseAsync", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(editor, null);
             editor.PlanInfo.SynchTaskItems();
             Transaction transaction = planService.CheckPlanOut(editor.PlanInfo.Model);
             Assert.True(await planService.SavePlanAsync(editor.PlanInfo.Model, transaction));
             planService.CheckPlanIn(transaction);
-
             Plan saved = await planService.GetPlanAsync(editor.PlanInfo.SaveId);
-            Assert.Equal(new[] { ("Survey", 0, 1, 1), ("Piling", 0, 2, 2), ("Pile cap", 1, 3, 3) },
-                saved.TaskItems.Select(work => (work.TaskName, work.IndentLevel, work.SortOrder, work.TaskId)));
+            return saved.TaskItems.Select(work => (work.TaskName, work.IndentLevel)).ToArray();
+        }
 
-            PlanViewModel reopened = await PlanViewModel.CreateAsync(editor.PlanInfo, true, null, PlanListNavigationState.Plans, pilot.Services);
-            IPlanActivity project = ((BasePlanGantt)reopened.GanttModel).ProjectActivity;
+        /// <summary>
+        /// The editor's tree under its project row, a name and the level of each work.
+        /// </summary>
+        private static (string, int)[] Tree(PlanViewModel editor)
+        {
+            IPlanActivity project = ((BasePlanGantt)editor.GanttModel).ProjectActivity;
             Assert.Equal(editor.PlanInfo.PlanName, project.Title);
-            Assert.Equal(new[] { "Survey", "Piling" }, project.ChildActivities.Select(activity => activity.Title));
-            Assert.Equal("Pile cap", Assert.Single(project.ChildActivities[1].ChildActivities).Title);
+            return editor.GanttModel.AllActivities.Where(activity => activity != project).Select(activity => (activity.Title, activity.IndentLevel)).ToArray();
+        }
+
+        /// <summary>
+        /// Jobs 3.1, 3.5: the editor shows the plan's works under the plan's project row; saved without a change, the
+        /// works keep their levels and are numbered in order, and the plan opens again with the same tree.
+        /// </summary>
+        [Fact]
+        public async Task SavedPlanOpensAgainWithTheSameTree()
+        {
+            var (pilot, editor) = await OpenAsync("Survey", "Piling", " Pile cap");
+
+            Assert.Equal(new[] { ("Survey", 0), ("Piling", 0), ("Pile cap", 1) }, await SaveAsync(pilot, editor));
+            Plan saved = await pilot.Get<IPlanService>().GetPlanAsync(editor.PlanInfo.SaveId);
+            Assert.Equal(new[] { 1, 2, 3 }, saved.TaskItems.Select(work => work.SortOrder));
+            Assert.Equal(new[] { 1, 2, 3 }, saved.TaskItems.Select(work => work.TaskId));
+
+            await editor.PlanInfo.LoadProjectAsync(saved);
+            PlanViewModel reopened = await PlanViewModel.CreateAsync(editor.PlanInfo, true, null, PlanListNavigationState.Plans, pilot.Services);
+            Assert.Equal(new[] { ("Survey", 1), ("Piling", 1), ("Pile cap", 2) }, Tree(reopened));
+        }
+
+        /// <summary>
+        /// Jobs 3.1, 3.5, 3.7: a gantt built again (refresh, save, levelling) disposes the old model, which shares the
+        /// gantt resources with every model; the next editor still opens.
+        /// </summary>
+        [Fact]
+        public async Task EditorOpensAfterAnotherEditorsGanttWasBuiltAgain()
+        {
+            var (pilot, editor) = await OpenAsync("Survey");
+            typeof(PlanViewModel).GetMethod("CreateGanttModel", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(editor, null);
+
+            ShortPlanViewModel other = await ShortPlanViewModelWorksTests.OpenAsync(pilot, "Piling");
+            PlanViewModel next = await PlanViewModel.CreateAsync(other, true, null, PlanListNavigationState.Plans, pilot.Services);
+            Assert.Equal(new[] { ("Piling", 1) }, Tree(next));
+        }
+
+        /// <summary>
+        /// Job 3.5: a plan with a backup opens as PlanUpdater restored it, not as the service holds it; opened again while
+        /// the first editor's works stand one level deeper (as a read-only plan is closed, without a save), it shows the
+        /// same tree.
+        /// </summary>
+        [Fact]
+        public async Task PlanOpensAsRestoredFromItsBackup()
+        {
+            var (pilot, editor) = await OpenAsync("Survey", "Piling", " Pile cap");
+            ShortPlanViewModel plan = editor.PlanInfo;
+            IDataBaseService dataBase = pilot.Get<IDataBaseService>();
+            editor.TaskItems.Single(work => work.TaskName == "Survey").TaskName = "Survey rev.B";
+            var manager = (PlanBackupManager)typeof(PlanViewModel).GetField("_planBackupManager", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(editor);
+            manager.SaveBackup();
+            manager.Stop();
+
+            Assert.True(await PlanUpdater.UpdatePlanAsync(plan, true, pilot.Get<IPlanService>(), dataBase));
+            PlanBackupManager.DeleteBackup(plan.SaveId, dataBase);
+            var expected = new[] { ("Survey rev.B", 1), ("Piling", 1), ("Pile cap", 2) };
+            Assert.Equal(expected, Tree(await PlanViewModel.CreateAsync(plan, true, null, PlanListNavigationState.Plans, pilot.Services)));
+            Assert.Equal(expected, Tree(await PlanViewModel.CreateAsync(plan, true, null, PlanListNavigationState.Plans, pilot.Services)));
+        }
+
+        /// <summary>
+        /// Job 4.4: the resource-load dialog's editors, built over the plan list's plans, leave the works they share
+        /// with the shown editor and the plan's backup alone; the shown editor saves its tree as it is.
+        /// </summary>
+        [Fact]
+        public async Task CountingEditorLeavesTheShownEditorsSaveAlone()
+        {
+            var (pilot, editor) = await OpenAsync("Survey", "Piling", " Pile cap");
+            typeof(PlanViewModel).GetMethod("TakeWorksFromGantt", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(editor, null);
+
+            PlanViewModel counting = await PlanViewModel.CreateAsync(editor.PlanInfo, false, pilot.Services);
+
+            Assert.Equal(new[] { ("Survey", 0), ("Piling", 0), ("Pile cap", 1) }, await SaveAsync(pilot, editor));
+            Assert.Null(typeof(PlanViewModel).GetField("_planBackupManager", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(counting));
         }
 
         /// <summary>
