@@ -104,8 +104,8 @@ namespace Elvedex.SYRELIN.ApplicationServer.Common
         }
 
         /// <summary>
-        /// The connection is closed after a single command, so callers that pass a transaction
-        /// cannot run anything else on it afterwards.
+        /// The connection is closed after a single command unless a transaction is passed, in which
+        /// case it stays open for further commands in that transaction.
         /// </summary>
         static void RunSetQuery(this IDbConnection con,
             string query,
@@ -118,13 +118,14 @@ namespace Elvedex.SYRELIN.ApplicationServer.Common
             }
             finally
             {
-                con.Close();
+                if (transaction == null)
+                    con.Close();
             }
         }
 
         /// <summary>
-        /// Returns the new identity value and then closes the connection, even when the insert
-        /// fails.
+        /// Returns the new identity value and then closes the connection unless a transaction is
+        /// passed, even when the insert fails.
         /// </summary>
         public static int RunInsertQuery(this IDbConnection con,
             string insertQuery,
@@ -137,7 +138,8 @@ namespace Elvedex.SYRELIN.ApplicationServer.Common
             }
             finally
             {
-                con.Close();
+                if (transaction == null)
+                    con.Close();
             }
         }
 
@@ -170,7 +172,8 @@ namespace Elvedex.SYRELIN.ApplicationServer.Common
             }
             finally
             {
-                con.Close();
+                if (transaction == null)
+                    con.Close();
             }
         }
     }
