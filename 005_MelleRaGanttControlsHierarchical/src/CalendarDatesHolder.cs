@@ -289,12 +289,11 @@ namespace MelleRa.GanttControls.HierarchicalModel
             {
                 var prevDayPeriod = GetEffortHoursPeriod(endDate.AddDays(-1));
                 var lastDayPeriod = GetEffortHoursPeriod(endDate);
-                // A midnight end that closes a previous day ending at midnight adds an empty
-                // period.
+                // A midnight end adds an empty period, so no work of the end date is counted.
                 resolvedIntervals.Add(endDate.Date == endDate
                     ? (prevDayPeriod.Duration.TotalHours >= 24 || Math.Abs(prevDayPeriod.Duration.TotalHours - 16) < 0.001
                         ? TimePeriod.Empty
-                        : lastDayPeriod)
+                        : TimePeriod.Empty)
                     : CreateAdjustedTimePeriod(endDate.Date, (endDate - endDate.Date).TotalHours));
             }
             return resolvedIntervals;
