@@ -325,8 +325,8 @@ namespace MelleRa.GanttControls.HierarchicalModel
         }
 
         /// <summary>
-        /// Day names come from the current culture, so output in a non-English culture uses names
-        /// ParseWeekDays rejects. Undefined weekdays are not written.
+        /// Day names come from the invariant culture, so output uses names ParseWeekDays accepts.
+        /// Undefined weekdays are not written.
         /// </summary>
         public override string ToString()
         {
@@ -344,7 +344,7 @@ namespace MelleRa.GanttControls.HierarchicalModel
                 for (int i = 0; i < this.ExceptionWeekDays.Count; i++)
                 {
                     WeekDay wDay = this.ExceptionWeekDays[i];
-                    string wDayString = System.Globalization.DateTimeFormatInfo.CurrentInfo.GetDayName((DayOfWeek)i).Substring(0, 3);
+                    string wDayString = System.Globalization.DateTimeFormatInfo.InvariantInfo.GetDayName((DayOfWeek)i).Substring(0, 3);
                     if (wDay.IsUndefined == false)
                     {
                         if (wDay.IsWorkingDay)
