@@ -100,10 +100,16 @@ namespace MelleRa.GanttControls.HierarchicalModel
 					}
 					else if (timePeriod.Start < timeInterval.Start) {
 						TimePeriod? previous = index > 0 ? _intervals[index - 1] : new TimePeriod?();
-						// The period does not reach back into the previous interval, so only this
-						// interval is widened.
+						// The period does not reach back into the previous interval, so it is
+						// merged with this interval and any later ones it reaches.
 						if (!previous.HasValue || timePeriod.Start > previous.Value.End) {
 							TimePeriod union = timeInterval.Union(timePeriod);
+							if (index < Count - 1 && union.End >= _intervals[index + 1].Start) {
+								_intervals.RemoveAt(index);
+								_duration -= timeInterval.Duration;
+								Add(union);
+								return;
+							}
 							_intervals[index] = union;
 							if (union.Start < _start) {
 								_start = union.Start;
@@ -120,13 +126,10 @@ namespace MelleRa.GanttControls.HierarchicalModel
 						}
 						else {
 							TimePeriod timeInterval2 = previous.Value;
-							TimePeriod union = timeInterval.Union(timeInterval2);
-							_intervals.RemoveAt(index); //Remove collapsed interval
-							_intervals[index - 1] = union; //Update new range
-							_duration += union.Duration - timeInterval.Duration;
-							if (union.End > _end) {
-								_end = union.End;
-							}
+							TimePeriod union = timeInterval2.Union(timePeriod);
+							_intervals.RemoveAt(index - 1); //Remove collapsed interval
+							_duration -= timeInterval2.Duration;
+							Add(union);
 							return;
 						}
 					}
@@ -145,15 +148,12 @@ namespace MelleRa.GanttControls.HierarchicalModel
 						}
 						else {
 							TimePeriod timeInterval2 = next.Value;
-							TimePeriod union = timeInterval.Union(timeInterval2);
-							// Removing first shifts the next interval down to this index, so the
-							// union written here overwrites that next interval.
+							TimePeriod union = timeInterval.Union(timePeriod);
+							// Removing this interval and adding the union again merges it with the
+							// next interval and any later ones it reaches.
 							_intervals.RemoveAt(index); //Remove collapsed interval
-							_intervals[index] = union; //Update new range
-							_duration += union.Duration - timeInterval.Duration;
-							if (union.End > _end) {
-								_end = union.End;
-							}
+							_duration -= timeInterval.Duration;
+							Add(union);
 							return;
 						}
 					}
