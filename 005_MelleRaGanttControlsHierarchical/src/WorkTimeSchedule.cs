@@ -21,7 +21,7 @@ namespace MelleRa.GanttControls.HierarchicalModel {
         WorkTimeScheduleProvider _scheduleProvider;
         static WorkTimeSchedule _standardSchedule;
         static WorkTimeSchedule _continuousSchedule;
-        readonly CalendarDatesHolder _datesHolder;
+        CalendarDatesHolder _datesHolder;
         readonly Dictionary<TaskResolutionInfo, ReadOnlyCollection<TimePeriod>> _cachedResolvedIntervals = new Dictionary<TaskResolutionInfo, ReadOnlyCollection<TimePeriod>>();
         readonly object _cachedResolvedIntervalsLocker = new object();
         bool _cachingEnabled = true;
@@ -182,11 +182,12 @@ namespace MelleRa.GanttControls.HierarchicalModel {
 
         /// <summary>
         /// Weekdays are a full 24-hour period from midnight; weekends are zero-length. The static
-        /// dictionary is filled without locking.
+        /// dictionary is filled under a lock.
         /// </summary>
         public static TimePeriod TwentyFourByFiveScheduleProvider(DateTime date) {
             date = date.Date;
             
+            lock(CachedContWorkingTimes) {
             if (CachedContWorkingTimes.ContainsKey(date))
                 return CachedContWorkingTimes[date];
                 
@@ -198,6 +199,7 @@ namespace MelleRa.GanttControls.HierarchicalModel {
             }
 
             return CachedContWorkingTimes[date];
+            }
         }
 
         /// <summary>
@@ -207,6 +209,7 @@ namespace MelleRa.GanttControls.HierarchicalModel {
         public static TimePeriod EightHoursByFiveDaysScheduleProvider(DateTime date) {
             date = date.Date;
 
+            lock(CachedStdWorkingTimes) {
             if (CachedStdWorkingTimes.ContainsKey(date))
                 return CachedStdWorkingTimes[date];
                 
@@ -220,6 +223,7 @@ namespace MelleRa.GanttControls.HierarchicalModel {
             }
 
             return CachedStdWorkingTimes[date];
+            }
         }
 
         public double GetEffort(DateTime day) {
@@ -322,7 +326,7 @@ namespace MelleRa.GanttControls.HierarchicalModel {
 
         public WorkTimeScheduleProvider WorkTimeScheduleProvider {
             get { return _scheduleProvider; }
-            internal set { _scheduleProvider = value; }
+            internal set { _scheduleProvider = value; _datesHolder = new CalendarDatesHolder(value); ClearCache(); }
         }
 
         public bool IsCachingEnabled {
