@@ -251,6 +251,7 @@ namespace MelleRa.Windows.Controls.FlexyGantt
                         circularProgress.StartProgressing();
                         // Paging left happens only after the popup completes, so a mouse move
                         // before then cancels it through removeScrollTimers.
+                        circularProgress.ProgressCompleted -= new EventHandler(pageLeft_ProgressCompleted);
                         circularProgress.ProgressCompleted += new EventHandler(pageLeft_ProgressCompleted);
                     }
                 }
@@ -293,6 +294,7 @@ namespace MelleRa.Windows.Controls.FlexyGantt
                 if (EnablePagingOnAutoScroll)
                 {
                     circularProgress.StartProgressing();
+                    circularProgress.ProgressCompleted -= new EventHandler(pageRight_ProgressCompleted);
                     circularProgress.ProgressCompleted += new EventHandler(pageRight_ProgressCompleted);
                 }
             }
