@@ -113,6 +113,7 @@ namespace MelleRa.Windows.Controls.FlexyGantt
                 // If the control is already loaded, the tree subscription and the initial collapse
                 // pass run at once.
                 fxgantt_Loaded(null, null);
+                fxgantt.Loaded += fxgantt_Loaded;
             }
 
             fxgantt.Unloaded += new RoutedEventHandler(fxgantt_Unloaded);
