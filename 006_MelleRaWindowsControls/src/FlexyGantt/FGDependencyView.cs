@@ -123,17 +123,19 @@ namespace MelleRa.Windows.Controls.FlexyGantt
             // been created. The handler is attached at Normal dispatcher priority after creation,
             // and only when chart virtualization is on. Without virtualization, scrolling is not
             // tracked here.
-            _fg.FlexyTableCreated += (a, b) =>
-            {
-                Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
-                {
-                    if (GanttChart.UseChartVirtualization)
-                    {
-                        _fg.FlexyTable.VerticalScrollBar.ValueChanged += VerticalScrollBar_ValueChanged;
-                    }
-                }));
-            };
+            _fg.FlexyTableCreated += OnFlexyTableCreated;
             _fg.FlatTreeItemsSource.CollectionChanged += FlatTreeItemsSource_CollectionChanged;
+        }
+
+        private void OnFlexyTableCreated(object a, EventArgs b)
+        {
+            Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
+            {
+                if (GanttChart.UseChartVirtualization)
+                {
+                    _fg.FlexyTable.VerticalScrollBar.ValueChanged += VerticalScrollBar_ValueChanged;
+                }
+            }));
         }
 
         private void VerticalScrollBar_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
@@ -169,6 +171,7 @@ namespace MelleRa.Windows.Controls.FlexyGantt
         /// </summary>
         public void Dispose()
         {
+            _fg.FlexyTableCreated -= OnFlexyTableCreated;
             if (_fg.FlexyTable != null && _fg.FlexyTable.VerticalScrollBar != null)
             {
                 _fg.FlexyTable.VerticalScrollBar.ValueChanged -= VerticalScrollBar_ValueChanged;
@@ -309,6 +312,7 @@ namespace MelleRa.Windows.Controls.FlexyGantt
             var b = new Binding();
             b.Path = binding.Path;
             b.Converter = binding.Converter;
+            b.ConverterParameter = binding.ConverterParameter;
             b.Mode = binding.Mode;
             // With no explicit source, the binding resolves against DataContext, which is the
             // dependency data object passed to the constructor.
@@ -361,7 +365,13 @@ namespace MelleRa.Windows.Controls.FlexyGantt
         }
 
         public static readonly DependencyProperty StartItemProperty =
-            DependencyProperty.Register("StartItem", typeof(object), typeof(FGDependencyView), new PropertyMetadata(null));
+            DependencyProperty.Register("StartItem", typeof(object), typeof(FGDependencyView), new PropertyMetadata(null, StartItemChanged));
+
+        private static void StartItemChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            FGDependencyView myself = d as FGDependencyView;
+            myself.SetupStartTimeBinding();
+        }
 
         public object StartItem
         {
@@ -379,7 +389,14 @@ namespace MelleRa.Windows.Controls.FlexyGantt
         }
 
         public static readonly DependencyProperty EndItemProperty =
-            DependencyProperty.Register("EndItem", typeof(object), typeof(FGDependencyView), new PropertyMetadata(null));
+            DependencyProperty.Register("EndItem", typeof(object), typeof(FGDependencyView), new PropertyMetadata(null, EndItemChanged));
+
+        private static void EndItemChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            FGDependencyView myself = d as FGDependencyView;
+            myself.SetupEndTimeBinding();
+            myself.SetupEndItemDurationBinding();
+        }
 
         public object EndItem
         {
