@@ -129,6 +129,7 @@ namespace MelleRa.Windows.Controls.FlexyGantt {
             IDependencyView dependencyView = this[item];
             if (dependencyView != null) {
                 this.Remove(dependencyView);
+                dependencyView.Dispose();
             }
         }
     }
