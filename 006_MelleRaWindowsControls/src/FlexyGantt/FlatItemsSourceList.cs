@@ -51,8 +51,9 @@ namespace MelleRa.Windows.Controls.FlexyGantt
             {
                 // Removed rows are disposed, which resets their DisplayIndex and unhooks their
                 // data's change events.
-                foreach (IFlexyNodeData d in e.OldItems)
-                    d.Dispose();
+                if (e.Action != NotifyCollectionChangedAction.Move)
+                    foreach (IFlexyNodeData d in e.OldItems)
+                        d.Dispose();
 
                 this.UpdateSortOrderFrom(e.OldStartingIndex);
             }
