@@ -67,9 +67,13 @@ namespace MelleRa.Windows.Controls.FlexyGantt
             if (TopGrid != null)
                 this.OnHeaderHeightChanged();
 
+            // DataContext is set by now, so the converter parameter gets this item's data.
+            if (_parent != null && _parent.FlexyGantt.RowRenderingScheduleBinding != null)
+                this.SetupBinding(_parent.FlexyGantt.RowRenderingScheduleBinding, ResourceScheduleProperty, null);
+
             // With a custom list template the header sizing is left to that template, so the
             // header height is bound only for the default template.
-            if(this.FlexyTree.FlexyGantt.CustomSourceListViewTemplate == null)
+            if(this.FlexyTree != null && this.FlexyTree.FlexyGantt.CustomSourceListViewTemplate == null)
             {
                 this.HeaderElement = this.GetTemplateChild("Header") as FrameworkElement;
 
@@ -97,7 +101,7 @@ namespace MelleRa.Windows.Controls.FlexyGantt
 
             // Auto-expansion happens before IsInit is set, so the expanded handler in the row list
             // skips it; children then join the flat list as their containers are prepared.
-            if (_parent.AutoExpandNodes)
+            if (_parent != null && _parent.AutoExpandNodes)
                 this.IsExpanded = true;
 
             this.IsInit = true;
