@@ -60,6 +60,16 @@ namespace MelleRa.Windows.Controls.FlexyGantt
             }
         }
 
+        protected override void ClearItems()
+        {
+            foreach (FlexyTreeViewItem tvi in this)
+            {
+                tvi.Expanded -= new RoutedEventHandler(item_Expanded);
+                tvi.Collapsed -= new RoutedEventHandler(item_Collapsed);
+            }
+            base.ClearItems();
+        }
+
 
 
         void item_Collapsed(object sender, RoutedEventArgs e)
