@@ -35,6 +35,7 @@ namespace MelleRa.Windows.Controls.Gantt
         protected void CacheDependencies()
         {
             AffectedActivityDependencies.Clear();
+            _actDeps.Clear();
             foreach(var a in Model.AllActivities)
             {
                 if(!string.IsNullOrEmpty(a.PredecessorIndexString))
@@ -58,6 +59,8 @@ namespace MelleRa.Windows.Controls.Gantt
             foreach (var actId in _actDeps.Keys)
             {
                 var act = this.Model[actId];
+                if (act == null)
+                    continue;
                 if(!string.Equals(act.PredecessorIndexString, _actDeps[act.ID]))
                 {
                     AffectedActivityDependencies[act.ID] = _actDeps[act.ID];
