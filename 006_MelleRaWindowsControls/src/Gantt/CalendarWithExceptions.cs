@@ -406,9 +406,9 @@ namespace MelleRa.Windows.Controls.Gantt
                 for (int i = 0; i < ExceptionWeekDays.Count; i++)
                 {
                     WeekDay weekday = ExceptionWeekDays[i];
-                    // Day names come from the current culture, so in other cultures the three
-                    // letters may not match the parser's "sun" to "sat".
-                    string weekdayString = DateTimeFormatInfo.CurrentInfo.GetDayName((System.DayOfWeek)i).Substring(0, 3);
+                    // Day names come from the invariant culture, so the three letters match
+                    // the parser's "sun" to "sat".
+                    string weekdayString = DateTimeFormatInfo.InvariantInfo.GetDayName((System.DayOfWeek)i).Substring(0, 3);
 
                     if (!weekday.IsUndefined)
                     {
