@@ -130,6 +130,16 @@ namespace MelleRa.Windows.Controls.Gantt
                 ganttControl.InsertNewItemAsSiblingBelow(cachedTask, ganttControl.ActivityViews.IndexOf(siblingView), true);
             }
 
+            // The re-added task has a new ID, so the saved ID and its predecessor entry follow it.
+            var restoredAct = parentAct != null ? parentAct.ChildActivities[childIndex] : ganttControl.Model.Activities[childIndex];
+            if (restoredAct.ID != removedActivityId)
+            {
+                var ownPred = _predByID[removedActivityId];
+                _predByID.Remove(removedActivityId);
+                _predByID[restoredAct.ID] = ownPred;
+                removedActivityId = restoredAct.ID;
+            }
+
             // Dependencies are restored after the task exists again so its successors can refer to
             // it.
             foreach(var actId in this._predByID.Keys)
