@@ -86,16 +86,16 @@ namespace MelleRa.Windows.Controls.Gantt
             // Splits on the word "TimePeriod", so "Xmas:2020-12-25 TimePeriod 09:00:00 12:00:00"
             // gives the day part and the time part.
             string[] tokens     = excepDayString.Split(new string[] { "TimePeriod" }, StringSplitOptions.None);
-            // A name containing ':' yields more than two parts, matches neither branch, and the
-            // method returns null.
+            // A name containing ':' yields more than two parts; the last part is the date and the
+            // rest is rejoined as the name.
             string[] dayStrings = tokens[0].Split(new char[] { ':' });
 
-            if (dayStrings.Length == 2)
+            if (dayStrings.Length >= 2)
             {
                 // DateTime.Parse uses the current culture, so ambiguous day and month orders
                 // depend on the machine.
-                date        = DateTime.Parse(dayStrings[1]).Date;
-                name        = dayStrings[0];
+                date        = DateTime.Parse(dayStrings[dayStrings.Length - 1]).Date;
+                name        = string.Join(":", dayStrings, 0, dayStrings.Length - 1);
                 excepDay    = new ExceptionDay(name, date);
             }
             else if (dayStrings.Length == 1)
