@@ -230,7 +230,7 @@ namespace MelleRa.Windows.Controls.Gantt {
             }
 
             RowHeight = Math.Ceiling(factor * RowHeight);
-            MinTimeUnitWidthForHeaderVisibility = Math.Ceiling(factor * MinTimeUnitWidthForHeaderVisibility);
+            MinTimeUnitWidthForHeaderVisibility = Math.Max(10d, Math.Ceiling(factor * MinTimeUnitWidthForHeaderVisibility));
             BaseTimeUnitWidthMaximum = Math.Ceiling(factor * BaseTimeUnitWidthMaximum);
             BaseTimeUnitWidthMinimum = Math.Ceiling(factor * BaseTimeUnitWidthMinimum);
             BaseTimeUnitWidth = Math.Ceiling(factor * BaseTimeUnitWidth);
@@ -1149,10 +1149,9 @@ namespace MelleRa.Windows.Controls.Gantt {
                         return dateTime.Date + TimeSpan.FromDays(1);
                     }
                 case RoundToOptions.Day:
-                    // Day rounding goes to the nearest midnight, with a tie going down: 12:30
-                    // still has Hour 12, so it stays on the same date, while 13:00 moves to the
-                    // next day.
-                    if (dateTime.Date < dateTime && dateTime.Hour > 12) {
+                    // Day rounding goes up to the next midnight; a value already at midnight
+                    // stays on the same date.
+                    if (dateTime.Date < dateTime) {
                         return dateTime.Date + TimeSpan.FromDays(1);
                     }
                     return dateTime.Date;
