@@ -72,9 +72,9 @@ namespace MelleRa.Windows.Controls.Gantt
         protected override void OnExecuteCore()
         {
             IActivity act = GetActivity();
-            // PreferredStartTime is set to the new end time, and undo restores the preferred start
-            // given at construction.
-            act.PreferredStartTime = NewTime;
+            // PreferredStartTime keeps the preferred start given at construction, and undo restores
+            // that same value.
+            act.PreferredStartTime = OldPrefTime;
             act.EndTime = NewTime;
             GC.RaiseActivityTimeChanged(act, ActivityTimeChangeType.DurationResized, NewTime);
         }
