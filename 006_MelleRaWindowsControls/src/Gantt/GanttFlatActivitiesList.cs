@@ -134,6 +134,23 @@ namespace MelleRa.Windows.Controls.Gantt
                 level = parentView.IndentLevel + 1;
             }
 
+            if (parentView != null)
+            {
+                // A child of a collapsed parent has no row; otherwise it goes at the end of the
+                // parent's block.
+                if (!parentView.Activity.IsExpanded)
+                {
+                    return;
+                }
+                int index = IndexOf(parentView) + 1;
+                while (index < Count && this[index].IndentLevel > parentView.IndentLevel)
+                {
+                    index++;
+                }
+                this.Insert(index, new GanttActivityView(newActivity, parentView, model, gantt));
+                return;
+            }
+
             AddActivities(newActivity, parentView, model, level);
         }
 
