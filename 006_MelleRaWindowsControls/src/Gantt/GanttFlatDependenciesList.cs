@@ -91,6 +91,12 @@ namespace MelleRa.Windows.Controls.Gantt
         /// </summary>
         private void Dependencies_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
+            if (e.Action == NotifyCollectionChangedAction.Reset)
+            {
+                this.CreateFromModel(this.model);
+                return;
+            }
+
             // Removals run before additions, so a Replace event swaps the view for the same key
             // instead of holding two.
             if (e.OldItems != null)
@@ -102,7 +108,9 @@ namespace MelleRa.Windows.Controls.Gantt
                     // does nothing.
                     if (this.ContainsKey((IActivityDependency)olditem))
                     {
-                        this.Remove(this[(IActivityDependency)olditem]);
+                        var view = this[(IActivityDependency)olditem];
+                        this.Remove(view);
+                        view.Dispose();
                     }
                 }
             }
