@@ -47,8 +47,8 @@ namespace MelleRa.Windows.Controls.Gantt
         /// </summary>
         private double _maxZoomOutLevel;
         /// <summary>
-        /// Acts as an upper bound on the scale returned by DeterminePrintingScale. Values below 1.0
-        /// are rejected, so the bound never forces the output smaller than its natural size.
+        /// One over this value acts as a lower bound on the scale returned by DeterminePrintingScale.
+        /// Values below 1.0 are rejected, so the bound never forces the output larger than its natural size.
         /// </summary>
         public double MaxZoomOutLevel
         {
@@ -486,9 +486,9 @@ namespace MelleRa.Windows.Controls.Gantt
             }
 
             // honoring limit to how much we want to shrink the gantt
-            if (fitConstraintsScale > maxZoomLevel)
+            if (fitConstraintsScale < 1.0 / maxZoomLevel)
             {
-                fitConstraintsScale = maxZoomLevel;
+                fitConstraintsScale = 1.0 / maxZoomLevel;
             }
 
             return fitConstraintsScale;
