@@ -542,7 +542,8 @@ namespace MelleRa.Windows.Controls.Gantt
                 // Search visual children of grid
                 foreach (DataGridRow chRow in RowsPresenter.Children)
                 {
-                    if (chRow.DataContext != null && ((IActivityView)chRow.DataContext).Activity == list.ParentActivity)
+                    IActivityView chView = chRow.DataContext as IActivityView;
+                    if (chView != null && chView.Activity == list.ParentActivity)
                     {
                         list.Tag = chRow;
                         row = chRow;
