@@ -1252,9 +1252,9 @@ namespace MelleRa.Windows.Controls.Gantt
                         var dta = lvitem.DataContext as IHasDisplayIndexInfo;
                         if (i == 0)
                         {
-                            // This value is never used, and it dereferences dta, so the first
-                            // remaining row's DataContext must implement IHasDisplayIndexInfo.
-                            var startIndex = dta.DisplayIndex;
+                            // This value is never used; it is null when the first remaining
+                            // row's DataContext does not implement IHasDisplayIndexInfo.
+                            var startIndex = dta?.DisplayIndex;
                         }
 
                         var incrementCount = true;
