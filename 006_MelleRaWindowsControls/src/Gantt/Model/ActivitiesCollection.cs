@@ -181,7 +181,7 @@ namespace MelleRa.Windows.Controls.Gantt.Model
 
             // Once the last child is removed, the rollup would otherwise keep the stale span, so
             // it is reset to the empty sentinels.
-            if (e.Action == NotifyCollectionChangedAction.Remove && this.Count == 0 &&
+            if ((e.Action == NotifyCollectionChangedAction.Remove || e.Action == NotifyCollectionChangedAction.Reset) && this.Count == 0 &&
                 this.Model.AutoCalculateSummaryTaskTimes) // in this case, set default values
             {
                 StartTime = DateTime.MaxValue;
