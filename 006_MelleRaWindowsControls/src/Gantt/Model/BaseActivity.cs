@@ -1592,7 +1592,7 @@ namespace MelleRa.Windows.Controls.Gantt.Model {
                 var toSchedulePlot = GetScheduleToPlotWith(Model.WorkTimeSchedule);
 
                 var endTime = value;
-                if (Duration != TimeSpan.Zero) {
+                if (Duration != TimeSpan.Zero && toSchedulePlot != null) {
                     // A non-zero task ends on the last working moment at or before the requested
                     // end.
                     endTime = toSchedulePlot.ConvertToPreviousWorkingTime(endTime);
@@ -1624,7 +1624,7 @@ namespace MelleRa.Windows.Controls.Gantt.Model {
                         // pinned there and its end is set at the working end of that day.
                         if (startTime <= this.MinStartTime) {
                             this.StartTime = MinStartTime;
-                            this.EndTime = toSchedulePlot.ConvertToPreviousWorkingTime(MinStartTime.Date.AddDays(1.0));
+                            this.EndTime = toSchedulePlot != null ? toSchedulePlot.ConvertToPreviousWorkingTime(MinStartTime.Date.AddDays(1.0)) : MinStartTime.Date.AddDays(1.0);
                         }
                         else {
                             this.StartTime = startTime;
