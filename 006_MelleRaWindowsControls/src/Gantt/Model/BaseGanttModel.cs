@@ -638,7 +638,7 @@ namespace MelleRa.Windows.Controls.Gantt.Model
         public void ConvertToValidTimes(DateTime start, TimeSpan effort, WorkTimeSchedule schedule, ref DateTime adjustedStart, ref DateTime adjustedEnd)
         {
             adjustedStart = start;
-            adjustedStart = AdjustStartTime(adjustedStart, effort);
+            adjustedStart = AdjustStartTime(adjustedStart, effort, schedule != null ? schedule : WorkTimeSchedule);
             adjustedEnd = ComputeEndTime(adjustedStart, effort, schedule != null ? schedule : WorkTimeSchedule);
         }
 
@@ -1125,6 +1125,23 @@ namespace MelleRa.Windows.Controls.Gantt.Model
         void actitivites_ChildCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             IActivity parent = sender as IActivity;
+            if (e.Action == NotifyCollectionChangedAction.Reset)
+            {
+                // A reset carries no old items, so the ID lookup is rebuilt from the tree.
+                _dictActivityById.Clear();
+                foreach (IActivity activity in _actitivites)
+                {
+                    RecursivelyRegisterActivities(activity);
+                }
+                return;
+            }
+            if (e.Action == NotifyCollectionChangedAction.Replace && e.OldItems != null)
+            {
+                foreach (IActivity activity in e.OldItems)
+                {
+                    RecursivelyUnRegisterActivities(activity);
+                }
+            }
             if (e.NewItems != null)
             {
                 foreach (IActivity activity in e.NewItems)
@@ -1246,8 +1263,21 @@ namespace MelleRa.Windows.Controls.Gantt.Model
                 return;
             }
 
-            int index = sortOrder;
-            UpdateSortOrderFrom(Activities[0], ref index);
+            int index = 1;
+            RenumberSortOrders(Activities, sortOrder, ref index);
+        }
+
+        private void RenumberSortOrders(IList<IActivity> activities, int sortOrder, ref int index)
+        {
+            foreach (IActivity item in activities)
+            {
+                if (index >= sortOrder)
+                {
+                    item.SortOrder = index;
+                }
+                index++;
+                RenumberSortOrders(item.ChildActivities, sortOrder, ref index);
+            }
         }
 
         /// <summary>
