@@ -237,7 +237,7 @@ namespace MelleRa.Windows.Controls.Gantt.Model
         {
             // Removed dependencies are unindexed and disposed before listeners are told of the
             // change.
-            if (e.OldItems != null)
+            if (e.OldItems != null && e.Action != NotifyCollectionChangedAction.Move && e.Action != NotifyCollectionChangedAction.Replace)
             {
                 foreach (IActivityDependency oldD in e.OldItems)
                 {
@@ -247,7 +247,7 @@ namespace MelleRa.Windows.Controls.Gantt.Model
                 }
             }
 
-            if (e.NewItems != null)
+            if (e.NewItems != null && e.Action != NotifyCollectionChangedAction.Move && e.Action != NotifyCollectionChangedAction.Replace)
             {
                 foreach (IActivityDependency newD in e.NewItems)
                 {
