@@ -41,7 +41,7 @@ namespace MelleRa.Windows.Controls.Gantt.Model
         /// </summary>
         protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
         {
-            if(e.OldItems != null)
+            if(e.OldItems != null && e.Action != NotifyCollectionChangedAction.Move)
             {
                 foreach (IGanttResource res in e.OldItems)
                 {
