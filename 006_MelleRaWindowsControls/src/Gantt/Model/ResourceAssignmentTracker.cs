@@ -91,6 +91,8 @@ namespace MelleRa.Windows.Controls.Gantt.Model
         /// </summary>
         private void OnActivityRemoved(IActivity activity)
         {
+            activity.PropertyChanged -= activity_PropertyChanged;
+
             foreach (IGanttResource resource in this.Model.GanttResources)
             {
                 if (this.GetResourceActivityList(resource).Contains(activity))
