@@ -371,7 +371,8 @@ namespace MelleRa.Windows.Controls.Gantt.Model
             }
             else
             {
-                for (int i = 0; i <= count - 1; i++)
+                int i;
+                for (i = 0; i <= _orderedLoadInfos.Count - 1; i++)
                 {
                     LoadInfo oldli = _orderedLoadInfos[i];
                     // li ends at or before this segment, so it is inserted here, joined to
@@ -381,7 +382,7 @@ namespace MelleRa.Windows.Controls.Gantt.Model
                         CombineOrInsert(i, li);
                         break;
                     }
-                    else if (i == count - 1)
+                    else if (i == _orderedLoadInfos.Count - 1)
                     {
                         // On the last segment, an li that starts at or after its end goes after
                         // it, joined to it when they touch with equal load.
@@ -499,7 +500,10 @@ namespace MelleRa.Windows.Controls.Gantt.Model
                     }
                 }
 
-                _orderedLoadInfos.Add(li);
+                if (i >= _orderedLoadInfos.Count)
+                {
+                    _orderedLoadInfos.Add(li);
+                }
             }
 
         }
