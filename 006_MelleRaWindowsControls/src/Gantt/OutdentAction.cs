@@ -19,6 +19,8 @@ namespace MelleRa.Windows.Controls.Gantt
         /// </summary>
         protected int originalNextSiblingId = -1;
 
+        private bool outdented;
+
         public OutdentAction(GanttControl gc, IActivity activity) : base(gc, activity)
         {
             this.Name = string.Format("Outdented Task: \"{0}\"", activity.ActivityName);
@@ -34,6 +36,7 @@ namespace MelleRa.Windows.Controls.Gantt
             var act = av.Activity;
             bool isFirst = GC.ActivityViews[0] == av;
             int indent = av.IndentLevel;
+            this.outdented = !isFirst && indent > 0;
 
             // The first row or a top-level task cannot be outdented, so nothing is cached or
             // recorded.
@@ -66,7 +69,7 @@ namespace MelleRa.Windows.Controls.Gantt
         {
             var av = this.GetActivityView(this.ActivityID);
 
-            if (av == null)
+            if (av == null || !this.outdented)
                 return;
 
             var parent = av.Activity.Parent;
