@@ -143,6 +143,7 @@ namespace MelleRa.Windows.Controls.Gantt.Primitives
             // same ones CheckBox_Click reads back. The lazy sequence would create new models on
             // each enumeration.
             dropdown.ItemsSource = SelectionModel.BuildSelectionModel(newValue, SelectedItems, DisplayMember).ToList();
+            UpdateSelectionText();
         }
 
         /// <summary>
