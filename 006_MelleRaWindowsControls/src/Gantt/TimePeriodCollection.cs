@@ -88,20 +88,19 @@ namespace MelleRa.Windows.Controls.Gantt
                         // A beginning overlap means a merge with the current and previous interval
                         TimePeriod? previousInterval = i > 0 ? (TimePeriod?)this._intervals[i - 1] : null;
 
-                        // This branch merges the previous and current stored intervals, and the
-                        // union does not include timePeriod itself. A period that also spans
-                        // further intervals is only partly absorbed.
+                        // This branch merges the previous and current stored intervals with
+                        // timePeriod, and adds the union again so that further intervals are absorbed.
                         if (previousInterval.HasValue && (timePeriod.Start <= previousInterval.Value.End))
                         {
                             // merge with previous
                             // and all intervals up to and including the one that overlaps with new one
-                            TimePeriod newInterval = interval.Union(previousInterval.Value);
+                            TimePeriod newInterval = interval.Union(previousInterval.Value).Union(timePeriod);
                             this._intervals.RemoveAt(i);
-                            this._intervals[i - 1] = newInterval;
-                            // The running duration is corrected by the growth of the merged
-                            // interval only. The removed previous interval's own duration stays
-                            // counted.
-                            this._duration += newInterval.Duration - interval.Duration;
+                            this._intervals.RemoveAt(i - 1);
+                            // The durations of both removed intervals are taken off; adding the
+                            // union counts its duration again.
+                            this._duration -= interval.Duration + previousInterval.Value.Duration;
+                            this.Add(newInterval);
 
                             if (newInterval.End > this._end)
                             {
@@ -113,14 +112,15 @@ namespace MelleRa.Windows.Controls.Gantt
                         else
                         {
                             TimePeriod newInterval = interval.Union(timePeriod);
-                            this._intervals[i] = newInterval;
+                            this._intervals.RemoveAt(i);
 
                             if (newInterval.Start < this._start)
                             {
                                 this._start = newInterval.Start;
                             }
 
-                            this._duration += newInterval.Duration - interval.Duration;
+                            this._duration -= interval.Duration;
+                            this.Add(newInterval);
 
                             if (newInterval.End > this._end)
                             {
@@ -135,15 +135,16 @@ namespace MelleRa.Windows.Controls.Gantt
                         // A full overlap means merge with the current interval, but look for further overlaps for merging
                         TimePeriod? nextInterval = i < this.Count - 1 ? (TimePeriod?)this._intervals[i + 1] : null;
 
-                        // Only the next stored interval is checked, so a period that spans several
-                        // later intervals merges with only one of them.
+                        // Only the next stored interval is checked here; the union is added again,
+                        // which merges any later intervals it spans.
                         if (nextInterval.HasValue && (timePeriod.End >= nextInterval.Value.Start))
                         {
                             // merge with the next overlapping interval
-                            TimePeriod newInterval = interval.Union(nextInterval.Value);
+                            TimePeriod newInterval = interval.Union(nextInterval.Value).Union(timePeriod);
                             this._intervals.RemoveAt(i);
-                            this._intervals[i] = newInterval;
-                            this._duration += newInterval.Duration - interval.Duration;
+                            this._intervals.RemoveAt(i);
+                            this._duration -= interval.Duration + nextInterval.Value.Duration;
+                            this.Add(newInterval);
 
                             if (newInterval.End > this._end)
                             {
