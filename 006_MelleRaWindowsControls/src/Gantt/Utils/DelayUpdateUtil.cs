@@ -62,11 +62,12 @@ namespace MelleRa.Windows.Controls.Gantt.Utils
         }
 
         /// <summary>
-        /// Its tag stays in _dirtyDic, but EndUpdate reads tags only for elements still queued.
+        /// Its tag is removed from _dirtyDic as well.
         /// </summary>
         public static void RemoveUpdates(IUIUpdateable ui)
         {
             _dirtyStorage.Remove(ui);
+            _dirtyDic.Remove(ui);
         }
 
         internal static void DelayUpdate(IUIUpdateable ui, object tag)
