@@ -209,10 +209,11 @@ namespace MelleRa.Windows.Controls.Gantt.Utils
                         {
                             result2 -= TimeSpan.FromDays(1);
                         }
-                        // Moves from midnight to the working start of that day before the
-                        // fractional part of the first day is taken off.
-                        result2 -= GetLeadingNonWorkingHours(result2.Date, calendar);
-                        result2 -= TimeSpan.FromHours(ConvertToFractionalDurationInHours(result2.Date, 1 - (startTimeUnits - startTimeFloorInDays), calendar));
+                        // Steps back to the first day and moves from midnight to its working start
+                        // before the fractional part of the first day is added.
+                        result2 -= TimeSpan.FromDays(1);
+                        result2 += GetLeadingNonWorkingHours(result2.Date, calendar);
+                        result2 += TimeSpan.FromHours(ConvertToFractionalDurationInHours(result2.Date, startTimeUnits - startTimeFloorInDays, calendar));
                         return result2;
                     }
                 default:
@@ -674,8 +675,8 @@ namespace MelleRa.Windows.Controls.Gantt.Utils
             {
                 count = 7 + count;
             }
-            // Subtracts hours and minutes already elapsed today; seconds are ignored.
-            return 7 - count - ((double)startTime.Hour) / 24 - ((double)startTime.Minute) / (24 * 60);
+            // Subtracts the part of today already elapsed.
+            return 7 - count - startTime.TimeOfDay.TotalDays;
         }
 
         internal static DateTime GetStartOfNextWeek(DateTime startDate)
