@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Linq;
 using System.Collections.Generic;
+using System.Globalization;
 using MelleRa.Windows.Controls.Gantt;
 using MelleRa.Windows.Controls.Gantt.Utils;
 
@@ -472,7 +473,7 @@ namespace MelleRa.Windows.Controls.Gantt.Model
                         if (splittedString.Length > 1)
                         {
                             double lagNumber = 0.0;
-                            if (!double.TryParse(splittedString[1].Trim(), out lagNumber))
+                            if (!double.TryParse(splittedString[1].Trim(), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out lagNumber))
                             {
                                 errorMessage += splittedString[1].Trim() + " is not a valid lag string. Specify a valid number.";
                             }

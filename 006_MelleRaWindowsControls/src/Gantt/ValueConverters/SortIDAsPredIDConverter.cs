@@ -101,11 +101,11 @@ namespace MelleRa.Windows.Controls.Gantt.ValueConverters
             }
             if (lag > TimeSpan.Zero)
             {
-                idText += "+" + (lag.TotalHours / lagStringUnitsInHours).ToString();
+                idText += "+" + (lag.TotalHours / lagStringUnitsInHours).ToString(CultureInfo.InvariantCulture);
             }
             else if (lag < TimeSpan.Zero)
             {
-                idText += "-" + (-(lag.TotalHours / lagStringUnitsInHours)).ToString();
+                idText += "-" + (-(lag.TotalHours / lagStringUnitsInHours)).ToString(CultureInfo.InvariantCulture);
             }
 
             return idText;
