@@ -134,13 +134,14 @@ namespace MelleRa.Windows.Controls.Gantt.View
                 items.Add(item);
             }
 
-            // A range is kept when its start lies in [ViewStartTime, ViewEndTime) or its end lies
-            // in (ViewStartTime, ViewEndTime].
+            // A range is kept when its start lies in [ViewStartTime, ViewEndTime), its end lies
+            // in (ViewStartTime, ViewEndTime], or it covers the whole view.
             foreach (var customRangeInfo in items)
             {
                 // in view range
                 if ((customRangeInfo.StartTime >= ViewStartTime && customRangeInfo.StartTime < ViewEndTime) ||
-                    (customRangeInfo.EndTime > ViewStartTime && customRangeInfo.EndTime <= ViewEndTime))
+                    (customRangeInfo.EndTime > ViewStartTime && customRangeInfo.EndTime <= ViewEndTime) ||
+                    (customRangeInfo.StartTime < ViewStartTime && customRangeInfo.EndTime > ViewEndTime))
                 {
                     // Pixel width is the duration in hours converted to base units, times the
                     // pixels per base unit. If the conversion gives 0.5 units and
