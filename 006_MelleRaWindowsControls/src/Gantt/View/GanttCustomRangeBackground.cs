@@ -36,9 +36,17 @@ namespace MelleRa.Windows.Controls.Gantt.View
             // ClearBindings, and removing it twice is harmless.
             parent.SizeChanged += parent_SizeChanged;
             this.Unloaded += GanttCustomRangeBackground_Unloaded;
+            this.Loaded += GanttCustomRangeBackground_Loaded;
         }
 
         #endregion Constructor
+
+        private void GanttCustomRangeBackground_Loaded(object sender, RoutedEventArgs e)
+        {
+            _parent.SizeChanged -= parent_SizeChanged;
+            _parent.SizeChanged += parent_SizeChanged;
+            UpdateHeight();
+        }
 
         private void GanttCustomRangeBackground_Unloaded(object sender, RoutedEventArgs e)
         {
