@@ -629,7 +629,9 @@ namespace MelleRa.Windows.Controls.Gantt.View
             // Nudge the end point 4 pixels past the row boundary, up or down depending on
             // direction. This keeps the two row centres apart when the line is later adjusted for
             // partial display.
-            if (startRowIndex >= endRowIndex)
+            if (startRowIndex == endRowIndex && startRowIndex >= 0)
+                relEndY = startYBase;
+            else if (startRowIndex >= endRowIndex)
                 relEndY = startYBase + (endRowIndex - startRowIndex) * RowHeight - 4;
             else
                 relEndY = startYBase + (endRowIndex - startRowIndex) * RowHeight + 4;
