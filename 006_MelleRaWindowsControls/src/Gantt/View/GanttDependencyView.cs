@@ -132,11 +132,13 @@ namespace MelleRa.Windows.Controls.Gantt.View
 
         private void GanttControl_TemplateApplied(Object sender, EventArgs e)
         {
+            this.GanttControl.GanttTable.Loaded -= GanttTable_Loaded;
             this.GanttControl.GanttTable.Loaded += new RoutedEventHandler(GanttTable_Loaded);
         }
 
         private void GanttTable_Loaded(Object sender, RoutedEventArgs e)
         {
+            this.GanttControl.GanttTable.VerticalScrollBar.ValueChanged -= VerticalScrollBar_ValueChanged;
             this.GanttControl.GanttTable.VerticalScrollBar.ValueChanged += new RoutedPropertyChangedEventHandler<double>(VerticalScrollBar_ValueChanged);
         }
 
