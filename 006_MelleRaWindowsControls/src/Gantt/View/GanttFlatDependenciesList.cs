@@ -59,6 +59,11 @@ namespace MelleRa.Windows.Controls.Gantt.View
         {
             // Removals are handled before additions, so a Replace or Move event does not leave a
             // duplicate key. An old item without a view is ignored.
+            if (e.Action == NotifyCollectionChangedAction.Reset)
+            {
+                CreateFromModel(this.model);
+                return;
+            }
             if (e.OldItems != null)
             {
                 foreach (IActivityDependency v in e.OldItems)
