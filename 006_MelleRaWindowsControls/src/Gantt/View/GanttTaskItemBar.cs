@@ -439,8 +439,11 @@ namespace MelleRa.Windows.Controls.Gantt.View
                     ActivityView = newContent as IActivityView;
                     // The cached template is applied only once an activity is attached, and the
                     // cache is then cleared. Later content changes keep the applied template.
-                    this.Template = CachedControlTemplate;
-                    CachedControlTemplate = null;
+                    if (CachedControlTemplate != null)
+                    {
+                        this.Template = CachedControlTemplate;
+                        CachedControlTemplate = null;
+                    }
                     OnActivityViewVisualized();
                 }
                 else
