@@ -229,9 +229,9 @@ namespace MelleRa.Windows.Controls.Gantt
             lock (this._cachedResolvedIntervals)
             {
                 TaskResolutionInfo key = cachedValue.Value;
-                // Add would throw on a duplicate key if two threads resolve the same key at once,
-                // because the lookup and the insert take separate locks.
-                this._cachedResolvedIntervals.Add(key, result);
+                // The lookup and the insert take separate locks, so another thread may have stored
+                // the same key meanwhile; the indexer overwrites it with an equal result.
+                this._cachedResolvedIntervals[key] = result;
             }
 
             return result;
@@ -249,46 +249,51 @@ namespace MelleRa.Windows.Controls.Gantt
         {
             date = date.Date;
 
-            // The static per-date caches are not locked, so concurrent callers share
-            // unsynchronised dictionaries.
-            if (!_cachedContWorkingTimes.ContainsKey(date))
+            // The static per-date caches are locked, so concurrent callers share them safely.
+            lock (_cachedContWorkingTimes)
             {
-                if (date.DayOfWeek != DayOfWeek.Saturday && date.DayOfWeek != DayOfWeek.Sunday)
+                if (!_cachedContWorkingTimes.ContainsKey(date))
                 {
-                    TimePeriodCollection intervals = new TimePeriodCollection();
-                    intervals.Add(new TimePeriod(date.Date, TimeSpan.FromDays(1)));
-                    _cachedContWorkingTimes.Add(date, intervals);
+                    if (date.DayOfWeek != DayOfWeek.Saturday && date.DayOfWeek != DayOfWeek.Sunday)
+                    {
+                        TimePeriodCollection intervals = new TimePeriodCollection();
+                        intervals.Add(new TimePeriod(date.Date, TimeSpan.FromDays(1)));
+                        _cachedContWorkingTimes.Add(date, intervals);
+                    }
+                    else
+                    {
+                        // Weekends are cached as null, so repeated lookups skip rebuilding them.
+                        _cachedContWorkingTimes.Add(date, null);
+                    }
                 }
-                else
-                {
-                    // Weekends are cached as null, so repeated lookups skip rebuilding them.
-                    _cachedContWorkingTimes.Add(date, null);
-                }
-            }
 
-            return _cachedContWorkingTimes[date];
+                return _cachedContWorkingTimes[date];
+            }
         }
 
         public static TimePeriodCollection EightHoursByFiveDaysScheduleProvider(DateTime date)
         {
             date = date.Date;
 
-            if (!_cachedStdWorkingTimes.ContainsKey(date))
+            lock (_cachedStdWorkingTimes)
             {
-                if (date.DayOfWeek != DayOfWeek.Saturday && date.DayOfWeek != DayOfWeek.Sunday)
+                if (!_cachedStdWorkingTimes.ContainsKey(date))
                 {
-                    TimePeriodCollection intervals = new TimePeriodCollection();
-                    // One block per weekday, from 08:00 to 16:00.
-                    intervals.Add(new TimePeriod(date.AddHours(8), TimeSpan.FromHours(8)));
-                    _cachedStdWorkingTimes.Add(date, intervals);
+                    if (date.DayOfWeek != DayOfWeek.Saturday && date.DayOfWeek != DayOfWeek.Sunday)
+                    {
+                        TimePeriodCollection intervals = new TimePeriodCollection();
+                        // One block per weekday, from 08:00 to 16:00.
+                        intervals.Add(new TimePeriod(date.AddHours(8), TimeSpan.FromHours(8)));
+                        _cachedStdWorkingTimes.Add(date, intervals);
+                    }
+                    else
+                    {
+                        _cachedStdWorkingTimes.Add(date, null);
+                    }
                 }
-                else
-                {
-                    _cachedStdWorkingTimes.Add(date, null);
-                }
-            }
 
-            return _cachedStdWorkingTimes[date];
+                return _cachedStdWorkingTimes[date];
+            }
         }
 
         public TimeSpan GetEffort(DateTime start, DateTime finish)
