@@ -204,7 +204,7 @@ namespace MelleRa.ProjectModel
                     }
                     else
                     {
-                        assgnsElem.Descendants(ProjectXMLNamespace + "Assignments").ElementAt(ind + 1).AddBeforeSelf(t.XElement);
+                        assgnsElem.Descendants(ProjectXMLNamespace + "Assignment").ElementAt(ind).AddBeforeSelf(t.XElement);
                     }
                 }
             }
@@ -261,7 +261,7 @@ namespace MelleRa.ProjectModel
                     }
                     else
                     {
-                        var insertPt = ResourcesElem.Descendants(ProjectXMLNamespace + resElemName).ElementAt(ind + 1);
+                        var insertPt = ResourcesElem.Descendants(ProjectXMLNamespace + resElemName).ElementAt(ind);
                         insertPt.AddBeforeSelf(r.XElement);
                     }
                 }
@@ -303,6 +303,10 @@ namespace MelleRa.ProjectModel
         public void InitFrom(IGanttModel ganttModel)
         {
             Model = ganttModel;
+            foreach (ProjectResource oldRes in this.ResourceList)
+            {
+                oldRes.XElement.Remove();
+            }
             this.ResourceList.Clear();
             foreach (var ganttres in ganttModel.GanttResources)
             {
@@ -555,8 +559,9 @@ namespace MelleRa.ProjectModel
             var totalWork = TimeSpan.Zero;
             foreach (ProjectAssignment assg in curAssigns)
             {
-                assg.ActualWork = assg.Work;
+                assg.ActualWork = assg.Work - assg.RemainingWork;
                 assg.Start = pt.StartDate;
+                assg.Stop = (Model == null || Model.WorkTimeSchedule == null) ? pt.StartDate + assg.ActualWork : Model.WorkTimeSchedule.GetEnd(assg.Start, assg.ActualWork);
                 // A zero remaining work on any assignment switches to equal shares. The loop stops
                 // there, so later assignments keep their old ActualWork and Start.
                 if (assg.RemainingWork == TimeSpan.Zero)
