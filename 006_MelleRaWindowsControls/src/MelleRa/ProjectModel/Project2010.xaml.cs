@@ -458,7 +458,7 @@ namespace MelleRa.ProjectModel
         {
             // Units is a fraction. 0.5 reads as 50, and 0.333 reads as 33 after flooring. With no
             // Units element the value is 100.
-            get { return (int)Math.Floor(GetDoubleDescendantValue("Units", 1.0) * 100); }
+            get { return (int)Math.Floor((decimal)GetDoubleDescendantValue("Units", 1.0) * 100); }
             set
             {
                 // Stored back as a fraction, so 75 writes 0.75.
@@ -947,6 +947,7 @@ namespace MelleRa.ProjectModel
                         foreach (var day2 in daysRange)
                         {
                             //set the same working period/time for all repeating exceptions.
+                            times = new List<WorkDayWorkingTime>();
                             ProjectWeekDay.ParseWorkingTimes(weekDayEl, times);
 
                             var exp = new ExceptionDay(day2.Date.ToShortDateString(), day2, times);
