@@ -112,7 +112,19 @@ namespace ExcelOpenXmlPlugin
             {
                 var worksheet = worksheetPart.Worksheet;
                 var drawing = new Drawing { Id = worksheetPart.GetIdOfPart(drawingsPart) };
-                worksheet.AppendChild(drawing);
+                var successor = worksheet.ChildElements.FirstOrDefault(e =>
+                    e is LegacyDrawing || e is LegacyDrawingHeaderFooter
+                    || e is DocumentFormat.OpenXml.Spreadsheet.Picture || e is OleObjects
+                    || e is DocumentFormat.OpenXml.Spreadsheet.Controls || e is WebPublishItems
+                    || e is TableParts || e is WorksheetExtensionList);
+                if (successor != null)
+                {
+                    worksheet.InsertBefore(drawing, successor);
+                }
+                else
+                {
+                    worksheet.AppendChild(drawing);
+                }
             }
 
             if (drawingsPart.WorksheetDrawing == null)
