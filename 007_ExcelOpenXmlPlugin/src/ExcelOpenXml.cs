@@ -284,7 +284,7 @@ namespace ExcelOpenXmlPlugin
                     else
                     {
                         if (item.InnerXml != null)
-                            item.InnerXml = item.InnerXml.Replace(tag.Key, tag.Value.ToString());
+                            item.InnerXml = item.InnerXml.Replace(tag.Key, System.Security.SecurityElement.Escape(tag.Value.ToString()));
                     }                    
                 }
             }
