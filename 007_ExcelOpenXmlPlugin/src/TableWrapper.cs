@@ -160,10 +160,14 @@ namespace ExcelOpenXmlPlugin
 		{
 			int nextRowIndex = rowIndex + (up ? -1 : 1);
 			var rows = GetRows();
+			if (nextRowIndex < 0 || nextRowIndex >= rows.Length)
+			{
+				return 1;
+			}
 			var row = rows[rowIndex];
 			var nextRow = rows[nextRowIndex];
 
-			if (nextRow.Count == 0)
+			if (nextRow.Count <= cellIndex)
 			{
 				return 0;
 			}
