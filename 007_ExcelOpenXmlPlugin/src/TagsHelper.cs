@@ -8,10 +8,11 @@ namespace ExcelOpenXmlPlugin
 	public static class TagsHelper
 	{
 		/// <summary>
-		/// Cached by dimension only; the first call's isCompleteTag decides the pattern for later
-		/// calls with the same dimension.
+		/// Cached by dimension; this cache holds patterns built with isCompleteTag false, and
+		/// _completeTableTags holds those built with it true.
 		/// </summary>
 		private static readonly Dictionary<int, Regex> _tableTags = new Dictionary<int, Regex>();
+		private static readonly Dictionary<int, Regex> _completeTableTags = new Dictionary<int, Regex>();
 		public static Regex TagFull = new Regex(@"#\{.+?\}");
 
 		/// <summary>
@@ -36,7 +37,8 @@ namespace ExcelOpenXmlPlugin
 		{
 			if (dimension < 0) { throw new ArgumentOutOfRangeException(); }
 
-			if (!_tableTags.ContainsKey(dimension))
+			var cache = isCompleteTag ? _completeTableTags : _tableTags;
+			if (!cache.ContainsKey(dimension))
 			{
 				string dimenRegex = "(" + (isCompleteTag ? CompleteDimension : Dimension) + "){" + dimension + "}";
 				if (dimension > 1 && !isCompleteTag)
@@ -47,10 +49,10 @@ namespace ExcelOpenXmlPlugin
 				}
 
 				string tag = @"#\{" + TagName + dimenRegex + TagFormatting + "?" + @"\}";
-				_tableTags[dimension] = new Regex(tag, RegexOptions.Compiled);
+				cache[dimension] = new Regex(tag, RegexOptions.Compiled);
 			}
 
-			return _tableTags[dimension];
+			return cache[dimension];
 		}
 
 		public static string CreateTag(string tagName, int[] dimIndexes, string format = null)
