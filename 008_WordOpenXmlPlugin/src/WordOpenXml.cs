@@ -321,7 +321,7 @@ namespace WordOpenXmlPlugin
           {
             var fullTag = match.ToString();
             var tag = TagsHelper.TagNameFull.Match(fullTag).Value;
-            var formatting = TagsHelper.TagFormatting.Match(text).Groups[2].Value;
+            var formatting = TagsHelper.TagFormatting.Match(fullTag).Groups[2].Value;
 
             string value;
             if (_prepareTagAndValue.ContainsKey(tag))
