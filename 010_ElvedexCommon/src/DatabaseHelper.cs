@@ -18,12 +18,14 @@ namespace Elvedex.Common
         {
             var db = sqlConnectionStringBuilder.InitialCatalog;
             sqlConnectionStringBuilder.InitialCatalog = "master";
-            var con = new SqlConnection(sqlConnectionStringBuilder.ConnectionString);
-            sqlConnectionStringBuilder.InitialCatalog = db;
-            var cmd = new SqlCommand("SELECT Count(name) FROM sys.databases WHERE [name]=@name", con);
-            cmd.Parameters.AddWithValue("@name", db ?? string.Empty);
-            con.Open();
-            return Convert.ToInt32(cmd.ExecuteScalar()) != 0;
+            using (var con = new SqlConnection(sqlConnectionStringBuilder.ConnectionString))
+            {
+                sqlConnectionStringBuilder.InitialCatalog = db;
+                var cmd = new SqlCommand("SELECT Count(name) FROM sys.databases WHERE [name]=@name", con);
+                cmd.Parameters.AddWithValue("@name", db ?? string.Empty);
+                con.Open();
+                return Convert.ToInt32(cmd.ExecuteScalar()) != 0;
+            }
         }
 
         /// <summary>
@@ -34,12 +36,14 @@ namespace Elvedex.Common
         {
             var db = sqlConnectionStringBuilder.InitialCatalog;
             sqlConnectionStringBuilder.InitialCatalog = "master";
-            var con = new SqlConnection(sqlConnectionStringBuilder.ConnectionString);
-            sqlConnectionStringBuilder.InitialCatalog = db;
-            con.Open();
-            using (var createCmd = new SqlCommand("Create database [" + (db ?? string.Empty).Replace("]", "]]") + "]", con))
+            using (var con = new SqlConnection(sqlConnectionStringBuilder.ConnectionString))
             {
-                createCmd.ExecuteNonQuery();
+                sqlConnectionStringBuilder.InitialCatalog = db;
+                con.Open();
+                using (var createCmd = new SqlCommand("Create database [" + (db ?? string.Empty).Replace("]", "]]") + "]", con))
+                {
+                    createCmd.ExecuteNonQuery();
+                }
             }
         }
 
