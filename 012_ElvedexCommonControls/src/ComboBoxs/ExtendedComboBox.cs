@@ -37,6 +37,11 @@ namespace Elvedex.Common.Controls.ComboBoxs
         {
             base.OnApplyTemplate();
 
+            if (_dataGrid != null)
+            {
+                _dataGrid.Columns.Clear();
+            }
+
             _dataGrid = GetTemplateChild(ElementDataGrid) as DataGrid;
 
             if (_dataGrid != null)
