@@ -8,7 +8,7 @@ namespace Elvedex.Common.Controls.Converters
 {
     /// <summary>
     /// Copies any sequence into a new List&lt;T&gt;, where T is the runtime type of the first
-    /// element. A null or non-sequence value gives null.
+    /// element, widened to a base type that accepts every element. A null or non-sequence value gives null.
     /// </summary>
     public class ToListConverter : IValueConverter
     {
@@ -29,9 +29,17 @@ namespace Elvedex.Common.Controls.Converters
             }
 
             var listType = typeof (List<>);
-            // Only the first item decides T; a null first item gives List<object>. Later items
-            // must be assignable to T for Add to accept them.
+            // The first item sets the starting T; a null first item gives List<object>. T is then
+            // widened to a base type until every later item is assignable to it.
             var valueType = enumerator.Current != null ? enumerator.Current.GetType() : typeof(object);
+            while (enumerator.MoveNext())
+            {
+                var current = enumerator.Current;
+                while (current != null ? !valueType.IsInstanceOfType(current) : valueType.IsValueType)
+                {
+                    valueType = valueType.BaseType;
+                }
+            }
             
             Type genericType = listType.MakeGenericType(new[] { valueType });
             
