@@ -184,6 +184,7 @@ namespace Elvedex.Common.Controls.FilteredDataGrid {
             // UsingType changes only when a type can be found. For an empty or all-null
             // collection, the previous type and columns stay.
             if ( itemType != null && itemType != UsingType ) {
+                AllFilters.Clear();
                 UsingType = itemType;
             }
 
@@ -239,11 +240,11 @@ namespace Elvedex.Common.Controls.FilteredDataGrid {
             FilteredDataGrid dataGrid = ( FilteredDataGrid ) sender;
             IEditableCollectionViewAddNewItem itemCollection = dataGrid.Items;
 
-            // A pending new row or row edit is committed when its IDataErrorInfo.Error is empty,
+            // A pending new row or row edit is committed when it reports no IDataErrorInfo.Error,
             // otherwise cancelled. WPF does not allow refreshing a view while an add or edit is in
             // progress.
             if ( itemCollection.IsAddingNew ) {
-                if ( itemCollection.CurrentAddItem is IDataErrorInfo && string.IsNullOrEmpty( ( itemCollection.CurrentAddItem as IDataErrorInfo ).Error ) )
+                if ( !( itemCollection.CurrentAddItem is IDataErrorInfo ) || string.IsNullOrEmpty( ( itemCollection.CurrentAddItem as IDataErrorInfo ).Error ) )
                     dataGrid.CommitEdit( DataGridEditingUnit.Row, true );
                 else {
                     // Points the current cell at the new item so CancelEdit acts on that row. This
@@ -870,7 +871,7 @@ namespace Elvedex.Common.Controls.FilteredDataGrid {
 
             foreach (Type type in collection.GetType().GetInterfaces())
             {
-                if (type.Name == "IEnumerableT")
+                if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(IEnumerable<>))
                 {
                     Type[] arguments = type.GetGenericArguments();
                     // IEnumerableT(of T) should have 1 generic argument
