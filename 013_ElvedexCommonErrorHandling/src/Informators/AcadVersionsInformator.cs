@@ -168,7 +168,7 @@ namespace Elvedex.Common.ErrorHandling.Informators
                 stringInfo.AppendLine("Версия AutoCAD по умолчанию:\r\n");
 
                 // Follows the CurVer chain. Each CurVer value names a child of the current key,
-                // and the loop stops at the first key without CurVer.
+                // and the loop stops at the first key without CurVer or whose CurVer child is missing.
                 while (true)
                 {
                     //Текущая версия hkcu:\Software\Autodesk\AutoCAD\ 
@@ -178,7 +178,13 @@ namespace Elvedex.Common.ErrorHandling.Informators
                         break;
                     }
 
-                    autocadRoot = autocadRoot.OpenSubKey((string)curSubKeyObj);
+                    var nextRoot = autocadRoot.OpenSubKey((string)curSubKeyObj);
+                    if (nextRoot == null)
+                    {
+                        break;
+                    }
+
+                    autocadRoot = nextRoot;
                 }
 
                 // The per-user path is mapped to the same relative path under HKLM. The root name
