@@ -57,8 +57,17 @@ namespace Elvedex.Common.WpfTools
                     Win32.SHGFI_ICON | Win32.SHGFI_SMALLICON) == System.IntPtr.Zero)
                 return null;
 
-            // The icon handle from SHGetFileInfo is not freed here.
-            return ToImage(Icon.FromHandle(info.hIcon).ToBitmap());
+            // The icon handle from SHGetFileInfo is freed after the copy.
+            try
+            {
+                using var icon = Icon.FromHandle(info.hIcon);
+                using var bitmap = icon.ToBitmap();
+                return ToImage(bitmap);
+            }
+            finally
+            {
+                Win32.DestroyIcon(info.hIcon);
+            }
         }
 
         /// <summary>
@@ -68,8 +77,16 @@ namespace Elvedex.Common.WpfTools
         /// <returns></returns>
         public static ImageSource ToImage(Bitmap bitmap)
         {
-            // The GDI bitmap from GetHbitmap is not released after the copy.
-            return Imaging.CreateBitmapSourceFromHBitmap(bitmap.GetHbitmap(), System.IntPtr.Zero, System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            // The GDI bitmap from GetHbitmap is released after the copy.
+            var hBitmap = bitmap.GetHbitmap();
+            try
+            {
+                return Imaging.CreateBitmapSourceFromHBitmap(hBitmap, System.IntPtr.Zero, System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            }
+            finally
+            {
+                Win32.DeleteObject(hBitmap);
+            }
         }
 
         /// <summary>
@@ -84,6 +101,12 @@ namespace Elvedex.Common.WpfTools
             [DllImport("shell32.dll")]
             public static extern nint SHGetFileInfo(string pszPath, uint dwFileAttributes, ref ShFileInfo psfi,
                 uint cbSizeFileInfo, uint uFlags);
+
+            [DllImport("user32.dll")]
+            public static extern bool DestroyIcon(nint hIcon);
+
+            [DllImport("gdi32.dll")]
+            public static extern bool DeleteObject(nint hObject);
         }
     }
 }
