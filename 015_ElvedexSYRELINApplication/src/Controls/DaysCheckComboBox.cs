@@ -48,7 +48,7 @@ namespace Elvedex.SYRELIN.Application.Controls
         private static void OnDayOfWeeksChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var control = (DaysCheckComboBox)d;
-            control.SetDayOfWeeks((List<DayOfWeekViewModel>)e.NewValue);
+            control.SetDayOfWeeks((List<DayOfWeekViewModel>)e.NewValue ?? new List<DayOfWeekViewModel>());
         }
 
         private void Initialize()
