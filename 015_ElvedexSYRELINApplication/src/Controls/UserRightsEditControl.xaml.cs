@@ -123,9 +123,8 @@ namespace Elvedex.SYRELIN.Application.Controls
                 // selection is ignored.
                 userRightsId = Model.SelectedUserRights.First().UserRight.UserId;
             }
-            // The owner id is read with .Value here, unlike the edit dialog, which accepts it as
-            // nullable.
-            var userRightsViewModel = new UserRightsViewModel(allUserRights, OwnerResourceId.Value, userRightsId);
+            // The owner id is passed as nullable here, as in the edit dialog.
+            var userRightsViewModel = new UserRightsViewModel(allUserRights, OwnerResourceId, userRightsId);
             var editUserRightsDialog = new UserRightsDialog(userRightsViewModel, ShowReadDecomposeAccess) { Owner = Window.GetWindow(this) };
 
             if (editUserRightsDialog.ShowDialog() == true)
