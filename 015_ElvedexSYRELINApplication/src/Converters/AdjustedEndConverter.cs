@@ -91,6 +91,8 @@ namespace Elvedex.SYRELIN.Application.Converters
                 var motherFucker1 = _latestEdited as MelleRa.Windows.Controls.Gantt.Model.BaseActivity;
                 if (motherFucker1 != null)
                 {
+                    if (end.TimeOfDay.Ticks == 0 && end != DateTime.MinValue && motherFucker1.Effort.TotalHours > 0)
+                        end = end.AddDays(1);
                     motherFucker1.ConstraintedEndTime = end;
                     return motherFucker1;
                 }
