@@ -40,6 +40,11 @@ namespace Elvedex.SYRELIN.Application.Converters
             if (_converterStruct != null && value is DateTime)
             {
                 var end = (DateTime) value;
+                // A selected day with positive effort ends at midnight of the following day.
+                if (end.TimeOfDay.Ticks==0 && end!=DateTime.MinValue && _converterStruct.Effort>0)
+                {
+                    end = end.AddDays(1);
+                }
                 _converterStruct.Time = end;
             }
                 // Returns null if Convert has never seen an EndTimeViewModel.
