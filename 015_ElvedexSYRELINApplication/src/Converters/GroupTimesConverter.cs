@@ -89,9 +89,9 @@ namespace Elvedex.SYRELIN.Application.Converters
                     }
                     return TimeGroupInFuture;
                 }
-                // Past values reaching here are before today's midnight; those less than one day
+                // Past values reaching here are before today's midnight; those at most one day
                 // earlier are Yesterday.
-                if (value.AddDays(1d) > currentTime)
+                if (value.AddDays(1d) >= currentTime)
                 {
                     return TimeGroupYesterday;
                 }
