@@ -12,7 +12,7 @@ namespace Elvedex.SYRELIN.Application.Converters
         #region IValueConverter Members
 
         /// <summary>
-        /// Copies the sequence into a List typed by the runtime type of its first element. Null, a
+        /// Copies the sequence into a List typed by the closest common runtime type of its elements. Null, a
         /// non-sequence or an empty sequence returns null.
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
@@ -31,9 +31,31 @@ namespace Elvedex.SYRELIN.Application.Converters
             }
 
             Type templateList = typeof(List<>);
-            // A null first element throws here, and a later element of another type fails in Add.
-            // The sequence is enumerated twice.
-            Type entityType = enumer.Current.GetType();
+            // The element type is the closest common base of the non-null items, or object.
+            // The sequence is enumerated more than once.
+            Type entityType = null;
+            bool hasNull = false;
+            foreach (var i in res)
+            {
+                if (i == null)
+                {
+                    hasNull = true;
+                    continue;
+                }
+                Type t = i.GetType();
+                if (entityType == null)
+                {
+                    entityType = t;
+                }
+                while (!entityType.IsAssignableFrom(t))
+                {
+                    entityType = entityType.BaseType;
+                }
+            }
+            if (entityType == null || (hasNull && entityType.IsValueType))
+            {
+                entityType = typeof(object);
+            }
             var list = templateList.MakeGenericType(entityType).GetConstructor(new Type[0]).Invoke(new object[0]);
             MethodInfo add = templateList.MakeGenericType(entityType).GetMethod("Add");
 
