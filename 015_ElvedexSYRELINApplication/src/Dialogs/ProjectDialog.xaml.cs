@@ -73,6 +73,7 @@ namespace Elvedex.SYRELIN.Application.Dialogs
         private void OnApplyButtonClick(object sender, RoutedEventArgs args)
 		{
 				Project = _viewModel.Project;
+				DialogResult = true;
 		}
 	}
 }
