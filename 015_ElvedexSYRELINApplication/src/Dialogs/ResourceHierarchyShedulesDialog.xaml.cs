@@ -33,7 +33,7 @@ namespace Elvedex.SYRELIN.Application.Dialogs
             NameDropDownButton.Width = width > 0 ? width : 1;
             // The text box spans the panel minus the label and an 8 pixel gap, whatever the
             // buttons take.
-            NameTextBox.Width = dockPanel.ActualWidth - NameTextBlock.ActualWidth - 8;
+            NameTextBox.Width = Math.Max(0, dockPanel.ActualWidth - NameTextBlock.ActualWidth - 8);
         }
 
         private void AddNewButton_OnClick(object sender, RoutedEventArgs e)
@@ -106,7 +106,7 @@ namespace Elvedex.SYRELIN.Application.Dialogs
 
         private bool ConfirmAction(string title, string message)
         {
-            return MessageBox.Show(string.Format(message), string.Format(title), MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes;
+            return MessageBox.Show(message, title, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes;
         }
 
         private void ButtonCancel_OnClick(object sender, RoutedEventArgs e)
