@@ -18,12 +18,15 @@ namespace Elvedex.SYRELIN.Application.Dialogs
 
             InitializeComponent();
             
+            _viewModel = viewModel;
             DataContext = viewModel;
 
             // The calculating flag is set before the chart loads; the view model is expected to
             // clear it when the loads are ready.
             ViewModel.ResourcesLoadsIsCalculating = true;
         }
+
+        private readonly ResourceLoadsDialogViewModel _viewModel;
 
         public ResourceLoadsDialogViewModel ViewModel => (ResourceLoadsDialogViewModel) DataContext;
 
@@ -75,9 +78,9 @@ namespace Elvedex.SYRELIN.Application.Dialogs
 
         private void ResourceLoadsDialog_OnClosed(object sender, EventArgs e)
         {
-            // Closed uses the view model property, so this reads a null DataContext if the chart's
-            // Unloaded handler has already run.
-            ViewModel.ShowAllResourcesLoads.Value = false;
+            // Closed uses the view model kept from construction, so it does not depend on the
+            // DataContext, which the chart's Unloaded handler may already have cleared.
+            _viewModel.ShowAllResourcesLoads.Value = false;
         }
     }
 }
