@@ -70,6 +70,7 @@ namespace Elvedex.SYRELIN.Application.Helpers
 				{
 					var sourceItem = enumerator.Current;
 					var task = await Task.WhenAny(tasksInParallel);
+					await task;
 					token.ThrowIfCancellationRequested();
 
 					var newTask = action(sourceItem, token);
