@@ -593,7 +593,7 @@ namespace Elvedex.SYRELIN.Application.Helpers
 
                 string guid = customField.Guid.ToString();
                 if(taskTable.Columns.Contains(guid))
-                    return;
+                    continue;
 
                 taskTable.Columns.Add(guid, type);
                 taskTable.Columns[guid].Caption = customField.Name;
