@@ -249,9 +249,12 @@ namespace Elvedex.SYRELIN.Application.Helpers
             {
                 List<DataGridRow> rows = new List<DataGridRow>();
                 ganttTable.GetChildren<DataGridRow>(ref rows, false, false);
-                // Find returns null if the row is not generated, and the next line would then fail
-                // on it.
+                // Find returns null if the row is not generated, and then no cell is returned.
                 var dataGridRow = rows.Find(r => r.Item == row);
+                if (dataGridRow == null)
+                {
+                    return null;
+                }
 
                 List<DataGridCell> cells = new List<DataGridCell>();
                 dataGridRow.GetChildren(ref cells, false, false);
