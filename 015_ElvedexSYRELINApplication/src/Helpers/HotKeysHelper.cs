@@ -105,9 +105,9 @@ namespace Elvedex.SYRELIN.Application.Helpers
 			var helpProcessor = control as ExtendedComboBox ?? DependencyObjectExtension.FindVisualParent<ExtendedComboBox>(control);
 			if (helpProcessor != null)
 			{
-				// Execution continues after the combo box handling, so the same key can also reach
-				// a view.
+				// Copy and paste stop at the combo box; other keys continue on to a view.
 				ExecuteExtendedComboBoxHotKeys(helpProcessor, key);
+				if (key == HotKey.Copy || key == HotKey.Paste) return;
 			}
 
 			// Text inputs keep their own copy, paste and undo behaviour instead of sending them to
