@@ -4,6 +4,7 @@ using System.Windows.Controls;
 using Elvedex.SYRELIN.Application.Interfaces;
 using Elvedex.SYRELIN.Application.ViewModel;
 using Elvedex.SYRELIN.Application.ViewModel.DashBoard;
+using Elvedex.SYRELIN.Application.ViewModel.Permissions;
 using Elvedex.SYRELIN.Application.ViewModel.ResourcePlan;
 using Elvedex.SYRELIN.Application.ViewModel.TaskDashBoard;
 using Elvedex.SYRELIN.Application.View;
@@ -30,7 +31,7 @@ namespace Elvedex.SYRELIN.Application
 			AddDataTemplateToResources<TasksViewModel>();
 			AddDataTemplateToResources<DashBoardViewModel>();
 			AddDataTemplateToResources<TaskMainWindowViewModel>();
-			AddDataTemplateToResources<PermissionsRolesView>();
+			AddDataTemplateToResources<PermissionsRolesViewModel>();
 		}
 
 		private void AddDataTemplateToResources<TViewModel>()
