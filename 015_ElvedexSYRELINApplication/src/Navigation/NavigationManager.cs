@@ -435,8 +435,12 @@ namespace Elvedex.SYRELIN.Application.Navigation
 
         public async Task GoBackAsync()
         {
-            // The source is replaced even when there is no back entry; then the wait only ends on
-            // a later navigation.
+            // Without a back entry no navigation starts, so there is nothing to wait for.
+            if (!_navigationService.CanGoBack)
+            {
+                return;
+            }
+
             _navigationCompleted = new TaskCompletionSource<Task>();
 
             if (_navigationService.CanGoBack)
