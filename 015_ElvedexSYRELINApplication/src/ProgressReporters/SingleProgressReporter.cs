@@ -84,6 +84,7 @@ namespace Elvedex.SYRELIN.Application.ProgressReporters
                     }
                 };
                 _backgroundWorker.DoWork += handler;
+                IsCancel = false;
                 _window = new SingleProgressReporterWindow(this);
                 if (_ownerHandle != IntPtr.Zero)
                     new WindowInteropHelper(_window).Owner = _ownerHandle;
