@@ -1,4 +1,5 @@
 using Elvedex.SYRELIN.Application.ViewModel;
+using System;
 using System.Collections.Generic;
 
 namespace Elvedex.SYRELIN.Application.Tools.GroupedProjectsComparers
@@ -15,8 +16,8 @@ namespace Elvedex.SYRELIN.Application.Tools.GroupedProjectsComparers
         }
 
         /// <summary>
-        /// Each column needs values on both plans; if either is null they compare equal, and that
-        /// null plan keeps no fixed position.
+        /// Each column compares values on both plans; a plan with a null value sorts before a plan
+        /// with a value, and two null values compare equal.
         /// </summary>
         public int Compare(ShortPlanViewModel firstPlan, ShortPlanViewModel secondPlan)
         {
@@ -28,12 +29,20 @@ namespace Elvedex.SYRELIN.Application.Tools.GroupedProjectsComparers
                     {
                         result = firstPlan.PlannedCost.Value.CompareTo(secondPlan.PlannedCost.Value);
                     }
+                    else
+                    {
+                        result = Nullable.Compare(firstPlan.PlannedCost, secondPlan.PlannedCost);
+                    }
 
                     break;
                 case PlanListColumnType.PaidCost:
                     if (firstPlan.PaidCost != null && secondPlan.PaidCost != null)
                     {
                         result = firstPlan.PaidCost.Value.CompareTo(secondPlan.PaidCost.Value);
+                    }
+                    else
+                    {
+                        result = Nullable.Compare(firstPlan.PaidCost, secondPlan.PaidCost);
                     }
 
                     break;
@@ -43,12 +52,20 @@ namespace Elvedex.SYRELIN.Application.Tools.GroupedProjectsComparers
                     {
                         result = firstPlan.ComplitePercent.Value.CompareTo(secondPlan.ComplitePercent.Value);
                     }
+                    else
+                    {
+                        result = Nullable.Compare(firstPlan.ComplitePercent, secondPlan.ComplitePercent);
+                    }
 
                     break;
                 case PlanListColumnType.BaseEffort:
                     if (firstPlan.BaseEffort != null && secondPlan.BaseEffort != null)
                     {
                         result = firstPlan.BaseEffort.Value.CompareTo(secondPlan.BaseEffort.Value);
+                    }
+                    else
+                    {
+                        result = Nullable.Compare(firstPlan.BaseEffort, secondPlan.BaseEffort);
                     }
 
                     break;
