@@ -154,7 +154,7 @@ namespace Elvedex.SYRELIN.Application.Tools
             if (work.RealEffort.HasValue)
             {
                 // Writes an ISO 8601 duration. For example, 2 h 30 min becomes PT2H30M0S.
-                var duration = string.Format(@"PT{0}H{1}M{2}S", work.RealEffort.Value.Hours, work.RealEffort.Value.Minutes, work.RealEffort.Value.Seconds);
+                var duration = string.Format(@"PT{0}H{1}M{2}S", (int) work.RealEffort.Value.TotalHours, work.RealEffort.Value.Minutes, work.RealEffort.Value.Seconds);
                 assigment.Add(new XElement(ProjectNamespace + "ActualDuration", duration));
             }
             // A zero percentage is left out of the output.
