@@ -65,10 +65,10 @@ namespace Elvedex.SYRELIN.Application.Tools
         {
             Key = paperKey;
             DisplayName = paperDisplayName;
-            // Millimetres are converted to device units at system DPI. For example, 210 mm at 96
-            // dpi gives 210 / 25.4 * 96 ≈ 793.7.
+            // Millimetres are converted to device-independent units (1/96 inch). For example, 210 mm
+            // gives 210 / 25.4 * 96 ≈ 793.7.
             const double inchInMM = 25.4;
-            var dpi = DpiHelper.GetSystemDPI();
+            const double dpi = 96;
             Width = paperWidth / inchInMM * dpi;
             Height = paperHeight / inchInMM * dpi;
             PageMediaSize = new PageMediaSize(Width, Height);
