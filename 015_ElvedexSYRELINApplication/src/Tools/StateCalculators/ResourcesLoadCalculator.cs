@@ -234,17 +234,17 @@ namespace Elvedex.SYRELIN.Application.Tools.StateCalculators
             if (date > task.StartTime.Date && date == task.EndTime.Date)
             {
                 //last day of task
-                return (decimal)(task.EndTime - endOfWorkingDay).Hours;
+                return (decimal)(task.EndTime - endOfWorkingDay).TotalHours;
             }
             if (date == task.StartTime.Date && date == task.EndTime.Date)
             {
                 //one day task
-                return (decimal)task.Duration.Hours;
+                return (decimal)task.Duration.TotalHours;
             }
             if (date == task.StartTime.Date && date < task.EndTime.Date)
             {
                 //first day, not the only day of task
-                return dayWorkHours - (dayWithoutTimeOfTaskStart - endOfWorkingDay).Hours;
+                return dayWorkHours - (decimal)(dayWithoutTimeOfTaskStart - endOfWorkingDay).TotalHours;
             }
             return decimal.Zero;
         }
