@@ -19,7 +19,7 @@ namespace Elvedex.SYRELIN.Application.View.Converters
 			{
 				var plState = (FilteredPlanState)values[0];
 
-				if(values[1] != null)
+				if(values[1] is DateTime)
 				{
 					DateTime? date = (DateTime)values[1];
 					// Days from today to the date; today gives 0 and six days ahead is the last
