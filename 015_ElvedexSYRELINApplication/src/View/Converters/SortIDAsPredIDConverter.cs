@@ -59,13 +59,13 @@ namespace Elvedex.SYRELIN.Application.View.Converters
       for (var i = 0; i < predecessorIds.Length; i++)
       {
         var pred = predecessorIds[i];
-        // Looks up the activity by the parsed number used as a model key, then writes back its Id.
+        // Looks up the activity by the parsed number used as a model key, then writes back its sort order.
         var predPlanActivity = GC?.GanttModel[pred];
         
         if (predPlanActivity == null)
           continue;
 
-        var subStr = CreateDepStringFor(predPlanActivity.Id, relations[i], lagTimes[i], lagInterval);
+        var subStr = CreateDepStringFor(predPlanActivity.SortOrder, relations[i], lagTimes[i], lagInterval);
 
         fixedString += subStr;
         fixedString += ",";
