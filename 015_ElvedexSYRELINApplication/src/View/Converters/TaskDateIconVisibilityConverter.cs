@@ -20,7 +20,7 @@ namespace Elvedex.SYRELIN.Application.View.Converters
 			// No icon without a date, for a subtask, or for a task that has not started.
 			if(date == null || taskType || !isStarted) { return Visibility.Collapsed; }
 
-			var isItCurrentResourceTask = (bool)values[1];
+			var isItCurrentResourceTask = values[1] != DependencyProperty.UnsetValue && (bool)values[1];
 			// The parameter selects which date rule applies; only "StartTime" and "EndTime" are
 			// accepted.
 			switch (parameter.ToString())
