@@ -47,7 +47,7 @@ namespace Elvedex.SYRELIN.Application.View.Converters
             }
             else
             {
-                return ReadWriteColor;
+                return ReadColor;
             }
         }
         /// <summary>
