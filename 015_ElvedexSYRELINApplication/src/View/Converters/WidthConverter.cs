@@ -47,7 +47,8 @@ namespace Elvedex.SYRELIN.Application.View.Converters
                 {
                     // With no end, the width comes from the second start and end pair scaled by
                     // the percent. For example, 100 pixels at 25 percent gives 25.
-                    if (values[3] == DependencyProperty.UnsetValue || values[4] == DependencyProperty.UnsetValue || values[3] == null || values[4] == null)
+                    if (values[3] == DependencyProperty.UnsetValue || values[4] == DependencyProperty.UnsetValue || values[3] == null || values[4] == null ||
+                        values[5] == DependencyProperty.UnsetValue || values[5] == null)
                     {
                         return 0.0;
                     }
@@ -75,6 +76,11 @@ namespace Elvedex.SYRELIN.Application.View.Converters
 
             if (marker == "ProgressBar")
             {
+                if (values[3] == DependencyProperty.UnsetValue || values[3] == null)
+                {
+                    return 0.0;
+                }
+
                 double persent = (double)values[3];
                 return width * persent / 100;
             }
