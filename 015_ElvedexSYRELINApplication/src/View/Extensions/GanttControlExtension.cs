@@ -381,13 +381,13 @@ namespace Elvedex.SYRELIN.Application.View.Extensions
             ganttControl.GanttChart.SetStartTime(startTimeToShow);
             ganttControl.GanttChart.TrySetEndTime(endTimeToShow);
 
-            // The current scale is multiplied by the ratio of visible width to the pixel span of
+            // The current unit width is multiplied by the ratio of visible width to the pixel span of
             // the dates, so that span fills the visible area.
-            double newBaseTimeUnitWidth = ganttControl.GetChartScale() * ganttControl.GanttChart.ActualWidth /
+            double newBaseTimeUnitWidth = ganttControl.BaseTimeUnitWidth * ganttControl.GanttChart.ActualWidth /
                                           (ganttControl.GanttChart.ConvertTimeToX(endTimeToShow) -
                                            ganttControl.GanttChart.ConvertTimeToX(startTimeToShow));
 
-            ganttControl.SetChartScale(newBaseTimeUnitWidth);
+            ganttControl.SetChartScale(newBaseTimeUnitWidth - ganttControl.BaseTimeUnitWidthMinimum);
             // The chart scrolls to the start after the rescale, because the rescale moves the
             // position.
             ganttControl.GanttChart.AnchorTime = startTimeToShow;
