@@ -23,9 +23,9 @@ namespace Elvedex.SYRELIN.Application.View.Extensions
         public static List<IPlanActivity> GetTopSelectedActivities(this SyrelinGanttControl gantt,
             bool selectProjectTask = true)
         {
-            // The selectProjectTask argument is not forwarded; true is always passed, so
-            // activities with Id 0 are always dropped here.
-            return GetTopActivities(gantt, gantt.SelectedActivities.Distinct(), true);
+            // The selectProjectTask argument is forwarded, so activities with Id 0 are dropped
+            // only when it is true.
+            return GetTopActivities(gantt, gantt.SelectedActivities.Distinct(), selectProjectTask);
         }
 
         /// <summary>
