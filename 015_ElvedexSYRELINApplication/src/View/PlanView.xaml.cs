@@ -708,7 +708,9 @@ namespace Elvedex.SYRELIN.Application.View {
     private void HideCollapsedByDefaultColumns() {
       foreach (var column in gantt.Columns) {
         var type = column.GetPlanColumnType();
-        CollapsedByDefaultColumnTypes.Contains(type);
+        if (CollapsedByDefaultColumnTypes.Contains(type)) {
+          column.SetVisibility(false);
+        }
       }
     }
 
