@@ -551,6 +551,12 @@ namespace Elvedex.SYRELIN.Application.View
 		private void UpdateColumnHeaders(object sender, EventArgs eventArgs)
 		{
 			if (_columnHeaders == null) return;
+			foreach (var header in _columnHeaders.Values)
+			{
+				header.RemoveHandler(MouseLeftButtonUpEvent, _headerMouseLeftButtonUpEventHandler);
+				header.RemoveHandler(MouseLeftButtonDownEvent, _headerMouseLeftButtonDownEventHandler);
+				header.RemoveHandler(MouseMoveEvent, _headerMouseMoveEventHandler);
+			}
 			_columnHeaders.Clear();
 			// Runs on every LayoutUpdated, so the map is rebuilt each pass and keyed by column
 			// index.
@@ -559,18 +565,8 @@ namespace Elvedex.SYRELIN.Application.View
 				DataGridColumnHeader columnHeader = GanttGridHelper.GetColumnHeader(index, fxGantt.FlexyTable);
 				if (columnHeader != null)
 				{
-					columnHeader.Unloaded += (a, b) =>
-					{
-						// When a header unloads, its mouse handlers are removed and it leaves the
-						// map, so a recycled header is not wired twice.
-						foreach (var item in _columnHeaders.Where(item => Equals(item.Value, columnHeader)).ToList())
-						{
-							columnHeader.RemoveHandler(MouseLeftButtonUpEvent, _headerMouseLeftButtonUpEventHandler);
-							columnHeader.RemoveHandler(MouseLeftButtonDownEvent, _headerMouseLeftButtonDownEventHandler);
-							columnHeader.RemoveHandler(MouseMoveEvent, _headerMouseMoveEventHandler);
-							_columnHeaders.Remove(item.Key);
-						}
-					};
+					columnHeader.Unloaded -= OnColumnHeaderUnloaded;
+					columnHeader.Unloaded += OnColumnHeaderUnloaded;
 
 					// Handlers are added with handledEventsToo set to true, so clicks the header
 					// has already handled still reach the drag tracking.
@@ -582,6 +578,20 @@ namespace Elvedex.SYRELIN.Application.View
 						_columnHeaders.Add(index, columnHeader);
 					}
 				}
+			}
+		}
+
+		private void OnColumnHeaderUnloaded(object sender, RoutedEventArgs e)
+		{
+			if (!(sender is DataGridColumnHeader columnHeader)) return;
+			// When a header unloads, its mouse handlers are removed and it leaves the
+			// map, so a recycled header is not wired twice.
+			foreach (var item in _columnHeaders.Where(item => Equals(item.Value, columnHeader)).ToList())
+			{
+				columnHeader.RemoveHandler(MouseLeftButtonUpEvent, _headerMouseLeftButtonUpEventHandler);
+				columnHeader.RemoveHandler(MouseLeftButtonDownEvent, _headerMouseLeftButtonDownEventHandler);
+				columnHeader.RemoveHandler(MouseMoveEvent, _headerMouseMoveEventHandler);
+				_columnHeaders.Remove(item.Key);
 			}
 		}
 
