@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Windows;
 using System.Windows.Input;
 
@@ -18,7 +19,7 @@ namespace Elvedex.SYRELIN.Application.View
             double a;
             // Only the text of each keystroke is checked, not the resulting box content; rejected
             // input is dropped.
-            if (!double.TryParse(e.Text, out a))
+            if (!double.TryParse(e.Text, out a) && e.Text != CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator)
             {
                 e.Handled = true;
             }
