@@ -199,7 +199,7 @@ namespace Elvedex.SYRELIN.Application.View.TaskDashBoard
 
         private void RadGridView_OnSelectionChanged(object sender, SelectionChangeEventArgs e)
         {
-            var row = RadGridView.GetRowForItem(e.AddedItems);
+            var row = e.AddedItems.Count > 0 ? RadGridView.GetRowForItem(e.AddedItems[0]) : null;
             var bt = row?
                 .Cells.LastOrDefault()
                 .FindChildByType<DpiImage>();
