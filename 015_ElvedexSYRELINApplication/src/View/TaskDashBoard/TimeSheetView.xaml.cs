@@ -42,12 +42,13 @@ namespace Elvedex.SYRELIN.Application.View.TaskDashBoard
 
         /// <summary>
         /// The grid reference is pushed on every DataContext change so a new view model also gets
-        /// it; unlike InitCalendar, this line is not null-checked.
+        /// it; like InitCalendar, this line is skipped when there is no view model.
         /// </summary>
         private void TimeSheetView_OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             this.InitCalendar();
-            this.ViewModel.RadGridView = this.TimeReportingGrid;
+            if (this.ViewModel != null)
+                this.ViewModel.RadGridView = this.TimeReportingGrid;
         }
 
         private void TimeSheetView_OnLoaded(object sender, RoutedEventArgs e)
