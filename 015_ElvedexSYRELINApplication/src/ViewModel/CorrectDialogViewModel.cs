@@ -133,7 +133,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
 		private IEnumerable<WorkViewModel> GetWorksForMoving()
 		{
 			return _plan.TaskItems.Where(work => !work.IsReadOnly && !work.IsProjectActivity
-				&& !work.RealStartTime.HasValue && !work.RealEndTime.HasValue
+				&& !work.RealStartTime.HasValue && !work.RealEndTime.HasValue && work.StartTime < CorrectionDate
 				&& (!work.IsStartTimeBlockedForCorrection || work.IsParent)
 				&& !work.IsEndTimeBlockedForCorrection);
 		}
