@@ -113,7 +113,8 @@ namespace Elvedex.SYRELIN.Application.ViewModel.DashBoard
             ReleaseUnmanagedResources();
             if (disposing)
             {
-                _resourcesLoadCalculator?.Dispose();
+                if (!ReferenceEquals(_resourcesLoadCalculator, ResourcesLoadCalculator.Instance))
+                    _resourcesLoadCalculator?.Dispose();
             }
         }
 
