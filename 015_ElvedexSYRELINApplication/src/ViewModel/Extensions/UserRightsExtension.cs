@@ -57,7 +57,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel.Extensions
             // An own right wins when it carries explicit access, or when the parent's right has
             // none either; otherwise a parent with explicit access overrides an own right whose
             // Access is null.
-            if (userRight != null && (userRight.Access != null || (parentUserRight != null && parentUserRight.Access == null)))
+            if (userRight != null && (userRight.Access != null || parentUserRight == null || parentUserRight.Access == null))
                 return userRight;
             if (parentUserRight != null && parentUserRight.Access != null)
                 return parentUserRight;
