@@ -60,7 +60,9 @@ namespace Elvedex.SYRELIN.Application.ViewModel.PlanStages
             }
             else
             {
-				Stages.Add(new PlanStageViewModel(new PlanStage(workViewModel.Model)));
+				var planStage = new PlanStage(workViewModel.Model);
+				_model.Stages.Add(planStage);
+				Stages.Add(new PlanStageViewModel(planStage));
             }
         }
 
@@ -69,7 +71,9 @@ namespace Elvedex.SYRELIN.Application.ViewModel.PlanStages
             var stage = Stages.FirstOrDefault(x => x.WorkId == workViewModel.GuidId);
             if (stage != null)
             {
-                // Removes from the view list only; the model's Stages collection is left as is.
+                // The model stage is found by its work, since a Reset of the works clears only the
+                // view list.
+                _model.Stages.Remove(_model.Stages.FirstOrDefault(x => x.WorkId == stage.WorkId));
                 Stages.Remove(stage);
             }            
         }
