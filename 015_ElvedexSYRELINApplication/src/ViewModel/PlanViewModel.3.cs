@@ -140,6 +140,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             foreach (var planActivity in SelectedActivities.ToList())
             {
                 WorkViewModel work = planActivity.GetDataSource<WorkViewModel>();
+                bool taskCreated = false;
                 MessageBoxResult result = MessageBoxResult.Cancel;
                 if (ResetWorkAlert(work, out string message))
                 {
@@ -189,7 +190,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                     }
                     else if (!work.TaskWasGiven)
                     {
-                        taskWasGived = await CreateTaskAsync(work, resourceId);
+                        taskCreated = taskWasGived = await CreateTaskAsync(work, resourceId);
                     }
                     else if (work.TaskWasGiven && work.TaskInfo.CanBeStopped)
                     {
@@ -205,7 +206,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                         if (await StopTaskAsync(work, askQuestion))
                         {
                             await _outerTaskService.RemoveOuterTaskAsync(PlanInfo.Model, work.GuidId.ToString());
-                            taskWasGived = await CreateTaskAsync(work, resourceId);
+                            taskCreated = taskWasGived = await CreateTaskAsync(work, resourceId);
                         }
                     }
 
@@ -214,6 +215,10 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                     // giving failed. The reset confirmation above only guards against losing real
                     // data.
                     await ClearFacts(work);
+                    if (taskCreated)
+                    {
+                        work.RealStartTime = work.TaskInfo.StartTime;
+                    }
                 }
             }
 
@@ -293,7 +298,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                         {
                             // Uses OuterTaskToPlanningId.Value, which assumes a task already given
                             // to planning always carries that id.
-                            taskWasGived = await _taskService.BackTaskToCompletionAsync(givedTaskWork.OuterTaskToPlanningId.Value, GetRole(work));
+                            taskWasGived = await _taskService.BackTaskToCompletionAsync(givedTaskWork.OuterTaskToPlanningId.Value, GetRole(givedTaskWork));
                             if (!taskWasGived)
                             {
                                 messageDictionary.AddWork(MessageDictionary.YouAreNotAuthor, work);
