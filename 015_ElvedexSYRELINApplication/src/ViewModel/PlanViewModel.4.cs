@@ -65,6 +65,8 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             // throws instead of returning null, so nothing is attached without a transaction.
             Transaction transaction = CheckOutPlanForGiveTask();
             var taskWasGived = false;
+            try
+            {
 
             List<OuterTask> outerTasks = await _outerTaskService.GetOuterTasksAsync(PlanInfo.Model);
 
@@ -97,9 +99,13 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                 Helper.Log("===============================================================================================================", PlanInfo.PlanName);
             }
 
+            }
+            finally
+            {
              // The plan is checked in once, after all selected works are processed. It is checked
              // in even if none of them were attached.
              _planService.CheckPlanIn(transaction);
+            }
 
             // The plan is saved and refreshed only when at least one attachment succeeded.
             if (taskWasGived)
@@ -113,6 +119,8 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         private async Task ExecuteTaskActionAsync(ChangeTaskStateActionAsync action, bool resetProgress = false)
         {
             Transaction transaction = CheckOutPlanForGiveTask();
+            try
+            {
 
             foreach (var row in SelectedActivities)
             {
@@ -164,7 +172,11 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                 }
             }
 
-            _planService.CheckPlanIn(transaction);
+            }
+            finally
+            {
+                _planService.CheckPlanIn(transaction);
+            }
 
             CommandManager.InvalidateRequerySuggested();
         }
@@ -422,7 +434,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             var taskInfo = attachedTaskInfo.TaskInfo;
 
             // The work takes the task's executor when it has none or a different one.
-            if (work.Resource == null || (taskInfo.Resource != null && work.Resource.ResourceId != taskInfo.Resource.ResourceId))
+            if (taskInfo.Resource != null && (work.Resource == null || work.Resource.ResourceId != taskInfo.Resource.ResourceId))
             {
                 string resource;
                 ResourceId resourceId = taskInfo.Resource.ResourceId;
