@@ -505,6 +505,16 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                     OnPropertyChanged(nameof(BlockGanttControl));
                     break;
                 case NotifyCollectionChangedAction.Reset:
+                    foreach (WorkViewModel oldWork in PlanInfo.TaskItems.ToList())
+                    {
+                        oldWork.PropertyChanged -= TaskPropertyChanged;
+                        if (IsNotTemplate)
+                        {
+                            oldWork.ResourcesChanged -= _resourceObserver.Observe;
+                            RemoveResourceLoadObserver(oldWork);
+                        }
+                        PlanInfo.TaskItems.Remove(oldWork);
+                    }
                     // The Count check keeps Clear from raising another change while the collection
                     // is already empty.
                     if (TaskItems.Count > 0)
