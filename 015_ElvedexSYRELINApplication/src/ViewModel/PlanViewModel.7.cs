@@ -48,8 +48,8 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                 }
                 else
                 {
-                    // Passing false to the save call; a false result skips the reload, but the
-                    // plan is still marked closed below.
+                    // Passing false to the save call; a false result skips the reload, and the
+                    // plan is left open below.
                     needSaveCurrentProject = await SaveProjectAsync(false);
                     if (needSaveCurrentProject)
                     {
@@ -68,10 +68,13 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                     }
                 }
 
-                PlanInfo.IsOpened = false;
+                if (needSaveCurrentProject)
+                {
+                    PlanInfo.IsOpened = false;
 
-                // The backup manager may be absent, so it is stopped only when present.
-                _planBackupManager?.Stop();
+                    // The backup manager may be absent, so it is stopped only when present.
+                    _planBackupManager?.Stop();
+                }
             }
             finally
             {
