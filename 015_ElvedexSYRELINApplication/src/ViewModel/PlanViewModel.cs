@@ -227,7 +227,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                 {
                     // ReserveResourceCommand belongs to _planList and is shared with it. If
                     // _planList is null here, the list holds a null at that position.
-                    var commands = new List<object> { PlanSettingsCommand, MoveTaskCommand, _planList.ReserveResourceCommand};
+                    var commands = new List<object> { PlanSettingsCommand, MoveTaskCommand, _planList?.ReserveResourceCommand};
                     // Templates have no base plans, so the base-plans editor is left out for them.
                     if (!IsTemplate) commands.Add(EditBasePlansCommand);
                     _planCommands = new ReadOnlyCollection<object>(commands);
