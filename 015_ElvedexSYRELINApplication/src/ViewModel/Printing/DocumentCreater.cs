@@ -79,15 +79,18 @@ namespace Elvedex.SYRELIN.Application.ViewModel.Printing
 
                 using (var doc = new XpsDocument(package, CompressionOption.SuperFast))
                 {
-                    DocumentPaginator wholeDocumentPaginator = GetDocumentSequenceFromFile(_onePageDocumentPath).DocumentPaginator;
-                    // The single page is sized to the visual's desired size so the splitter sees
-                    // its full extent.
-                    wholeDocumentPaginator.PageSize = _sourceVisualSize;
-                    PageSplittingPaginator paginator = new PageSplittingPaginator(wholeDocumentPaginator, _pageSize, _pageMargin, _showHeader, _showPageNumber, _planName);
-                    paginator.PageRendering += RaisePageRendering;
-                    XpsSerializationManager rsm = new XpsSerializationManager(new XpsPackagingPolicy(doc), false);
-                    rsm.SaveAsXaml(paginator);
-                    paginator.PageRendering -= RaisePageRendering;
+                    using (var sourceDoc = new XpsDocument(_onePageDocumentPath, FileAccess.Read, CompressionOption.SuperFast))
+                    {
+                        DocumentPaginator wholeDocumentPaginator = sourceDoc.GetFixedDocumentSequence().DocumentPaginator;
+                        // The single page is sized to the visual's desired size so the splitter sees
+                        // its full extent.
+                        wholeDocumentPaginator.PageSize = _sourceVisualSize;
+                        PageSplittingPaginator paginator = new PageSplittingPaginator(wholeDocumentPaginator, _pageSize, _pageMargin, _showHeader, _showPageNumber, _planName);
+                        paginator.PageRendering += RaisePageRendering;
+                        XpsSerializationManager rsm = new XpsSerializationManager(new XpsPackagingPolicy(doc), false);
+                        rsm.SaveAsXaml(paginator);
+                        paginator.PageRendering -= RaisePageRendering;
+                    }
                 }
 
                 // The store entry is removed only on success; if serialization throws, the URI
