@@ -396,7 +396,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel.Printing
         /// </summary>
         private void OnBackGroundWorkerRunCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            if (!e.Cancelled)
+            if (!e.Cancelled && e.Error == null)
             {
                 var docPath = e.Result as string;
                 // GetDocumentSequenceFromFile throws exception because Document created in other STA thread.
@@ -446,6 +446,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel.Printing
             BusyContent = Resources.DocumentPreparation1;
             IsGoBackEnable = false;
 
+            _timer?.Dispose();
             // A one-shot timer, because the period is Timeout.Infinite. Its callback runs on a
             // thread-pool thread, so the render is started on the gantt's dispatcher, where the
             // worker then reports its progress and completion.
