@@ -46,13 +46,17 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             ProjectTreeItems = projectTreeItems;
 
             // IsNetworkVersion is always false, so this branch never runs and ProjectListItems
-            // stays null unless set elsewhere.
+            // starts as an empty list.
             if(IsNetworkVersion)
             {
                 // First throws when the service returns no tree items.
                 IProjectTreeItem searchAreaProjectTreeItem = _projectService.GetProjectTreeItems()
                     .Select(p => Helper.GetTreeItemModel(p, _projectService)).First();
                 ProjectListItems = new ObservableCollection<ProjectViewModel>(searchAreaProjectTreeItem.Children.Select(item => item as ProjectViewModel));
+            }
+            else
+            {
+                ProjectListItems = new ObservableCollection<ProjectViewModel>(Enumerable.Empty<ProjectViewModel>());
             }
 
             AddProjectCommand = _commandsFactory.CreateRelayCommand(o => OnAddProjectCommand());
