@@ -131,6 +131,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel.ResourcePlan
                 // Throws on null: value.Resource is read without a check; use SetResource to set
                 // the resource without updating the calendar.
                 Calendare.Resource = value.Resource;
+                _storedDuration = TimeSpan.MinValue;
             }
         }
 
@@ -231,12 +232,17 @@ namespace Elvedex.SYRELIN.Application.ViewModel.ResourcePlan
                 // so listeners can compare it with this instance before the wrapped work changes.
                 var work = new WorkViewModel(ID, plan) {Duration = required, StartTime = start, TaskID = TaskID};
 
-                TimeChanged(this, new ResourceWorkViewModel(work, _shedule)
+                var copy = new ResourceWorkViewModel(work, _shedule)
                 {
-                    Resource = Resource,
                     ResourceUse = ResourceUse,
                     Plan = Plan
-                });
+                };
+                if (Resource != null)
+                {
+                    copy.Resource = Resource;
+                }
+
+                TimeChanged(this, copy);
             }
         }
 
