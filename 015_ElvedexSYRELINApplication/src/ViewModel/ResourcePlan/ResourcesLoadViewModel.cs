@@ -435,7 +435,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel.ResourcePlan
 
             // A group is kept while it still has children. A plain resource is kept only if its
             // name contains the search text.
-            return new ObservableCollection<ResourceViewModel>(resources.ToList().Where(resource => resource.HasChild || resource.Resource.Name.ToLower().Contains(searchName)).ToList());
+            return new ObservableCollection<ResourceViewModel>(resources.ToList().Where(resource => resource.HasChild || (resource.Resource.Name != null && resource.Resource.Name.ToLower().Contains(searchName))).ToList());
         }
 
         private void AddFilteredResourceIds(Resource resource)
@@ -620,10 +620,15 @@ namespace Elvedex.SYRELIN.Application.ViewModel.ResourcePlan
                             ex);
                     }
 
-                    // Every usage entry of a matching task is added to this one resource, whatever
-                    // its key.
+                    // Only the usage entries of a matching task whose key is this resource are
+                    // added to it.
                     foreach (var usage in resourcesUsage)
                     {
+                        if (!usage.Key.Equals(resource.Resource.ResourceId))
+                        {
+                            continue;
+                        }
+
                         var resourceTask = new ResourceWorkViewModel(task, task.Calendare)
                         {
                             ResourceUse = usage.Value,
