@@ -123,7 +123,11 @@ namespace Elvedex.SYRELIN.Application.ViewModel.ResourceSheet
             get { return _temporaryPeriods; }
             set
             {
+                if (_temporaryPeriods != null)
+                    _temporaryPeriods.CollectionChanged -= TemporaryPeriodsOnCollectionChanged;
                 _temporaryPeriods = value;
+                if (_temporaryPeriods != null)
+                    _temporaryPeriods.CollectionChanged += TemporaryPeriodsOnCollectionChanged;
                 OnPropertyChanged(() => TemporaryPeriods);
             }
         }
