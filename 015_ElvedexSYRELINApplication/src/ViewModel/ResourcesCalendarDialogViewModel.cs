@@ -71,8 +71,8 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         public ResourcesCalendarDialogViewModel()
             : this(null)
         {
-            // Runs after the chained constructor, so these flags are set only for the
-            // parameterless case and left false when schedules are passed in.
+            // Runs after the chained constructor; the constructor with schedules sets the
+            // same flags itself.
             _canChangeResource = true;
             _isValidWorkingDays = true;
             _isWorkingMode = true;
@@ -98,6 +98,9 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                 _exceptionPeriods = new ObservableCollection<TemporaryPeriodViewModel>();
                 _exceptionPeriods.CollectionChanged += OnExceptionPeriodsChanged;
                 _loadPercent = DEFAULT_LOAD_PRECENT;
+                _canChangeResource = true;
+                _isValidWorkingDays = true;
+                _isWorkingMode = true;
             	_workingDays = _defaultWorkingDays.CloneSequence();
                 // Each incoming schedule is cloned, so edits made in the dialog reach the caller's
                 // objects only through these copies.
