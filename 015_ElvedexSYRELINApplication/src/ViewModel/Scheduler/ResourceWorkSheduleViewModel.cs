@@ -52,7 +52,9 @@ namespace Elvedex.SYRELIN.Application.ViewModel.Scheduler
             set
             {
                 _chiefSettingsViewModel = value;
-                // Subscribes on every assignment, and a null value throws here.
+                // Subscribes on every assignment; a null value clears the chief.
+                if (_chiefSettingsViewModel == null)
+                    return;
                 _chiefSettingsViewModel.PropertyChanged += (sender, e) =>
                 {
                     switch (e.PropertyName)
