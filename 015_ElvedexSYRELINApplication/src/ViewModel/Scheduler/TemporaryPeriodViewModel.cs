@@ -55,7 +55,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel.Scheduler
                 // The end is pulled forward to the start when it falls on an earlier day. The
                 // EndTime setter then checks back, but the condition no longer holds, so the
                 // recursion stops.
-                if (EndTime.Date < _startTime)
+                if (EndTime.Date < _startTime.Date)
                 {
                     EndTime = _startTime;
                 }
