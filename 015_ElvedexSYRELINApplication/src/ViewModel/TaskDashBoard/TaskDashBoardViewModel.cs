@@ -387,7 +387,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel.TaskDashBoard
                 // off the chart entirely.
                 for (int monthDay = 1; monthDay <= daysInMonth; monthDay++)
                 {
-                    DateTime calculateDate = new DateTime(CurrentDate.Year, CurrentDate.Month, monthDay);
+                    DateTime calculateDate = new DateTime(date.Year, date.Month, monthDay);
                     decimal workedTime = lastRecordForPlan.Where(x => x.RecordDate.Date == calculateDate).Sum(y => (decimal)y.RealEffortHours);
 
                     // WorkedCurrentDate is the month's total over all listed projects and days,
@@ -425,7 +425,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel.TaskDashBoard
                 // covers the full month.
                 ChartDataRecordViewModel chartRecord = new ChartDataRecordViewModel(
                     monthDay.ToString("D2") + "\n" + month,
-                    _calendar.GetWorkHours(recordDate));
+                    _calendar?.GetWorkHours(recordDate) ?? 0);
 
                 workedInMonth.Add(chartRecord);
 
@@ -433,12 +433,12 @@ namespace Elvedex.SYRELIN.Application.ViewModel.TaskDashBoard
                 // days before today add to the target, so the morning is not shown as behind.
                 if (recordDate < DateTime.Today || (recordDate == DateTime.Today && DateTime.Now.Hour >= 14))
                 {
-                    ShouldWorkedCurrentDate += _calendar.GetWorkHours(recordDate);
+                    ShouldWorkedCurrentDate += _calendar?.GetWorkHours(recordDate) ?? 0;
                 }
 
                 // WorkedTotalInMonth ends up as the calendar's expected hours for the whole month,
                 // not hours logged.
-                WorkedTotalInMonth += _calendar.GetWorkHours(recordDate);
+                WorkedTotalInMonth += _calendar?.GetWorkHours(recordDate) ?? 0;
             }
 
             ChartDataCollection = chartDataCollection;
