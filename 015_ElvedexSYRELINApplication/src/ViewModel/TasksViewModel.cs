@@ -488,7 +488,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         /// </summary>
         private WorkViewModel GetTaskGroup(string name, List<WorkViewModel> taskItems)
         {
-            var minStart = taskItems.Select(x => x.BaseStartTime).Min();
+            var minStart = taskItems.Select(x => x.BaseStartTime).DefaultIfEmpty().Min();
             // A default (unset) base date would stretch the group bar back to year 1, so today is
             // used in its place. The same applies to the end date below.
             if (minStart == default(DateTime))
@@ -496,7 +496,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                 minStart = DateTime.Today;
             }
 
-            var maxEnd = taskItems.Select(x => x.BaseEndTime).Max();
+            var maxEnd = taskItems.Select(x => x.BaseEndTime).DefaultIfEmpty().Max();
             if (maxEnd == default(DateTime))
             {
                 maxEnd = DateTime.Today;
