@@ -57,7 +57,8 @@ namespace Elvedex.SYRELIN.Application.ViewModel.UserRights
                 // A direct edit is never marked as inherited and clears the attached flag.
                 SetAccessLevel(value, false);
 
-                IsAttachedRight = false;
+                if (UserRight != null)
+                    IsAttachedRight = false;
             }
         }
 
@@ -176,7 +177,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel.UserRights
                 {
                     // Clearing access leaves protected children at Read rather than null, since
                     // their rights must not be removed.
-                    if (!access.HasValue && child.IsNotDeletingRight)
+                    if (!access.HasValue && child.UserRight != null && child.IsNotDeletingRight)
                     {
                         child.SetAccessLevel(Data.Models.AccessLevel.Read, false);
                     }
