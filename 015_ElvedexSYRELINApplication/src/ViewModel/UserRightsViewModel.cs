@@ -204,14 +204,13 @@ namespace Elvedex.SYRELIN.Application.ViewModel
 
         private void AddOwnerAndCurrentUserRights(ICollection<UserRight> userRights)
         {
-            if (_ownerUserRight == null)
+            if (_ownerUserRight != null)
             {
-                return;
+                userRights.Add(_ownerUserRight);
             }
 
-            userRights.Add(_ownerUserRight);
             // Prevents adding the same right twice when the owner is also the current user.
-            if (_currentUserRight != null && !_ownerUserRight.Equals(_currentUserRight))
+            if (_currentUserRight != null && (_ownerUserRight == null || !_ownerUserRight.Equals(_currentUserRight)))
             {
                 userRights.Add(_currentUserRight);
             }
