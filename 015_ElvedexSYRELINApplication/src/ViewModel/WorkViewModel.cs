@@ -761,9 +761,8 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             }
             set
             {
-                // SetParentTask never returns true, so this branch never runs and assigning
-                // ParentTask only sets the link. To update afterwards, call
-                // UpdateAfterSettingParent.
+                // SetParentTask returns true only when the parent actually changes; the parent's
+                // roll-ups and time-change event then run here.
                 if (SetParentTask(value))
                 {
                     ParentTask?.UpdateAllRecursively();
@@ -782,7 +781,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             _parentWork = value;
             Model.ParentTask = _parentWork?.Model;
             // The model's parent is kept in step with the view model's parent.
-            return false;
+            return true;
         }
 
         /// <summary>
@@ -2212,10 +2211,9 @@ namespace Elvedex.SYRELIN.Application.ViewModel
 
         public IEnumerable<WorkViewModel> GetHierarchyAsPlainList()
         {
-            // Yields only the descendants of each child, at every depth, not the children
-            // themselves; the result is empty unless a descendant has children of its own.
+            // Yields each child followed by its own descendants, at every depth.
             if (ChildTasks == null) yield break;
-            foreach (var item in ChildTasks.SelectMany(x => x.GetHierarchyAsPlainList()))
+            foreach (var item in ChildTasks.SelectMany(x => new[] { x }.Concat(x.GetHierarchyAsPlainList())))
             {
                 yield return item;
             }
@@ -2967,7 +2965,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             // Documents that are only on this task are added to the outer task. Documents that are
             // only on the outer task are removed from it, except the one whose id equals the
             // parent project id.
-            var newDocs = AttachedDocuments.Except(TaskInfo.AttachedDocuments, AttachedDocument.Comparer).ToList();
+            var newDocs = AttachedDocuments.Except(TaskInfo.AttachedDocuments ?? new List<AttachedDocument>(), AttachedDocument.Comparer).ToList();
             foreach (var doc in newDocs)
             {
                 await attachDocumentService.AddAttachedDocumentAsync(taskId, doc.Id);
