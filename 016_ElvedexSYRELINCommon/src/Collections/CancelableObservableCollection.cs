@@ -24,40 +24,44 @@ namespace Elvedex.SYRELIN.Common.Collections
         /// <summary>
         /// A veto cancels the whole range. Items are added to Items directly, so InsertItem does
         /// not ask again for each item and subclass ordering is bypassed. One Add notification is
-        /// raised for the whole range.
+        /// raised for each item.
         /// </summary>
         public void AddRange([NotNull] IEnumerable<T> collection)
         {
-            if (!RaiseBeforeCollectionChange(NotifyCollectionChangedAction.Add, collection))
+            var items = new List<T>(collection);
+            if (!RaiseBeforeCollectionChange(NotifyCollectionChangedAction.Add, items))
             {
                 return;
             }
 
-            foreach (var o in collection)
+            // A multi-item Add event is not accepted by WPF collection views, which support only
+            // single-item changes, so each item is announced on its own.
+            foreach (var o in items)
             {
                 Items.Add(o);
+                OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, o, Items.Count - 1));
             }
-
-            // A multi-item Add event with no start index is not accepted by WPF collection views,
-            // which support only single-item changes.
-            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, collection));
         }
 
         public void RemoveRange([NotNull] IEnumerable<T> collection)
         {
-            if (!RaiseBeforeCollectionChange(NotifyCollectionChangedAction.Remove, collection))
+            var items = new List<T>(collection);
+            if (!RaiseBeforeCollectionChange(NotifyCollectionChangedAction.Remove, items))
             {
                 return;
             }
 
-            foreach (T o in collection)
+            foreach (T o in items)
             {
                 // Items that are not present are skipped silently, but they are still listed in
-                // the Remove event.
-                Items.Remove(o);
+                // the BeforeCollectionChanging arguments.
+                var index = Items.IndexOf(o);
+                if (index >= 0)
+                {
+                    Items.RemoveAt(index);
+                    OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, o, index));
+                }
             }
-
-            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, collection));
         }
 
 
