@@ -84,7 +84,7 @@ namespace Elvedex.SYRELIN.Common.DeepClone
 					return coll;
 				}
 
-				return GetDeepClone(val, sp.PropertyType);
+				return GetDeepClone(val, val.GetType(), sp.PropertyType);
 			}
 			catch
 			{
