@@ -231,6 +231,16 @@ namespace Elvedex.SYRELIN.Controls.Controls
         /// </summary>
         private void OnLoaded(object sender, RoutedEventArgs args)
         {
+            TextChanged -= OnTextChanged;
+            TextChanged += OnTextChanged;
+            LostFocus -= OnLostFocus;
+            LostFocus += OnLostFocus;
+            GotFocus -= OnGotFocus;
+            GotFocus += OnGotFocus;
+            PreviewGotKeyboardFocus -= OnPreviewGotFocus;
+            PreviewGotKeyboardFocus += OnPreviewGotFocus;
+            Unloaded -= OnUnloaded;
+            Unloaded += OnUnloaded;
 
             // Rounding here means a Value set before loading is shown and stored with no more than
             // two decimals.
@@ -263,14 +273,15 @@ namespace Elvedex.SYRELIN.Controls.Controls
 
         private void OnUnloaded(object sender, RoutedEventArgs args)
         {
-            // This detaches every handler, including Loaded, so if the control is loaded again
-            // after Unloaded it no longer formats or validates.
+            // This detaches every handler; Loaded is attached again afterwards, so if the control
+            // is loaded again OnLoaded restores the other handlers.
             TextChanged -= OnTextChanged;
             LostFocus -= OnLostFocus;
             GotFocus -= OnGotFocus;
             PreviewGotKeyboardFocus -= OnPreviewGotFocus;
             Loaded -= OnLoaded;
             Unloaded -= OnUnloaded;
+            Loaded += OnLoaded;
         }
 
         /// <summary>
