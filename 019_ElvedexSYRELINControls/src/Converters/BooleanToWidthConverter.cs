@@ -22,7 +22,7 @@ namespace Elvedex.SYRELIN.Controls.Converters
                 // 150.0, while "abc" or a non-string parameter gives 0.
                 return double.TryParse(parameter as string, out result) ? result : 0;
             }
-            return 0;
+            return 0.0;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
