@@ -1,5 +1,5 @@
 using System;
-using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -15,7 +15,8 @@ namespace Elvedex.SYRELIN.Controls
     public class ImageBehavior
     {
         public Image AssociatedObject { get; set; }
-        private static readonly Dictionary<Image, ImageBehavior> Instances = new Dictionary<Image, ImageBehavior>();
+        // Entries are held weakly, so an Image that is no longer used is collected with its behavior.
+        private static readonly ConditionalWeakTable<Image, ImageBehavior> Instances = new ConditionalWeakTable<Image, ImageBehavior>();
 
         public static readonly DependencyProperty
              IsEnabledProperty = DependencyProperty.RegisterAttached("IsEnabled", typeof(bool), typeof(ImageBehavior),
@@ -44,7 +45,7 @@ namespace Elvedex.SYRELIN.Controls
         /// </summary>
         public static void SetIsEnabled(DependencyObject obj, Boolean value)
         {
-            // The target must be an Image. Anything else gives a null key, and the dictionary
+            // The target must be an Image. Anything else gives a null key, and the table
             // throws.
             var behavior = GetAttachedBehavior(obj as Image);
             behavior.AssociatedObject = obj as Image;
@@ -85,11 +86,7 @@ namespace Elvedex.SYRELIN.Controls
         /// </summary>
         public static ImageBehavior GetAttachedBehavior(Image input)
         {
-            if (!Instances.ContainsKey(input))
-            {
-                Instances[input] = new ImageBehavior { AssociatedObject = input };
-            }
-            return Instances[input];
+            return Instances.GetValue(input, image => new ImageBehavior { AssociatedObject = image });
         }
 
         protected virtual void Initialize()
