@@ -23,7 +23,7 @@ namespace Elvedex.SYRELIN.Controls.Models
                 .OrderBy(x => x.Name)
                 .ToList();
 
-            FilterText = string.Empty;
+            _filterText = string.Empty;
         }
 
         private List<CheckedResource> CreateCollection(IEnumerable<Resource> resources, bool? isAllChecked)
