@@ -14,7 +14,7 @@ namespace SYRELIN.Converters
     {
         /// <summary>
         /// Builds a List&lt;T&gt; from any sequence so the data grid gets a list it can sort. T is
-        /// the runtime type of the first item.
+        /// the most derived runtime type shared by the non-null items.
         /// </summary>
         public Object Convert(Object value, Type targetType, Object parameter, CultureInfo culture)
         {
@@ -33,9 +33,25 @@ namespace SYRELIN.Converters
 
             var genlist = typeof(List<>);
             
-            // A null first item throws here. Any later item not assignable to this type makes the
-            // reflective Add throw.
-            var type =  valEnumerator.Current.GetType();
+            // The element type is the most derived type shared by the non-null items, so that every
+            // item, including null, can be added.
+            Type type = null;
+            var hasNull = false;
+            foreach (var item in val)
+            {
+                if (item == null)
+                {
+                    hasNull = true;
+                    continue;
+                }
+                var itemType = item.GetType();
+                if (type == null)
+                    type = itemType;
+                while (!type.IsAssignableFrom(itemType))
+                    type = type.BaseType;
+            }
+            if (type == null || (hasNull && type.IsValueType))
+                type = typeof(object);
             var concreteType = genlist.MakeGenericType(new Type[] { type });
 
             // Создаем новый список и добавляем в него исходные объекты
