@@ -53,7 +53,7 @@ namespace Elvedex.SYRELIN.Data
             var newPlan = ConvertPlan(oldPlanData, true, out saveId);
             // The old Plan child is replaced by the converted plan, and the replacement is placed
             // first among the root's children. The other siblings are kept as they are.
-            oldPlan.Element("Plan").Remove();
+            oldPlan.Elements().First(e => e.Name.ToString().ToLower() == "plan").Remove();
             oldPlan.AddFirst(newPlan);
             return oldPlan.ToString(SaveOptions.DisableFormatting);
         }
