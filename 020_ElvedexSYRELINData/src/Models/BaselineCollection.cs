@@ -22,7 +22,7 @@ namespace Elvedex.SYRELIN.Data.Models
             if (!reader.IsEmptyElement)
             {
                 // Reads nodes until the first one that is not "bl", normally the closing tag,
-                // which ReadEndElement then consumes. An empty element is not read past here.
+                // which ReadEndElement then consumes. An empty element is read past below.
                 while (reader.Read())
                 {
                     if (reader.Name != "bl")
@@ -34,6 +34,10 @@ namespace Elvedex.SYRELIN.Data.Models
                 }
 
                 reader.ReadEndElement();
+            }
+            else
+            {
+                reader.Read();
             }
         }
 
