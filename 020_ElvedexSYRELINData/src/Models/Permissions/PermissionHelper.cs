@@ -196,7 +196,7 @@ namespace Elvedex.SYRELIN.Data.Models.Permissions
                     if (array != null)
                         newDictionary[key] = new double[array.Length];
                     else if (newDictionary[key] is double)
-                        newDictionary[key] = 0;
+                        newDictionary[key] = 0d;
                 }
             }
             return newDictionary;
