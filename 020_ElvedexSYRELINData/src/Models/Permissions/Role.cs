@@ -121,8 +121,8 @@ namespace Elvedex.SYRELIN.Data.Models.Permissions
 
             var role = (Role) obj;
 
-            // A fake role equals any role of the same type, while GetHashCode still uses Id. This
-            // can make equal roles hash differently in sets and dictionary keys.
+            // A fake role equals any role of the same type, so GetHashCode uses RoleType to keep
+            // equal roles in the same hash bucket.
             if (IsFakeRole || role.IsFakeRole)
                 return RoleType == role.RoleType;
             
@@ -130,11 +130,11 @@ namespace Elvedex.SYRELIN.Data.Models.Permissions
         }
 
         /// <summary>
-        /// Возвращает хэш роли на основе ее идентификатора
+        /// Возвращает хэш роли на основе ее типа
         /// </summary>
         public override int GetHashCode()
         {
-            return Id.GetHashCode();
+            return RoleType.GetHashCode();
         }
 
         #endregion
