@@ -447,9 +447,10 @@ namespace Elvedex.SYRELIN.Data.Models
 
         protected virtual void Dispose(bool disposing)
         {
-            // Dispose and the finalizer both lead here and do the same work whatever the value of
-            // disposing.
-            ReleaseUnmanagedResources();
+            // Dispose and the finalizer both lead here, but only Dispose releases; the finalizer
+            // leaves managed objects that may still be shared untouched.
+            if (disposing)
+                ReleaseUnmanagedResources();
         }
         private void ResetRealData(Work work)
         {
