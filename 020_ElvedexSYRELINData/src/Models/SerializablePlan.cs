@@ -347,7 +347,7 @@ namespace Elvedex.SYRELIN.Data.Models
                 {
                     var newValue = BaseCustomField.ChangeCustomFieldType(value, planCustomField.Type);
                     // When conversion fails, String becomes an empty string and Double becomes 0;
-                    // for other types newValue stays null and a null entry is added to the list.
+                    // for other types newValue stays null and the value is dropped.
                     if (newValue == null)
                     {
                         switch (planCustomField.Type)
@@ -361,7 +361,8 @@ namespace Elvedex.SYRELIN.Data.Models
                         }
                     }
                     CustomFields.Remove(value);
-                    CustomFields.Add(newValue);
+                    if (newValue != null)
+                        CustomFields.Add(newValue);
                 }
             }
 
