@@ -150,14 +150,19 @@ namespace Elvedex.SYRELIN.ErrorHandling.Informators
             }
             autoCadVersionsInfo.AppendLine("Версия AutoCAD по умолчанию:\r\n");
             object currentVersionRegister;
-            // Each CurVer names a subkey one level deeper. If that subkey is missing, OpenSubKey
-            // returns null and the next GetValue throws.
+            // Each CurVer names a subkey one level deeper. If that subkey is missing, the
+            // default version details are left out.
             while ((currentVersionRegister = autoCadCurrentVersionKey.GetValue("CurVer")) != null)
             {
                 //в параметре CurVer записана версия acad-а, запущенного по умолчанию
                 //пока в параметре содержится версия acad-а, пройдём вглубь ветвей реестра в поисках параметров cc 
                 //acad-а, его расположения и установленных сервис-паков
-                autoCadCurrentVersionKey = autoCadCurrentVersionKey.OpenSubKey((string)currentVersionRegister);
+                var nextVersionKey = autoCadCurrentVersionKey.OpenSubKey((string)currentVersionRegister);
+                if (nextVersionKey == null)
+                {
+                    return autoCadVersionsInfo.ToString();
+                }
+                autoCadCurrentVersionKey = nextVersionKey;
             }
             //получим данные о версии acad-а, запущенного по умолчанию
             string currenUserPath = Registry.CurrentUser.Name;
