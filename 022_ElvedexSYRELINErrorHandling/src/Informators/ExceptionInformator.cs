@@ -54,7 +54,15 @@ namespace Elvedex.SYRELIN.ErrorHandling.Informators
                     Type type = exBaseMethod?.DeclaringType;
                     if (type != null)
                     {
-                        exceptionInfo.AppendLine(type.Assembly.Location);
+                        try
+                        {
+                            exceptionInfo.AppendLine(type.Assembly.Location);
+                        }
+                        catch (Exception aEx)
+                        {
+                            exceptionInfo.AppendLine("Не определено");
+                            AppendInnerException("Исключение, возникшее при получении пути к сборке:", aEx, exceptionInfo);
+                        }
                     }
                     else
                     {
