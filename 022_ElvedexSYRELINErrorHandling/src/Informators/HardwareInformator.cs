@@ -34,7 +34,9 @@ namespace Elvedex.SYRELIN.ErrorHandling.Informators
             // Используется для вывода текущей загрузки процессора
             var cpuTimeCounter = new PerformanceCounter("Processor", "% Processor Time", "_Total", true);
             // The first NextValue of a newly created counter has no earlier sample to compare
-            // with, so it usually returns 0.
+            // with, so it is taken only as a baseline and a second sample is read after a pause.
+            cpuTimeCounter.NextValue();
+            System.Threading.Thread.Sleep(1000);
             double cpuTimePercent = cpuTimeCounter.NextValue();
             return cpuTimePercent;
         }
