@@ -211,9 +211,9 @@ namespace Elvedex.SYRELIN.GanttControl.Extensions
                 if (gantt.Columns.FirstOrDefault(col => col.GetColumnGuid() == guid) == null)
                     continue;
 
-                // Widths are parsed with the invariant culture. Zero or a negative value hides the
+                // Widths are parsed with the current culture. Zero or a negative value hides the
                 // column instead of resizing it.
-                if (double.TryParse(split[1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double colWidth))
+                if (double.TryParse(split[1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.CurrentCulture, out double colWidth))
                 {
                     if (colWidth > 0)
                         gantt.SetWidthColumn(guid, colWidth, isLoading);
@@ -260,8 +260,7 @@ namespace Elvedex.SYRELIN.GanttControl.Extensions
             foreach (var widthGuid in GetCollection(planSettingId, columnsWidth))
             {
                 var split = widthGuid.Split(":");
-                // This parse uses the current culture, unlike RestoreTableSettings, which parses
-                // with the invariant culture.
+                // This parse uses the current culture, as RestoreTableSettings does.
                 if (Guid.TryParse(split[0], out Guid guid) && double.TryParse(split[1], out double width))
                     columnWidths[guid] = width;
             }
