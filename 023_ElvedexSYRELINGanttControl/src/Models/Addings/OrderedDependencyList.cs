@@ -59,6 +59,7 @@ namespace Elvedex.SYRELIN.GanttControl.Models.Addings
 			foreach (var dep in deps)
 			{
 				ProcessDependency(dep);
+				_processedDependencies.Clear();
 			}
 		}
 
