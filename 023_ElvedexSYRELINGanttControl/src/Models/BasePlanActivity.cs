@@ -1875,7 +1875,7 @@ namespace Elvedex.SYRELIN.GanttControl.Models
                 }
 
                 var parentMax = ((BasePlanActivity)Parent).CalcMaxStartInternal(false, true);
-                if (parentMax < limit)
+                if (parentMax < limit && parentMax < newStart)
                 {
                     newStart = parentMax;
                 }
@@ -2754,8 +2754,8 @@ namespace Elvedex.SYRELIN.GanttControl.Models
                     valid += ",";
                 }
 
-                // Lags are written here in hours (unit 1.0), whatever the model's lag unit is.
-                valid += CreateDepStringFor(dependency.FromActivity.Id, dependency.Type, dependency.Lag, 1.0);
+                // Lags are written here in the model's lag unit, the same unit used when parsing.
+                valid += CreateDepStringFor(dependency.FromActivity.Id, dependency.Type, dependency.Lag, Model.LagStringUnitsInHours);
             }
 
             return valid;
