@@ -35,8 +35,14 @@ namespace Elvedex.SYRELIN.GanttControl.Models
                 _idByActivity.Remove(child);
             }
 
-            // Indexer assignment overwrites any other task already holding this number without
-            // removing that task's reverse entry.
+            // Indexer assignment overwrites any other task already holding this number; that
+            // task's reverse entry is dropped first.
+            IPlanActivity previous;
+            if (_activityById.TryGetValue(child.Id, out previous))
+            {
+                _idByActivity.Remove(previous);
+            }
+
             _activityById[child.Id] = child;
             _idByActivity[child] = child.Id;
         }
@@ -66,6 +72,13 @@ namespace Elvedex.SYRELIN.GanttControl.Models
 
         protected override void UnsubscribeToChildEvents(IPlanActivity activity)
         {
+            int removedId;
+            if (_idByActivity.TryGetValue(activity, out removedId))
+            {
+                _activityById.Remove(removedId);
+                _idByActivity.Remove(activity);
+            }
+
             var dataBoundActivity = activity as DataBoundPlanActivity;
             if (dataBoundActivity == null)
             {
