@@ -220,10 +220,7 @@ namespace Elvedex.SYRELIN.GanttControl.Models
 
         protected override void SetItem(int index, IPlanActivityDependency item)
         {
-            ClearDependencyCacheInfo(this[index]);
-            this[index].Dispose();
             base.SetItem(index, item);
-            CacheDependencyInfo(this[index]);
         }
 
         /// <summary>
