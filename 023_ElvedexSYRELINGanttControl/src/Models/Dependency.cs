@@ -317,7 +317,28 @@ namespace Elvedex.SYRELIN.GanttControl.Models
             set
             {
                 // A task that is not an IPlanActivity is stored as null.
-                this.FromActivity = value as IPlanActivity;
+                var activity = value as IPlanActivity;
+                if (activity != this.FromActivity)
+                {
+                    this.Model.Dependencies.Remove(this);
+                    if (this.FromActivity != null)
+                    {
+                        this.FromActivity.PropertyChanged -= this.Activity_PropertyChanged;
+                    }
+
+                    this.FromActivity = activity;
+                    if (activity != null)
+                    {
+                        activity.PropertyChanged += this.Activity_PropertyChanged;
+                    }
+
+                    // The removal disposed the link, which also unhooked ToActivity; it is hooked
+                    // again and the new link is enforced, as in the constructor.
+                    this.ToActivity.PropertyChanged += this.Activity_PropertyChanged;
+                    this.Model.Dependencies.Add(this);
+                    this.TryUpdate();
+                }
+
                 this.OnPropertyChanged(nameof(this.FromTask));
             }
         }
