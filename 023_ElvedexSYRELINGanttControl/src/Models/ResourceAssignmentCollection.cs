@@ -135,6 +135,10 @@ namespace Elvedex.SYRELIN.GanttControl.Models
             // nothing changed.
             if (Count != 0)
             {
+                foreach (var assn in this)
+                {
+                    assn.Resource.PropertyChanged -= Resource_PropertyChanged;
+                }
                 base.ClearItems(); //clearing empty lists is wasteful.
             }
         }
