@@ -128,7 +128,7 @@ namespace Elvedex.SYRELIN.GanttControl.Tools.MsProject
                 var pa = new ProjectAssignment(this, ae, ProjectXMLNamespace, _document);
                 var taskID = pa.TaskUID;
                 // Assignments pointing at a missing task or a negative or unknown resource are
-                // skipped, so they are neither attached to a task nor tracked in the list.
+                // skipped, so they are not attached to a task; only placeholders are tracked in the list.
                 if (taskID == -1 || !Tasks.ContainsTask(taskID))
                 {
                     continue;
@@ -138,6 +138,10 @@ namespace Elvedex.SYRELIN.GanttControl.Tools.MsProject
                 var resID = pa.ResourceUID;
                 if (resID < 0 || ResourceList.GetResourceByID(resID) == null)
                 {
+                    if (resID == DummyResID)
+                    {
+                        _assgnList.Add(pa);
+                    }
                     continue;
                 }
 
@@ -256,7 +260,7 @@ namespace Elvedex.SYRELIN.GanttControl.Tools.MsProject
                         else
                         {
                             ResourcesElem.Descendants(ProjectXMLNamespace + "Resource")
-                                .ElementAt(index + 1).AddBeforeSelf(gr.XElement);
+                                .ElementAt(index).AddBeforeSelf(gr.XElement);
                         }
                     }
 
@@ -286,6 +290,10 @@ namespace Elvedex.SYRELIN.GanttControl.Tools.MsProject
         public void InitFrom(IPlanGanttModel ganttModel)
         {
             Model = ganttModel;
+            foreach (ProjectResource oldResource in ResourceList)
+            {
+                oldResource.XElement.Remove();
+            }
             ResourceList.Clear();
 
             foreach (IGanttResource ganttResource in ganttModel.GanttResources)
@@ -531,9 +539,9 @@ namespace Elvedex.SYRELIN.GanttControl.Tools.MsProject
             var curSumWorkChange = new TimeSpan(0);
             foreach (var ass in curAssigns)
             {
-                // Preset so that on the early return every assignment reports all its work as
+                // Preset so that on the early return every assignment reports its completed work as
                 // actual.
-                ass.ActualWork = ass.Work;
+                ass.ActualWork = ass.Work - ass.RemainingWork;
                 ass.Start = pt.StartDate;
 
                 if (ass.RemainingWork == new TimeSpan(0))
