@@ -54,8 +54,8 @@ namespace  Elvedex.SYRELIN.GanttControl.Tools.MsProject
         public int  AllocationUnits
         {
             // Units is stored as a fraction and exposed as a whole percent: 0.5 becomes 50, and a
-            // missing node counts as 1.0, giving 100. Floor truncates, so 0.333 gives 33.
-            get { return (int)Math.Floor(GetDoubleDescendantValue("Units", 1.0) * 100); }
+            // missing node counts as 1.0, giving 100. Round takes the nearest percent, so 0.333 gives 33.
+            get { return (int)Math.Round(GetDoubleDescendantValue("Units", 1.0) * 100); }
             set 
             {
                 // Converts the percent back to a fraction before the write, e.g. 75 becomes 0.75.
@@ -210,7 +210,7 @@ namespace  Elvedex.SYRELIN.GanttControl.Tools.MsProject
                 ret += ",";
             }
 
-            ret += assgn;
+            ret += (string)assgn;
             return ret;
         }
 
