@@ -153,7 +153,7 @@ namespace Elvedex.SYRELIN.GanttControl.Tools.MsProject
 
         /// <summary>
         /// The do-while always adds FromDate, even when ToDate is not after it. ToDate's own day is
-        /// left out: a FromDate of the 1st and ToDate of the 3rd gives the 1st and 2nd.
+        /// included: a FromDate of the 1st and ToDate of the 3rd gives the 1st, 2nd and 3rd.
         /// </summary>
         private List<DateTime> GetDaysRangeInWeekDay(XElement weekDayElem)
         {
@@ -174,7 +174,7 @@ namespace Elvedex.SYRELIN.GanttControl.Tools.MsProject
                 dates.Add(date);
                 date += TimeSpan.FromDays(1);
             } 
-            while (date.Date < toDateElem.Date);
+            while (date.Date <= toDateElem.Date);
 
             return dates;
         }
