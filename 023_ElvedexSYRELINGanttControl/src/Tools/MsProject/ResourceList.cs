@@ -46,6 +46,29 @@ namespace Elvedex.SYRELIN.GanttControl.Tools.MsProject
                         _resourcesByName.Remove(res.ResourceName);
                     }
                     break;
+                case NotifyCollectionChangedAction.Replace:
+                    foreach (var oldRes in e.OldItems)
+                    {
+                        var res = (ProjectResource)oldRes;
+                        _resourcesByID.Remove(res.ID);
+                        _resourcesByName.Remove(res.ResourceName);
+                    }
+                    foreach (var newRes in e.NewItems)
+                    {
+                        var res = (ProjectResource)newRes;
+                        _resourcesByID[res.ID] = res;
+                        _resourcesByName[res.ResourceName] = res;
+                    }
+                    break;
+                case NotifyCollectionChangedAction.Reset:
+                    _resourcesByID.Clear();
+                    _resourcesByName.Clear();
+                    foreach (var res in this)
+                    {
+                        _resourcesByID[res.ID] = res;
+                        _resourcesByName[res.ResourceName] = res;
+                    }
+                    break;
             }
             // Indexes are updated before listeners run so handlers can already look up the new
             // items.
