@@ -86,7 +86,7 @@ namespace Elvedex.SYRELIN.GanttControl.VisualContainers
         
         public override bool Equals(object obj)
 		{
-			return base.Equals(obj as TextPercentLineEventInfo);
+			return obj is TextPercentLineEventInfo other && base.Equals(other) && Text == other.Text;
 		}
 
 		public override int GetHashCode()
@@ -119,7 +119,7 @@ namespace Elvedex.SYRELIN.GanttControl.VisualContainers
 
 	    public override bool Equals(object obj)
 	    {
-	        return base.Equals(obj as RecouceLineEventInfo);
+	        return obj is RecouceLineEventInfo other && base.Equals(other) && Text == other.Text;
 	    }
 
 	    public override int GetHashCode()
