@@ -15,7 +15,7 @@ namespace Elvedex.SYRELIN.GanttControl.VisualContainers
 		public ProjectCostLineEventInfo(Range<long> timeRange, int index, DataBoundPlanActivity task)
 			:base(timeRange,index,task)
 		{
-			this.Date = task.Start;
+			this.Date = task.End;
 
 			// A missing planned cost counts as 0. With planned cost 1000 and budget 1200 the
 			// deviation is -200 and is shown in red.
