@@ -403,9 +403,14 @@ namespace Elvedex.SYRELIN.Merge
         private void MergeCertificatesElements(XElement serverRoot)
         {
             FindChangesForCertificates();
-            // First throws if the server plan has no certificates element, even though the change
+            // A server plan without the certificates element gets an empty one, since the change
             // check above also reports a change when only one side has the element.
-            XElement serverCert = serverRoot.Elements().First(e => e.Name == Certs);
+            XElement serverCert = serverRoot.Elements().FirstOrDefault(e => e.Name == Certs);
+            if (serverCert == null)
+            {
+                serverCert = new XElement(Certs);
+                serverRoot.Add(serverCert);
+            }
             IEnumerable<XElement> certs = serverCert.Elements();
             // Deletes are keyed by guid and silently skip items the server no longer has, for
             // example ones another user already removed.
@@ -450,7 +455,12 @@ namespace Elvedex.SYRELIN.Merge
         private void MergePaymentsElements(XElement serverRoot)
         {
             FindChangesForPayments();
-            XElement serverPayments = serverRoot.Elements().First(e => e.Name == Payments);
+            XElement serverPayments = serverRoot.Elements().FirstOrDefault(e => e.Name == Payments);
+            if (serverPayments == null)
+            {
+                serverPayments = new XElement(Payments);
+                serverRoot.Add(serverPayments);
+            }
             IEnumerable<XElement> payments = serverPayments.Elements();
             foreach (ElementValueChanged element in _delete)
             {
@@ -488,7 +498,12 @@ namespace Elvedex.SYRELIN.Merge
         private void MergeCustomfields(XElement serverRoot)
         {
             FindChangesForCustomfields();
-            XElement serverCustomFields = serverRoot.Elements().First(e => e.Name == PlanCustomFields);
+            XElement serverCustomFields = serverRoot.Elements().FirstOrDefault(e => e.Name == PlanCustomFields);
+            if (serverCustomFields == null)
+            {
+                serverCustomFields = new XElement(PlanCustomFields);
+                serverRoot.Add(serverCustomFields);
+            }
             IEnumerable<XElement> customFields = serverCustomFields.Elements();
             foreach (ElementValueChanged element in _delete)
             {
@@ -527,7 +542,12 @@ namespace Elvedex.SYRELIN.Merge
         private void MergeBaseplans(XElement serverRoot)
         {
             FindChangesForBaseplans();
-            XElement serverBPs = serverRoot.Elements().First(e => e.Name == BasePlans);
+            XElement serverBPs = serverRoot.Elements().FirstOrDefault(e => e.Name == BasePlans);
+            if (serverBPs == null)
+            {
+                serverBPs = new XElement(BasePlans);
+                serverRoot.Add(serverBPs);
+            }
             IEnumerable<XElement> baseplans = serverBPs.Elements();
             foreach (ElementValueChanged element in _delete)
             {
@@ -728,7 +748,7 @@ namespace Elvedex.SYRELIN.Merge
                         // element itself, so the lookup goes through the task's children.
                         source = updateElement.ParentGuid == null
                                          ? serverWorks.FindByGuid(updateElement.Guid)
-                                         : serverWorks.FindByGuid(updateElement.ParentGuid).Elements().
+                                         : serverWorks.FindByGuid(updateElement.ParentGuid)?.Elements().
                                                  FindByGuid(updateElement.Guid);
 
                         if (source != null)
@@ -748,7 +768,7 @@ namespace Elvedex.SYRELIN.Merge
                                                   FindByGuid(updateElement.Guid);
                 if (source == null)
                 {
-                    return;
+                    continue;
                 }
                 source.SetAttributeValue(updateElement.AttributeName, updateElement.AttributeValue);
                 // After a task is reparented, a server task that is both its new parent and its
@@ -767,15 +787,16 @@ namespace Elvedex.SYRELIN.Merge
                     }
 
                     GetWorkWithChild(serverWorks, parent.GetGuid()).Last().AddAfterSelf(removedTask);
-                    // The parent is recorded so that ReorderWorks later also sorts that parent's
-                    // children into the client's order.
-                    if (!_elementsSortChanged.Contains(parent))
+                    // The moved task is recorded so that ReorderWorks later also sorts its new
+                    // parent's children into the client's order.
+                    if (!_elementsSortChanged.Contains(source))
                     {
-                        _elementsSortChanged.Add(parent);
+                        _elementsSortChanged.Add(source);
                     }
                 }
                 else
                 {
+                    XNode previousNode = source.PreviousNode;
                     List<XElement> removedTask = GetWorkWithChild(serverWorks, source.GetGuid());
                     foreach (XElement element in removedTask)
                     {
@@ -784,7 +805,7 @@ namespace Elvedex.SYRELIN.Merge
 
                     // Without a parent the task becomes top level. It is placed after the nearest
                     // earlier level-0 task, or at the very front if there is none.
-                    parent = FindPreviousNode(source.PreviousNode, 0);
+                    parent = FindPreviousNode(previousNode, 0);
                     if (parent == null)
                     {
                         serverWorks.First().AddBeforeSelf(removedTask);
@@ -811,7 +832,7 @@ namespace Elvedex.SYRELIN.Merge
                      serverWorks.Where(
                                        item =>
                                        item.Attribute(GuidId).Value == updatedElement.Attribute(ParentId).Value &&
-                                       item.Attribute(ParentId).Value == updatedElement.Attribute(GuidId).Value))
+                                       (string)item.Attribute(ParentId) == updatedElement.Attribute(GuidId).Value))
             {
                 item.SetAttributeValue(ParentId, string.Empty);
             }
@@ -1631,15 +1652,15 @@ namespace Elvedex.SYRELIN.Merge
             }
 
             // A task must not wait on its own ancestor. If the parent is in the predecessor list
-            // it is dropped and the start time falls back to the preferred start time, which must
-            // be present as "pst".
+            // it is dropped and the start time falls back to the preferred start time "pst", or
+            // stays as it is when there is none.
             List<string> predecessors = element.GetPredcessorsList();
             if (predecessors.Contains(parentId))
             {
                 if (predecessors.Remove(parentId))
                 {
                     element.SetAttributeValue(PredecessorGuids, GetStringFromList(predecessors));
-                    element.SetAttributeValue(StartTime, element.Attribute(PreferredStartTime).Value);
+                    element.SetAttributeValue(StartTime, (string)element.Attribute(PreferredStartTime) ?? (string)element.Attribute(StartTime));
                 }
             }
             XElement parent = elements.FirstOrDefault(e => e.GetGuid() == parentId);
@@ -1783,8 +1804,8 @@ namespace Elvedex.SYRELIN.Merge
                 return;
             }
             CompareTwoPlanXElementAttributes(source, current);
-            // Both copies must contain the group element, otherwise First throws.
-            IEnumerable<XElement> actualBaseplans = current.Elements().First(e => e.Name == groupElementName).Elements();
+            // A copy without the group element is treated as having no items.
+            IEnumerable<XElement> actualBaseplans = current.Elements().FirstOrDefault(e => e.Name == groupElementName)?.Elements() ?? Enumerable.Empty<XElement>();
             foreach (var actualBaseplan in actualBaseplans)
             {
                 string id = (string)actualBaseplan.Attribute(idAttributeName);
@@ -1807,7 +1828,7 @@ namespace Elvedex.SYRELIN.Merge
             }
 
             // список свойств с элементами
-            IEnumerable<XElement> sourceBaseplans = source.Elements().First(e => e.Name == groupElementName).Elements();
+            IEnumerable<XElement> sourceBaseplans = source.Elements().FirstOrDefault(e => e.Name == groupElementName)?.Elements() ?? Enumerable.Empty<XElement>();
             foreach (XElement sourceBaseplan in sourceBaseplans)
             {
                 string id = (string)sourceBaseplan.Attribute(idAttributeName);
