@@ -30,8 +30,8 @@ namespace MelleRa.GanttControls.HierarchicalModel
         public DateTime Date { get; internal set; }
 
         /// <summary>
-        /// Form is "[name:]date[TimePeriod times]". A name or date containing ':' gives more than
-        /// two parts and yields null, which callers skip. DateTime.Parse uses the current culture.
+        /// Form is "[name:]date[TimePeriod times]". The date is the part after the last ':', so a
+        /// name may contain ':'. DateTime.Parse uses the current culture.
         /// </summary>
         public static ExceptionDay ParseExceptionDay(string excepDayString)
         {
@@ -43,10 +43,10 @@ namespace MelleRa.GanttControls.HierarchicalModel
 
             string[] nameAndDate = excepTimePeriods[0].Split(new char[] { ':' });
 
-            if (nameAndDate.Length == 2)
+            if (nameAndDate.Length >= 2)
             {
-                ExceptionDate = DateTime.Parse(nameAndDate[1]).Date;
-                ExceptionName = nameAndDate[0];
+                ExceptionDate = DateTime.Parse(nameAndDate[nameAndDate.Length - 1]).Date;
+                ExceptionName = string.Join(":", nameAndDate, 0, nameAndDate.Length - 1);
                 retDay = new ExceptionDay(ExceptionName, ExceptionDate);
             }
             else if (nameAndDate.Length == 1)
