@@ -545,7 +545,7 @@ namespace MelleRa.Windows.Controls.Gantt
         {
             get { return this.scheduleProvider; }
 
-            internal set { this.scheduleProvider = value; }
+            internal set { this.scheduleProvider = value; this.ClearCache(); }
         }
 
         /// <summary>
