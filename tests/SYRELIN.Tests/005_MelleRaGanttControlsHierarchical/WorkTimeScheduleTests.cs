@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using MelleRa.GanttControls.HierarchicalModel;
 using Xunit;
 
@@ -89,6 +90,69 @@ namespace SYRELIN.Tests.HierarchicalModel
 
             Assert.Equal(new DateTime(2024, 3, 12, 14, 0, 0), calendar.Schedule.GetEnd(new DateTime(2024, 3, 12, 10, 0, 0), TimeSpan.FromHours(4)));
             Assert.Equal(TimeSpan.FromHours(8), schedule.GetEffort(new DateTime(2024, 3, 12), new DateTime(2024, 3, 13)));
+        }
+
+        [Theory]
+        // Starts before an interval and reaches over the next one.
+        [InlineData("12-14,15-17", 10, 16, "10-17")]
+        // Starts at the previous interval's end and overlaps the next one, with and without a tail.
+        [InlineData("8-10,11-13", 10, 12, "8-13")]
+        [InlineData("8-10,11-13", 10, 14, "8-14")]
+        // Starts inside an interval and reaches into or past the next one.
+        [InlineData("8-10,11-13", 9, 12, "8-13")]
+        [InlineData("8-10,11-13", 9, 14, "8-14")]
+        public void AddedPeriodMergesEveryIntervalItReaches(string stored, int from, int to, string merged)
+        {
+            var day = new DateTime(2024, 3, 11);
+            var periods = new TimePeriodCollection();
+            foreach (var range in stored.Split(','))
+            {
+                var hours = range.Split('-');
+                periods.Add(new TimePeriod(day.AddHours(int.Parse(hours[0])), day.AddHours(int.Parse(hours[1]))));
+            }
+
+            periods.Add(new TimePeriod(day.AddHours(from), day.AddHours(to)));
+
+            Assert.Equal(merged, string.Join(",", periods.Select(p => p.Start.Hour + "-" + p.End.Hour)));
+            Assert.Equal(periods.Finish - periods.Start, periods.Duration);
+        }
+
+        [Fact]
+        public void EffortUpToMidnightTakesNothingFromTheNextDay()
+        {
+            // Monday 10:00-16:00 only; Tuesday's hours start after the requested end.
+            Assert.Equal(TimeSpan.FromHours(6), WorkTimeSchedule.Schedule8X5.GetEffort(new DateTime(2024, 3, 11, 10, 0, 0), new DateTime(2024, 3, 12)));
+        }
+
+        [Fact]
+        public void WeekDayRulesWrittenInAnotherCultureParseBack()
+        {
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            try
+            {
+                System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("ru-RU");
+                var calendar = new CalendarWithExceptions(EightHourWeek(), "WeekDaySpecific Sat 08:00:00 12:00:00;Fri NWork");
+
+                var copy = new CalendarWithExceptions(EightHourWeek(), calendar.ToString());
+
+                Assert.False(copy.ExceptionWeekDays[(int)DayOfWeek.Friday].IsWorkingDay);
+                Assert.True(copy.ExceptionWeekDays[(int)DayOfWeek.Saturday].IsWorkingDay);
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
+        public void ExceptionDayNameWithColonKeepsItsDate()
+        {
+            var calendar = new CalendarWithExceptions(EightHourWeek(),
+                "WorkDaySpecific Shift: short:2024-03-09 TimePeriod 08:00:00 12:00:00 NonWorkDaySpecific Holiday:2024-03-11");
+            var schedule = CalendarWithExceptions.CreateWorkTimeSchedule(calendar);
+
+            Assert.Equal("Shift: short", calendar.WorkingDayExceptions[new DateTime(2024, 3, 9)].Name);
+            Assert.Equal(new DateTime(2024, 3, 12, 12, 0, 0), schedule.GetEnd(FridayNoon, TimeSpan.FromHours(12)));
         }
     }
 }

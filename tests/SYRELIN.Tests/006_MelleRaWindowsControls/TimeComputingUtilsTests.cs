@@ -31,5 +31,16 @@ namespace SYRELIN.Tests.GanttControls
             Assert.False(TimeComputingUtils.IsWorkingTime(new DateTime(2024, 3, 9, 10, 0, 0), TimeScaleType.Days, WorkTimeSchedule.Schedule8X5));
             Assert.True(TimeComputingUtils.IsWorkingTime(FridayNoon, TimeScaleType.Days, WorkTimeSchedule.Schedule8X5));
         }
+
+        [Fact]
+        public void StartOnAnEarlierDayLandsInsideThatDaysWorkingHours()
+        {
+            const string day = " 09:00:00 17:00:00;";
+            var nineToFive = new Calendar("Mon" + day + "Tue" + day + "Wed" + day + "Thu" + day + "Fri" + day).Schedule;
+
+            // Units 2.25 to 5.5 end on Friday 15 March, so the start is a quarter into Tuesday 12 March.
+            Assert.Equal(new DateTime(2024, 3, 12, 11, 0, 0), TimeComputingUtils.ConvertToStartTimeInBaseScaleType(
+                TimeScaleType.Days, new DateTime(2024, 3, 15, 13, 0, 0), 2.25, 5.5, nineToFive));
+        }
     }
 }
