@@ -537,11 +537,11 @@ namespace MelleRa.Windows.Controls.Gantt.Model
                     }
                     if (dep.Lag > TimeSpan.Zero)
                     {
-                        pred += "+" + (dep.Lag.TotalHours / lagStringUnitsInHours).ToString();
+                        pred += "+" + (dep.Lag.TotalHours / lagStringUnitsInHours).ToString(CultureInfo.InvariantCulture);
                     }
                     else if (dep.Lag < TimeSpan.Zero)
                     {
-                        pred += "-" + (-(dep.Lag.TotalHours / lagStringUnitsInHours)).ToString();
+                        pred += "-" + (-(dep.Lag.TotalHours / lagStringUnitsInHours)).ToString(CultureInfo.InvariantCulture);
                     }
                     preds += pred;
                     preds += ",";
