@@ -70,7 +70,9 @@ namespace MelleRa.Windows.Controls.Gantt.View
                 {
                     if (this.ContainsKey(v))
                     {
-                        this.Remove(this[v]);
+                        var view = this[v];
+                        this.Remove(view);
+                        view.Dispose();
                     }
                 }
             }
