@@ -38,6 +38,18 @@ namespace SYRELIN.Tests.Controls
             Assert.True(list.IsAllChecked);
         }
 
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void NewListChecksEveryResourceOnlyWhenAskedTo(bool isAllChecked)
+        {
+            var list = new CheckedResources(new[] { "Bob", "Anna" }
+                .Select((name, i) => ResourceExtensions.GetFakeResource(new ResourceId(i + 1, ResourceRole.Resource), name, ResourceRole.Resource)), isAllChecked);
+
+            Assert.Equal(isAllChecked, list.IsAllChecked);
+            Assert.Equal(string.Empty, list.FilterText);
+        }
+
         [Fact]
         public void PopupEditsACopyThatSetStateWritesBack()
         {
