@@ -199,8 +199,8 @@ namespace Elvedex.SYRELIN.GanttControl.Tools.MsProject
                         }
                         else
                         {
-                            _assgnsElem.Descendants(ProjectXMLNamespace + "Assignments")
-                                .ElementAt(index + 1).AddBeforeSelf(pa.XElement);
+                            _assgnsElem.Descendants(ProjectXMLNamespace + "Assignment")
+                                .ElementAt(index).AddBeforeSelf(pa.XElement);
                         }
                     }
 
@@ -540,9 +540,10 @@ namespace Elvedex.SYRELIN.GanttControl.Tools.MsProject
             foreach (var ass in curAssigns)
             {
                 // Preset so that on the early return every assignment reports its completed work as
-                // actual.
+                // actual, with the stop that work gives.
                 ass.ActualWork = ass.Work - ass.RemainingWork;
                 ass.Start = pt.StartDate;
+                ass.Stop = (Model == null || Model.WorkTimeSchedule == null) ? pt.StartDate + ass.ActualWork : Model.WorkTimeSchedule.GetEnd(ass.Start, ass.ActualWork);
 
                 if (ass.RemainingWork == new TimeSpan(0))
                 {
