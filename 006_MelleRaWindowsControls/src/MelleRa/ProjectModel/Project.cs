@@ -139,9 +139,9 @@ namespace MelleRa.ProjectModel
             {
                 ProjectAssignment assgn = new ProjectAssignment(this, assgnElem, ProjectXMLNamespace, this.doc);
                 int taskID = assgn.TaskUID;
-                // An assignment is kept only if both its task and its resource were loaded. A
-                // skipped one is not in the assignment list, but its element stays in the
-                // document.
+                // An assignment is kept only if both its task and its resource were loaded, or if
+                // it is a task's placeholder. A skipped one is not in the assignment list, but its
+                // element stays in the document.
                 if (taskID != -1 && Tasks.GetTaskByID(taskID) != null)
                 {
                     ProjectTask task = Tasks.GetTaskByID(taskID);
@@ -150,6 +150,10 @@ namespace MelleRa.ProjectModel
                     if (resID >= 0 && this.ResourceList.GetResourceByID(resID) != null)
                     {
                         task.AssignedResources += assgn;
+                        _assgnList.Add(assgn);
+                    }
+                    else if (resID == DummyResID)
+                    {
                         _assgnList.Add(assgn);
                     }
                 }
