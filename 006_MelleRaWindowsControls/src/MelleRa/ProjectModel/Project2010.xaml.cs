@@ -402,6 +402,29 @@ namespace MelleRa.ProjectModel
                     resourcesByName.Remove(item.ResourceName);
                 }
             }
+            else if (e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Replace)
+            {
+                foreach (ProjectResource item in e.OldItems)
+                {
+                    resourcesByID.Remove(item.ID);
+                    resourcesByName.Remove(item.ResourceName);
+                }
+                foreach (ProjectResource item in e.NewItems)
+                {
+                    resourcesByID[item.ID] = item;
+                    resourcesByName[item.ResourceName] = item;
+                }
+            }
+            else if (e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Reset)
+            {
+                resourcesByID.Clear();
+                resourcesByName.Clear();
+                foreach (ProjectResource item in this)
+                {
+                    resourcesByID[item.ID] = item;
+                    resourcesByName[item.ResourceName] = item;
+                }
+            }
 
             base.OnCollectionChanged(e);
         }
