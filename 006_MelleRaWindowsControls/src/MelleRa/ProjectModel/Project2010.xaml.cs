@@ -1049,14 +1049,14 @@ namespace MelleRa.ProjectModel
             var day = fromDate;
 
             // The do-while always adds FromDate, even when ToDate is not later. From day 1 to day
-            // 3 gives day 1 and day 2, because the loop stops when the date reaches ToDate's date.
+            // 3 gives day 1, day 2 and day 3, because the loop stops when the date passes ToDate's date.
             do
             {
                 daysRenge.Add(day);
 
                 day = day + TimeSpan.FromDays(1);
             }
-            while (day.Date < toDate.Date);
+            while (day.Date <= toDate.Date);
 
             return daysRenge;
         }
