@@ -81,7 +81,7 @@ namespace MelleRa.Windows.Controls.Gantt.Model
         /// <summary>
         /// Subscribes to each added resource and unsubscribes from each removed one so edits to a
         /// resource raise "ResourceInfo" on this list. A Reset notice carries no old items, so
-        /// clearing does not unsubscribe here.
+        /// clearing unsubscribes in ClearItems instead.
         /// </summary>
         protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
         {
@@ -117,6 +117,10 @@ namespace MelleRa.Windows.Controls.Gantt.Model
                 return;
             }
 
+            foreach (ResourceAssignment item in this)
+            {
+                item.Resource.PropertyChanged -= Resource_PropertyChanged;
+            }
             base.ClearItems();
         }
     }
