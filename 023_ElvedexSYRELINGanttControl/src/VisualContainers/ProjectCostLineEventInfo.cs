@@ -56,7 +56,8 @@ namespace Elvedex.SYRELIN.GanttControl.VisualContainers
 
 		public override bool Equals(object obj)
 		{
-			return base.Equals(obj as ProjectCostLineEventInfo);
+			return obj is ProjectCostLineEventInfo other && base.Equals(other)
+				&& TextPlannedCost == other.TextPlannedCost && TextActualCost == other.TextActualCost;
 		}
 
 		public override int GetHashCode()
