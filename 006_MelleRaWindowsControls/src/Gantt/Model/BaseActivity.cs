@@ -1257,7 +1257,7 @@ namespace MelleRa.Windows.Controls.Gantt.Model {
                 }
 
                 var parentMaxStart = ((BaseActivity)Parent).CalcMaxStartTimeInternal(false, true, false);
-                if (parentMaxStart < maxSiblingStart) {
+                if (parentMaxStart < maxSiblingStart && parentMaxStart < maxStartTime) {
                     maxStartTime = parentMaxStart;
                 }
             }
