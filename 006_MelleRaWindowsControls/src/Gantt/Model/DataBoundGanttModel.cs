@@ -654,7 +654,12 @@ namespace MelleRa.Windows.Controls.Gantt.Model
                     _idByActivity.Remove(child);
                 }
 
-                // register the activity...
+                // register the activity; one that held this id before loses its reverse entry...
+                IActivity previous;
+                if (_activityByID.TryGetValue(child.ID, out previous))
+                {
+                    _idByActivity.Remove(previous);
+                }
                 _activityByID[child.ID] = child;
                 _idByActivity[child] = child.ID;
             }
@@ -674,6 +679,12 @@ namespace MelleRa.Windows.Controls.Gantt.Model
 
         protected override void UnsubscribeToChildEvents(IActivity activity)
         {
+            int removedId;
+            if (_idByActivity.TryGetValue(activity, out removedId))
+            {
+                _activityByID.Remove(removedId);
+                _idByActivity.Remove(activity);
+            }
             (activity as DataBoundActivity).ConvertResourceListFromResourceString -= new Model.ConvertResourceListFromResourceStringHandler(dbActivity_ConvertResourceListFromResourceString);
             base.UnsubscribeToChildEvents(activity);
         }
