@@ -53,6 +53,52 @@ namespace SYRELIN.Tests.GanttControl
         }
 
         [Fact]
+        public void LinkGivenANewPredecessorFollowsItAndCanBeRemoved()
+        {
+            var model = new SimplePlanGanttModel();
+            var a = Task(model);
+            var b = Task(model);
+            var c = Task(model);
+            var link = model.CreateNewDependency(a, b);
+            c.Start = Monday8.AddDays(1);
+
+            ((IDependency)link).FromTask = c;
+            Assert.Equal(Monday8.AddDays(2), b.Start);
+
+            c.Start = Monday8.AddDays(2);
+            Assert.Equal(Monday8.AddDays(3), b.Start);
+
+            model.Dependencies.Remove(link);
+            Assert.Empty(model.Dependencies);
+        }
+
+        [Fact]
+        public void LatestStartOfAChildKeepsItsSuccessorLimitBelowTheParentOne()
+        {
+            var model = new SimplePlanGanttModel();
+            var summary = Task(model);
+            var child = summary.CreateNewChildActivity(null);
+            child.Start = Monday8;
+            child.Effort = TimeSpan.FromHours(8);
+            var sibling = summary.CreateNewChildActivity(null);
+            sibling.Start = Monday8.AddDays(3);
+            sibling.Effort = TimeSpan.FromHours(8);
+            var other = Task(model);
+            other.Start = Monday8.AddDays(1);
+            var childSuccessor = Task(model);
+            var summarySuccessor = Task(model);
+            // The child must start a working day before its successor (Tuesday), the summary a
+            // working day before its own (Wednesday).
+            model.CreateNewDependency(child, childSuccessor, DependencyType.StartStart, TimeSpan.FromHours(8));
+            model.CreateNewDependency(summary, summarySuccessor, DependencyType.StartStart, TimeSpan.FromHours(8));
+            model.CreateNewDependency(other, summarySuccessor);
+            ((BasePlanActivity)childSuccessor).IsStartTimeBlockedForCorrection = true;
+            ((BasePlanActivity)summarySuccessor).IsStartTimeBlockedForCorrection = true;
+
+            Assert.Equal(Monday8, ((BasePlanActivity)child).CalcMaxStart(false));
+        }
+
+        [Fact]
         public void FilterHidesASummaryWithoutMatchesUnlessItIsAlwaysShown()
         {
             var model = new SimplePlanGanttModel();
