@@ -51,7 +51,16 @@ namespace Elvedex.Common.ErrorHandling.Informators
                 Type type = methodBase != null ? methodBase.DeclaringType : null;
                 if (type != null)
                 {
-                    sb.AppendLine(type.Assembly.Location);
+                    try
+                    {
+                        sb.AppendLine(type.Assembly.Location);
+                    }
+                    catch (Exception locationException)
+                    {
+                        sb.AppendLine("Не определено");
+                        AppendInnerException("Исключение, возникшее при получении пути к сборке:",
+                            locationException, sb);
+                    }
                 }
                 else
                 {
