@@ -37,6 +37,19 @@ namespace SYRELIN.Tests.OutputDocumentation
         }
 
         [Fact]
+        public void AValueWithAnAmpersandIsWrittenAsItIs()
+        {
+            var folder = TemplateFiles.NewFolder();
+            var template = Path.Combine(folder, "Spec");
+            TemplateFiles.CreateExcelTemplate(template + ".xltx");
+            var plugin = new ExcelOpenXml { TargetPath = folder, TargetFileName = "Out", IsNeedParse = true };
+
+            plugin.CreateDocumentation(template, new Dictionary<string, object> { { "TITLE", "ООО «Рога & Копыта»" } }, null);
+
+            Assert.Equal("ООО «Рога & Копыта»", TemplateFiles.ReadExcelCell(plugin.ResultFileName, "D1"));
+        }
+
+        [Fact]
         public void AnExistingResultIsKeptAndTheNextFreeNameIsUsed()
         {
             var folder = TemplateFiles.NewFolder();

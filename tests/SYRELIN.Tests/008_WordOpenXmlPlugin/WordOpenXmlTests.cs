@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
+using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Wordprocessing;
 using Elvedex.Specificator.PluginBase.Events;
 using WordOpenXmlPlugin;
 using Xunit;
@@ -34,6 +36,22 @@ namespace SYRELIN.Tests.OutputDocumentation
                 new[] { "Title: Report", "#{MISSING}", "", "Name|Price", "a|1", "b|2" },
                 TemplateFiles.ReadWordLines(plugin.ResultFileName));
             Assert.Equal(new[] { "ITEMS0@1:0", "PRICES0@1:1", "ITEMS1@2:0", "PRICES1@2:1" }, completed);
+        }
+
+        [Fact]
+        public void EachTagIsFormattedByItsOwnFormat()
+        {
+            var folder = TemplateFiles.NewFolder();
+            var template = Path.Combine(folder, "Spec");
+            using (var document = WordprocessingDocument.Create(template + ".dotx", DocumentFormat.OpenXml.WordprocessingDocumentType.Template))
+            {
+                document.AddMainDocumentPart().Document = new Document(new Body(new Paragraph(new Run(new Text("#{PRICE:F1} / #{COUNT:F0}")))));
+            }
+            var plugin = new WordOpenXml { TargetPath = folder, TargetFileName = "Out", IsNeedParse = true };
+
+            plugin.CreateDocumentation(template, new Dictionary<string, object> { { "PRICE", "2" }, { "COUNT", "3" } }, null);
+
+            Assert.Equal(new[] { 2.0.ToString("F1") + " / 3" }, TemplateFiles.ReadWordLines(plugin.ResultFileName));
         }
 
         [Fact]
