@@ -55,6 +55,19 @@ namespace SYRELIN.Tests.Data
         }
 
         [Fact]
+        public void OldExportWithALowerCasePlanElementIsConverted()
+        {
+            string oldExport = OldExport.Replace("<Plan>", "<plan>").Replace("</Plan>", "</plan>");
+            Assert.True(Converter.IsOldVersion(oldExport, true));
+
+            string converted = Converter.ConvertImportPlan(oldExport, out string saveId);
+
+            Assert.Equal("15", saveId);
+            Assert.Equal(new[] { "plan", "Comment" }, XElement.Parse(converted).Elements().Select(e => e.Name.LocalName));
+            Assert.False(Converter.IsOldVersion(converted, true));
+        }
+
+        [Fact]
         public void ExportWithoutAPlanIsRefused()
         {
             const string notAPlan = "<Export><Calendar /><Comment>пусто</Comment></Export>";
