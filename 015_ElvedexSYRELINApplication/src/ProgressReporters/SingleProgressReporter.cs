@@ -108,6 +108,7 @@ namespace Elvedex.SYRELIN.Application.ProgressReporters
 
         public void StartAsync<TArg>([NotNull] Func<IProgressReporter, IReportInfo, TArg, Task> reportAction,
                                      [CanBeNull] TArg arg){
+            IsCancel = false;
             _window = new SingleProgressReporterWindow(this);
             if (_ownerHandle != IntPtr.Zero)
                 new WindowInteropHelper(_window).Owner = _ownerHandle;
