@@ -25,9 +25,9 @@ namespace Elvedex.SYRELIN.Application.View.Extensions
         /// <returns>Список топ-выделенных активностей</returns>
         public static List<IActivity> GetTopSelectedActivities(this GanttControl gantt, bool selectProjectTask = true)
         {
-            // selectProjectTask is ignored; true is always passed, so activities with ID 0 are
-            // always left out.
-            var selectedActivities = gantt.GetTopActivities(gantt.SelectedActivities.Distinct(), true);
+            // The selectProjectTask argument is forwarded, so activities with ID 0 are left out
+            // only when it is true.
+            var selectedActivities = gantt.GetTopActivities(gantt.SelectedActivities.Distinct(), selectProjectTask);
             return selectedActivities;
         }
 
