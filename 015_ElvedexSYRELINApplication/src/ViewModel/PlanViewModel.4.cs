@@ -184,6 +184,8 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         private async Task ExecuteTaskToPlanningActionAsync(ChangeTaskStateActionAsync action)
         {
             Transaction transaction = CheckOutPlanForGiveTask();
+            try
+            {
 
             foreach (var row in SelectedActivities)
             {
@@ -227,7 +229,11 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                 }
             }
 
-            _planService.CheckPlanIn(transaction);
+            }
+            finally
+            {
+                _planService.CheckPlanIn(transaction);
+            }
 
             CommandManager.InvalidateRequerySuggested();
         }
