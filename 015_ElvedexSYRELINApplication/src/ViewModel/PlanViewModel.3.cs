@@ -137,6 +137,8 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             MessageDictionary messageDictionary = new MessageDictionary();
             List<OuterTask> outerTasks = await _outerTaskService.GetOuterTasksAsync(PlanInfo.Model);
             Transaction transaction = CheckOutPlanForGiveTask();
+            try
+            {
             foreach (var planActivity in SelectedActivities.ToList())
             {
                 WorkViewModel work = planActivity.GetDataSource<WorkViewModel>();
@@ -227,9 +229,13 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                 messageDictionary.ShowMessage();
             }
 
-            // The plan is checked back in before saving, on every path through the loop, including
-            // when nothing was given.
-            _planService.CheckPlanIn(transaction);
+            }
+            finally
+            {
+                // The plan is checked back in before saving, on every path through the loop,
+                // including when nothing was given.
+                _planService.CheckPlanIn(transaction);
+            }
             if (anyTaskWasGived)
             {
                 await OnSaveAndUpdatePlanExecutedAsync();
@@ -262,6 +268,8 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             MessageDictionary messageDictionary = new MessageDictionary();
             List<OuterTask> outerTasks = await _outerTaskService.GetOuterTasksAsync(PlanInfo.Model);
             Transaction transaction = CheckOutPlanForGiveTask();
+            try
+            {
             foreach (var planActivity in SelectedActivities.ToList())
             {
                 var taskWasGived = false;
@@ -377,7 +385,11 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                 messageDictionary.ShowMessage();
             }
 
-            _planService.CheckPlanIn(transaction);
+            }
+            finally
+            {
+                _planService.CheckPlanIn(transaction);
+            }
             if (anyTaskWasGived)
             {
                 await OnSaveAndUpdatePlanExecutedAsync();
@@ -512,6 +524,8 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         private async Task OnRevokeTasksToPlanningAsync()
         {
             Transaction transaction = CheckOutPlanForGiveTask();
+            try
+            {
             // Unlike the give methods, this enumerates SelectedActivities directly without taking
             // a snapshot via ToList.
             foreach (var planActivity in SelectedActivities)
@@ -537,7 +551,11 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                 }
             }
 
-            _planService.CheckPlanIn(transaction);
+            }
+            finally
+            {
+                _planService.CheckPlanIn(transaction);
+            }
             CommandManager.InvalidateRequerySuggested();
         }
 
@@ -547,6 +565,8 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         private async Task OnRevokeTasksAsync()
         {
             Transaction transaction = CheckOutPlanForGiveTask();
+            try
+            {
             foreach (var planActivity in SelectedActivities)
             {
                 var work = planActivity.GetDataSource<WorkViewModel>();
@@ -566,7 +586,11 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                 }
             }
 
-            _planService.CheckPlanIn(transaction);
+            }
+            finally
+            {
+                _planService.CheckPlanIn(transaction);
+            }
             CommandManager.InvalidateRequerySuggested();
         }
 
