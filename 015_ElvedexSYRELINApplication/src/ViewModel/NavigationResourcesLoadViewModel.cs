@@ -209,12 +209,11 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         }
 
         /// <summary>
-        /// Clears the shared collection content as well as dropping the reference; later reads of
-        /// _resources would then fail.
+        /// Drops the reference only: the collection belongs to the shared calculator, which other
+        /// views still show. Later reads of _resources would then fail.
         /// </summary>
         public void Dispose()
         {
-            _resources?.Clear();
             _resources = null;
         }
     }
