@@ -40,5 +40,26 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
             Assert.Equal(new DateTime(2024, 2, 26, 9, 0, 0), Work("Permit").StartTime);
             Assert.Equal(permitEnd, Work("Permit").EndTime);
         }
+
+        /// <summary>
+        /// A work not yet started that is planned after the correction date keeps its start; only
+        /// the one planned before the date moves to it.
+        /// </summary>
+        [Fact]
+        public async Task UnstartedWorkPlannedAfterTheDateKeepsItsStart()
+        {
+            var day = TimeSpan.FromHours(8).Ticks;
+            ShortPlanViewModel planViewModel = await ShortPlanViewModelTests.PlanAsync(PlanState.Started, null,
+                new Work { TaskId = 1, TaskName = "Design", StartTime = new DateTime(2024, 3, 4, 9, 0, 0), DurationTicks = day },
+                new Work { TaskId = 2, TaskName = "Assembly", StartTime = new DateTime(2024, 3, 18, 9, 0, 0), DurationTicks = day });
+            WorkViewModel Work(string name) => planViewModel.TaskItems.Single(work => work.TaskName == name);
+
+            var dialog = new CorrectDialogViewModel(planViewModel) { CorrectionDate = new DateTime(2024, 3, 11) };
+            dialog.CorrectPlan();
+
+            Assert.Equal(dialog.CorrectionDate, Work("Design").StartTime);
+            Assert.Equal(new DateTime(2024, 3, 18, 9, 0, 0), Work("Assembly").StartTime);
+            Assert.False(Work("Assembly").StartTimeCorrected);
+        }
     }
 }

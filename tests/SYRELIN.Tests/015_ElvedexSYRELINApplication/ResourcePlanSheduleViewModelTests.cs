@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Elvedex.SYRELIN.Application.ViewModel;
 using Elvedex.SYRELIN.Application.ViewModel.Scheduler;
 using Elvedex.SYRELIN.Data.Models;
 using Elvedex.SYRELIN.Data.Models.Shedule;
@@ -43,6 +44,26 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
             row.UpdateFromClone(copy);
             Assert.Equal(80, row.GetResourcePlanShedule().LoadPercent);
             Assert.Equal(1, row.GetResourcePlanShedule().WorkingDays[0].WorkTime);
+        }
+
+        /// <summary>
+        /// Job 4.3: calendars of two resources edited together in the dialog have valid working
+        /// days and are saved in working mode, as the dialog shows them.
+        /// </summary>
+        [Fact]
+        public void CalendarsEditedTogetherAreSavedInWorkingMode()
+        {
+            var rows = new[] { 3, 4 }.Select(id => new ResourcePlanSheduleViewModel(new ResourcePlanShedule(WorkingDay.CreateDefaultWorkingWeek())
+            {
+                ResourceId = new ResourceId(id, ResourceRole.Resource),
+                Mode = SheduleMode.Working
+            })).ToList();
+            var dialog = new ResourcesCalendarDialogViewModel(rows);
+
+            Assert.Equal(string.Empty, dialog[nameof(ResourcesCalendarDialogViewModel.IsValidWorkingDays)]);
+            dialog.SaveResourceSchedules();
+
+            Assert.All(dialog.ResourceSchedules, schedule => Assert.Equal(SheduleMode.Working, schedule.GetResourcePlanShedule().Mode));
         }
     }
 }

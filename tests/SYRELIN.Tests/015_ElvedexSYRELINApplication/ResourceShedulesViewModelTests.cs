@@ -66,5 +66,20 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
 
             Assert.Equal(new[] { viewModel.SheduleName }, (await scheduleService.GetResourceWorkSchedulesAsync()).Select(schedule => schedule.Name));
         }
+
+        /// <summary>
+        /// Job 4.2: a period whose start is set to an earlier hour of its end day keeps its end,
+        /// and the calendar's exceptions take it so.
+        /// </summary>
+        [Fact]
+        public void PeriodStartOnItsEndDayKeepsTheEnd()
+        {
+            var period = new TemporaryPeriodViewModel { EndTime = new DateTime(2024, 3, 11, 18, 0, 0) };
+            period.StartTime = new DateTime(2024, 3, 11, 9, 0, 0);
+
+            ExceptionSchedule exceptions = new ObservableCollection<TemporaryPeriodViewModel> { period }.CreateExceptionSchedule();
+
+            Assert.Equal(new DateTime(2024, 3, 11, 18, 0, 0), exceptions.TemporaryWorkTime.Single().EndTime);
+        }
     }
 }
