@@ -138,9 +138,9 @@ namespace Elvedex.Common.WpfTools.About
 		public void SetLogo(Image image)
 		{
 			// The GDI+ image is copied into a Bitmap so its HBITMAP can be turned into a WPF
-			// source.
+			// source; IconWorker releases the HBITMAP after the copy.
 			var bmp = new System.Drawing.Bitmap(image);
-			var source = Imaging.CreateBitmapSourceFromHBitmap(bmp.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+			var source = IconWorker.ToImage(bmp);
 			DataAbout.Logo = source;
 			SetVisibilityLogo();
 		}

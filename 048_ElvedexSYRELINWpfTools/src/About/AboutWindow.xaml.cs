@@ -154,6 +154,9 @@ namespace Elvedex.SYRELIN.WpfTools.About
             SetVisibilityAutors();
         }
 
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
+
         /// <summary>
         /// Установка логотипа.
         /// </summary>
@@ -163,13 +166,14 @@ namespace Elvedex.SYRELIN.WpfTools.About
             // The image is copied into a Bitmap so that GetHbitmap has a GDI+ bitmap to work from.
             // The result becomes a WPF BitmapSource that the Logo binding can display.
             var src = new Bitmap(image);
-            // GetHbitmap creates a GDI handle that is never passed to DeleteObject here. Each call
-            // therefore holds one handle for the lifetime of the process.
+            // GetHbitmap creates a GDI handle, which DeleteObject releases after the copy.
+            var hBitmap = src.GetHbitmap();
             var imgsrc = Imaging.CreateBitmapSourceFromHBitmap(
-                src.GetHbitmap(),
+                hBitmap,
                 IntPtr.Zero,
                 System.Windows.Int32Rect.Empty,
                 BitmapSizeOptions.FromEmptyOptions());
+            DeleteObject(hBitmap);
 
             DataAbout.Logo = imgsrc;
             // Setting a logo also forces the logo area visible, undoing any earlier
