@@ -421,7 +421,7 @@ namespace Elvedex.SYRELIN.GanttControl.Models
         public void ConvertToValidTimes(DateTime start, TimeSpan effort, WorkTimeSchedule schedule, ref DateTime adjustedStart, ref DateTime adjustedEnd)
         {
             adjustedStart = start;
-            adjustedStart = this.AdjustStartTime(adjustedStart, effort);
+            adjustedStart = AdjustStartTime(adjustedStart, effort, schedule ?? WorkTimeSchedule);
             adjustedEnd = ComputeEndTime(adjustedStart, effort, schedule ?? WorkTimeSchedule);
         }
 
