@@ -754,6 +754,16 @@ namespace Elvedex.SYRELIN.GanttControl.Models
         private void _actitivites_ChildCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             IPlanActivity par = sender as IPlanActivity;
+            if (e.Action == NotifyCollectionChangedAction.Reset)
+            {
+                // A reset carries no old items, so the flat list is rebuilt from the tree.
+                _allActivities.Clear();
+                foreach (var item in Activities)
+                    RecursivelyRegisterActivities(item);
+            }
+            else if (e.Action == NotifyCollectionChangedAction.Replace)
+                foreach (IPlanActivity item in e.OldItems)
+                    RecursivelyUnRegisterActivities(item);
             if (e.NewItems != null)
             {
                 foreach (IPlanActivity item in e.NewItems)
