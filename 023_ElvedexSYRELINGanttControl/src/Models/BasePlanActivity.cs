@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
+using System.Globalization;
 using System.Linq;
 using MelleRa.GanttControls.HierarchicalModel;
 using NewDependencyAddScenarioType = MelleRa.Windows.Controls.Gantt.NewDependencyAddScenarioType;
@@ -2787,11 +2788,11 @@ namespace Elvedex.SYRELIN.GanttControl.Models
 
             if (lag > TimeSpan.Zero)
             {
-                valid += "+" + (lag.TotalHours / lagStringUnitsInHours);
+                valid += "+" + (lag.TotalHours / lagStringUnitsInHours).ToString(CultureInfo.InvariantCulture);
             }
             else if (lag < TimeSpan.Zero)
             {
-                valid += "-" + -(lag.TotalHours / lagStringUnitsInHours);
+                valid += "-" + (-(lag.TotalHours / lagStringUnitsInHours)).ToString(CultureInfo.InvariantCulture);
             }
 
             return valid;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Collections;
+using System.Globalization;
 using System.Windows;
 
 using Telerik.Windows.Controls.GanttView;
@@ -397,7 +398,7 @@ namespace Elvedex.SYRELIN.GanttControl.Models
                             double lag;
                             // When the lag does not parse it counts as 0, but the error is still
                             // recorded.
-                            if (!double.TryParse(delimitted[1].Trim(), out lag))
+                            if (!double.TryParse(delimitted[1].Trim(), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out lag))
                                 errorMessage += delimitted[1].Trim() + " is not a valid lag string. Specify a valid number.";
 
                             // Example: "+2" with lagStringUnitsInHours 8 gives 16 hours.
@@ -462,11 +463,11 @@ namespace Elvedex.SYRELIN.GanttControl.Models
                     if (dep.Lag > TimeSpan.Zero)
                     {
                         // Example: a 16-hour lag with 8 hours per unit is written as "+2".
-                        activityIDStr += "+" + (dep.Lag.TotalHours / lagStringUnitsInHours);
+                        activityIDStr += "+" + (dep.Lag.TotalHours / lagStringUnitsInHours).ToString(CultureInfo.InvariantCulture);
                     }
                     else if (dep.Lag < TimeSpan.Zero)
                     {
-                        activityIDStr += "-" + -(dep.Lag.TotalHours / lagStringUnitsInHours);
+                        activityIDStr += "-" + (-(dep.Lag.TotalHours / lagStringUnitsInHours)).ToString(CultureInfo.InvariantCulture);
                     }
 
                     depString += activityIDStr;
