@@ -140,12 +140,12 @@ namespace Elvedex.SYRELIN.Application.View.Converters
 
       if(lag > TimeSpan.Zero)
       {
-        str += ("+" + (lag.TotalHours / lagStringUnitsInHours));
+        str += ("+" + (lag.TotalHours / lagStringUnitsInHours).ToString(CultureInfo.InvariantCulture));
       }
       else if (lag < TimeSpan.Zero)
       {
           // Negating the quotient keeps a single minus sign, so -3 hours writes "-3".
-          str += ("-" + (-(lag.TotalHours / lagStringUnitsInHours)));
+          str += ("-" + (-(lag.TotalHours / lagStringUnitsInHours)).ToString(CultureInfo.InvariantCulture));
       }
       return str;
     }
