@@ -219,12 +219,12 @@ namespace Elvedex.SYRELIN.GanttControl.Tools.MsProject
 
                 if (lag > 0)
                 {
-                    val += $"+ {lag}";
+                    val += FormattableString.Invariant($"+ {lag}");
                 }
 
                 else if (lag < 0)
                 {
-                    val += $"- {-lag}";
+                    val += FormattableString.Invariant($"- {-lag}");
                 }
 
                 val += ",";
