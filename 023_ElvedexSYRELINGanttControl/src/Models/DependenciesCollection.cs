@@ -177,7 +177,7 @@ namespace Elvedex.SYRELIN.GanttControl.Models
 
         protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
         {
-            if (e.OldItems != null)
+            if (e.OldItems != null && e.Action != NotifyCollectionChangedAction.Move)
             {
                 foreach (IPlanActivityDependency dependency in e.OldItems)
                 {
@@ -187,7 +187,7 @@ namespace Elvedex.SYRELIN.GanttControl.Models
                 }
             }
 
-            if (e.NewItems != null)
+            if (e.NewItems != null && e.Action != NotifyCollectionChangedAction.Move)
             {
                 foreach (IPlanActivityDependency dependency in e.NewItems)
                 {
