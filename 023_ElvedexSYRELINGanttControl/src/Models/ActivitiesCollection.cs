@@ -198,7 +198,7 @@ namespace Elvedex.SYRELIN.GanttControl.Models
 
             // An emptied collection returns to the "no dates" sentinels, so the next child added
             // defines the range alone.
-            if (e.Action == NotifyCollectionChangedAction.Remove && Count == 0 && Model.AutoCalculateSummaryTaskTimes)
+            if ((e.Action == NotifyCollectionChangedAction.Remove || e.Action == NotifyCollectionChangedAction.Reset) && Count == 0 && Model.AutoCalculateSummaryTaskTimes)
             {
                 StartTime = DateTime.MaxValue;
                 EndTime = DateTime.MinValue;
