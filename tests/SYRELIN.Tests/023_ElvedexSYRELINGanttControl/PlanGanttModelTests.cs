@@ -1,8 +1,10 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using Elvedex.SYRELIN.GanttControl.Interfaces;
 using Elvedex.SYRELIN.GanttControl.Models;
 using Elvedex.SYRELIN.GanttControl.Models.Addings;
+using MelleRa.GanttControls.HierarchicalModel;
 using Telerik.Windows.Controls.GanttView;
 using Xunit;
 
@@ -130,6 +132,76 @@ namespace SYRELIN.Tests.GanttControl
             Assert.Equal(new[] { 5 }, ids);
             Assert.Contains("XX is not a valid Dependency Type", error);
             Assert.Contains("Unexpected string encountered: A", error);
+        }
+
+        [Fact]
+        public void ValidTimesTakeTheStartAndTheEndFromThePassedSchedule()
+        {
+            // 18:00 on a Monday is working time on a 24x5 schedule, not on the model's 8x5.
+            var model = new SimplePlanGanttModel();
+            DateTime start = default, end = default;
+
+            model.ConvertToValidTimes(Monday8.AddHours(10), TimeSpan.FromHours(2), WorkTimeSchedule.Schedule24X5, ref start, ref end);
+
+            Assert.Equal(Monday8.AddHours(10), start);
+            Assert.Equal(Monday8.AddHours(12), end);
+        }
+
+        [Fact]
+        public void ReplacedAndClearedTasksLeaveTheModelsList()
+        {
+            var model = new SimplePlanGanttModel();
+            var summary = Task(model);
+            var child = summary.CreateNewChildActivity(null);
+            var replaced = Task(model);
+            var index = model.Activities.IndexOf(replaced);
+
+            model.Activities[index] = new SimplePlanActivity(model);
+            summary.ChildActivities.Clear();
+
+            Assert.DoesNotContain(replaced, model.AllActivities);
+            Assert.DoesNotContain(child, model.AllActivities);
+        }
+
+        [Fact]
+        public void AFractionalLagReadsBackWholeWhereTheDecimalSeparatorIsAComma()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("ru-RU");
+            try
+            {
+                var model = new SimplePlanGanttModel();
+                var a = Task(model);
+                var b = Task(model);
+                model.CreateNewDependency(a, b, DependencyType.FinishStart, TimeSpan.FromHours(1.5));
+
+                DataBoundPlanGantt.ProcessPredecessorString(b.PredecessorIndexString, model.LagStringUnitsInHours, out var ids, out _, out var lags, out var error);
+
+                Assert.Equal(new[] { a.Id }, ids);
+                Assert.Equal(new[] { TimeSpan.FromHours(1.5) }, lags);
+                Assert.Equal(string.Empty, error);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
+        public void AMovedLinkStillMovesItsSuccessor()
+        {
+            var model = new SimplePlanGanttModel();
+            var a = Task(model);
+            var b = Task(model);
+            var c = Task(model);
+            model.CreateNewDependency(a, b);
+            model.CreateNewDependency(a, c);
+
+            model.Dependencies.Move(0, 1);
+            a.Start = Monday8.AddDays(1);
+
+            Assert.Equal(Monday8.AddDays(2), b.Start);
+            Assert.Equal(Monday8.AddDays(2), c.Start);
         }
     }
 }
