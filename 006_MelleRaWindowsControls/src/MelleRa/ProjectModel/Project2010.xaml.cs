@@ -264,9 +264,9 @@ namespace MelleRa.ProjectModel
                 }
 
                 if (lag > 0)
-                    pred += string.Format("+ {0}", lag);
+                    pred += string.Format(System.Globalization.CultureInfo.InvariantCulture, "+ {0}", lag);
                 else if (lag < 0)
-                    pred += string.Format("- {0}", -lag);
+                    pred += string.Format(System.Globalization.CultureInfo.InvariantCulture, "- {0}", -lag);
 
                 pred += ",";
             }
