@@ -137,9 +137,12 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             MessageDictionary messageDictionary = new MessageDictionary();
             List<OuterTask> outerTasks = await _outerTaskService.GetOuterTasksAsync(PlanInfo.Model);
             Transaction transaction = CheckOutPlanForGiveTask();
+            try
+            {
             foreach (var planActivity in SelectedActivities.ToList())
             {
                 WorkViewModel work = planActivity.GetDataSource<WorkViewModel>();
+                bool taskCreated = false;
                 MessageBoxResult result = MessageBoxResult.Cancel;
                 if (ResetWorkAlert(work, out string message))
                 {
@@ -189,7 +192,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                     }
                     else if (!work.TaskWasGiven)
                     {
-                        taskWasGived = await CreateTaskAsync(work, resourceId);
+                        taskCreated = taskWasGived = await CreateTaskAsync(work, resourceId);
                     }
                     else if (work.TaskWasGiven && work.TaskInfo.CanBeStopped)
                     {
@@ -205,7 +208,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                         if (await StopTaskAsync(work, askQuestion))
                         {
                             await _outerTaskService.RemoveOuterTaskAsync(PlanInfo.Model, work.GuidId.ToString());
-                            taskWasGived = await CreateTaskAsync(work, resourceId);
+                            taskCreated = taskWasGived = await CreateTaskAsync(work, resourceId);
                         }
                     }
 
@@ -214,6 +217,10 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                     // giving failed. The reset confirmation above only guards against losing real
                     // data.
                     await ClearFacts(work);
+                    if (taskCreated)
+                    {
+                        work.RealStartTime = work.TaskInfo.StartTime;
+                    }
                 }
             }
 
@@ -222,9 +229,13 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                 messageDictionary.ShowMessage();
             }
 
-            // The plan is checked back in before saving, on every path through the loop, including
-            // when nothing was given.
-            _planService.CheckPlanIn(transaction);
+            }
+            finally
+            {
+                // The plan is checked back in before saving, on every path through the loop,
+                // including when nothing was given.
+                _planService.CheckPlanIn(transaction);
+            }
             if (anyTaskWasGived)
             {
                 await OnSaveAndUpdatePlanExecutedAsync();
@@ -257,6 +268,8 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             MessageDictionary messageDictionary = new MessageDictionary();
             List<OuterTask> outerTasks = await _outerTaskService.GetOuterTasksAsync(PlanInfo.Model);
             Transaction transaction = CheckOutPlanForGiveTask();
+            try
+            {
             foreach (var planActivity in SelectedActivities.ToList())
             {
                 var taskWasGived = false;
@@ -293,7 +306,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                         {
                             // Uses OuterTaskToPlanningId.Value, which assumes a task already given
                             // to planning always carries that id.
-                            taskWasGived = await _taskService.BackTaskToCompletionAsync(givedTaskWork.OuterTaskToPlanningId.Value, GetRole(work));
+                            taskWasGived = await _taskService.BackTaskToCompletionAsync(givedTaskWork.OuterTaskToPlanningId.Value, GetRole(givedTaskWork));
                             if (!taskWasGived)
                             {
                                 messageDictionary.AddWork(MessageDictionary.YouAreNotAuthor, work);
@@ -372,7 +385,11 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                 messageDictionary.ShowMessage();
             }
 
-            _planService.CheckPlanIn(transaction);
+            }
+            finally
+            {
+                _planService.CheckPlanIn(transaction);
+            }
             if (anyTaskWasGived)
             {
                 await OnSaveAndUpdatePlanExecutedAsync();
@@ -507,6 +524,8 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         private async Task OnRevokeTasksToPlanningAsync()
         {
             Transaction transaction = CheckOutPlanForGiveTask();
+            try
+            {
             // Unlike the give methods, this enumerates SelectedActivities directly without taking
             // a snapshot via ToList.
             foreach (var planActivity in SelectedActivities)
@@ -532,7 +551,11 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                 }
             }
 
-            _planService.CheckPlanIn(transaction);
+            }
+            finally
+            {
+                _planService.CheckPlanIn(transaction);
+            }
             CommandManager.InvalidateRequerySuggested();
         }
 
@@ -542,6 +565,8 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         private async Task OnRevokeTasksAsync()
         {
             Transaction transaction = CheckOutPlanForGiveTask();
+            try
+            {
             foreach (var planActivity in SelectedActivities)
             {
                 var work = planActivity.GetDataSource<WorkViewModel>();
@@ -561,7 +586,11 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                 }
             }
 
-            _planService.CheckPlanIn(transaction);
+            }
+            finally
+            {
+                _planService.CheckPlanIn(transaction);
+            }
             CommandManager.InvalidateRequerySuggested();
         }
 

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
+using System.Globalization;
 using System.Linq;
 using MelleRa.GanttControls.HierarchicalModel;
 using NewDependencyAddScenarioType = MelleRa.Windows.Controls.Gantt.NewDependencyAddScenarioType;
@@ -1875,7 +1876,7 @@ namespace Elvedex.SYRELIN.GanttControl.Models
                 }
 
                 var parentMax = ((BasePlanActivity)Parent).CalcMaxStartInternal(false, true);
-                if (parentMax < limit)
+                if (parentMax < limit && parentMax < newStart)
                 {
                     newStart = parentMax;
                 }
@@ -2754,8 +2755,8 @@ namespace Elvedex.SYRELIN.GanttControl.Models
                     valid += ",";
                 }
 
-                // Lags are written here in hours (unit 1.0), whatever the model's lag unit is.
-                valid += CreateDepStringFor(dependency.FromActivity.Id, dependency.Type, dependency.Lag, 1.0);
+                // Lags are written here in the model's lag unit, the same unit used when parsing.
+                valid += CreateDepStringFor(dependency.FromActivity.Id, dependency.Type, dependency.Lag, Model.LagStringUnitsInHours);
             }
 
             return valid;
@@ -2787,11 +2788,11 @@ namespace Elvedex.SYRELIN.GanttControl.Models
 
             if (lag > TimeSpan.Zero)
             {
-                valid += "+" + (lag.TotalHours / lagStringUnitsInHours);
+                valid += "+" + (lag.TotalHours / lagStringUnitsInHours).ToString(CultureInfo.InvariantCulture);
             }
             else if (lag < TimeSpan.Zero)
             {
-                valid += "-" + -(lag.TotalHours / lagStringUnitsInHours);
+                valid += "-" + (-(lag.TotalHours / lagStringUnitsInHours)).ToString(CultureInfo.InvariantCulture);
             }
 
             return valid;

@@ -15,7 +15,7 @@ namespace Elvedex.SYRELIN.GanttControl.VisualContainers
 		public ProjectCostLineEventInfo(Range<long> timeRange, int index, DataBoundPlanActivity task)
 			:base(timeRange,index,task)
 		{
-			this.Date = task.Start;
+			this.Date = task.End;
 
 			// A missing planned cost counts as 0. With planned cost 1000 and budget 1200 the
 			// deviation is -200 and is shown in red.
@@ -56,7 +56,8 @@ namespace Elvedex.SYRELIN.GanttControl.VisualContainers
 
 		public override bool Equals(object obj)
 		{
-			return base.Equals(obj as ProjectCostLineEventInfo);
+			return obj is ProjectCostLineEventInfo other && base.Equals(other)
+				&& TextPlannedCost == other.TextPlannedCost && TextActualCost == other.TextActualCost;
 		}
 
 		public override int GetHashCode()

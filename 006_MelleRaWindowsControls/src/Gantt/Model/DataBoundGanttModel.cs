@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Linq;
 using System.Collections.Generic;
+using System.Globalization;
 using MelleRa.Windows.Controls.Gantt;
 using MelleRa.Windows.Controls.Gantt.Utils;
 
@@ -472,7 +473,7 @@ namespace MelleRa.Windows.Controls.Gantt.Model
                         if (splittedString.Length > 1)
                         {
                             double lagNumber = 0.0;
-                            if (!double.TryParse(splittedString[1].Trim(), out lagNumber))
+                            if (!double.TryParse(splittedString[1].Trim(), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out lagNumber))
                             {
                                 errorMessage += splittedString[1].Trim() + " is not a valid lag string. Specify a valid number.";
                             }
@@ -536,11 +537,11 @@ namespace MelleRa.Windows.Controls.Gantt.Model
                     }
                     if (dep.Lag > TimeSpan.Zero)
                     {
-                        pred += "+" + (dep.Lag.TotalHours / lagStringUnitsInHours).ToString();
+                        pred += "+" + (dep.Lag.TotalHours / lagStringUnitsInHours).ToString(CultureInfo.InvariantCulture);
                     }
                     else if (dep.Lag < TimeSpan.Zero)
                     {
-                        pred += "-" + (-(dep.Lag.TotalHours / lagStringUnitsInHours)).ToString();
+                        pred += "-" + (-(dep.Lag.TotalHours / lagStringUnitsInHours)).ToString(CultureInfo.InvariantCulture);
                     }
                     preds += pred;
                     preds += ",";
@@ -653,7 +654,12 @@ namespace MelleRa.Windows.Controls.Gantt.Model
                     _idByActivity.Remove(child);
                 }
 
-                // register the activity...
+                // register the activity; one that held this id before loses its reverse entry...
+                IActivity previous;
+                if (_activityByID.TryGetValue(child.ID, out previous))
+                {
+                    _idByActivity.Remove(previous);
+                }
                 _activityByID[child.ID] = child;
                 _idByActivity[child] = child.ID;
             }
@@ -673,6 +679,12 @@ namespace MelleRa.Windows.Controls.Gantt.Model
 
         protected override void UnsubscribeToChildEvents(IActivity activity)
         {
+            int removedId;
+            if (_idByActivity.TryGetValue(activity, out removedId))
+            {
+                _activityByID.Remove(removedId);
+                _idByActivity.Remove(activity);
+            }
             (activity as DataBoundActivity).ConvertResourceListFromResourceString -= new Model.ConvertResourceListFromResourceStringHandler(dbActivity_ConvertResourceListFromResourceString);
             base.UnsubscribeToChildEvents(activity);
         }

@@ -59,13 +59,20 @@ namespace MelleRa.Windows.Controls.Gantt.View
         {
             // Removals are handled before additions, so a Replace or Move event does not leave a
             // duplicate key. An old item without a view is ignored.
+            if (e.Action == NotifyCollectionChangedAction.Reset)
+            {
+                CreateFromModel(this.model);
+                return;
+            }
             if (e.OldItems != null)
             {
                 foreach (IActivityDependency v in e.OldItems)
                 {
                     if (this.ContainsKey(v))
                     {
-                        this.Remove(this[v]);
+                        var view = this[v];
+                        this.Remove(view);
+                        view.Dispose();
                     }
                 }
             }

@@ -139,9 +139,9 @@ namespace MelleRa.ProjectModel
             {
                 ProjectAssignment assgn = new ProjectAssignment(this, assgnElem, ProjectXMLNamespace, this.doc);
                 int taskID = assgn.TaskUID;
-                // An assignment is kept only if both its task and its resource were loaded. A
-                // skipped one is not in the assignment list, but its element stays in the
-                // document.
+                // An assignment is kept only if both its task and its resource were loaded, or if
+                // it is a task's placeholder. A skipped one is not in the assignment list, but its
+                // element stays in the document.
                 if (taskID != -1 && Tasks.GetTaskByID(taskID) != null)
                 {
                     ProjectTask task = Tasks.GetTaskByID(taskID);
@@ -150,6 +150,10 @@ namespace MelleRa.ProjectModel
                     if (resID >= 0 && this.ResourceList.GetResourceByID(resID) != null)
                     {
                         task.AssignedResources += assgn;
+                        _assgnList.Add(assgn);
+                    }
+                    else if (resID == DummyResID)
+                    {
                         _assgnList.Add(assgn);
                     }
                 }
@@ -204,7 +208,7 @@ namespace MelleRa.ProjectModel
                     }
                     else
                     {
-                        assgnsElem.Descendants(ProjectXMLNamespace + "Assignments").ElementAt(ind + 1).AddBeforeSelf(t.XElement);
+                        assgnsElem.Descendants(ProjectXMLNamespace + "Assignment").ElementAt(ind).AddBeforeSelf(t.XElement);
                     }
                 }
             }
@@ -261,7 +265,7 @@ namespace MelleRa.ProjectModel
                     }
                     else
                     {
-                        var insertPt = ResourcesElem.Descendants(ProjectXMLNamespace + resElemName).ElementAt(ind + 1);
+                        var insertPt = ResourcesElem.Descendants(ProjectXMLNamespace + resElemName).ElementAt(ind);
                         insertPt.AddBeforeSelf(r.XElement);
                     }
                 }
@@ -303,6 +307,10 @@ namespace MelleRa.ProjectModel
         public void InitFrom(IGanttModel ganttModel)
         {
             Model = ganttModel;
+            foreach (ProjectResource oldRes in this.ResourceList)
+            {
+                oldRes.XElement.Remove();
+            }
             this.ResourceList.Clear();
             foreach (var ganttres in ganttModel.GanttResources)
             {
@@ -555,8 +563,9 @@ namespace MelleRa.ProjectModel
             var totalWork = TimeSpan.Zero;
             foreach (ProjectAssignment assg in curAssigns)
             {
-                assg.ActualWork = assg.Work;
+                assg.ActualWork = assg.Work - assg.RemainingWork;
                 assg.Start = pt.StartDate;
+                assg.Stop = (Model == null || Model.WorkTimeSchedule == null) ? pt.StartDate + assg.ActualWork : Model.WorkTimeSchedule.GetEnd(assg.Start, assg.ActualWork);
                 // A zero remaining work on any assignment switches to equal shares. The loop stops
                 // there, so later assignments keep their old ActualWork and Start.
                 if (assg.RemainingWork == TimeSpan.Zero)

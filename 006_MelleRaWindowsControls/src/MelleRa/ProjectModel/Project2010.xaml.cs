@@ -264,9 +264,9 @@ namespace MelleRa.ProjectModel
                 }
 
                 if (lag > 0)
-                    pred += string.Format("+ {0}", lag);
+                    pred += string.Format(System.Globalization.CultureInfo.InvariantCulture, "+ {0}", lag);
                 else if (lag < 0)
-                    pred += string.Format("- {0}", -lag);
+                    pred += string.Format(System.Globalization.CultureInfo.InvariantCulture, "- {0}", -lag);
 
                 pred += ",";
             }
@@ -402,6 +402,29 @@ namespace MelleRa.ProjectModel
                     resourcesByName.Remove(item.ResourceName);
                 }
             }
+            else if (e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Replace)
+            {
+                foreach (ProjectResource item in e.OldItems)
+                {
+                    resourcesByID.Remove(item.ID);
+                    resourcesByName.Remove(item.ResourceName);
+                }
+                foreach (ProjectResource item in e.NewItems)
+                {
+                    resourcesByID[item.ID] = item;
+                    resourcesByName[item.ResourceName] = item;
+                }
+            }
+            else if (e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Reset)
+            {
+                resourcesByID.Clear();
+                resourcesByName.Clear();
+                foreach (ProjectResource item in this)
+                {
+                    resourcesByID[item.ID] = item;
+                    resourcesByName[item.ResourceName] = item;
+                }
+            }
 
             base.OnCollectionChanged(e);
         }
@@ -458,7 +481,7 @@ namespace MelleRa.ProjectModel
         {
             // Units is a fraction. 0.5 reads as 50, and 0.333 reads as 33 after flooring. With no
             // Units element the value is 100.
-            get { return (int)Math.Floor(GetDoubleDescendantValue("Units", 1.0) * 100); }
+            get { return (int)Math.Floor((decimal)GetDoubleDescendantValue("Units", 1.0) * 100); }
             set
             {
                 // Stored back as a fraction, so 75 writes 0.75.
@@ -947,6 +970,7 @@ namespace MelleRa.ProjectModel
                         foreach (var day2 in daysRange)
                         {
                             //set the same working period/time for all repeating exceptions.
+                            times = new List<WorkDayWorkingTime>();
                             ProjectWeekDay.ParseWorkingTimes(weekDayEl, times);
 
                             var exp = new ExceptionDay(day2.Date.ToShortDateString(), day2, times);
@@ -1025,14 +1049,14 @@ namespace MelleRa.ProjectModel
             var day = fromDate;
 
             // The do-while always adds FromDate, even when ToDate is not later. From day 1 to day
-            // 3 gives day 1 and day 2, because the loop stops when the date reaches ToDate's date.
+            // 3 gives day 1, day 2 and day 3, because the loop stops when the date passes ToDate's date.
             do
             {
                 daysRenge.Add(day);
 
                 day = day + TimeSpan.FromDays(1);
             }
-            while (day.Date < toDate.Date);
+            while (day.Date <= toDate.Date);
 
             return daysRenge;
         }

@@ -59,13 +59,13 @@ namespace Elvedex.SYRELIN.Application.View.Converters
       for (var i = 0; i < predecessorIds.Length; i++)
       {
         var pred = predecessorIds[i];
-        // Looks up the activity by the parsed number used as a model key, then writes back its Id.
+        // Looks up the activity by the parsed number used as a model key, then writes back its sort order.
         var predPlanActivity = GC?.GanttModel[pred];
         
         if (predPlanActivity == null)
           continue;
 
-        var subStr = CreateDepStringFor(predPlanActivity.Id, relations[i], lagTimes[i], lagInterval);
+        var subStr = CreateDepStringFor(predPlanActivity.SortOrder, relations[i], lagTimes[i], lagInterval);
 
         fixedString += subStr;
         fixedString += ",";
@@ -140,12 +140,12 @@ namespace Elvedex.SYRELIN.Application.View.Converters
 
       if(lag > TimeSpan.Zero)
       {
-        str += ("+" + (lag.TotalHours / lagStringUnitsInHours));
+        str += ("+" + (lag.TotalHours / lagStringUnitsInHours).ToString(CultureInfo.InvariantCulture));
       }
       else if (lag < TimeSpan.Zero)
       {
           // Negating the quotient keeps a single minus sign, so -3 hours writes "-3".
-          str += ("-" + (-(lag.TotalHours / lagStringUnitsInHours)));
+          str += ("-" + (-(lag.TotalHours / lagStringUnitsInHours)).ToString(CultureInfo.InvariantCulture));
       }
       return str;
     }
