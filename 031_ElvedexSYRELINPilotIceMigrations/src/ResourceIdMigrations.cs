@@ -261,9 +261,8 @@ namespace Elvedex.SYRELIN.PilotIce.Migrations.Migrations
             var dic = new Dictionary<string, string>();
             string left = input;
             string right = string.Empty;
-            // Without "%" the whole input is taken as the id, so forms like "180 [range]" pass the
-            // whole string to TryGetLong, which throws.
-            if (input.Contains("%"))
+            // Without "%" or a bracketed range the whole input is taken as the id.
+            if (input.Contains("%") || input.Contains("["))
             {
                 var matches = Regex.Matches(input, @"(\[.*\])");
                 right = matches.Count > 0 ? matches[0].Value : string.Empty;
