@@ -97,9 +97,9 @@ namespace Elvedex.SYRELIN.PilotIce.Migrations.Migrations
                         await SaveJournalRecords(journal.TaskJournalRecords, _asconApi, taskObject);
                     }
 
-                    // The Journal attribute is cleared only when the journal has positive effort
-                    // hours; otherwise it stays, and a rerun would create its records again.
-                    if (journal.TaskRealEffortHours > 0)
+                    // The Journal attribute is cleared when the journal has positive effort
+                    // hours or when its records were created, so a rerun does not create them again.
+                    if (journal.TaskRealEffortHours > 0 || journal.TaskJournalRecords.Any())
                     {
                         // Reloaded before editing, because the instance from the batch load was
                         // not the one used for editing.
