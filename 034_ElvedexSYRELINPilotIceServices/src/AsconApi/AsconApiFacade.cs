@@ -231,9 +231,21 @@ namespace Elvedex.SYRELIN.PilotIce.Services.AsconApi
                 
             }
 
+            internal Exception Error { get; private set; }
+
             public void OnError(Exception error)
             {
-                
+                lock (_lockObject)
+                {
+                    if (_callbackIsFired)
+                    {
+                        return;
+                    }
+                    Error = error;
+                    TryToUnsubscribe();
+                    _callbackIsFired = true;
+                    _loadedCallback(_readedObjects.ToArray(), this);
+                }
             }
 
             private void TryToUnsubscribe()
@@ -474,7 +486,14 @@ namespace Elvedex.SYRELIN.PilotIce.Services.AsconApi
                         AsconEntityReader<T> reader = new AsconEntityReader<T>(ids, source, getInfo,
                             (result, subscriber) =>
                             {
-                                taskCompletion.TrySetResult(result);
+                                if (subscriber.Error != null)
+                                {
+                                    taskCompletion.TrySetException(subscriber.Error);
+                                }
+                                else
+                                {
+                                    taskCompletion.TrySetResult(result);
+                                }
                                 lock (_lockReader)
                                 {
                                     _readers.Remove(subscriber);
@@ -506,7 +525,14 @@ namespace Elvedex.SYRELIN.PilotIce.Services.AsconApi
                     AsconSearchReader reader = new AsconSearchReader(source,
                         (result, subscriber) =>
                         {
-                            taskCompletion.TrySetResult(result);
+                            if (subscriber.Error != null)
+                            {
+                                taskCompletion.TrySetException(subscriber.Error);
+                            }
+                            else
+                            {
+                                taskCompletion.TrySetResult(result);
+                            }
                             lock (_lockReader)
                             {
                                 _readers.Remove(subscriber);
@@ -615,9 +641,21 @@ namespace Elvedex.SYRELIN.PilotIce.Services.AsconApi
 
             }
 
+            internal Exception Error { get; private set; }
+
             public void OnError(Exception error)
             {
-
+                lock (_lockObject)
+                {
+                    if (_callbackIsFired)
+                    {
+                        return;
+                    }
+                    Error = error;
+                    TryToUnsubscribe();
+                    _callbackIsFired = true;
+                    _loadedCallback(_readedObject, this);
+                }
             }
 
             private void TryToUnsubscribe()
@@ -870,9 +908,11 @@ namespace Elvedex.SYRELIN.PilotIce.Services.AsconApi
                 switch (accessRecord.Access.AccessLevel)
                 {
                     case Ascon.Pilot.SDK.AccessLevel.None:
-                        newLevel = AccessLevel.Read;
+                        newLevel = AccessLevel.Deny;
                         break;
                     case Ascon.Pilot.SDK.AccessLevel.View:
+                        newLevel = AccessLevel.Read;
+                        break;
                     case Ascon.Pilot.SDK.AccessLevel.ViewCreate:
                         newLevel = AccessLevel.ReadDecompose;
                         break;

@@ -55,9 +55,9 @@ namespace SYRELIN.Tests.PilotIceServices
 
             var rights = await asconApi.GetUserRightsForObjectAsync(new Id(folderId));
 
-            // The department got full access when the folder was made; the engineer may look and add.
+            // The department got full access when the folder was made; the engineer may only look.
             Assert.Equal(AccessLevel.ReadWrite, rights.Single(r => r.User.Name == "Design department").Access);
-            Assert.Equal(AccessLevel.ReadDecompose, rights.Single(r => r.User.Name == "Egor Engineer").Access);
+            Assert.Equal(AccessLevel.Read, rights.Single(r => r.User.Name == "Egor Engineer").Access);
         }
     }
 }
