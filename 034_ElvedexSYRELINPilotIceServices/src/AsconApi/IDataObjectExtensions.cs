@@ -105,9 +105,9 @@ namespace Elvedex.SYRELIN.PilotIce.Services.AsconApi
 		/// </summary>
 		private static IFile GetFileInfo(this IDataObject dataObject, string fileName)
 		{
-			// StartsWith also matches other names that share the prefix, e.g. "plan" matches
-			// "plan_638..." and "planB_...".
-			var files = dataObject?.Files?.Where(f => f.Name.StartsWith(fileName)).ToList();
+			// Only the base name itself or the base name with a tick suffix matches, e.g. "plan"
+			// matches "plan_638..." but not "planB_...".
+			var files = dataObject?.Files?.Where(f => IsSameFile(f.Name, fileName)).ToList();
 
 			if (files == null || files.Count <= 0)
 				return null;
@@ -116,6 +116,14 @@ namespace Elvedex.SYRELIN.PilotIce.Services.AsconApi
 			// returned.
 			var maxDate = files.Max(f => f.Created);
 			return files.FirstOrDefault(f => f.Created == maxDate );
+		}
+
+		private static bool IsSameFile(string name, string fileName)
+		{
+			if (name == fileName)
+				return true;
+
+			return name.StartsWith(fileName + "_") && long.TryParse(name.Substring(fileName.Length + 1), out _);
 		}
 
 
@@ -132,7 +140,7 @@ namespace Elvedex.SYRELIN.PilotIce.Services.AsconApi
 
 			// Newest first, so indices from stayOnly onward are the oldest. With 13 matches and
 			// stayOnly 10, indices 10 to 12 are removed.
-			var files = builder.DataObject.Files.Where(f => f.Name.StartsWith(fileName)).OrderByDescending(f => f.Created)
+			var files = builder.DataObject.Files.Where(f => IsSameFile(f.Name, fileName)).OrderByDescending(f => f.Created)
 				.ToList();
 
 			if (files.Count <= stayOnly)
