@@ -20,6 +20,8 @@ namespace Ascon.Pilot.SDK
 
         IDictionary<string, object> Attributes { get; }
 
+        ReadOnlyCollection<Guid> Children { get; }
+
         ReadOnlyCollection<Guid> InitiatorAttachments { get; }
 
         ReadOnlyCollection<Guid> ExecutorAttachments { get; }

@@ -33,6 +33,8 @@ namespace PilotHost
 
         public IDictionary<string, object> Attributes => _dataObject.Attributes;
 
+        public ReadOnlyCollection<Guid> Children => _dataObject.Children;
+
         public ReadOnlyCollection<Guid> InitiatorAttachments => _dataObject.RelatedTaskInitiatorAttachments;
 
         public ReadOnlyCollection<Guid> ExecutorAttachments => _dataObject.RelatedTaskExecutorAttachments;

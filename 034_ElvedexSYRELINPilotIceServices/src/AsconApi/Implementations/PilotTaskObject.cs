@@ -27,6 +27,9 @@ namespace Elvedex.SYRELIN.PilotIce.Services.AsconApi.Implementations
             // are still shared with the source task.
             this.Attributes = taskObject.Attributes == null ? null : PilotDataObject.GetCopy(taskObject.Attributes);
 
+            this.Children = taskObject.Children == null
+                ? null
+                : new ReadOnlyCollection<Guid>(taskObject.Children);
             this.InitiatorAttachments = taskObject.InitiatorAttachments == null
                 ? null
                 : new ReadOnlyCollection<Guid>(taskObject.InitiatorAttachments);
