@@ -163,14 +163,14 @@ namespace Elvedex.SYRELIN.PilotIce.Services
         }
 
         /// <summary>
-        /// Returns false unless the current user's resolved access to the document is exactly Deny.
+        /// Returns false when the current user's resolved access to the document is Deny.
         /// Returns false as well when no rights entry exists for that user.
         /// </summary>
         public async Task<bool> DeleteAttachedDocumentAsync(Id idTask, Id idDocument)
         {
             var userRights = await _asconApi.GetUserRightsForObjectAsync(idDocument);
             var resourceRights = userRights.GetUserRightForResource(_resourceCacheProvider.CurrentUserId);
-            if (resourceRights == null || resourceRights.GetRealAccess() != AccessLevel.Deny)
+            if (resourceRights == null || resourceRights.GetRealAccess() == AccessLevel.Deny)
                 return false;
 
             var obj = await _asconApi.CheckTaskObject(idTask.Value);
