@@ -62,6 +62,7 @@ namespace Elvedex.SYRELIN.PilotIce.Services
                     // Save the definition attributes first, then push the new type onto every
                     // stored value that uses this field, so values and definition end up with the
                     // same type.
+                    customFieldDescription.Id = foundDescription.Id;
                     await UpdateCustomFieldDescriptionAsync(customFieldDescription);
                     if (foundDescription.Type != customFieldDescription.Type)
                     {
