@@ -94,10 +94,19 @@ namespace Elvedex.SYRELIN.PilotIce.Services
 				/// <summary>
 				/// Returns the first active deputy in list order; if none is active, searches the
 				/// deputies of inactive deputies depth-first. Deputies missing from the cache are
-				/// skipped. Cycles of inactive deputies are not guarded against.
+				/// skipped. Each inactive deputy is searched at most once, so cycles of inactive deputies end.
 				/// </summary>
 				public Resource GetActiveViceResource()
 				{
+					return GetActiveViceResource(new HashSet<ResourceId>());
+				}
+
+				private Resource GetActiveViceResource(HashSet<ResourceId> visited)
+				{
+					if (!visited.Add(ResourceId))
+					{
+						return null;
+					}
 					var inactiveViceResources = new List<PilotResource>();
 					foreach (var viceResourceId in ViceResourceIds)
 					{
@@ -116,7 +125,7 @@ namespace Elvedex.SYRELIN.PilotIce.Services
 
 					foreach (var inactiveViceResource in inactiveViceResources)
 					{
-						var viceRes = inactiveViceResource.GetActiveViceResource();
+						var viceRes = inactiveViceResource.GetActiveViceResource(visited);
 						if(viceRes != null)
 						{
 							return viceRes;
