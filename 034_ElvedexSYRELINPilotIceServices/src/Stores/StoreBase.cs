@@ -60,7 +60,7 @@ namespace Elvedex.SYRELIN.PilotIce.Services.Stores
 					var model = (TModel)serializer.Deserialize(reader);
 					return model;
 				}
-				catch (InvalidOperationException)
+				catch (Exception ex) when (ex is InvalidOperationException || ex is System.Xml.XmlException)
 				{
 					FileLogger.Log("Ошибка десериализации. Возможно данные повреждены или формат устарел. Строка десериализации: \n" + xml);
 					return default(TModel);
