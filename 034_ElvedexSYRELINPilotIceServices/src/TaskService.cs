@@ -378,9 +378,9 @@ namespace Elvedex.SYRELIN.PilotIce.Services
             }
 
             var task = await _asconApi.CheckTaskObject(originalTask);
-            // The stored deadline is converted to UTC but endTime is used as given. Only the
+            // The deadline is stored in UTC, so it is compared in local time, like endTime. Only the
             // calendar dates are compared, so a change of time on the same day is not saved.
-            var originalTime = task.GetAttribute<DateTime>("deadlineDate").ToUniversalTime();
+            var originalTime = task.GetAttribute<DateTime>("deadlineDate").ToLocalTime();
             if (originalTime.Date == endTime.Date)
             {
                 return;
