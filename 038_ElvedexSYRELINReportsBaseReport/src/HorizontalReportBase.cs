@@ -303,7 +303,10 @@ namespace Elvedex.SYRELIN.Reports.BaseReport
 					}
 				}
 				// Width defaults to NaN in ReportSheetCellOptions.
-				worksheet.Column(column.Position).Width = column.CellOptions.Width;
+				if (!double.IsNaN(column.CellOptions.Width))
+				{
+					worksheet.Column(column.Position).Width = column.CellOptions.Width;
+				}
 				if (column.IsFreeze)
 				{
 					// FreezeColumns takes a count, so every column up to and including this
