@@ -158,10 +158,11 @@ namespace Elvedex.SYRELIN.Reports.Financial
         {
             var result = new Dictionary<DateTime, double>();
             var costPerDay = CostPerDay(plan);
-            // The loop steps by the length of the current month, so it keeps the day of StartDate.
-            // For example, starting 1 Jan it visits 1 Feb and then 1 Mar. It stops after
+            // The loop steps one calendar month at a time, so no month is skipped; a day past a
+            // short month's end becomes its last day (31 Jan, 29 Feb, 29 Mar). For example,
+            // starting 1 Jan it visits 1 Feb and then 1 Mar. It stops after
             // FinishDate's month.
-            for (var month = StartDate; month.Year < FinishDate.Year || (month.Month <= FinishDate.Month && month.Year == FinishDate.Year); month = month.Add(TimeSpan.FromDays(DateTime.DaysInMonth(month.Year, month.Month))))
+            for (var month = StartDate; month.Year < FinishDate.Year || (month.Month <= FinishDate.Month && month.Year == FinishDate.Year); month = month.AddMonths(1))
             {
                 // Plan days outside the month or outside the plan are dropped by GetWorkDays, so
                 // months the plan does not touch cost 0.
