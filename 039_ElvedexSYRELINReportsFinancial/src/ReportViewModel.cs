@@ -24,11 +24,12 @@ namespace Elvedex.SYRELIN.Reports.Financial
                     // start on a month boundary.
                     _report.StartDate = new DateTime(value.Year, value.Month, 1);
                     OnPropertyChanged(PropertyChangedExtensions.GetPropertyName(() => StartDate));
-                    // When the period would be inverted, the finish is pulled up to the new start
-                    // so that StartDate ≤ FinishDate holds.
+                    // When the period would be inverted, the finish is pulled up to the last day of
+                    // the new start's month so that StartDate ≤ FinishDate holds.
                     if (_report.FinishDate < _report.StartDate)
                     {
-                        _report.FinishDate = _report.StartDate;
+                        _report.FinishDate = new DateTime(_report.StartDate.Year, _report.StartDate.Month,
+                            DateTime.DaysInMonth(_report.StartDate.Year, _report.StartDate.Month));
                         OnPropertyChanged(PropertyChangedExtensions.GetPropertyName(() => FinishDate));
                     }
                 }
@@ -47,11 +48,11 @@ namespace Elvedex.SYRELIN.Reports.Financial
                     _report.FinishDate = new DateTime(value.Year, value.Month,
                         DateTime.DaysInMonth(value.Year, value.Month));
                     OnPropertyChanged(PropertyChangedExtensions.GetPropertyName(() => FinishDate));
-                    // Setting the start to the finish date keeps the bounds ordered, but the start
-                    // then no longer falls on the 1st.
+                    // Setting the start to the 1st of the finish month keeps the bounds ordered, and
+                    // the start still falls on the 1st.
                     if (_report.StartDate > _report.FinishDate)
                     {
-                        _report.StartDate = _report.FinishDate;
+                        _report.StartDate = new DateTime(_report.FinishDate.Year, _report.FinishDate.Month, 1);
                         OnPropertyChanged(PropertyChangedExtensions.GetPropertyName(() => StartDate));
                     }
                 }
