@@ -230,7 +230,7 @@ namespace Elvedex.SYRELIN.Reports.QuarterlyReport
                     EmptyWorks = emptyWorks.Select(w => w.Model).ToList(),
                     ActiveResources = activeUsers.Select(r => r.Name).ToList(),
                     AmountResources = assignActiveUsers.Select(r => r.Name).ToList(),
-                    ReportedResources = reportedUsers.Select(x => new KeyValuePair<string, double>(x.Key.Name, x.Value)).ToDictionary(pair => pair.Key, pair => pair.Value),
+                    ReportedResources = reportedUsers.Select(x => new KeyValuePair<string, double>(x.Key.Name, x.Value)).GroupBy(pair => pair.Key).ToDictionary(g => g.Key, g => g.Sum(pair => pair.Value)),
                     Resource = item.Key.Name,
                     QuarterlyReportIndicators = new QuarterlyReportLogIndicators
                     {
@@ -307,7 +307,9 @@ namespace Elvedex.SYRELIN.Reports.QuarterlyReport
                 if (!user.IsEmployee)
                     continue;
 
-                if (!user.IsDismissed || user.DismissalDate < EndTime)
+                // Active means employed at some time in the period, as for departments above: one
+                // dismissed during or after it is counted.
+                if (!user.IsDismissed || user.DismissalDate >= StartTime)
                     result.Add(user);
             }
 
