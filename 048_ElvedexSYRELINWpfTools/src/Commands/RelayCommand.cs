@@ -53,6 +53,14 @@ namespace Elvedex.SYRELIN.WpfTools.Commands
 			}
 			remove
 			{
+				EventHandler handler2;
+				var handler = _requerySuggestedLocal;
+				do
+				{
+					handler2 = handler;
+					handler = System.Threading.Interlocked.CompareExchange(ref _requerySuggestedLocal,
+						(EventHandler)Delegate.Remove(handler2, value), handler2);
+				} while (handler != handler2);
 				System.Windows.Input.CommandManager.RequerySuggested -= value;
 				InternalCanExecuteChanged -= value;
 			}
