@@ -87,7 +87,10 @@ namespace Elvedex.SYRELIN.WpfTools.Mvvm
 							}
 							else
 							{
-								_deletedItems.Add(viewModel.Model);
+								if (!_addedItems.Remove(viewModel.Model))
+								{
+									_deletedItems.Add(viewModel.Model);
+								}
 							}
 						}
 						break;
@@ -109,7 +112,7 @@ namespace Elvedex.SYRELIN.WpfTools.Mvvm
 		public void SaveChanges()
 		{
 			// Deletions are applied before additions; an item both added and removed before saving
-			// is removed first and then added.
+			// is dropped from the queue and never reaches the list.
 			foreach (var deletedItem in _deletedItems)
 			{
 				_list.Remove(deletedItem);
@@ -137,6 +140,14 @@ namespace Elvedex.SYRELIN.WpfTools.Mvvm
 			{
 				item.RollbackChanges();
 			}
+
+			init = false;
+			Clear();
+			foreach (var model in _list)
+			{
+				Add(GetViewModel(model));
+			}
+			init = true;
 		}
 	}
 
