@@ -100,6 +100,7 @@ namespace Elvedex.SYRELIN.WpfTools.ReportServices
 				};
 				_backgroundWorker.DoWork += doWork;
 
+				IsCancel = false;
 				_window = new ProgressReporterWindow(this);
 
 				if (_ownerHandle != IntPtr.Zero)
