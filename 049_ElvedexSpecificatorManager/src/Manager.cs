@@ -133,6 +133,7 @@ namespace Elvedex.Specificator.Manager {
     /// is reported by LoadFromAssembly.
     /// </summary>
     private void LoadPlugins(string templateName, string pathFindPlugin) {
+      Plugins = new List<PluginInfo>();
       foreach (var plugFile in Directory.GetFiles(pathFindPlugin, PluginsMask)) {
         var file = new FileInfo(plugFile);
 
