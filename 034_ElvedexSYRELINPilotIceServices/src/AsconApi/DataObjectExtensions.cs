@@ -127,12 +127,12 @@ namespace Elvedex.SYRELIN.PilotIce.Services.AsconApi
         }
 
         /// <summary>
-        /// Matches by name prefix, because UpdateFile adds a tick suffix, and picks the newest by
-        /// Created. On a tie, list order wins.
+        /// Matches the name itself or the name with the tick suffix UpdateFile adds, and picks the
+        /// newest by Created. On a tie, list order wins.
         /// </summary>
         private static IFile GetFileInfo(this IDataObject dataObject, string fileName)
         {
-            var files = dataObject?.Files?.Where(f => f.Name.StartsWith(fileName)).ToList();
+            var files = dataObject?.Files?.Where(f => IsSameFile(f.Name, fileName)).ToList();
             if (files == null || files.Count <= 0)
             {
                 return null;
@@ -140,6 +140,12 @@ namespace Elvedex.SYRELIN.PilotIce.Services.AsconApi
 
             var maxDate = files.Max(f => f.Created);
             return files.FirstOrDefault(f => f.Created == maxDate);
+        }
+
+        private static bool IsSameFile(string name, string fileName)
+        {
+            return name == fileName
+                || name.StartsWith(fileName + "_") && long.TryParse(name.Substring(fileName.Length + 1), out _);
         }
 
         /// <summary>
@@ -153,7 +159,7 @@ namespace Elvedex.SYRELIN.PilotIce.Services.AsconApi
                 return;
             }
 
-            var files = builder.DataObject.Files.Where(f => f.Name.StartsWith(fileName)).OrderByDescending(f => f.Created).ToList();
+            var files = builder.DataObject.Files.Where(f => IsSameFile(f.Name, fileName)).OrderByDescending(f => f.Created).ToList();
             if (files.Count <= stayOnly)
             {
                 return;
