@@ -59,5 +59,44 @@ namespace SYRELIN.Tests.PilotIceServices
             Assert.Equal(AccessLevel.ReadWrite, rights.Single(r => r.User.Name == "Design department").Access);
             Assert.Equal(AccessLevel.Read, rights.Single(r => r.User.Name == "Egor Engineer").Access);
         }
+
+        [Fact]
+        public async Task UnitWithNoAccessToAnObjectIsDenied()
+        {
+            var services = await PilotServices.CreateAsync();
+            var asconApi = services.AsconApi;
+            var folderId = services.Get<FolderObjectsProc>().ActualId;
+            var builder = asconApi.EditObject(await asconApi.SubscribeObjectAsync(folderId));
+            builder.SetAccessRights(services.Engineer.MainPosition.Position, Ascon.Pilot.SDK.AccessLevel.None, DateTime.MaxValue, false);
+            asconApi.Apply(builder);
+
+            var rights = await asconApi.GetUserRightsForObjectAsync(new Id(folderId));
+
+            Assert.Equal(AccessLevel.Deny, rights.Single(r => r.User.Name == "Egor Engineer").Access);
+        }
+
+        [Fact]
+        public async Task SearchThatFailsFailsItsAwaitedResult()
+        {
+            var asconApi = CreateFacade(new PilotClient());
+
+            var search = asconApi.SubscribeSearchResultAsync(new FailingSearch());
+
+            Assert.Same(search, await Task.WhenAny(search, Task.Delay(5000)));
+            await Assert.ThrowsAsync<TimeoutException>(() => search);
+        }
+
+        private class FailingSearch : IObservable<Ascon.Pilot.SDK.ISearchResult>, IDisposable
+        {
+            public IDisposable Subscribe(IObserver<Ascon.Pilot.SDK.ISearchResult> observer)
+            {
+                observer.OnError(new TimeoutException());
+                return this;
+            }
+
+            public void Dispose()
+            {
+            }
+        }
     }
 }

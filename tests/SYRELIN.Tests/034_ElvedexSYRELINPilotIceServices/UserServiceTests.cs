@@ -6,6 +6,8 @@ using Elvedex.SYRELIN.CommonInterfaces;
 using Elvedex.SYRELIN.Data.Models;
 using Elvedex.SYRELIN.Data.Models.Permissions;
 using Elvedex.SYRELIN.Data.Models.Shedule;
+using Elvedex.SYRELIN.DatabaseCache;
+using Elvedex.SYRELIN.PilotIce.Services;
 using Xunit;
 
 namespace SYRELIN.Tests.PilotIceServices
@@ -48,6 +50,21 @@ namespace SYRELIN.Tests.PilotIceServices
             Assert.Equal("Short week", (await services.Get<IScheduleService>().GetResourceWorkSchedulesAsync()).Single().Name);
             var calendar = services.Get<IResourceCacheProvider>().GetResourceById(engineer).Calendar;
             Assert.Equal(shortWeek.Select(d => d.WorkTime), calendar.WorkTime.Select(d => d.WorkTime));
+        }
+
+        [Fact]
+        public async Task InactivePeopleStandingInForEachOtherHaveNoActiveDeputy()
+        {
+            var services = await PilotServices.CreateAsync();
+            services.Admin.IsInactive = true;
+            services.Engineer.IsInactive = true;
+            services.Client.OrganisationUnits.Single(u => u.Id == services.Admin.MainPosition.Position).VicePersons.Add(services.Engineer.Id);
+            services.Client.OrganisationUnits.Single(u => u.Id == services.Engineer.MainPosition.Position).VicePersons.Add(services.Admin.Id);
+            await ResourceCache.RefreshResourcesAsync();
+
+            var engineer = (PilotResource)ResourceCache.GetResourceById(new ResourceId(services.Engineer.Id, ResourceRole.Resource));
+
+            Assert.Null(engineer.GetActiveViceResource());
         }
 
         /// <summary>
