@@ -769,8 +769,9 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         {
             if (task.TaskInfo.CriticalTime != null)
             {
-                // Dates are compared by day only, so a time-of-day shift is not written back.
-                return task.EndTime.RoundToDays() != task.TaskInfo.CriticalTime.Value.RoundToDays();
+                // Dates are compared by day only, so a time-of-day shift is not written back. The
+                // deadline is stored in UTC, so it is compared in local time, like EndTime.
+                return task.EndTime.RoundToDays() != task.TaskInfo.CriticalTime.Value.ToLocalTime().RoundToDays();
             }
             
             // With no critical time on the task, the deadline is always written.
