@@ -173,7 +173,7 @@ namespace Elvedex.SYRELIN.PilotIce.Migrations.Migrations
                         $"Ошибка десериализации. Возможно данные повреждены или формат устарел. Строка десериализации: \n{xml}");
                     return default(TModel);
                 }
-                catch (InvalidOperationException)
+                catch (Exception ex) when (ex is InvalidOperationException || ex is XmlException)
                 {
                     FileLogger.Log(
                         $"Ошибка десериализации. Возможно данные повреждены или формат устарел. Строка десериализации: \n{xml}");
