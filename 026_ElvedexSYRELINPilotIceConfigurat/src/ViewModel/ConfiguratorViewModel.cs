@@ -175,7 +175,7 @@ namespace Elvedex.SYRELIN.PilotIce.Configurator.ViewModel
                     }
                     return (TModel)((object)serializer.Deserialize(xmlReader));
                 }
-                catch (InvalidOperationException)
+                catch (Exception ex) when (ex is InvalidOperationException || ex is XmlException)
                 {
                     FileLogger.Log("Ошибка десериализации. Возможно данные повреждены или формат устарел. Строка десериализации: \n" + xml, null);
                     return default(TModel);
