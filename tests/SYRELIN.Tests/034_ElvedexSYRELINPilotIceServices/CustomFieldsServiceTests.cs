@@ -31,6 +31,22 @@ namespace SYRELIN.Tests.PilotIceServices
             Assert.Empty(await customFields.GetCustomFieldsForPlan(planId));
         }
 
+        /// <summary>
+        /// A field is matched by its Guid, so a field saved without its object id renames the stored one.
+        /// </summary>
+        [Fact]
+        public async Task CustomFieldSavedWithoutItsIdIsRenamed()
+        {
+            var services = await PilotServices.CreateAsync();
+            var customFields = services.Get<ICustomFieldsService>();
+            var guidId = Guid.NewGuid();
+            await customFields.SaveCustomFieldDescriptions(new[] { new PlanCustomField { GuidId = guidId, Type = CustomFieldType.Double, Name = "Cost" } });
+
+            await customFields.SaveCustomFieldDescriptions(new[] { new PlanCustomField { GuidId = guidId, Type = CustomFieldType.Double, Name = "Price" } });
+
+            Assert.Equal("Price", Assert.Single(await customFields.GetCustomFieldDescriptions()).Name);
+        }
+
         [Fact]
         public async Task WorkDictionaryIsSavedAndRead()
         {

@@ -80,5 +80,33 @@ namespace SYRELIN.Tests.PilotIceServices
             Assert.Equal(75, (await dataSource.GetTaskJournalAsync(task.Id, CancellationToken.None)).TaskComplitePercent);
             Assert.Equal(0, await dataSource.GetTaskRealEffortAsync(task.Id));
         }
+
+        /// <summary>
+        /// The deadline is stored in UTC: east of Greenwich a deadline moved one day back falls on the stored
+        /// UTC date, and must still be saved.
+        /// </summary>
+        [Fact]
+        public async Task DeadlineMovedADayBackIsSavedEastOfGreenwich()
+        {
+            var zone = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "Europe/Moscow");
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                var services = await PilotServices.CreateAsync();
+                var taskService = services.Get<ITaskService>();
+                var task = await taskService.GiveTaskAsync("Survey", null, new ResourceId(services.Engineer.Id, ResourceRole.Resource),
+                    new DateTime(2024, 3, 29), null, 16, TaskReportType.RealHoursReport, Guid.NewGuid().ToString(), Guid.NewGuid());
+
+                await taskService.SetTaskEndTimeAsync(task.Id, new DateTime(2024, 3, 28));
+
+                Assert.Equal(new DateTime(2024, 3, 28), (await taskService.GetTaskInfoAsync(task.Id)).CriticalTime.Value.ToLocalTime());
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", zone);
+                TimeZoneInfo.ClearCachedData();
+            }
+        }
     }
 }
