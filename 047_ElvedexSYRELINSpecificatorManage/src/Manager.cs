@@ -12,8 +12,7 @@ using System.Windows;
 namespace Elvedex.SYRELIN.Specificator.Manager
 {
     /// <summary>
-    /// Kept only for existing callers; each call rescans the plugin folder and appends to Plugins,
-    /// so reusing one instance across calls accumulates duplicate entries.
+    /// Kept only for existing callers; each call rescans the plugin folder and refills Plugins.
     /// </summary>
     [Obsolete("Данный класс будет удален. Вместо него необходимо использовать ReportManager")]
     public class Manager
@@ -115,6 +114,7 @@ namespace Elvedex.SYRELIN.Specificator.Manager
             // The mask matches by file name only in the top folder; files that match but hold no
             // plugin type are skipped silently.
             var files = Directory.GetFiles(pathFindPlugin, PluginsMask);
+            Plugins = new List<PluginInfo>();
 
             foreach (var file in files)
             {
