@@ -94,6 +94,22 @@ namespace SYRELIN.Tests.Reports
         }
 
         [Fact]
+        public void AColumnWithNoWidthSetKeepsTheSheetDefaultWidth()
+        {
+            var report = new SheetReport { DateWidth = double.NaN, Rows = new[] { Row(("DATE", new DateTime(2024, 3, 5), XLDataType.DateTime)) } };
+            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xlsx");
+
+            HorizontalReportRunner.Run(report, file);
+
+            using (var workbook = new XLWorkbook(file))
+            {
+                var sheet = workbook.Worksheet(1);
+                Assert.Equal(sheet.ColumnWidth, sheet.Column(3).Width, 3);
+                Assert.Equal(new DateTime(2024, 3, 5), sheet.Cell(3, 3).GetDateTime());
+            }
+        }
+
+        [Fact]
         public void ACancelledRunWritesNoFile()
         {
             var report = new SheetReport { CancelInPrepare = true, Rows = new[] { Row(("NAME", "a", XLDataType.Text)) } };
@@ -134,6 +150,7 @@ namespace SYRELIN.Tests.Reports
             public IEnumerable<string> Info { get; set; }
             public IEnumerable<ReportSheetRow> Rows { get; set; }
             public bool CancelInPrepare { get; set; }
+            public double DateWidth { get; set; } = 12;
             public Dictionary<string, ReportSheetCellOptions> RowOptions { get; } = new Dictionary<string, ReportSheetCellOptions>
             {
                 { "NAME", new ReportSheetCellOptions { CellType = XLDataType.Text } },
@@ -154,7 +171,7 @@ namespace SYRELIN.Tests.Reports
                 var builder = new ReportSheetHeaderBuilder();
                 builder.AddColumn("Name", "NAME", new ReportSheetCellOptions { IsBold = true, Width = 30 });
                 builder.AddColumn("Hours", "HOURS", new ReportSheetCellOptions { Width = 20 });
-                builder.AddColumn("Date", "DATE", new ReportSheetCellOptions { Width = 12 });
+                builder.AddColumn("Date", "DATE", new ReportSheetCellOptions { Width = DateWidth });
                 builder.AddColumn("Total", "TOTAL", new ReportSheetCellOptions { Width = 12 });
                 builder["TOTAL"].IsTotal = true;
                 _columns = builder.GetResult().ToList();

@@ -51,6 +51,33 @@ namespace SYRELIN.Tests.Reports
         }
 
         [Fact]
+        public void APeriodStartingOnThe31stGetsAColumnForFebruary()
+        {
+            var plans = new[] { NewPlan("Plan A", 1000, new DateTime(2024, 1, 8), new DateTime(2024, 3, 29)) };
+            var report = new UsageReport(plans, new DateTime(2024, 1, 31), new DateTime(2024, 3, 31));
+
+            var plan = report.Usages().Single();
+
+            Assert.Equal(new[] { 1, 2, 3 }, plan.Usage.Keys.Select(key => key.Month));
+            Assert.Equal(1000, plan.Usage.Values.Sum(), 6);
+        }
+
+        [Fact]
+        public void MovingTheStartPastTheFinishKeepsWholeMonths()
+        {
+            var report = new UsageReport(new Plan[0], new DateTime(2024, 1, 1), new DateTime(2024, 12, 31));
+            var viewModel = new ReportViewModel(report);
+
+            viewModel.StartDate = new DateTime(2025, 3, 15);
+            Assert.Equal(new DateTime(2025, 3, 1), report.StartDate);
+            Assert.Equal(new DateTime(2025, 3, 31), report.FinishDate);
+
+            viewModel.FinishDate = new DateTime(2025, 1, 10);
+            Assert.Equal(new DateTime(2025, 1, 1), report.StartDate);
+            Assert.Equal(new DateTime(2025, 1, 31), report.FinishDate);
+        }
+
+        [Fact]
         public void WithNoPlansThereAreNoRows()
         {
             var report = new UsageReport(new Plan[0], new DateTime(2024, 1, 1), new DateTime(2024, 3, 31));
