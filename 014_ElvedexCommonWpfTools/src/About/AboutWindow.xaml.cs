@@ -139,7 +139,7 @@ namespace Elvedex.Common.WpfTools.About
 		{
 			// The GDI+ image is copied into a Bitmap so its HBITMAP can be turned into a WPF
 			// source; IconWorker releases the HBITMAP after the copy.
-			var bmp = new System.Drawing.Bitmap(image);
+			using var bmp = new System.Drawing.Bitmap(image);
 			var source = IconWorker.ToImage(bmp);
 			DataAbout.Logo = source;
 			SetVisibilityLogo();

@@ -165,7 +165,7 @@ namespace Elvedex.SYRELIN.WpfTools.About
         {
             // The image is copied into a Bitmap so that GetHbitmap has a GDI+ bitmap to work from.
             // The result becomes a WPF BitmapSource that the Logo binding can display.
-            var src = new Bitmap(image);
+            using var src = new Bitmap(image);
             // GetHbitmap creates a GDI handle, which DeleteObject releases after the copy.
             var hBitmap = src.GetHbitmap();
             var imgsrc = Imaging.CreateBitmapSourceFromHBitmap(
