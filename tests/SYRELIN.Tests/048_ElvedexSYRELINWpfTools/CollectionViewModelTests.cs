@@ -53,5 +53,22 @@ namespace SYRELIN.Tests.WpfTools
             Assert.Equal(2, list.Count);
             Assert.Equal("y", list[0].Name);
         }
+
+        [Fact]
+        public void ItemAddedAndRemovedBeforeSaveStaysOutAndRollbackRestoresTheView()
+        {
+            var list = new List<Part> { new Part { Name = "a" } };
+            var viewModels = new CollectionViewModel<PartViewModel, Part>(list);
+            var added = viewModels.GetViewModel(new Part { Name = "c" });
+            viewModels.Add(added);
+            viewModels.Remove(added);
+            viewModels.SaveChanges();
+            Assert.Equal(new[] { "a" }, list.Select(part => part.Name));
+
+            viewModels.Add(viewModels.GetViewModel(new Part { Name = "d" }));
+            viewModels.RemoveAt(0);
+            viewModels.RollbackChanges();
+            Assert.Equal(new[] { "a" }, viewModels.Select(viewModel => viewModel.Name));
+        }
     }
 }
