@@ -97,9 +97,9 @@ namespace Elvedex.SYRELIN.PilotIce.Migrations.Migrations
                         await SaveJournalRecords(journal.TaskJournalRecords, _asconApi, taskObject);
                     }
 
-                    // The Journal attribute is cleared only when the journal has positive effort
-                    // hours; otherwise it stays, and a rerun would create its records again.
-                    if (journal.TaskRealEffortHours > 0)
+                    // The Journal attribute is cleared when the journal has positive effort
+                    // hours or when its records were created, so a rerun does not create them again.
+                    if (journal.TaskRealEffortHours > 0 || journal.TaskJournalRecords.Any())
                     {
                         // Reloaded before editing, because the instance from the batch load was
                         // not the one used for editing.
@@ -173,7 +173,7 @@ namespace Elvedex.SYRELIN.PilotIce.Migrations.Migrations
                         $"Ошибка десериализации. Возможно данные повреждены или формат устарел. Строка десериализации: \n{xml}");
                     return default(TModel);
                 }
-                catch (InvalidOperationException)
+                catch (Exception ex) when (ex is InvalidOperationException || ex is XmlException)
                 {
                     FileLogger.Log(
                         $"Ошибка десериализации. Возможно данные повреждены или формат устарел. Строка десериализации: \n{xml}");
