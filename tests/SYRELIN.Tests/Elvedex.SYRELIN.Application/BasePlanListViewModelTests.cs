@@ -9,7 +9,7 @@ using Xunit;
 namespace SYRELIN.Tests.ElvedexSYRELINApplication
 {
     /// <summary>
-    /// Baselines of a plan as the base-plans dialog edits them (job 3.8).
+    /// Baselines of a plan as the base-plans dialog edits them.
     /// </summary>
     [Collection(nameof(ResourceCache))]
     public class BasePlanListViewModelTests

@@ -21,7 +21,7 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
         private static readonly ResourceId Colleague = new ResourceId(5, ResourceRole.Resource);
 
         /// <summary>
-        /// Job 6.3: the unread chats of the user, as the notification list reads them through the
+        /// The unread chats of the user, as the notification list reads them through the
         /// notification service over the Pilot chat service. A change read once stays until it is
         /// removed (the chat read); a later message of the same chat joins it instead of making a
         /// second change.

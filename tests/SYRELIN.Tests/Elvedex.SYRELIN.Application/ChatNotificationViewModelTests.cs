@@ -15,7 +15,7 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
     public class ChatNotificationViewModelTests
     {
         /// <summary>
-        /// Job 6.3: an entry of the unread-chats list names the plan of the chat and, for a work
+        /// An entry of the unread-chats list names the plan of the chat and, for a work
         /// chat, the work; its notice takes the one, the few (2-4) or the many (5+) form by the
         /// count of new messages.
         /// </summary>

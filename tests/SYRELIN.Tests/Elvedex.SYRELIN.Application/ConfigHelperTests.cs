@@ -14,7 +14,7 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
     public class ConfigHelperTests
     {
         /// <summary>
-        /// Job 8.2: the language saved by the settings dialog is the one the next start sets.
+        /// The language saved by the settings dialog is the one the next start sets.
         /// </summary>
         [Fact]
         public void SavedCultureIsSetAtTheNextStart()
@@ -41,7 +41,7 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
         }
 
         /// <summary>
-        /// Job 8.2: with no language saved, the settings dialog offers the one in use, so saving its
+        /// With no language saved, the settings dialog offers the one in use, so saving its
         /// other settings keeps that language at the next start.
         /// </summary>
         [Fact]

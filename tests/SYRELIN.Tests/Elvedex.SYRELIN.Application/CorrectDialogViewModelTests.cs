@@ -9,7 +9,7 @@ using Xunit;
 namespace SYRELIN.Tests.ElvedexSYRELINApplication
 {
     /// <summary>
-    /// Correcting a plan to a date (job 3.7).
+    /// Correcting a plan to a date.
     /// </summary>
     [Collection(nameof(ResourceCache))]
     public class CorrectDialogViewModelTests

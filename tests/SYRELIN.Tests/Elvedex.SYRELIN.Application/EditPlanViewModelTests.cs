@@ -12,13 +12,13 @@ using Xunit;
 namespace SYRELIN.Tests.ElvedexSYRELINApplication
 {
     /// <summary>
-    /// The plan properties dialog's model over the plan's main data (job 3.6).
+    /// The plan properties dialog's model over the plan's main data.
     /// </summary>
     [Collection(nameof(ResourceCache))]
     public class EditPlanViewModelTests
     {
         /// <summary>
-        /// Job 3.6: what the dialog edits (name, responsible, initiator, dictionary-only works,
+        /// What the dialog edits (name, responsible, initiator, dictionary-only works,
         /// report type, effort, a payment) is written into the plan when the dialog's data is set
         /// back; a payment added raises the paid cost at once.
         /// </summary>
@@ -76,7 +76,7 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
         /// <summary>
         /// The plan list and a reload read the plan's settings from the Pilot object's attributes,
         /// not from its XML: on saving, the settings changed since loading are written there too,
-        /// as the plan list's properties command saves them (job 2.2), the project chosen included.
+        /// as the plan list's properties command saves them, the project chosen included.
         /// </summary>
         [Fact]
         public async Task SavedSettingsReachThePlanObjectsAttributes()

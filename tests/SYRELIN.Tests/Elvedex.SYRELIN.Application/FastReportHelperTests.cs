@@ -10,7 +10,7 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
     public class FastReportHelperTests
     {
         /// <summary>
-        /// Job 2.8 (FastReport designer): the data set of plans, tasks and journals is handed to the
+        /// FastReport designer: the data set of plans, tasks and journals is handed to the
         /// designer as one page whose single data band is bound to the whole set, with every table
         /// registered under its own name and offered as a source; under ru-RU the Russian
         /// designer locale is read from the localization assembly.

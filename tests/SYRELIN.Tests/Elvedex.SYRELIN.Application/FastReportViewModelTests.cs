@@ -5,7 +5,7 @@ using Xunit;
 namespace SYRELIN.Tests.ElvedexSYRELINApplication
 {
     /// <summary>
-    /// The options dialog before the FastReport designer (job 2.8) writes into the options the
+    /// The options dialog before the FastReport designer writes into the options the
     /// report is built from, keeping the period ordered and journals only with works.
     /// </summary>
     public class FastReportViewModelTests

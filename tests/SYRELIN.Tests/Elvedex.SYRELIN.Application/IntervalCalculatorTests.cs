@@ -19,7 +19,7 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
         private static readonly SyrelinTimePeriod March = new SyrelinTimePeriod(new DateTime(2024, 3, 1), new DateTime(2024, 3, 31), TimePeriodType.Month);
 
         /// <summary>
-        /// Job 5.5: a work or plan is in the dashboard's period when its dates overlap it, both
+        /// A work or plan is in the dashboard's period when its dates overlap it, both
         /// bounds counting; a plan without base dates is in none.
         /// </summary>
         [Theory]

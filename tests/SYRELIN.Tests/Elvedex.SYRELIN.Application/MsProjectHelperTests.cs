@@ -38,7 +38,7 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
         }
 
         /// <summary>
-        /// Job 3.9 (export to MS Project): the plan's week becomes the "Standard" base calendar of
+        /// Export to MS Project: the plan's week becomes the "Standard" base calendar of
         /// the exported file; a working day starts at 08:00, a day over 16 hours at midnight, an
         /// end at 24:00 is written as midnight, and a day without hours is non-working.
         /// </summary>

@@ -7,7 +7,7 @@ using Xunit;
 namespace SYRELIN.Tests.ElvedexSYRELINApplication
 {
     /// <summary>
-    /// Plan custom fields as their dialog adds them (job 2.5): each new field gets a free name, and
+    /// Plan custom fields as their dialog adds them: each new field gets a free name, and
     /// a name taken by a standard column or another field (checked when the selection moves) holds
     /// further adding back.
     /// </summary>

@@ -57,7 +57,7 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
         }
 
         /// <summary>
-        /// Jobs 3.1, 3.5: the editor shows the plan's works under the plan's project row; saved without a change, the
+        /// The editor shows the plan's works under the plan's project row; saved without a change, the
         /// works keep their levels and are numbered in order, and the plan opens again with the same tree.
         /// </summary>
         [Fact]
@@ -76,7 +76,7 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
         }
 
         /// <summary>
-        /// Jobs 3.1, 3.5, 3.7: a gantt built again (refresh, save, levelling) disposes the old model, which shares the
+        /// A gantt built again (refresh, save, levelling) disposes the old model, which shares the
         /// gantt resources with every model; the next editor still opens.
         /// </summary>
         [Fact]
@@ -91,7 +91,7 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
         }
 
         /// <summary>
-        /// Job 3.5: a plan with a backup opens as PlanUpdater restored it, not as the service holds it; opened again while
+        /// A plan with a backup opens as PlanUpdater restored it, not as the service holds it; opened again while
         /// the first editor's works stand one level deeper (as a read-only plan is closed, without a save), it shows the
         /// same tree.
         /// </summary>
@@ -114,7 +114,7 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
         }
 
         /// <summary>
-        /// Job 4.4: the resource-load dialog's editors, built over the plan list's plans, leave the works they share
+        /// The resource-load dialog's editors, built over the plan list's plans, leave the works they share
         /// with the shown editor and the plan's backup alone; the shown editor saves its tree as it is.
         /// </summary>
         [Fact]
@@ -130,7 +130,7 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
         }
 
         /// <summary>
-        /// Job 3.6: a project chosen in the plan properties dialog goes into the plan and into the
+        /// A project chosen in the plan properties dialog goes into the plan and into the
         /// attributes that saving writes to the plan object.
         /// </summary>
         [Fact]
@@ -148,7 +148,7 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
         }
 
         /// <summary>
-        /// Job 3.5: the editor shown on the plan lists its user among the plan's active users, and
+        /// The editor shown on the plan lists its user among the plan's active users, and
         /// takes them off when it is closed.
         /// </summary>
         [Fact]

@@ -7,7 +7,7 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
     public class ReportingRecordTests
     {
         /// <summary>
-        /// Job 5.3: an effort row is saved only with a task and 0 &lt; hours &lt;= 24; choosing the
+        /// An effort row is saved only with a task and 0 &lt; hours &lt;= 24; choosing the
         /// task binds the journal record to the task and its plan.
         /// </summary>
         [Theory]

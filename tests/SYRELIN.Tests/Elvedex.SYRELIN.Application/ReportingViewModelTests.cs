@@ -15,7 +15,7 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
     public class ReportingViewModelTests
     {
         /// <summary>
-        /// Job 5.3 (effort reporting): a valid row of the day is saved as a journal record of its
+        /// Effort reporting: a valid row of the day is saved as a journal record of its
         /// task when its edit ends and the task's real effort becomes the sum of its records; a
         /// row left invalid is not saved; deleting the saved row takes it out of the journal and
         /// the effort again.
@@ -52,7 +52,7 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
         }
 
         /// <summary>
-        /// Job 5.3, leaving the page: only a row the user changed on it and left invalid is deleted
+        /// Leaving the page: only a row the user changed on it and left invalid is deleted
         /// from the journal; saved records of the day that show no task of the user (plan-level
         /// here) or have 0 hours stay. The tab handlers dispose the page's model before the grid's
         /// Unloaded handler deletes, so the rows are still there then.

@@ -11,7 +11,7 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
     public class ResourcePlanSheduleViewModelTests
     {
         /// <summary>
-        /// Job 4.3: a resource calendar read from the plan comes back unchanged in the plan
+        /// A resource calendar read from the plan comes back unchanged in the plan
         /// calendar, and edits made on a dialog copy reach the row only through UpdateFromClone.
         /// </summary>
         [Fact]
@@ -47,7 +47,7 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
         }
 
         /// <summary>
-        /// Job 4.3: calendars of two resources edited together in the dialog have valid working
+        /// Calendars of two resources edited together in the dialog have valid working
         /// days and are saved in working mode, as the dialog shows them.
         /// </summary>
         [Fact]

@@ -17,7 +17,7 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
     public class ResourceShedulesViewModelTests
     {
         /// <summary>
-        /// Job 4.2: the global calendars dialog opens on the stored calendars; a calendar added
+        /// The global calendars dialog opens on the stored calendars; a calendar added
         /// in it gets a name of its own, a deletion the user refuses keeps the calendar, and on
         /// saving the list is stored in Pilot.
         /// </summary>
@@ -50,7 +50,7 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
         }
 
         /// <summary>
-        /// Job 4.2: on a database with no calendar yet the dialog opens with none selected, and the
+        /// On a database with no calendar yet the dialog opens with none selected, and the
         /// first calendar added in it is stored.
         /// </summary>
         [Fact]
@@ -68,7 +68,7 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
         }
 
         /// <summary>
-        /// Job 4.2: a period whose start is set to an earlier hour of its end day keeps its end,
+        /// A period whose start is set to an earlier hour of its end day keeps its end,
         /// and the calendar's exceptions take it so.
         /// </summary>
         [Fact]

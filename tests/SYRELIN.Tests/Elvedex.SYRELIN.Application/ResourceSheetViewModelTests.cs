@@ -25,7 +25,7 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
         }
 
         /// <summary>
-        /// Job 4.1 (configurator "Users"): the pool flag of a group goes down to everyone in it;
+        /// Configurator "Users": the pool flag of a group goes down to everyone in it;
         /// an employee put in the pool puts its groups in; taken out, a group leaves the pool only
         /// when none of its members stays in it.
         /// </summary>

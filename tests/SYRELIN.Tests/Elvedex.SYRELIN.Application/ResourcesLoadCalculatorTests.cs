@@ -14,7 +14,7 @@ using Xunit;
 namespace SYRELIN.Tests.ElvedexSYRELINApplication
 {
     /// <summary>
-    /// Job 5.5 (dashboard "Resources"): the load of an employee's day sums the hours of his works in
+    /// Dashboard "Resources": the load of an employee's day sums the hours of his works in
     /// running plans against the hours of his calendar.
     /// </summary>
     [Collection(nameof(ResourceCache))]

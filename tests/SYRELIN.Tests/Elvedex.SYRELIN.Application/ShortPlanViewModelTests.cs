@@ -13,7 +13,7 @@ using Xunit;
 namespace SYRELIN.Tests.ElvedexSYRELINApplication
 {
     /// <summary>
-    /// The plan-list rules behind the state commands (job 2.3) and the state filter (job 2.1), on
+    /// The plan-list rules behind the state commands and the state filter, on
     /// plans of the current user's resource cache.
     /// </summary>
     [Collection(nameof(ResourceCache))]
@@ -38,7 +38,7 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
         }
 
         /// <summary>
-        /// Job 2.3: a plan in planning or with booked resources can be launched, a running one
+        /// A plan in planning or with booked resources can be launched, a running one
         /// finished, a finished one archived; an archived or finished plan is no longer editable.
         /// </summary>
         [Theory]
@@ -75,7 +75,7 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
         }
 
         /// <summary>
-        /// Job 2.1: the "Plans" filter sorts actual plans by state over the period: not yet
+        /// The "Plans" filter sorts actual plans by state over the period: not yet
         /// running plans are planned (and late when their base start passed), running plans
         /// whose works are all done are complete.
         /// </summary>

@@ -14,7 +14,7 @@ using Xunit;
 namespace SYRELIN.Tests.ElvedexSYRELINApplication
 {
     /// <summary>
-    /// Jobs 3.1, 3.2, 3.4: works added to and removed from the editor's list reach the plan's works; the editor shows sub-plans.
+    /// Works added to and removed from the editor's list reach the plan's works; the editor shows sub-plans.
     /// </summary>
     [Collection(nameof(ResourceCache))]
     public class ShortPlanViewModelWorksTests
@@ -55,7 +55,7 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
         }
 
         /// <summary>
-        /// Job 3.1: the editor shown on a plan shows the works of its sub-plan under the sub-plan's root work; they are
+        /// The editor shown on a plan shows the works of its sub-plan under the sub-plan's root work; they are
         /// not the plan's own, and loading them leaves the plan unchanged (nothing to back up). An editor that counts
         /// resource loads over the plan list's plan loads no sub-plan and leaves the works it shares as they are.
         /// </summary>

@@ -35,7 +35,7 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
         }
 
         /// <summary>
-        /// Job 5.1: a record added in the journal dialog belongs to the current user, the real
+        /// A record added in the journal dialog belongs to the current user, the real
         /// effort becomes the sum of the hours and the work dialog hears of it; the journal saved
         /// holds the new record.
         /// </summary>

@@ -9,13 +9,13 @@ using Xunit;
 namespace SYRELIN.Tests.ElvedexSYRELINApplication
 {
     /// <summary>
-    /// The right that applies to a user of the resource cache (job 7.2).
+    /// The right that applies to a user of the resource cache.
     /// </summary>
     [Collection(nameof(ResourceCache))]
     public class UserRightsExtensionTests
     {
         /// <summary>
-        /// Job 7.2: a user's own right without explicit access applies with its default access
+        /// A user's own right without explicit access applies with its default access
         /// where no department above him has a right.
         /// </summary>
         [Fact]

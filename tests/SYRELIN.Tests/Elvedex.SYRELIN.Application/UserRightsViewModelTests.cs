@@ -9,13 +9,13 @@ using Xunit;
 namespace SYRELIN.Tests.ElvedexSYRELINApplication
 {
     /// <summary>
-    /// The rights dialog of a plan, a work or a dictionary (job 7.2), over the resource cache.
+    /// The rights dialog of a plan, a work or a dictionary, over the resource cache.
     /// </summary>
     [Collection(nameof(ResourceCache))]
     public class UserRightsViewModelTests
     {
         /// <summary>
-        /// Job 7.2: the current user, left out of the editable tree, keeps his right in the rights
+        /// The current user, left out of the editable tree, keeps his right in the rights
         /// the dialog gives back, also where the object names no owner.
         /// </summary>
         [Fact]

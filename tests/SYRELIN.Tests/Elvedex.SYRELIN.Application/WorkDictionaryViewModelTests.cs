@@ -12,8 +12,8 @@ using Xunit;
 namespace SYRELIN.Tests.ElvedexSYRELINApplication
 {
     /// <summary>
-    /// The catalogue of standard works as its dialog edits it (job 2.6) and hands chosen works to a
-    /// plan (job 3.2).
+    /// The catalogue of standard works as its dialog edits it and hands chosen works to a
+    /// plan.
     /// </summary>
     [Collection(nameof(ResourceCache))]
     public class WorkDictionaryViewModelTests
@@ -24,7 +24,7 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
         }
 
         /// <summary>
-        /// Job 2.6: a work added in the dialog and the removal of the ticked ones reach the
+        /// A work added in the dialog and the removal of the ticked ones reach the
         /// dictionary, which the service saves in Pilot and reads back.
         /// </summary>
         [Fact]

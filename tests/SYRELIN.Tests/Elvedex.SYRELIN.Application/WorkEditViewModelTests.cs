@@ -19,8 +19,8 @@ using Xunit;
 namespace SYRELIN.Tests.ElvedexSYRELINApplication
 {
     /// <summary>
-    /// The work properties dialog's model from the edit command to the saved work (job 3.3), with
-    /// the journal of the work's Pilot task (job 5.1 as the dialog shows it).
+    /// The work properties dialog's model from the edit command to the saved work, with
+    /// the journal of the work's Pilot task (as the dialog shows it).
     /// </summary>
     [Collection(nameof(ResourceCache))]
     public class WorkEditViewModelTests
@@ -79,7 +79,7 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
         }
 
         /// <summary>
-        /// Job 3.3: what the dialog changed (name, initiator, description, the resource assigned)
+        /// What the dialog changed (name, initiator, description, the resource assigned)
         /// is written to the work and its gantt row on save; a work without a Pilot task has no
         /// journal.
         /// </summary>

@@ -5,7 +5,7 @@ using Xunit;
 namespace SYRELIN.Tests.Data
 {
     /// <summary>
-    /// Which task states the plan editor lets the user give, revoke or rebind (job 3.11), and how
+    /// Which task states the plan editor lets the user give, revoke or rebind, and how
     /// a work names its executor.
     /// </summary>
     public class TaskInfoTests

@@ -20,7 +20,7 @@ using TaskJournalRecordViewModel = Elvedex.SYRELIN.Application.ViewModel.TaskJou
 namespace SYRELIN.Tests.PilotIceCommon
 {
     /// <summary>
-    /// Jobs 1.3 and the task journal: the task menus that the plug-ins export on PluginTaskJournalMenu.
+    /// The task menus that the plug-ins export on PluginTaskJournalMenu.
     /// </summary>
     [Collection(nameof(ResourceCache))]
     public class PluginTaskJournalMenuTests
@@ -62,7 +62,7 @@ namespace SYRELIN.Tests.PilotIceCommon
         }
 
         /// <summary>
-        /// Job 5.1: rows added, changed and removed in the journal dialog are saved by the menu under
+        /// Rows added, changed and removed in the journal dialog are saved by the menu under
         /// the task and plan it opened, so the task's journal reads them back.
         /// </summary>
         [Fact]

@@ -9,7 +9,7 @@ using Xunit;
 namespace SYRELIN.Tests.PilotIceIntegrator
 {
     /// <summary>
-    /// Job 1.2: the objects view offers "go to plan" for one selected Pilot project.
+    /// The objects view offers "go to plan" for one selected Pilot project.
     /// </summary>
     public class SyrelinContextMenuPluginTests
     {

@@ -11,7 +11,7 @@ using Xunit;
 namespace SYRELIN.Tests.PilotIceIntegrator
 {
     /// <summary>
-    /// Job 1.3: the work that a Pilot task opens in its plan. The rule is SyrelinPlugin's own
+    /// The work that a Pilot task opens in its plan. The rule is SyrelinPlugin's own
     /// (private, reached by reflection: the rest of the path builds WPF views).
     /// </summary>
     [Collection(nameof(ResourceCache))]

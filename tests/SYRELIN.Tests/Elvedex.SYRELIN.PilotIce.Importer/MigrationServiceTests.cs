@@ -6,7 +6,7 @@ using Xunit;
 namespace SYRELIN.Tests.PilotIceImporter
 {
     /// <summary>
-    /// Job 11.1: the importer takes an export only when it was written at the data version of the
+    /// The importer takes an export only when it was written at the data version of the
     /// database, as the migrations of 031 know it.
     /// </summary>
     public class MigrationServiceTests

@@ -39,7 +39,7 @@ namespace SYRELIN.Tests.PilotIceServices
         }
 
         /// <summary>
-        /// Job 6.3: a participant who can't read the plan leaves the plan's own chat, and with the
+        /// A participant who can't read the plan leaves the plan's own chat, and with the
         /// tasks' call the work chats too; the plan is named by its object id.
         /// </summary>
         [Fact]
@@ -60,7 +60,7 @@ namespace SYRELIN.Tests.PilotIceServices
         }
 
         /// <summary>
-        /// Job 6.1: a work chat made in the plan is found again by plan and work; a message sent
+        /// A work chat made in the plan is found again by plan and work; a message sent
         /// in it is stored in the plan object with an id of its own, and reading the chat marks
         /// it read.
         /// </summary>
@@ -88,7 +88,7 @@ namespace SYRELIN.Tests.PilotIceServices
         }
 
         /// <summary>
-        /// Job 6.3: a chat counts as unread for the user when they take part in it, are notified
+        /// A chat counts as unread for the user when they take part in it, are notified
         /// of it, and it has messages newer than their last reading and than the time asked.
         /// </summary>
         [Fact]

@@ -43,7 +43,7 @@ namespace SYRELIN.Tests.PilotIceServices
         }
 
         /// <summary>
-        /// Job 3.5: two users save their edits of the same plan one after the other; the second save
+        /// Two users save their edits of the same plan one after the other; the second save
         /// merges with what the first stored instead of overwriting it.
         /// </summary>
         [Fact]

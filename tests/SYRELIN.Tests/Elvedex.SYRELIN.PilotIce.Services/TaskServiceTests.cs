@@ -59,7 +59,7 @@ namespace SYRELIN.Tests.PilotIceServices
         }
 
         /// <summary>
-        /// Job 5.1: the journal of a percent report is saved with the task's percent but not its real
+        /// The journal of a percent report is saved with the task's percent but not its real
         /// effort, which only an hours journal writes (the records: 025 PluginTaskJournalMenuTests).
         /// </summary>
         [Fact]

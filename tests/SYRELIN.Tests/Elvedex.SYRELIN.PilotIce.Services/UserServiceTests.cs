@@ -68,7 +68,7 @@ namespace SYRELIN.Tests.PilotIceServices
         }
 
         /// <summary>
-        /// Job 7.1: a role keeps the read/write and access permissions given to it; one taken away falls
+        /// A role keeps the read/write and access permissions given to it; one taken away falls
         /// back to no access; the admin role's permissions and the default role stay as they are.
         /// </summary>
         [Fact]

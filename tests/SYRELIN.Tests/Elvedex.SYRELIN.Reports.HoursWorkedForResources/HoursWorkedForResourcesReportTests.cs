@@ -15,7 +15,7 @@ using Resources = Ru.SYRELIN.Localization.Properties.Resources;
 namespace SYRELIN.Tests.Reports
 {
     /// <summary>
-    /// Job 9.9 (hours worked): one row per ticked employee, the actual hours of the leaf works he is
+    /// Hours worked: one row per ticked employee, the actual hours of the leaf works he is
     /// assigned to in each chosen plan, and their total.
     /// </summary>
     [Collection(nameof(ResourceCache))]

@@ -16,7 +16,7 @@ using Resources = Ru.SYRELIN.Localization.Properties.Resources;
 namespace SYRELIN.Tests.Reports
 {
     /// <summary>
-    /// Job 9.9 (timesheet records): the journal records of the ticked employees in the period, read
+    /// Timesheet records: the journal records of the ticked employees in the period, read
     /// through the task record service, one row each for the plans of the list.
     /// </summary>
     [Collection(nameof(ResourceCache))]
