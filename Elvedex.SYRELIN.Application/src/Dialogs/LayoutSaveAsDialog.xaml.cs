@@ -1,4 +1,5 @@
 using Elvedex.Common.Annotations;
+using Elvedex.SYRELIN.Data.Models.Layouts;
 using Ru.SYRELIN.Localization.Properties;
 using System;
 using System.Collections.Generic;
@@ -78,9 +79,9 @@ namespace Elvedex.SYRELIN.Application.Dialogs
                     {
                         Error = Ru.SYRELIN.Localization.Properties.Resources.LayoutNameCannotBeEmpty;
                     }
-                    else if (LayoutName.Length > 160)
+                    else if (LayoutName.Length > Layout.MaxNameLength)
                     {
-                        Error = string.Format(Ru.SYRELIN.Localization.Properties.Resources.LayoutNameTooLong, 160);
+                        Error = string.Format(Ru.SYRELIN.Localization.Properties.Resources.LayoutNameTooLong, Layout.MaxNameLength);
                     }
                     else if (InvalidLayoutNameRegex.IsMatch(LayoutName))
                     {

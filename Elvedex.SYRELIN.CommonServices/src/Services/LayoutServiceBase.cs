@@ -34,7 +34,7 @@ namespace Elvedex.SYRELIN.CommonServices.Services
         {
             // Names longer than 160 characters are rejected before anything is created, so no file
             // or global entry exists for a rejected name.
-            if (name.Length > 160)
+            if (name.Length > Layout.MaxNameLength)
                 throw new ArgumentOutOfRangeException("name");
             Layout newLayout = isLocal
                 ? await CreateLocalLayoutAsync(layoutType, name)

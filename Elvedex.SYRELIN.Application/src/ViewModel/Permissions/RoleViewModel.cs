@@ -144,8 +144,8 @@ namespace Elvedex.SYRELIN.Application.ViewModel.Permissions
                 {
                     if (string.IsNullOrEmpty(Name))
                         Error = Ru.SYRELIN.Localization.Properties.Resources.RoleNameCannotBeEmpty;
-                    else if (Name.Length > 1024)
-                        Error = string.Format(Ru.SYRELIN.Localization.Properties.Resources.RoleNameTooLong, 1024);
+                    else if (Name.Length > Role.MaxNameLength)
+                        Error = string.Format(Ru.SYRELIN.Localization.Properties.Resources.RoleNameTooLong, Role.MaxNameLength);
                     else if (ExistingNames != null && ExistingNames.Contains(Name))
                         Error = Ru.SYRELIN.Localization.Properties.Resources.RoleNameMustBeUnique;
                     else
