@@ -96,7 +96,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel.Scheduler
                 if (Resources != null)
                 {
                     // Leaves out entries with role 2 or 3, the ones that carry group rows.
-                    return Resources.Where(x => x.RoleId != 3 && x.RoleId != 2).ToList();
+                    return Resources.Where(x => x.RoleId != (int)ResourceRole.GroupCompany && x.RoleId != (int)ResourceRole.Department).ToList();
                 }
 
                 return null;
@@ -106,7 +106,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel.Scheduler
 
         public bool HasChild => Resources != null && Resources.Count > 0;
 
-        public bool HasNonGroupChilds => HasChild && Resources.Any(x => x.RoleId != 3 && x.RoleId != 2);
+        public bool HasNonGroupChilds => HasChild && Resources.Any(x => x.RoleId != (int)ResourceRole.GroupCompany && x.RoleId != (int)ResourceRole.Department);
 
         public Resource Resource { get => _resource; set => _resource = value; }
         public bool IsValidWorkingDays { get; set; }
@@ -159,7 +159,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel.Scheduler
         public bool IsUseIndividualCalendar
         {
             // Role 3 always uses its own calendar, whatever the stored flag says.
-            get => RoleId == 3 ? true : _isUseIndividualCalendar;
+            get => RoleId == (int)ResourceRole.GroupCompany ? true : _isUseIndividualCalendar;
             set
             {
                 _isUseIndividualCalendar = value;
@@ -169,7 +169,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel.Scheduler
             }
         }
 
-        public bool ShowCheckBoxUseIndividualCalendar => RoleId != 3;
+        public bool ShowCheckBoxUseIndividualCalendar => RoleId != (int)ResourceRole.GroupCompany;
 
         public string this[string columnName]
         {

@@ -59,7 +59,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel.Scheduler
                 // A resource whose RoleId is 3 becomes CompanyResourceShedule, but only resources
                 // later in the sequence receive it through the constructor and property. Order in
                 // the input therefore matters.
-                if (resourceShedule.RoleId == 3)
+                if (resourceShedule.RoleId == (int)ResourceRole.GroupCompany)
                 {
                     CompanyResourceShedule = resourceShedule;
                 }
