@@ -1,4 +1,5 @@
 using Ascon.Pilot.SDK;
+using Elvedex.SYRELIN.Data.Models;
 using Elvedex.SYRELIN.PilotIce.Services.AsconApi;
 using System;
 using System.Collections.Generic;
@@ -84,10 +85,10 @@ namespace Elvedex.SYRELIN.PilotIce.Migrations.Migrations
 
             if (resourceId < 10000)
             {
-                return 2 + Separator + resourceId;
+                return (int)ResourceRole.Department + Separator + resourceId;
             }
 
-            return 1 + Separator + (resourceId - 10000);
+            return (int)ResourceRole.Resource + Separator + (resourceId - 10000);
         }
 
         /// <summary>
