@@ -620,7 +620,7 @@ namespace Elvedex.SYRELIN.Application.Helpers
             GanttChartTimeScaleHeaderSettings settings = new GanttChartTimeScaleHeaderSettings(timescales)
             {
                 AutoHidingTimeScaleHeaders = true,
-                MaximumTimeScaleHeadersCount = 2,
+                MaximumTimeScaleHeadersCount = GanttChart.MaximumTimeScaleHeadersCount,
                 TimeScaleHeaders = timescales,
                 TopHeaderMinWidth = 80,
                 BottomHeaderMaxWidth = 35

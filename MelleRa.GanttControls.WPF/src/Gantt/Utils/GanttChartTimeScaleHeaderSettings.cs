@@ -22,7 +22,7 @@ namespace MelleRa.Windows.Controls.Gantt.Utils {
     public GanttChartTimeScaleHeaderSettings(TimeScaleHeaderDefinitions headers,
       List<TimeScaleHeaderDefinition> selHeaders) {
       AutoHidingTimeScaleHeaders = true;
-      MaximumTimeScaleHeadersCount = 2;
+      MaximumTimeScaleHeadersCount = GanttChart.MaximumTimeScaleHeadersCount;
       // -1 means a width is chosen from the bottom header's base scale type; see
       // GetDefaultBottomHeaderWidth.
       DefaultBottomHeaderWidth = -1;
