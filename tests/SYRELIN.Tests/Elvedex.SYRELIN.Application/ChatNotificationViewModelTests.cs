@@ -26,7 +26,7 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
             var plan = new Plan { SaveId = "7", ProjectName = "Bridge" };
             var work = new Work { GuidId = Guid.NewGuid(), TaskName = "Piers" };
             plan.TaskItems.Add(work);
-            ((PlanBackupManagerTests.ServicesDouble)(object)planService).Plans["7"] = plan;
+            ((PlanBackupManagerTests.ServicesDouble)planService).Plans["7"] = plan;
             ChatChange Change(Guid workId, int count) => new ChatChange
             {
                 PlanId = 7,

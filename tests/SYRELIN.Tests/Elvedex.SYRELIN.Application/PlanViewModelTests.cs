@@ -10,7 +10,6 @@ using Elvedex.SYRELIN.Data.Models;
 using Elvedex.SYRELIN.Data.Models.PlanAttributes;
 using Elvedex.SYRELIN.DatabaseCache;
 using Elvedex.SYRELIN.GanttControl.Interfaces;
-using Elvedex.SYRELIN.GanttControl.Models;
 using Elvedex.SYRELIN.WpfTools.Commands;
 using SYRELIN.Tests.PilotIceServices;
 using Xunit;
@@ -51,7 +50,7 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
         /// </summary>
         private static (string, int)[] Tree(PlanViewModel editor)
         {
-            IPlanActivity project = ((BasePlanGantt)editor.GanttModel).ProjectActivity;
+            IPlanActivity project = editor.GanttModel.ProjectActivity;
             Assert.Equal(editor.PlanInfo.PlanName, project.Title);
             return editor.GanttModel.AllActivities.Where(activity => activity != project).Select(activity => (activity.Title, activity.IndentLevel)).ToArray();
         }

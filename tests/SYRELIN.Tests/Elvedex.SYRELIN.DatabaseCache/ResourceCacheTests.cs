@@ -71,7 +71,7 @@ namespace SYRELIN.Tests.DatabaseCache
         private static UserServiceDouble Install(Action<UserServiceDouble> setUp)
         {
             IUserService userService = Create<IUserService, UserServiceDouble>();
-            var service = (UserServiceDouble)(object)userService;
+            var service = (UserServiceDouble)userService;
             setUp(service);
             ResourceCache.ClearCache();
             ResourceCache.SetServices(new ServiceCollection().AddSingleton(userService).BuildServiceProvider());

@@ -108,7 +108,7 @@ namespace SYRELIN.Tests.Reports
 
         protected static object[] Cells(IXLWorksheet sheet, int row, params int[] columns)
         {
-            return columns.Select(c => (object)sheet.Cell(row, c).Value).ToArray();
+            return columns.Select(c => sheet.Cell(row, c).Value).ToArray();
         }
     }
 }
