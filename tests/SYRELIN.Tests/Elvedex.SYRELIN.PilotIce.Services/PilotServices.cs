@@ -26,21 +26,21 @@ namespace SYRELIN.Tests.PilotIceServices
         {
             var services = new PilotServices();
             var collection = new ServiceCollection();
-            var f = AsconApiFacadeTests.CreateFacade(services.Client);
-            services.AsconApi = f;
-            collection.AddSingleton<IAsconApiFacade>(f);
-            var globalObjects = new GlobalObjectsProc(f);
-            var folderObjects = new FolderObjectsProc(f);
+            var facade = AsconApiFacadeTests.CreateFacade(services.Client);
+            services.AsconApi = facade;
+            collection.AddSingleton<IAsconApiFacade>(facade);
+            var globalObjects = new GlobalObjectsProc(facade);
+            var folderObjects = new FolderObjectsProc(facade);
             collection.AddSingleton(globalObjects);
             collection.AddSingleton(folderObjects);
             await globalObjects.InitContainersAsync(true);
             await folderObjects.InitContainersAsync(true);
 
             // The default role, which every database of the SYRELIN configuration holds.
-            var builder = f.CreateObject(await f.SubscribeObjectAsync(globalObjects.RoleContainerId), f.GetType("SYRELIN_Role"));
+            var builder = facade.CreateObject(await facade.SubscribeObjectAsync(globalObjects.RoleContainerId), facade.GetType("SYRELIN_Role"));
             builder.SetAttribute("Name", "Default");
             builder.SetAttribute("Type", 1);
-            f.Apply(builder);
+            facade.Apply(builder);
 
             // What WpfApplicationInitializer.InitServices registers but its WPF message box and progress bar.
             collection.AddSingleton<IPlanFileService, PlanFileService>();
