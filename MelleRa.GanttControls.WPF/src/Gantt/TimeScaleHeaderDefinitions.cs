@@ -79,7 +79,7 @@ namespace MelleRa.Windows.Controls.Gantt
             {
                 if (this[i] < def)
                 {
-                    this.Insert((int)i, def);
+                    this.Insert(i, def);
                     return;
                 }
             }

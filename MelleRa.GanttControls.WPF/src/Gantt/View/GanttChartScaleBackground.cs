@@ -46,7 +46,7 @@ namespace MelleRa.Windows.Controls.Gantt.View
             {
                 if (_ganttChart == null)
                 {
-                    _ganttChart = (GanttChart)this.FindAncestor<GanttChart>();
+                    _ganttChart = this.FindAncestor<GanttChart>();
                 }
 
                 return _ganttChart;

@@ -17,7 +17,7 @@ namespace MelleRa.Windows.Controls.Gantt.View
 
         public object Tag
         {
-            get { return (object)GetValue(TagProperty); }
+            get { return GetValue(TagProperty); }
             set { SetValue(TagProperty, value); }
         }
 

@@ -984,7 +984,7 @@ namespace MelleRa.ProjectModel
                 }
 
                 var name = "Calendar ID: " + this.ID.ToString();
-                var cal = new MelleRa.GanttControls.HierarchicalModel.Calendar((int)ID, workingWeekDays, name);
+                var cal = new MelleRa.GanttControls.HierarchicalModel.Calendar(ID, workingWeekDays, name);
                 var wwds = new List<WeekDay>();
 
                 // Seven Undefined entries, one for each day of the week.

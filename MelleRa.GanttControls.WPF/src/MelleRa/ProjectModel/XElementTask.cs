@@ -37,7 +37,7 @@ namespace MelleRa.ProjectModel
           this.SubElemNames.IDField) == null)
         {
           this.XElement.SetElementValue(this.Namespace + 
-            this.SubElemNames.IDField, (object) value);
+            this.SubElemNames.IDField, value);
           this.OnPropertyChanged("ID");
           this.IsDirty = true;
         }
@@ -56,7 +56,7 @@ namespace MelleRa.ProjectModel
           this.Namespace + this.SubElemNames.TaskNameField) == null)
         {
           this.XElement.SetElementValue(this.Namespace + 
-            this.SubElemNames.TaskNameField, (object) value);
+            this.SubElemNames.TaskNameField, value);
           this.OnPropertyChanged("TaskName");
           this.IsDirty = true;
         }
@@ -139,7 +139,7 @@ namespace MelleRa.ProjectModel
           this.Namespace + this.SubElemNames.PredecessorIndicesField) == null)
         {
           this.XElement.SetElementValue(this.Namespace + 
-            this.SubElemNames.PredecessorIndicesField, (object) value);
+            this.SubElemNames.PredecessorIndicesField, value);
           this.OnPropertyChanged("PredecessorIndices");
           this.IsDirty = true;
         }
@@ -160,7 +160,7 @@ namespace MelleRa.ProjectModel
           // Unlike StartDate and PreferredStartTime, this writes the DateTime directly, so its
           // zone kind is kept in the text.
           this.XElement.SetElementValue(this.Namespace + 
-            this.SubElemNames.EndDateField, (object) value);
+            this.SubElemNames.EndDateField, value);
           this.OnPropertyChanged("EndDate");
           this.IsDirty = true;
         }
@@ -225,7 +225,7 @@ namespace MelleRa.ProjectModel
           // element, which reads back as zero.
           string s = Utils.ToString(value);
           this.XElement.SetElementValue(this.Namespace + 
-            this.SubElemNames.DurationField, (object) s);
+            this.SubElemNames.DurationField, s);
           this.OnPropertyChanged("Duration");
           this.IsDirty = true;
         }
@@ -286,7 +286,7 @@ namespace MelleRa.ProjectModel
           this.Namespace + this.SubElemNames.AssignedResourcesField) == null)
         {
           this.XElement.SetElementValue(this.Namespace + 
-            this.SubElemNames.AssignedResourcesField, (object) value);
+            this.SubElemNames.AssignedResourcesField, value);
           this.OnPropertyChanged("AssignedResources");
           this.IsDirty = true;
         }
