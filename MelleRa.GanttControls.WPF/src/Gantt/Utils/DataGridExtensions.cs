@@ -136,14 +136,14 @@ namespace MelleRa.Windows.Controls.Gantt.Utils
             IEnumerable enumerable = grid.ItemsSource;
             if (enumerable != null && dataItem != null)
             {
-                int num = 0;
-                foreach (object obj2 in enumerable)
+                int index = 0;
+                foreach (object item in enumerable)
                 {
-                    if (((dataItem == null) && (obj2 == null)) || dataItem.Equals(obj2))
+                    if (((dataItem == null) && (item == null)) || dataItem.Equals(item))
                     {
-                        return num;
+                        return index;
                     }
-                    num++;
+                    index++;
                 }
             }
             return -1;

@@ -149,16 +149,16 @@ namespace MelleRa.Windows.Controls.Gantt.View
                     var crWidth = customRangeInfo.EndTime - customRangeInfo.StartTime;
                     TimeScaleType crType = TimeScaleType.Hours;
                     double crValue = crWidth.TotalHours;
-                    double crass = TimeComputingUtils.ConvertToUnitsOfBaseType(BaseTimeScaleType, crType, crValue) * BaseTimeUnitWidth;
+                    double crPixelWidth = TimeComputingUtils.ConvertToUnitsOfBaseType(BaseTimeScaleType, crType, crValue) * BaseTimeUnitWidth;
 
                     // Negative when the range starts before the view, which places the overlay
                     // left of the canvas origin.
                     var crDistanceFromViewStart = customRangeInfo.StartTime - ViewStartTime;
 
-                    double crdfvsv = crDistanceFromViewStart.TotalHours;
-                    double crdfvsass = TimeComputingUtils.ConvertToUnitsOfBaseType(BaseTimeScaleType, crType, crdfvsv) * BaseTimeUnitWidth;
+                    double crDistanceHours = crDistanceFromViewStart.TotalHours;
+                    double crCanvasLeft = TimeComputingUtils.ConvertToUnitsOfBaseType(BaseTimeScaleType, crType, crDistanceHours) * BaseTimeUnitWidth;
 
-                    times.Add(new CustomRangeTimeUnit(crass, crdfvsass, customRangeInfo));
+                    times.Add(new CustomRangeTimeUnit(crPixelWidth, crCanvasLeft, customRangeInfo));
                 }
             }
 
