@@ -38,8 +38,8 @@ namespace Elvedex.SYRELIN.Application.Tools.GroupedProjectsComparers
                 case PlanListColumnType.Responsible:
                     // The cast to object makes this a reference null check, bypassing any
                     // overloaded equality operator on the responsible type.
-                    value1 = (object)x.Responsible != null ? x.Responsible.Name : string.Empty;
-                    value2 = (object)y.Responsible != null ? y.Responsible.Name : string.Empty;
+                    value1 = x.Responsible != null ? x.Responsible.Name : string.Empty;
+                    value2 = y.Responsible != null ? y.Responsible.Name : string.Empty;
                     break;
                 case PlanListColumnType.Project:
                     value1 = x.ProjectShowabeName ?? string.Empty;

@@ -319,13 +319,13 @@ namespace Elvedex.SYRELIN.Application.View.Extensions
                     return 0.0;
 
                 case GanttChartScaleMode.Quarters:
-                    return (double)maxScaleValue / 52;
+                    return maxScaleValue / 52;
 
                 case GanttChartScaleMode.Months:
-                    return (double)maxScaleValue / 12;
+                    return maxScaleValue / 12;
 
                 case GanttChartScaleMode.Weeks:
-                    return (double)maxScaleValue;
+                    return maxScaleValue;
 
                 default:
                     return 0.0;
