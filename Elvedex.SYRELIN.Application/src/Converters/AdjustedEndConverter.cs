@@ -47,20 +47,20 @@ namespace Elvedex.SYRELIN.Application.Converters
             }
             else
             {
-                var motherFucker = value as MelleRa.Windows.Controls.Gantt.Model.BaseActivity;
-                if (motherFucker != null)
+                var activity = value as MelleRa.Windows.Controls.Gantt.Model.BaseActivity;
+                if (activity != null)
                 {
-                    DateTime end = motherFucker.ConstraintedEndTime;
+                    DateTime end = activity.ConstraintedEndTime;
                     if (targetType == typeof(string))
                     {
-                        return AdjustedEndTimeAsString(motherFucker);
+                        return AdjustedEndTimeAsString(activity);
                     }
                     else
                     {
-                        _latestEdited = motherFucker;
+                        _latestEdited = activity;
                         if (end.TimeOfDay.Ticks == 0 && end != DateTime.MinValue)
                         {
-                            if (motherFucker.Effort.TotalHours > 0)
+                            if (activity.Effort.TotalHours > 0)
                             {
                                 end -= TimeSpan.FromTicks(1);
                             }
@@ -80,21 +80,21 @@ namespace Elvedex.SYRELIN.Application.Converters
                 return _latestEdited;
             }
             var end = (DateTime)value;
-            var model1 = _latestEdited as IPlanActivity;
-            if (model1 != null)
+            var model = _latestEdited as IPlanActivity;
+            if (model != null)
             {
-                model1.ConstraintedEnd = end;
-                return model1;
+                model.ConstraintedEnd = end;
+                return model;
             }
             else
             {
-                var motherFucker1 = _latestEdited as MelleRa.Windows.Controls.Gantt.Model.BaseActivity;
-                if (motherFucker1 != null)
+                var activity = _latestEdited as MelleRa.Windows.Controls.Gantt.Model.BaseActivity;
+                if (activity != null)
                 {
-                    if (end.TimeOfDay.Ticks == 0 && end != DateTime.MinValue && motherFucker1.Effort.TotalHours > 0)
+                    if (end.TimeOfDay.Ticks == 0 && end != DateTime.MinValue && activity.Effort.TotalHours > 0)
                         end = end.AddDays(1);
-                    motherFucker1.ConstraintedEndTime = end;
-                    return motherFucker1;
+                    activity.ConstraintedEndTime = end;
+                    return activity;
                 }
                 else return null;
             }
