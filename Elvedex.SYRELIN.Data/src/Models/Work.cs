@@ -536,7 +536,7 @@ namespace Elvedex.SYRELIN.Data.Models
                 DateTime start = StartTime;
                 // One slot per calendar day, inclusive of both ends, e.g. start on the 1st and end
                 // on the 3rd gives 3 slots; days with no working time stay 0.
-                int diff = (int)(end - start).Days + 1;
+                int diff = (end - start).Days + 1;
                 // An end before the start gives an empty array.
                 if (diff < 0)
                     return new int[0];
@@ -572,7 +572,7 @@ namespace Elvedex.SYRELIN.Data.Models
                     // day for an unfinished task.
                     end = RealEndTime ?? DateTime.Today;
                 }
-                int diff = (int)(end - start).Days + 1;
+                int diff = (end - start).Days + 1;
                 if (diff < 0)
                     return new int[0];
                 var arr = new Int32[diff];
