@@ -129,29 +129,29 @@ namespace Elvedex.SYRELIN.GanttControl.Models
         /// type; a missing member throws rather than failing to compile. A null source yields
         /// DateTime.MinValue.
         /// </summary>
-        public DateTime StartPlanned => ((dynamic)DataSource)?.BaseStartTime ?? DateTime.MinValue;
+        public DateTime StartPlanned => DataSource?.BaseStartTime ?? DateTime.MinValue;
 
-        public DateTime EndPlanned => ((dynamic)DataSource)?.BaseEndTime ?? DateTime.MinValue;
+        public DateTime EndPlanned => DataSource?.BaseEndTime ?? DateTime.MinValue;
 
-        public DateTime RealStart => ((dynamic)DataSource)?.RealStart ?? DateTime.MinValue;
+        public DateTime RealStart => DataSource?.RealStart ?? DateTime.MinValue;
 
-        public DateTime RealEnd => ((dynamic)DataSource)?.RealEnd ?? DateTime.MinValue;
+        public DateTime RealEnd => DataSource?.RealEnd ?? DateTime.MinValue;
 
-        public bool ShowCompletedWork => ((dynamic)DataSource)?.ShowCompletedWork ?? false;
+        public bool ShowCompletedWork => DataSource?.ShowCompletedWork ?? false;
 
-        public DateTime CompletedWorkDate => ((dynamic)DataSource)?.CompletedWorkDate ?? DateTime.MinValue;
+        public DateTime CompletedWorkDate => DataSource?.CompletedWorkDate ?? DateTime.MinValue;
 
-        public double ComplitePercent => ((dynamic)DataSource)?.ComplitePercent ?? 0;
+        public double ComplitePercent => DataSource?.ComplitePercent ?? 0;
 
-        public string ResourceName => ((dynamic)DataSource)?.ResourceName ?? string.Empty;
+        public string ResourceName => DataSource?.ResourceName ?? string.Empty;
 
         /// <summary>
         /// Both a null source and a missing parent plan fall back to 0, so callers never see null
         /// from this property.
         /// </summary>
-        public double? PlannedCost => ((dynamic)DataSource)?.ParentPlan?.PlannedCost ?? 0;
+        public double? PlannedCost => DataSource?.ParentPlan?.PlannedCost ?? 0;
 
-        public double Budget => ((dynamic)DataSource)?.Budget ?? 0;
+        public double Budget => DataSource?.Budget ?? 0;
     }
 
 
