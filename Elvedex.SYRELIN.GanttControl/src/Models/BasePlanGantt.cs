@@ -997,8 +997,8 @@ namespace Elvedex.SYRELIN.GanttControl.Models
                 return false;
             if (fromPlanAct.IsReadOnly || toPlanAct.IsReadOnly)
                 return false;
-            var prvs = (fromPlanAct as DataBoundPlanActivity)?.DataSource?.IsReadOnly ?? false;
-            if (prvs || (toPlanAct as DataBoundPlanActivity)?.DataSource?.IsReadOnly == true)
+            var fromSourceIsReadOnly = (fromPlanAct as DataBoundPlanActivity)?.DataSource?.IsReadOnly ?? false;
+            if (fromSourceIsReadOnly || (toPlanAct as DataBoundPlanActivity)?.DataSource?.IsReadOnly == true)
                 return false;
             if (!ValidateDependencySetting)
                 return true;
