@@ -22,7 +22,7 @@ namespace Elvedex.SYRELIN.GanttControl.Behaviors
 			{
 				return false;
 			}
-			return source.Model.CanAddNewDependency(source, (DataBoundPlanActivity)target);
+			return source.Model.CanAddNewDependency(source, target);
 		}
 	}
 }
