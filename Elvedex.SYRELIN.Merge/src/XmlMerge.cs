@@ -847,12 +847,12 @@ namespace Elvedex.SYRELIN.Merge
         /// </summary>
         /// <param name="serverWorks">Задчи с сервера</param>
         /// <param name="currentWorks">Задачи у клиента</param>
-        /// <param name="test"></param>
-        public void ReorderWorks(IEnumerable<XElement> serverWorks, IEnumerable<XElement> currentWorks, List<string> test = null, List<XElement> sortChanged = null)
+        /// <param name="parentGuids"></param>
+        public void ReorderWorks(IEnumerable<XElement> serverWorks, IEnumerable<XElement> currentWorks, List<string> parentGuids = null, List<XElement> sortChanged = null)
         {
             // The optional lists allow a caller to give the parent guids and changed elements
             // directly. Otherwise the parents of the recorded changed elements are used.
-            IEnumerable<string> parentsList = test ?? GetParentsForOrder();
+            IEnumerable<string> parentsList = parentGuids ?? GetParentsForOrder();
 
             if (sortChanged != null)
             {
