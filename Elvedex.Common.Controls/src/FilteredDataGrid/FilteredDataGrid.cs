@@ -122,16 +122,16 @@ namespace Elvedex.Common.Controls.FilteredDataGrid {
             get {
                 if ( UsingType != null ) {
                     PropertyDescriptorCollection properties = TypeDescriptor.GetProperties( UsingType );
-                    IEnumerable< PropertyDescriptor > base0;
+                    IEnumerable< PropertyDescriptor > candidates;
                     if ( string.IsNullOrWhiteSpace( ShowColumns ) )
-                        base0 = properties.Cast< PropertyDescriptor >();
+                        candidates = properties.Cast< PropertyDescriptor >();
                     else
-                        base0 = ShowColumns.Split( new[] {',', ' '} )
+                        candidates = ShowColumns.Split( new[] {',', ' '} )
                                            .Select( column => properties.Find( column, true ) )
                                            .Where( property => property != null );
                     // Collection-typed properties are skipped, except string, which also
                     // implements IEnumerable. Properties marked Browsable(false) are hidden.
-                    return base0.Where( property => !typeof( IEnumerable ).IsAssignableFrom( property.PropertyType ) || property.PropertyType == typeof( string ) )
+                    return candidates.Where( property => !typeof( IEnumerable ).IsAssignableFrom( property.PropertyType ) || property.PropertyType == typeof( string ) )
                                 .Select( property => new {property, browaseble = property.Attributes [ typeof( BrowsableAttribute ) ] as BrowsableAttribute} )
                                 .Where( a => a.browaseble == null || a.browaseble.Browsable )
                                 .Select( a => a.property );
