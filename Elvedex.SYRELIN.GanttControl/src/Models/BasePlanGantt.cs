@@ -167,13 +167,13 @@ namespace Elvedex.SYRELIN.GanttControl.Models
         {
             // The latest end among all activities is the project end that criticality is measured
             // against.
-            var fen = DateTime.MinValue;
+            var projectEnd = DateTime.MinValue;
             foreach (var item in AllActivities)
-                if (item.End > fen)
-                    fen = item.End;
+                if (item.End > projectEnd)
+                    projectEnd = item.End;
             var critical = new List<IPlanActivity>();
             foreach (var item in AllActivities)
-                if (item.IsCritical(fen, timeBuffer, null))
+                if (item.IsCritical(projectEnd, timeBuffer, null))
                     critical.Add(item);
             return critical;
         }
@@ -550,11 +550,11 @@ namespace Elvedex.SYRELIN.GanttControl.Models
                 var maxTime = TimeSpan.MaxValue;
                 foreach (var assgn in activity.Assignments)
                 {
-                    var pro = assgn.Resource.Schedule ?? schedule;
+                    var resourceSchedule = assgn.Resource.Schedule ?? schedule;
                     TimeSpan currTime = TimeSpan.MinValue;
-                    if (pro != null)
+                    if (resourceSchedule != null)
                     {
-                        currTime = pro.GetEffort(artificialStart, suggestedEndTime, null);
+                        currTime = resourceSchedule.GetEffort(artificialStart, suggestedEndTime, null);
                         currTime = TimeSpan.FromTicks((long) (currTime.Ticks * (assgn.AllocationUnits / 100.0)));
                     }
                     else
@@ -813,8 +813,7 @@ namespace Elvedex.SYRELIN.GanttControl.Models
 
         public int GetNewSortOrder()
         {
-            var num = ActivitiesCount;
-            return num + 1;
+            return ActivitiesCount + 1;
         }
 
         private void RecursivelyRegisterActivities(IPlanActivity activity)
