@@ -266,12 +266,12 @@ namespace Elvedex.Common.Controls.FilteredDataGrid {
             // Both header styles come from the control's theme dictionary. FiltredColumnHeader
             // marks a column that can be filtered; FiltringColumnHeader marks one whose filter is
             // active.
-            ResourceDictionary currectionary = new ResourceDictionary {
+            ResourceDictionary themeDictionary = new ResourceDictionary {
                 Source = new Uri( "pack://application:,,,/Elvedex.Common.Controls;component/themes/FilteredDataGrid.xaml" )
             };
 
-            Style filtredColumnStyle = ( Style ) currectionary [ "FiltredColumnHeader" ];
-            Style filtringColumnStyle = ( Style ) currectionary [ "FiltringColumnHeader" ];
+            Style filtredColumnStyle = ( Style ) themeDictionary [ "FiltredColumnHeader" ];
+            Style filtringColumnStyle = ( Style ) themeDictionary [ "FiltringColumnHeader" ];
 
 
             // The popup must be a FilterPopup named POPUP in the button's template. Otherwise
