@@ -134,7 +134,7 @@ namespace MelleRa.Windows.Controls.Gantt {
 
         public static readonly DependencyProperty MinTimeUnitWidthForHeaderVisibilityProperty =
                  DependencyProperty.Register("MinTimeUnitWidthForHeaderVisibility", typeof(double), typeof(GanttBase),
-                 new PropertyMetadata(10d, MTUWFHVChangedStatic));
+                 new PropertyMetadata(10d, MinTimeUnitWidthForHeaderVisibilityChangedStatic));
 
         public static readonly DependencyProperty DependencyLineBarStrokeProperty =
                DependencyProperty.Register("DependencyLineBarStroke", typeof(Brush), typeof(GanttBase), new PropertyMetadata(null));
@@ -515,7 +515,7 @@ namespace MelleRa.Windows.Controls.Gantt {
         /// The callback throws after the value is stored. The lower bound matches the 10 px
         /// default, so ZoomUIByFactor with a factor below 1 cannot shrink this value.
         /// </summary>
-        static void MTUWFHVChangedStatic(DependencyObject d, DependencyPropertyChangedEventArgs e) {
+        static void MinTimeUnitWidthForHeaderVisibilityChangedStatic(DependencyObject d, DependencyPropertyChangedEventArgs e) {
             if ((double)e.NewValue < 10.0) {
                 throw new Exception("MinTimeUnitWidthForHeaderVisibility cannot be less than 10.");
             }
