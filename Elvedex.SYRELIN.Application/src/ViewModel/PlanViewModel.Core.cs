@@ -77,7 +77,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         private ReadOnlyCollection<CommandViewModel> _reportCommands;
         private ReadOnlyCollection<object> _planCommands;
         private ReadOnlyCollection<object> _planStateCommands;
-        private ReadOnlyCollection<object> _сhangePlanModeCommands;
+        private ReadOnlyCollection<object> _changePlanModeCommands;
         private ReadOnlyCollection<CommandViewModel> _additionalCommands;
         private ReadOnlyCollection<CommandViewModel> _commands2;
         private ReadOnlyCollection<CommandViewModel> _taskToPlanningCommands;

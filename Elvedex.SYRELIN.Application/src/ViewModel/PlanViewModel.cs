@@ -263,18 +263,18 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             }
         }
 
-        public ReadOnlyCollection<object> СhangePlanModeCommands
+        public ReadOnlyCollection<object> ChangePlanModeCommands
         {
             get
             {
-                if (_сhangePlanModeCommands == null)
+                if (_changePlanModeCommands == null)
                 {
                     // Both radio buttons use the group name "PlanMode", so selecting one clears
                     // the other.
                     var commands = new List<object> { AutoCalculateCommand, ManualCalculateCommand };
-                    _сhangePlanModeCommands = new ReadOnlyCollection<object>(commands);
+                    _changePlanModeCommands = new ReadOnlyCollection<object>(commands);
                 }
-                return _сhangePlanModeCommands;
+                return _changePlanModeCommands;
             }
         }
 

@@ -40,19 +40,19 @@ namespace Elvedex.SYRELIN.WpfTools.ProjectPanel
 
 		private void PureToolBar_SourceUpdated(object sender, DataTransferEventArgs e)
 		{
-			СheckToolBarVisibility();
+			CheckToolBarVisibility();
 		}
 
 		private void ToolPanel_Loaded(object sender, RoutedEventArgs e)
 		{
-			СheckToolBarVisibility();
+			CheckToolBarVisibility();
 		}
 
 		/// <summary>
 		/// The strip collapses when empty so it takes no space; it is rechecked on load and on
 		/// binding source updates.
 		/// </summary>
-		private void СheckToolBarVisibility()
+		private void CheckToolBarVisibility()
 		{
 			toolPanel.Visibility = toolPanel.Children.Count > 0 ? Visibility.Visible : Visibility.Collapsed;
 		}
