@@ -68,7 +68,7 @@ namespace Elvedex.SYRELIN.PilotIce.Configurator.ViewModel
             this._serviceCollection = serviceCollection;
             // The command is enabled only while NeedMigrate is true; OnExecuteMigrateCommandAsync
             // raises PropertyChanged for it after a successful migration.
-            this.MigrateCommand = this._commandsFactory.CreateAsyncRelayCommand(this.OnExecuteMigrateCommandAsync, (Func<bool>)(() => this.NeedMigrate), this.GetType().FullName, "MigrateCommand", false);
+            this.MigrateCommand = this._commandsFactory.CreateAsyncRelayCommand(this.OnExecuteMigrateCommandAsync, () => this.NeedMigrate, this.GetType().FullName, "MigrateCommand", false);
         }
 
         public static async Task<ConfiguratorViewModel> CreateAsync(Microsoft.Extensions.DependencyInjection.IServiceCollection serviceCollection)
@@ -139,7 +139,7 @@ namespace Elvedex.SYRELIN.PilotIce.Configurator.ViewModel
             // First throws if the container has children but none has Type 2; the exception ends
             // up in InitializeAsync's handler.
             string[] source = ConfiguratorViewModel.Deserialize<string[]>((await this._asconApi.SubscribeObjectsAsync(dataObject.Children, true)).First((IDataObject roleObject) => roleObject.GetAttribute<long>("Type") == 2L).GetAttribute<string>("Resources"));
-            IEnumerable<ResourceId> source2 = source?.Select(new Func<string, ResourceId>(ResourceId.Deserialize));
+            IEnumerable<ResourceId> source2 = source?.Select(ResourceId.Deserialize);
             // A missing or unreadable Resources attribute yields an empty list, so the user is
             // then not treated as admin.
             source2 = source2 ?? new ResourceId[0];
@@ -173,7 +173,7 @@ namespace Elvedex.SYRELIN.PilotIce.Configurator.ViewModel
                         FileLogger.Log("Ошибка десериализации. Возможно данные повреждены или формат устарел. Строка десериализации: \n" + xml, null);
                         return default(TModel);
                     }
-                    return (TModel)((object)serializer.Deserialize(xmlReader));
+                    return (TModel)serializer.Deserialize(xmlReader);
                 }
                 catch (Exception ex) when (ex is InvalidOperationException || ex is XmlException)
                 {
