@@ -138,12 +138,12 @@ namespace Elvedex.SYRELIN.PilotIce.Configurator.ViewModel
             }
             // First throws if the container has children but none has Type 2; the exception ends
             // up in InitializeAsync's handler.
-            string[] source = ConfiguratorViewModel.Deserialize<string[]>((await this._asconApi.SubscribeObjectsAsync(dataObject.Children, true)).First((IDataObject roleObject) => roleObject.GetAttribute<long>("Type") == 2L).GetAttribute<string>("Resources"));
-            IEnumerable<ResourceId> source2 = source?.Select(ResourceId.Deserialize);
+            string[] serializedResourceIds = ConfiguratorViewModel.Deserialize<string[]>((await this._asconApi.SubscribeObjectsAsync(dataObject.Children, true)).First((IDataObject roleObject) => roleObject.GetAttribute<long>("Type") == 2L).GetAttribute<string>("Resources"));
+            IEnumerable<ResourceId> resourceIds = serializedResourceIds?.Select(ResourceId.Deserialize);
             // A missing or unreadable Resources attribute yields an empty list, so the user is
             // then not treated as admin.
-            source2 = source2 ?? new ResourceId[0];
-            return source2.Any((ResourceId resourceId) => resourceId.Value == currentPerson.Id);
+            resourceIds = resourceIds ?? new ResourceId[0];
+            return resourceIds.Any((ResourceId resourceId) => resourceId.Value == currentPerson.Id);
         }
 
         private async Task<GlobalObjectsProc> GetGlobalObjectsProcAsync()
