@@ -35,8 +35,7 @@ namespace Elvedex.SYRELIN.PilotIce.Configurator.View
 
         private void AddDataTemplateToResources<TViewModel>()
         {
-            Type type = typeof(TViewModel);
-            this.AddDataTemplateToResources(type);
+            this.AddDataTemplateToResources(typeof(TViewModel));
         }
 
         /// <summary>

@@ -50,8 +50,7 @@ namespace Elvedex.SYRELIN.PilotIce.Configurator.View
             this.NavigationContentControl.Content = configuratorMainMenuControl;
             // The main control needs the menu control so it can update the menu after every
             // navigation.
-            ConfiguratorMainControl configuratorMainControl = new ConfiguratorMainControl(configuratorMainMenuControl);
-            this.MainContentControl.Content = configuratorMainControl;
+            this.MainContentControl.Content = new ConfiguratorMainControl(configuratorMainMenuControl);
             this.CheckLicenseStatus(asconApi);
         }
 
