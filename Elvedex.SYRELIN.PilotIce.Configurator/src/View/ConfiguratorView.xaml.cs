@@ -6,6 +6,7 @@ using Elvedex.SYRELIN.Application.Interfaces;
 using Elvedex.SYRELIN.Application.Navigation;
 using Elvedex.SYRELIN.Application.View;
 using Elvedex.SYRELIN.PilotIce.Configurator.ViewModel;
+using Elvedex.SYRELIN.PilotIce.Migrations;
 using Elvedex.SYRELIN.PilotIce.Services;
 using Elvedex.SYRELIN.PilotIce.Services.AsconApi;
 using Telerik.Windows.Controls;
@@ -38,11 +39,11 @@ namespace Elvedex.SYRELIN.PilotIce.Configurator.View
                     {
                         // A version of 0 is shown with the initial-install message instead of an
                         // upgrade from a previous version.
-                        this.NeedMigrateMessage.Text = string.Format(Ru.SYRELIN.Localization.Properties.Resources.UpdateDbInitialMessage, 2019042401L);
+                        this.NeedMigrateMessage.Text = string.Format(Ru.SYRELIN.Localization.Properties.Resources.UpdateDbInitialMessage, PilotMigrator.LatestVersion);
                     }
                     else
                     {
-                        this.NeedMigrateMessage.Text = string.Format(Ru.SYRELIN.Localization.Properties.Resources.UpdateDbMessage, configuratorViewModel.CurrentDbVersion, 2019042401L);
+                        this.NeedMigrateMessage.Text = string.Format(Ru.SYRELIN.Localization.Properties.Resources.UpdateDbMessage, configuratorViewModel.CurrentDbVersion, PilotMigrator.LatestVersion);
                     }
                 }
             }

@@ -20,6 +20,7 @@ using Elvedex.SYRELIN.Common;
 using Elvedex.SYRELIN.Common.Helpers;
 using Elvedex.SYRELIN.CommonInterfaces;
 using Elvedex.SYRELIN.Data.Models;
+using Elvedex.SYRELIN.Data.Models.Permissions;
 using Elvedex.SYRELIN.PilotIce.Migrations;
 using Elvedex.SYRELIN.PilotIce.Services;
 using Elvedex.SYRELIN.PilotIce.Services.AsconApi;
@@ -138,7 +139,7 @@ namespace Elvedex.SYRELIN.PilotIce.Configurator.ViewModel
             }
             // First throws if the container has children but none has Type 2; the exception ends
             // up in InitializeAsync's handler.
-            string[] serializedResourceIds = ConfiguratorViewModel.Deserialize<string[]>((await this._asconApi.SubscribeObjectsAsync(dataObject.Children, true)).First((IDataObject roleObject) => roleObject.GetAttribute<long>("Type") == 2L).GetAttribute<string>("Resources"));
+            string[] serializedResourceIds = ConfiguratorViewModel.Deserialize<string[]>((await this._asconApi.SubscribeObjectsAsync(dataObject.Children, true)).First((IDataObject roleObject) => roleObject.GetAttribute<long>("Type") == (long)RoleType.Admin).GetAttribute<string>("Resources"));
             IEnumerable<ResourceId> resourceIds = serializedResourceIds?.Select(ResourceId.Deserialize);
             // A missing or unreadable Resources attribute yields an empty list, so the user is
             // then not treated as admin.
