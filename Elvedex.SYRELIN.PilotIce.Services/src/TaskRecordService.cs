@@ -54,7 +54,7 @@ namespace Elvedex.SYRELIN.PilotIce.Services
 
             // Ids are loaded 50 at a time. For example, 120 records give chunks of 50, 50 and 20,
             // with one Apply and one progress log per chunk.
-            var chunks = ((IEnumerable<Guid>)searchResult.Result).ChunkBy(50);
+            var chunks = searchResult.Result.ChunkBy(50);
             foreach (var searchResultIds in chunks)
             {
                 var objects = await AsconApi.SubscribeObjectsAsync(searchResultIds, false);
@@ -112,7 +112,7 @@ namespace Elvedex.SYRELIN.PilotIce.Services
                 return new List<TaskJournalRecord>();
             }
 
-            var chunks = ((IEnumerable<Guid>)searchResult.Result).ChunkBy(50);
+            var chunks = searchResult.Result.ChunkBy(50);
 
             var result = new List<TaskJournalRecord>();
             foreach (var searchResultIds in chunks)
