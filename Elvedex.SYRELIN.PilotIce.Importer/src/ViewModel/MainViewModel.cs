@@ -111,14 +111,14 @@ namespace Elvedex.SYRELIN.PilotIce.Importer.ViewModel
             // The ID maps must be filled before GetContainer, because deserialization of the
             // export can look up old IDs in IdMapper.
             PrepareIdMapper();
-            var container2 = GetContainer(ExportContainerFileName);
+            var exportContainer = GetContainer(ExportContainerFileName);
 
             reportInfo.ReportProgress(0, Resources.ImportingCalendars);
             FileLogger.Log("Создание объектов: календари - начало", "Importer");
             // Existing schedules are loaded and the export's calendars are appended, then the
             // whole list is saved. Running the import twice adds the calendars twice.
             var schedules = await _scheduleService.GetResourceWorkSchedulesAsync();
-            schedules.AddRange(container2.Calendars);
+            schedules.AddRange(exportContainer.Calendars);
             await _scheduleService.SaveResourceWorkSchedulesAsync(schedules);
             // The resource cache is refreshed before plans are processed, so later steps see the
             // new calendars.
@@ -129,28 +129,28 @@ namespace Elvedex.SYRELIN.PilotIce.Importer.ViewModel
             FileLogger.Log("Создание объектов: справочник работ - начало", "Importer");
             // Same append-and-save pattern as calendars. Duplicates aren't filtered.
             var list = await _workDictionaryService.GetWorkDictionaryAsync();
-            list.AddRange(container2.WorkDictionary);
+            list.AddRange(exportContainer.WorkDictionary);
             await _workDictionaryService.SaveWorkDictionaryAsync(list);
             FileLogger.Log("Создание объектов: справочник работ - завершение", "Importer");
             reportInfo.ReportProgress(10, "Создание объектов: актуальные планы");
             FileLogger.Log("Создание объектов: актуальные планы - начало", "Importer");
-            await CreatePlanObjects(container2.ActualPlans, PlanServiceFolder.Actual);
+            await CreatePlanObjects(exportContainer.ActualPlans, PlanServiceFolder.Actual);
             FileLogger.Log("Создание объектов: актуальные планы - завершение", "Importer");
             reportInfo.ReportProgress(24, "Создание объектов: завершенные планы");
             FileLogger.Log("Создание объектов: завершенные планы - начало", "Importer");
-            await CreatePlanObjects(container2.FinishedPlans, PlanServiceFolder.Finished);
+            await CreatePlanObjects(exportContainer.FinishedPlans, PlanServiceFolder.Finished);
             FileLogger.Log("Создание объектов: завершенные планы - завершение", "Importer");
             reportInfo.ReportProgress(28, "Создание объектов: архивные планы");
             FileLogger.Log("Создание объектов: архивные планы - начало", "Importer");
-            await CreatePlanObjects(container2.ArchivedPlans, PlanServiceFolder.Archived);
+            await CreatePlanObjects(exportContainer.ArchivedPlans, PlanServiceFolder.Archived);
             FileLogger.Log("Создание объектов: архивные планы - завершение", "Importer");
             reportInfo.ReportProgress(32, "Создание объектов: удаленные планы");
             FileLogger.Log("Создание объектов: удаленные планы - начало", "Importer");
-            await CreatePlanObjects(container2.RemovedPlans, PlanServiceFolder.Deleted);
+            await CreatePlanObjects(exportContainer.RemovedPlans, PlanServiceFolder.Deleted);
             FileLogger.Log("Создание объектов: удаленные планы - завершение", "Importer");
             reportInfo.ReportProgress(36, "Создание объектов: шаблоны");
             FileLogger.Log("Создание объектов: шаблоны - начало", "Importer");
-            await CreatePlanObjects(container2.Templates, PlanServiceFolder.Templates);
+            await CreatePlanObjects(exportContainer.Templates, PlanServiceFolder.Templates);
             FileLogger.Log("Создание объектов: шаблоны - завершение", "Importer");
             reportInfo.ReportProgress(42, "Инициализация связей");
             FileLogger.Log("Инициализация связей - начало", "Importer");
@@ -159,27 +159,27 @@ namespace Elvedex.SYRELIN.PilotIce.Importer.ViewModel
             // against the filled maps. NewId values set on the first container are not carried
             // over by this code; the second container's plans must get their NewId another way
             // before UpdatePlans.
-            container2 = GetContainer(ExportContainerFileName);
+            exportContainer = GetContainer(ExportContainerFileName);
             FileLogger.Log("Инициализация связей - завершение", "Importer");
             reportInfo.ReportProgress(54, "Сохранение свойств: актуальные планы");
             FileLogger.Log("Сохранение свойств: актуальные планы - начало", "Importer");
-            await HandleSerializedAsync(container2.ActualPlans);
+            await HandleSerializedAsync(exportContainer.ActualPlans);
             FileLogger.Log("Сохранение свойств: актуальные планы - завершение", "Importer");
             reportInfo.ReportProgress(68, "Сохранение свойств: завершенные планы");
             FileLogger.Log("Сохранение свойств: завершенные планы - начало", "Importer");
-            await HandleSerializedAsync(container2.FinishedPlans);
+            await HandleSerializedAsync(exportContainer.FinishedPlans);
             FileLogger.Log("Сохранение свойств: завершенные планы - завершение", "Importer");
             reportInfo.ReportProgress(72, "Сохранение свойств: архивные планы");
             FileLogger.Log("Сохранение свойств: архивные планы - начало", "Importer");
-            await HandleSerializedAsync(container2.ArchivedPlans);
+            await HandleSerializedAsync(exportContainer.ArchivedPlans);
             FileLogger.Log("Сохранение свойств: архивные планы - завершение", "Importer");
             reportInfo.ReportProgress(76, "Сохранение свойств: удаленные планы");
             FileLogger.Log("Сохранение свойств: удаленные планы - начало", "Importer");
-            await HandleSerializedAsync(container2.RemovedPlans);
+            await HandleSerializedAsync(exportContainer.RemovedPlans);
             FileLogger.Log("Сохранение свойств: удаленные планы - завершение", "Importer");
             reportInfo.ReportProgress(80, "Сохранение свойств: шаблоны");
             FileLogger.Log("Сохранение свойств: шаблоны - начало", "Importer");
-            await HandleSerializedAsync(container2.Templates);
+            await HandleSerializedAsync(exportContainer.Templates);
             FileLogger.Log("Сохранение свойств: шаблоны - завершение", "Importer");
 
             FileLogger.Log("Сброс версии базы - начало", "Importer");
