@@ -852,13 +852,13 @@ namespace Elvedex.SYRELIN.PilotIce.Services
             
             // The key carries only the caller's role, which matches a scheme entry whose role set
             // contains it.
-            var state1 = new StateTransitionKey(_asconApi, task.GetState(), guidState, new[] { role });
+            var transition = new StateTransitionKey(_asconApi, task.GetState(), guidState, new[] { role });
             // The scheme check applies only when the state changes and the API allows the move for
             // the role. If the scheme refuses, a message is shown and the target is reset to the
             // current state, so nothing is written.
-            if (state1.HasTransitions() && !_stateTransitionScheme.Contains(state1))
+            if (transition.HasTransitions() && !_stateTransitionScheme.Contains(transition))
             {
-                ShowRefusedTransition(state1);
+                ShowRefusedTransition(transition);
 
                 guidState = task.GetState();
             }
