@@ -255,10 +255,10 @@ namespace Elvedex.SYRELIN.Reports.FinishedTasks
                 }
                 // When the record's activity is a Gantt base activity, this result replaces the
                 // one from the plan activity, because it is assigned second.
-                var activity2 = record.Activity as MelleRa.Windows.Controls.Gantt.Model.BaseActivity;
-                if (activity2 != null)
+                var ganttActivity = record.Activity as MelleRa.Windows.Controls.Gantt.Model.BaseActivity;
+                if (ganttActivity != null)
                 {
-                    duration = activity2.Model.ComputeEffort(activity2, activity2.EndTime).ConvertToFractialWithoutDays(
+                    duration = ganttActivity.Model.ComputeEffort(ganttActivity, ganttActivity.EndTime).ConvertToFractialWithoutDays(
                         record.StartTime, record.Calendare, true);
                 }
             }
