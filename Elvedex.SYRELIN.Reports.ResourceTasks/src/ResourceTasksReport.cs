@@ -301,27 +301,27 @@ namespace Elvedex.SYRELIN.Reports.ResourceTasks
         private void SetReportSheetRowStyle(ReportSheetRow reportRow, WorkViewModel work)
         {
             var styleOptions = GetRowStyleOptions();
-            var styleOptions2 = styleOptions.Copy();
+            var doubleStyleOptions = styleOptions.Copy();
             // Two decimals with thousands separators for effort, duration and costs.
-            styleOptions2.NumberFormat = "#,##0.00";
+            doubleStyleOptions.NumberFormat = "#,##0.00";
 
             reportRow.Options.Add("HEADER_NUMBER", styleOptions.Copy());
             reportRow.Options.Add("HEADER_WBS", styleOptions.Copy());
             reportRow.Options.Add("HEADER_ACTIVITY_LEVEL", styleOptions.Copy());
             reportRow.Options.Add("HEADER_TASK_NAME", styleOptions.Copy());
-            reportRow.Options.Add("HEADER_EFFORT", styleOptions2.Copy());
+            reportRow.Options.Add("HEADER_EFFORT", doubleStyleOptions.Copy());
             reportRow.Options.Add("HEADER_START_TIME", styleOptions.Copy());
             reportRow.Options.Add("HEADER_END_TIME", styleOptions.Copy());
-            reportRow.Options.Add("HEADER_DURATION", styleOptions2.Copy());
+            reportRow.Options.Add("HEADER_DURATION", doubleStyleOptions.Copy());
             reportRow.Options.Add("HEADER_COMPLITE_PERCENT", styleOptions.Copy());
             reportRow.Options.Add("HEADER_INICIATOR", styleOptions.Copy());
             reportRow.Options.Add("HEADER_RESOURCES", styleOptions.Copy());
-            reportRow.Options.Add("HEADER_COST", styleOptions2.Copy());
+            reportRow.Options.Add("HEADER_COST", doubleStyleOptions.Copy());
             reportRow.Options.Add("HEADER_PREDECESSORS", styleOptions.Copy());
             reportRow.Options.Add("HEADER_REAL_START_TIME", styleOptions.Copy());
             reportRow.Options.Add("HEADER_REAL_END_TIME", styleOptions.Copy());
-            reportRow.Options.Add("HEADER_REAL_EFFORT", styleOptions2.Copy());
-            reportRow.Options.Add("HEADER_REAL_COST", styleOptions2.Copy());
+            reportRow.Options.Add("HEADER_REAL_EFFORT", doubleStyleOptions.Copy());
+            reportRow.Options.Add("HEADER_REAL_COST", doubleStyleOptions.Copy());
             reportRow.Options.Add("HEADER_IS_SUMMARY_TASK", styleOptions.Copy());
 
             reportRow.Options["HEADER_NUMBER"].CellType = XLCellValues.Number;
