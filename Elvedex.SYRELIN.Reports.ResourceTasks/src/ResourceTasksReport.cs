@@ -68,10 +68,9 @@ namespace Elvedex.SYRELIN.Reports.ResourceTasks
         {
             if (Resource != null)
             {
-                var tmp = Resource.ResourceId;
                 // All resources tied to the selected employee, so tasks assigned through any of
                 // them are matched.
-                var currentEmployeeResources = ResourceCache.GetAllEmployeeResources(tmp);
+                var currentEmployeeResources = ResourceCache.GetAllEmployeeResources(Resource.ResourceId);
                 var currentresTasks =
                     tasks.Where(
                         x => !x.IsProjectActivity && ResourceExtensions.ResourcesUsageList(x.Resources).Keys.Any(res => currentEmployeeResources.Select(x1 => x1.ResourceId).Contains(res)));
