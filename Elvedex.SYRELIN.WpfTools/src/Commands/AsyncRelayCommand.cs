@@ -56,28 +56,28 @@ namespace Elvedex.SYRELIN.WpfTools.Commands
 				// loop retries until no other thread has changed the field in between.
 				if (_canExecute == null) return;
 
-				EventHandler handler2;
+				EventHandler expectedHandler;
 				var handler = _requerySuggestedLocal;
 				do
 				{
-					handler2 = handler;
-					handler = System.Threading.Interlocked.CompareExchange(ref _requerySuggestedLocal, (EventHandler)Delegate.Combine(handler2, value), handler2);
+					expectedHandler = handler;
+					handler = System.Threading.Interlocked.CompareExchange(ref _requerySuggestedLocal, (EventHandler)Delegate.Combine(expectedHandler, value), expectedHandler);
 				}
-				while (handler != handler2);
+				while (handler != expectedHandler);
 				CommandManager.RequerySuggested += value;
 			}
 			remove
 			{
 				if (_canExecute == null) return;
 
-				EventHandler handler2;
+				EventHandler expectedHandler;
 				var handler = _requerySuggestedLocal;
 				do
 				{
-					handler2 = handler;
-					handler = System.Threading.Interlocked.CompareExchange(ref _requerySuggestedLocal, (EventHandler)Delegate.Remove(handler2, value), handler2);
+					expectedHandler = handler;
+					handler = System.Threading.Interlocked.CompareExchange(ref _requerySuggestedLocal, (EventHandler)Delegate.Remove(expectedHandler, value), expectedHandler);
 				}
-				while (handler != handler2);
+				while (handler != expectedHandler);
 				CommandManager.RequerySuggested -= value;
 			}
 		}

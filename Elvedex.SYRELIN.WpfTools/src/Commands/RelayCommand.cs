@@ -40,27 +40,27 @@ namespace Elvedex.SYRELIN.WpfTools.Commands
 				// weakly.
 				if (_canExecute == null) return;
 
-				EventHandler handler2;
+				EventHandler expectedHandler;
 				var handler = _requerySuggestedLocal;
 				do
 				{
-					handler2 = handler;
+					expectedHandler = handler;
 					handler = System.Threading.Interlocked.CompareExchange(ref _requerySuggestedLocal,
-						(EventHandler)Delegate.Combine(handler2, value), handler2);
-				} while (handler != handler2);
+						(EventHandler)Delegate.Combine(expectedHandler, value), expectedHandler);
+				} while (handler != expectedHandler);
 				System.Windows.Input.CommandManager.RequerySuggested += value;
 				InternalCanExecuteChanged += value;
 			}
 			remove
 			{
-				EventHandler handler2;
+				EventHandler expectedHandler;
 				var handler = _requerySuggestedLocal;
 				do
 				{
-					handler2 = handler;
+					expectedHandler = handler;
 					handler = System.Threading.Interlocked.CompareExchange(ref _requerySuggestedLocal,
-						(EventHandler)Delegate.Remove(handler2, value), handler2);
-				} while (handler != handler2);
+						(EventHandler)Delegate.Remove(expectedHandler, value), expectedHandler);
+				} while (handler != expectedHandler);
 				System.Windows.Input.CommandManager.RequerySuggested -= value;
 				InternalCanExecuteChanged -= value;
 			}
