@@ -92,10 +92,10 @@ namespace Elvedex.SYRELIN.Reports.PeldaZa
             {
                 // A predecessor id with no matching task in the list is skipped, so it adds no
                 // code and no separator.
-                var h = GetSortOrderFromId(item, allTasks);
-                if (h != null)
+                var sortOrder = GetSortOrderFromId(item, allTasks);
+                if (sortOrder != null)
                 {
-                    result += h;
+                    result += sortOrder;
                     result += ", ";
                 }
             }
