@@ -195,8 +195,8 @@ namespace Elvedex.SYRELIN.PilotIce.Services
 
                 var person = _asconApi.GetPerson(resourceId.Value);
                 // A null documentsIds list is treated as no attachments.
-                var id = (documentsIds?.Select(documentId => documentId.Value) ?? new Guid[0]).ToArray();
-                var objectBuilder = _asconApi.CreateTask(name, description, person, endTime, id);
+                var attachmentIds = (documentsIds?.Select(documentId => documentId.Value) ?? new Guid[0]).ToArray();
+                var objectBuilder = _asconApi.CreateTask(name, description, person, endTime, attachmentIds);
 
                 // Any non-blank IsAttached value reads back as true in MapAsync.
                 objectBuilder.SetAttribute("IsAttached", "attached");
@@ -222,7 +222,7 @@ namespace Elvedex.SYRELIN.PilotIce.Services
                     RealEffort = 0,
                     Percent = 0,
                     IsAttached = true,
-                    AttachedDocumentIds = id,
+                    AttachedDocumentIds = attachmentIds,
                     AuditorIds = new List<ResourceId>()
                 };
 
