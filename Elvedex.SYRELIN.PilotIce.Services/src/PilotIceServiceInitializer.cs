@@ -101,10 +101,10 @@ namespace Elvedex.SYRELIN.PilotIce.Services
                 var serviceCollection = new ServiceCollection();
                 // One facade instance is shared by the container and both processors, so they all
                 // talk to the same API objects.
-                var f = new AsconApiFacade(objectRepository, modifier, dialogService, taskModifier, licenseManager, tabServiceProvider, searchService, fileProvider);
-                serviceCollection.AddSingleton<IAsconApiFacade>(f);
-                _folderObjectsProc = new FolderObjectsProc(f);
-                _globalObjectsProc = new GlobalObjectsProc(f);
+                var asconApi = new AsconApiFacade(objectRepository, modifier, dialogService, taskModifier, licenseManager, tabServiceProvider, searchService, fileProvider);
+                serviceCollection.AddSingleton<IAsconApiFacade>(asconApi);
+                _folderObjectsProc = new FolderObjectsProc(asconApi);
+                _globalObjectsProc = new GlobalObjectsProc(asconApi);
                 serviceCollection.AddSingleton(_globalObjectsProc);
                 serviceCollection.AddSingleton(_folderObjectsProc);
 
