@@ -1243,7 +1243,6 @@ namespace MelleRa.Windows.Controls.Gantt
 
                     }
                     //make sure there aren't any selected but invisible rows
-                    //see #14110
                     var selRowIndex = -1;
                     var i = 0;
                     while (i < remainingList.Count)
