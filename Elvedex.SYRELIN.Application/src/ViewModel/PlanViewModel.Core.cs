@@ -79,7 +79,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         private ReadOnlyCollection<object> _planStateCommands;
         private ReadOnlyCollection<object> _changePlanModeCommands;
         private ReadOnlyCollection<CommandViewModel> _additionalCommands;
-        private ReadOnlyCollection<CommandViewModel> _commands2;
+        private ReadOnlyCollection<CommandViewModel> _taskCommands;
         private ReadOnlyCollection<CommandViewModel> _taskToPlanningCommands;
 
         private CommandViewModel _addCommand;

@@ -297,13 +297,13 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             {
                 // Every command in this list is lazily cached, so this list and TaskCommandGroups
                 // refer to the same instances.
-                if (_commands2 == null)
+                if (_taskCommands == null)
                 {
                     var commands = new List<CommandViewModel>
                         {GiveTaskCommand, AddToExistingTaskCommand, TakeTaskToExecuteCommand, FinishTaskCommand, BackTaskToCompletionCommand, ConfirmFinishedTaskStatusCommand, RevokeTaskCommand};
-                    _commands2 = new ReadOnlyCollection<CommandViewModel>(commands);
+                    _taskCommands = new ReadOnlyCollection<CommandViewModel>(commands);
                 }
-                return _commands2;
+                return _taskCommands;
             }
         }
 
