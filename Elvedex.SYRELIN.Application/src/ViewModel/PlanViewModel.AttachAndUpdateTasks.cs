@@ -842,16 +842,16 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         {
             Stream myStream = Stream.Null;
 
-            OpenFileDialog openFileDialog1 = new OpenFileDialog
+            OpenFileDialog openFileDialog = new OpenFileDialog
             {
                 Filter = "Project XML Files | *.xml"
             };
 
-            if (openFileDialog1.ShowDialog() == true)
+            if (openFileDialog.ShowDialog() == true)
             {
                 try
                 {
-                    myStream = openFileDialog1.OpenFile();
+                    myStream = openFileDialog.OpenFile();
                     // The using block closes the file stream even when parsing fails. Only
                     // IOException is caught below.
                     using (myStream)

@@ -514,8 +514,8 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                 Calendare = { PlanShedule = GlobalSettings.DefaultPlanShedule }
             };
 
-            task.PreviousStartTime = taskItems.Min(task1 => task1.PreviousStartTime);
-            task.PreviousEndTime = taskItems.Max(task1 => task1.PreviousEndTime);
+            task.PreviousStartTime = taskItems.Min(child => child.PreviousStartTime);
+            task.PreviousEndTime = taskItems.Max(child => child.PreviousEndTime);
             task.ChildTasks = taskItems;
             task.IsExpanded = true;
             // Group rows are the only rows subscribed here. Collapsing or expanding one in the

@@ -191,8 +191,8 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                     // For every valid child, inherited non-deletable siblings are added with their
                     // access cleared; with several valid children the same sibling right is added
                     // more than once.
-                    foreach (UserRight right in hierarchicalRight.Childs.Where(child1 => child1.IsNotDeletingRight && child1.IsFromParent && child1.UserRight != null)
-                                                                        .Select(child1 => child1.UserRight))
+                    foreach (UserRight right in hierarchicalRight.Childs.Where(sibling => sibling.IsNotDeletingRight && sibling.IsFromParent && sibling.UserRight != null)
+                                                                        .Select(sibling => sibling.UserRight))
                     {
                         right.Access = null;
                         userRights.Add(right);

@@ -368,16 +368,16 @@ namespace Elvedex.SYRELIN.Application.ViewModel.Chat
                         await _chatStorageService.RemoveResourceFromPlanChat(resource.ResourceId,
                             plan.SaveId);
                         var taskGuids = new List<Guid>();
-                        foreach (var work1 in plan.TaskItems)
+                        foreach (var planTask in plan.TaskItems)
                         {
-                            if (work1.InitiatorId != resource.ResourceId &&
-                                work1.Resource?.ResourceId != resource.ResourceId ||
-                                work1.OuterTaskId != null || work1.OuterTaskToPlanningId != null)
+                            if (planTask.InitiatorId != resource.ResourceId &&
+                                planTask.Resource?.ResourceId != resource.ResourceId ||
+                                planTask.OuterTaskId != null || planTask.OuterTaskToPlanningId != null)
                             {
                                 continue;
                             }
 
-                            taskGuids.Add(work1.GuidId);
+                            taskGuids.Add(planTask.GuidId);
                         }
 
                         await _chatStorageService.RemoveResourceFromTaskChat(resource.ResourceId, taskGuids);
