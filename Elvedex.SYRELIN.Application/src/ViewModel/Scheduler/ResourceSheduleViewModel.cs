@@ -253,8 +253,8 @@ namespace Elvedex.SYRELIN.Application.ViewModel.Scheduler
                 // Если снимаем галочку, то проверяем были ли проставлены галочки на всех ресурсах выбранного отдела.
                 // Если галочки проставлены только на некоторых ресурсах, то ничего не делаем, если же обнаружили,
                 // что галочка снята с последнего ресурса, то снимаем галочку и у данного отдела.
-                var hasOtherResourceIncludedInLocalPool = parentResourceSchedule.Resources.All(r => r.InPool == false);
-                if (hasOtherResourceIncludedInLocalPool)
+                var noResourceInPool = parentResourceSchedule.Resources.All(r => r.InPool == false);
+                if (noResourceInPool)
                 {
                     parentResourceSchedule.Resource.InPool = false;
                     parentResourceSchedule.UpdateIsUsedResourceInGlobalPool();
