@@ -3145,11 +3145,11 @@ namespace Elvedex.SYRELIN.Application.ViewModel
 
         public WorkViewModel CopyWork()
         {
-            var loc = (WorkViewModel)Clone();
+            var copy = (WorkViewModel)Clone();
             // The copy keeps this task's identity; Clone alone leaves whatever identity
             // Model.Clone gives it.
-            loc.GuidId = GuidId;
-            return loc;
+            copy.GuidId = GuidId;
+            return copy;
         }
 
         public void CopyPropertyFromWork(WorkViewModel sourceWork)
@@ -3283,9 +3283,9 @@ namespace Elvedex.SYRELIN.Application.ViewModel
 
             var assigns = new List<ResourceAssignment>();
             ConverterUtils.ConvertResourceTextToAssignments(PlanActivity, Resources, BasePlanGantt.GanttResources, assigns);
-            foreach (var ass in assigns)
+            foreach (var assignment in assigns)
             {
-                PlanActivity.Assignments.Add(ass);
+                PlanActivity.Assignments.Add(assignment);
             }
 
             try

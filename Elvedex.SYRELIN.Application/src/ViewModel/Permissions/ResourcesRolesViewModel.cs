@@ -227,8 +227,8 @@ namespace Elvedex.SYRELIN.Application.ViewModel.Permissions
 				// Expects the format written by GetResourceExpandedCondition; a malformed entry
 				// throws, and a repeated id makes Dictionary.Add throw.
 				var id = int.Parse(item.Split(',')[0]);
-				var bl = bool.Parse(item.Split(',')[1]);
-				dict.Add(id, bl);
+				var isExpanded = bool.Parse(item.Split(',')[1]);
+				dict.Add(id, isExpanded);
 			}
 			SetExpandedForResources(dict);
 		}

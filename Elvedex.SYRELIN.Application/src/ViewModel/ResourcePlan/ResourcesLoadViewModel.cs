@@ -459,14 +459,14 @@ namespace Elvedex.SYRELIN.Application.ViewModel.ResourcePlan
         /// </summary>
         public void Test()
         {
-            foreach (var test in Resources)
+            foreach (var resource in Resources)
             {
-                FilteredResources.Remove(test);
+                FilteredResources.Remove(resource);
             }
 
-            foreach (var pp in Resources.Skip(2))
+            foreach (var resource in Resources.Skip(2))
             {
-                FilteredResources.Add(pp);
+                FilteredResources.Add(resource);
             }
         }
 

@@ -338,10 +338,10 @@ namespace Elvedex.SYRELIN.Application.ViewModel.WorkDialogViewModels
                 // No matching record exists, so a synthetic finish entry is appended with the
                 // task's real end time; it has no creator id, only the resource name as display
                 // creator.
-                var d = new TaskJournalRecordViewModel {RecordDate = Model.RealEndTime.Value,
+                var finishRecord = new TaskJournalRecordViewModel {RecordDate = Model.RealEndTime.Value,
                     Description = Resources.TaskWasFinished, IsFinishRecord = true};
-                TaskJournalViewModel.TaskJournalRecords.Add(d);
-                d.CreatorName = Model.ResourceName;
+                TaskJournalViewModel.TaskJournalRecords.Add(finishRecord);
+                finishRecord.CreatorName = Model.ResourceName;
             }
         }
         #endregion
