@@ -179,8 +179,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         /// </summary>
         private async void FilterByPeriodAsync(StateViewModel sender, object parameter)
         {
-            TimePeriodType type = (TimePeriodType) parameter;
-            _timePeriod = ResourcesLoadCalculator.TimePeriodForResources(type);
+            _timePeriod = ResourcesLoadCalculator.TimePeriodForResources((TimePeriodType) parameter);
 
             List<WorkViewModel> allWorks = await DashBoardViewModel.AllWorksTask;
 

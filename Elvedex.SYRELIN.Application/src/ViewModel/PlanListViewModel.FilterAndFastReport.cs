@@ -55,8 +55,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             // switch on FilterColumn that reads it.
             if (filterColumn is PlanListColumnType)
             {
-                PlanListColumnType filterBy = (PlanListColumnType)filterColumn;
-                FilterColumn = filterBy;
+                FilterColumn = (PlanListColumnType)filterColumn;
             }
 
             ObservableCollection<ShortPlanViewModel> projects;

@@ -508,8 +508,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel.Printing
                 PageMediaSize = SelectedPageMediaSize.PageMediaSize
             };
 
-            PrintTicket printTicketToUse = newPrintTicket;
-            System.Printing.ValidationResult validationResult = SelectedPrintQueue.MergeAndValidatePrintTicket(SelectedPrintQueue.UserPrintTicket, printTicketToUse);
+            System.Printing.ValidationResult validationResult = SelectedPrintQueue.MergeAndValidatePrintTicket(SelectedPrintQueue.UserPrintTicket, newPrintTicket);
             SelectedPrintQueue.UserPrintTicket = validationResult.ValidatedPrintTicket;
             SelectedPrintQueue.Commit();
         }
