@@ -562,13 +562,13 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         /// </summary>
         private async Task DisplayProjectTaskAsync()
         {
-            ((BasePlanGantt)GanttModel).ShowProjectActivity();
+            GanttModel.ShowProjectActivity();
             await PlanInfo.UpdatePlanTasksTimesAsync();
         }
 
         private async Task HideProjectTaskAsync()
         {
-            ((BasePlanGantt)GanttModel).HideProjectActivity();
+            GanttModel.HideProjectActivity();
             await PlanInfo.UpdatePlanTasksTimesAsync();
         }
 
@@ -707,7 +707,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         {
             foreach (IPlanActivity activity in GanttModel.AllActivities.Where(act => act.IsSummary))
             {
-                ((BasePlanGantt)GanttModel).ExpandActivity(activity);
+                GanttModel.ExpandActivity(activity);
             }
         }
 
@@ -715,7 +715,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         {
             foreach (IPlanActivity activity in GanttModel.AllActivities.Where(act => act.IsSummary && !act.IsProjectActivity))
             {
-                ((BasePlanGantt)GanttModel).CollapseActivity(activity);
+                GanttModel.CollapseActivity(activity);
             }
         }
 
@@ -1415,7 +1415,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             List<IPlanActivity> movable = activities.Where(act => !act.IsProjectActivity && CanMove(act, includeCompletingTasks)).ToList();
             if (movable.Count == 0)
                 return;
-            ((BasePlanGantt)GanttModel).LevelResources(includeCompletingTasks, start, movable);
+            GanttModel.LevelResources(includeCompletingTasks, start, movable);
         }
 
         private async void SetAutoPlanModeAsync(RadioButtonViewModel button)
@@ -1587,7 +1587,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
         {
             if (activity == null)
                 return;
-            ((DataBoundPlanGantt)GanttModel).MoveActivity(activity, parent, index);
+            GanttModel.MoveActivity(activity, parent, index);
             _allowSave = true;
             SynchTaskItems();
         }

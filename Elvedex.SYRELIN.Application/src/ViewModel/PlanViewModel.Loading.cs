@@ -112,7 +112,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
 
                 if (work?.PlanActivity?.Parent != null)
                 {
-                    ((BasePlanGantt)GanttModel).ExpandActivity(work?.PlanActivity?.Parent);
+                    GanttModel.ExpandActivity(work?.PlanActivity?.Parent);
                 }
 
                 work.IsReadOnly = true;
@@ -203,7 +203,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                                     var insertedItem = kvp.Key.PlanActivity;
                                     var predecessorLine = kvp.Value;
 
-                                    ((BasePlanGantt)GanttModel).CreateNewDependency(insertedItem, GetShiftedPredecessorIndices(predecessorLine, ((BasePlanActivity)work.PlanActivity)?.SortOrder ?? work.TaskID));
+                                    GanttModel.CreateNewDependency(insertedItem, GetShiftedPredecessorIndices(predecessorLine, work.PlanActivity?.SortOrder ?? work.TaskID));
                                 }
 
                                 GanttModel.UpdateActivityDependencies(null);

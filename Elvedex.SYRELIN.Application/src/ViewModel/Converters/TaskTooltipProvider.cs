@@ -34,7 +34,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel.Converters
                  Height = 100
                };
       }
-      var task = (IActivity)activityView.Activity;
+      var task = activityView.Activity;
 
       Func<DateTime?, string> getDate = (date) =>
       {
