@@ -118,12 +118,12 @@ namespace Elvedex.SYRELIN.Application.ViewModel.CustomFields {
             foreach (var name in _reservedStandartColumnNames) {
                 _reservedNames.Add(name);
             }
-            foreach (var name in Fields) {
-                _reservedNames.Add(name.Name);
+            foreach (var field in Fields) {
+                _reservedNames.Add(field.Name);
             }
 
-            foreach (var s in Fields) {
-                s.ReservedNames = _reservedNames;
+            foreach (var field in Fields) {
+                field.ReservedNames = _reservedNames;
             }
         }
 
