@@ -537,9 +537,9 @@ namespace Elvedex.SYRELIN.Application.ViewModel.Chat
             }
             else if (e.Action == NotifyCollectionChangedAction.Remove)
             {
-                foreach (SelectedUserViewModel newItem in e.OldItems)
+                foreach (SelectedUserViewModel oldItem in e.OldItems)
                 {
-                    newItem.IsSelected = false;
+                    oldItem.IsSelected = false;
                 }
             }
         }

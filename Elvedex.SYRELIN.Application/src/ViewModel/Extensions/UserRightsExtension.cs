@@ -19,16 +19,16 @@ namespace Elvedex.SYRELIN.Application.ViewModel.Extensions
             UserRight maxRight = null;
             var maxAccess = AccessLevel.NotSet;
 
-            foreach (var rights in userRights)
+            foreach (var right in userRights)
             {
-                var access = rights.GetRealAccess();
+                var access = right.GetRealAccess();
                 // Strict comparison keeps the earlier right on ties and skips rights whose real
                 // access is None.
                 if (maxAccess >= access)
                     continue;
 
                 maxAccess = access;
-                maxRight = rights;
+                maxRight = right;
             }
 
             return maxRight;
