@@ -683,10 +683,10 @@ namespace Elvedex.SYRELIN.Application.ViewModel
 
         async Task OnPlanSettingsAsync()
         {
-            var tmp = new EventArg<PlanMainData>(await PlanInfo.GetPlanMainDataAsync());
-            SettingPlan?.Invoke(this, tmp);
+            var settingsArg = new EventArg<PlanMainData>(await PlanInfo.GetPlanMainDataAsync());
+            SettingPlan?.Invoke(this, settingsArg);
             // A null Data means the settings dialog was cancelled, so nothing is reset.
-            if (tmp.Data != null)
+            if (settingsArg.Data != null)
             {
                 foreach (var activity in GanttModel.AllActivities)
                 {
@@ -694,7 +694,7 @@ namespace Elvedex.SYRELIN.Application.ViewModel
                     // recalculation does not keep the old ones.
                     activity.ResetTimeConstraints();
                 }
-                await ChangePlanSettingsAsync(new PlanSettingsInfo(tmp.Data, TaskItems, false));
+                await ChangePlanSettingsAsync(new PlanSettingsInfo(settingsArg.Data, TaskItems, false));
                 PlanSettingsChanged?.Invoke(this, EventArgs.Empty);
             }
         }
