@@ -76,8 +76,8 @@ namespace Elvedex.SYRELIN.Application.ViewModel.DashBoard
             TaskDistribution distribution = new TaskDistribution();
             foreach(var pair in _collection)
             {
-                var vaue = new DateTime(pair.Key.Year, pair.Key.Month, 1);
-                distribution.AddValue(vaue, pair.Value);
+                var monthStart = new DateTime(pair.Key.Year, pair.Key.Month, 1);
+                distribution.AddValue(monthStart, pair.Value);
             }
 
             return distribution;
