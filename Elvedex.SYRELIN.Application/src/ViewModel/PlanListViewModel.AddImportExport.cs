@@ -276,10 +276,10 @@ namespace Elvedex.SYRELIN.Application.ViewModel
 		private async Task<List<PlanInfo>> GetCachedBasePlanInfosAsync()
 		{
 			List<PlanInfo> planInfos = ActualPlansInfo.Select(x => x.Model).ToList();
-			List<PlanInfo> finishedFeatures = (await GetFinishedPlanInfoDictionaryAsync(Services)).Select(x => x.Model).ToList();
-			planInfos.AddRange(finishedFeatures);
-			List<PlanInfo> archivedFeatures = (await GetArchivedPlanInfoDictionaryAsync(Services)).Select(x => x.Model).ToList();
-			planInfos.AddRange(archivedFeatures);
+			List<PlanInfo> finishedInfos = (await GetFinishedPlanInfoDictionaryAsync(Services)).Select(x => x.Model).ToList();
+			planInfos.AddRange(finishedInfos);
+			List<PlanInfo> archivedInfos = (await GetArchivedPlanInfoDictionaryAsync(Services)).Select(x => x.Model).ToList();
+			planInfos.AddRange(archivedInfos);
 			return planInfos;
 		}
         public bool IsDeniedFor(Plan plan, ResourceId userId)
