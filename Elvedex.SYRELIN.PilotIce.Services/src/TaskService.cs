@@ -770,7 +770,7 @@ namespace Elvedex.SYRELIN.PilotIce.Services
                 }
 
                 // Finds the first person holding this position, using the cached person list.
-                var person = GetPersons().FirstOrDefault(person1 => person1.Positions.Any(position => position.Position == organisationUnit.Id))?.Id;
+                var person = GetPersons().FirstOrDefault(candidate => candidate.Positions.Any(position => position.Position == organisationUnit.Id))?.Id;
                 if (person != null)
                 {
                     var user = resourceCacheProvider.GetResourceById(new ResourceId(person.Value, ResourceRole.Resource));
@@ -811,32 +811,32 @@ namespace Elvedex.SYRELIN.PilotIce.Services
         /// <summary>
         /// Used for reference values: null in values means the attribute is read instead.
         /// </summary>
-        private static TValue GetMapValue<TValue>(MapValues values, Func<MapValues,TValue> getValue, Func<TValue> getValue2)
+        private static TValue GetMapValue<TValue>(MapValues values, Func<MapValues,TValue> getValue, Func<TValue> getObjectValue)
             where TValue : class
         {
             if (values == null)
             {
-                return getValue2();
+                return getObjectValue();
             }
 
             var value = getValue(values);
-            return value ?? getValue2();
+            return value ?? getObjectValue();
         }
 
         /// <summary>
         /// Used for nullable value types: a value without HasValue means the attribute is read
         /// instead.
         /// </summary>
-        private static TValue GetMapValue<TValue>(MapValues values, Func<MapValues, TValue?> getValue, Func<TValue> getValue2)
+        private static TValue GetMapValue<TValue>(MapValues values, Func<MapValues, TValue?> getValue, Func<TValue> getObjectValue)
             where TValue : struct
         {
             if (values == null)
             {
-                return getValue2();
+                return getObjectValue();
             }
 
             var value = getValue(values);
-            return value.HasValue ? value.Value : getValue2();
+            return value.HasValue ? value.Value : getObjectValue();
         }
 
         private async Task SetStateAsync(Id taskId, TaskState state, string role)
