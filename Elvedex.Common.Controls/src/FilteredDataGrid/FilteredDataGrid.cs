@@ -851,8 +851,8 @@ namespace Elvedex.Common.Controls.FilteredDataGrid {
             object item = objectItem;
             bool result = true;
             foreach ( KeyValuePair< PropertyDescriptor, IItemFilter > filtPair in AllFilters ) {
-                object item1 = filtPair.Key.GetValue( item );
-                if ( !filtPair.Value.Predicate( item1 ) ) {
+                object propertyValue = filtPair.Key.GetValue( item );
+                if ( !filtPair.Value.Predicate( propertyValue ) ) {
                     result = false;
                     break;
                 }
