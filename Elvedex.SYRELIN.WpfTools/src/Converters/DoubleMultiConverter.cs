@@ -61,7 +61,7 @@ namespace Elvedex.SYRELIN.WpfTools.Converters
 				Logger.Write(ex);
 				// On failure every target gets UnsetValue, so none of them is updated.
 				return Enumerable.Repeat(
-					(object)DependencyProperty.UnsetValue,
+					DependencyProperty.UnsetValue,
 					targetTypes.Length).ToArray();
 			}
 		}
