@@ -326,7 +326,7 @@ namespace ExcelOpenXmlPlugin
 		{
 			int value = 1;
 			var row =  GetRows().ElementAt(rowIndex);
-			for (int i = 0; i < ((IEnumerable<Cell>)row).Count(); i++)
+			for (int i = 0; i < row.Count(); i++)
 			{
 				int tmp = SpanRows(rowIndex, i, up);
 				value = value < tmp ? tmp : value;
