@@ -190,21 +190,21 @@ namespace Elvedex.SYRELIN.PilotIce.Migrations.Migrations
             var tags = xmlDocument.GetElementsByTagName(parentTagName);
             for (var i = 0; i < tags.Count; i++)
             {
-                var include = false;
+                var exists = false;
                 for (var j = 0; j < tags[i].ChildNodes.Count; j++)
                 {
                     if (tags[i].ChildNodes[j].LocalName == includedTagName)
                     {
-                        include = true;
+                        exists = true;
                         break;
                     }
                 }
 
-                if (!include)
+                if (!exists)
                 {
-                    var newAttr = xmlDocument.CreateElement(includedTagName);
-                    newAttr.InnerText = value;
-                    tags[i].PrependChild(newAttr);
+                    var newElement = xmlDocument.CreateElement(includedTagName);
+                    newElement.InnerText = value;
+                    tags[i].PrependChild(newElement);
                 }
             }
 
