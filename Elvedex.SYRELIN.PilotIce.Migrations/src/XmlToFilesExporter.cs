@@ -81,11 +81,11 @@ namespace Elvedex.SYRELIN.PilotIce.Migrations.Migrations
 
                 if (!string.IsNullOrWhiteSpace(attr))
                 {
-                    var newAttr = obj.GetFile(_asconApi, fileName, true);
+                    var fileText = obj.GetFile(_asconApi, fileName, true);
 
                     // The attribute is cleared only on an exact match with the file, so its data
                     // is never lost before the copy is confirmed.
-                    if (attr == newAttr)
+                    if (attr == fileText)
                     {
                         var ob = _asconApi.EditObject(obj);
                         ob.SetAttribute(attributeName, string.Empty);
