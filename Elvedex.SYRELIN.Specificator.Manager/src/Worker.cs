@@ -140,19 +140,19 @@ namespace Elvedex.SYRELIN.Specificator.Manager
         private string DoWork(PluginArgument argument, IReportInfo info)
         {
             // The plugin type must derive from PluginBase, or this cast throws.
-            var obj = (PluginBase)Activator.CreateInstance(argument.PluginType.Type);
-            obj.NewDocument = argument.NewDocument;
-            obj.TargetPath = argument.TargetPath;
-            obj.TargetFileName = argument.TargetFileTitle;
-            obj.ShowWhenDone = argument.ShowWhenDone;
-            obj.ShowWhileProgress = argument.ShowWhileProgress;
-            obj.SetTableEvents(argument.TableEvents);
-            obj.IsNeedParse = argument.IsNeedParse;
-            obj.IsNeedMerging = argument.IsNeedMerging;
+            var plugin = (PluginBase)Activator.CreateInstance(argument.PluginType.Type);
+            plugin.NewDocument = argument.NewDocument;
+            plugin.TargetPath = argument.TargetPath;
+            plugin.TargetFileName = argument.TargetFileTitle;
+            plugin.ShowWhenDone = argument.ShowWhenDone;
+            plugin.ShowWhileProgress = argument.ShowWhileProgress;
+            plugin.SetTableEvents(argument.TableEvents);
+            plugin.IsNeedParse = argument.IsNeedParse;
+            plugin.IsNeedMerging = argument.IsNeedMerging;
 
             // Info is null on the synchronous path, so plugins must allow a missing progress sink.
-            obj.CreateDocumentation(argument.TemplateFilePath, argument.OutputDictionary, info);
-            return obj.ResultFileName;
+            plugin.CreateDocumentation(argument.TemplateFilePath, argument.OutputDictionary, info);
+            return plugin.ResultFileName;
         }
 
 
@@ -228,18 +228,18 @@ namespace Elvedex.SYRELIN.Specificator.Manager
         {
             // Only path, file title, template and data come from the argument; every flag comes
             // from Config.
-            var obj = (PluginBase)Activator.CreateInstance(Config.Plugin.Type);
-            obj.NewDocument = Config.NewDocument;
-            obj.TargetPath = argument.TargetPath;
-            obj.TargetFileName = argument.TargetFileTitle;
-            obj.ShowWhenDone = Config.ShowWhenDone;
-            obj.ShowWhileProgress = Config.ShowWhileProgress;
-            obj.SetTableEvents(Config.TableEvents);
-            obj.IsNeedParse = Config.IsNeedParse;
-            obj.IsNeedMerging = Config.IsNeedMerging;
+            var plugin = (PluginBase)Activator.CreateInstance(Config.Plugin.Type);
+            plugin.NewDocument = Config.NewDocument;
+            plugin.TargetPath = argument.TargetPath;
+            plugin.TargetFileName = argument.TargetFileTitle;
+            plugin.ShowWhenDone = Config.ShowWhenDone;
+            plugin.ShowWhileProgress = Config.ShowWhileProgress;
+            plugin.SetTableEvents(Config.TableEvents);
+            plugin.IsNeedParse = Config.IsNeedParse;
+            plugin.IsNeedMerging = Config.IsNeedMerging;
 
-            obj.CreateDocumentation(argument.TemplateFilePath, argument.OutputDictionary, info);
-            return obj.ResultFileName;
+            plugin.CreateDocumentation(argument.TemplateFilePath, argument.OutputDictionary, info);
+            return plugin.ResultFileName;
         }
     }
 }
