@@ -101,19 +101,19 @@ namespace Elvedex.Common.WpfTools.About
             // A Grid with no row definitions still places every child in one implicit row, so a
             // single author needs none added. Two authors add two rows.
             if (dictionary.Count > 1)
-                foreach (var o in dictionary.Select((t) => new RowDefinition()))
-                    GridGroupAutors.RowDefinitions.Add(o);
+                foreach (var rowDefinition in dictionary.Select((t) => new RowDefinition()))
+                    GridGroupAutors.RowDefinitions.Add(rowDefinition);
 
             int count = 0;
-            foreach (var key in dictionary)
+            foreach (var author in dictionary)
             {
                 // With one author the grid has no defined rows, so the index is allowed to reach
                 // the row count.
                 if (count > GridGroupAutors.RowDefinitions.Count)
                     throw new Exception("Ошибка: количество строк в таблице авторов меньше количества строк в словаре.");
 
-                var lblName = new Label { VerticalAlignment = VerticalAlignment.Top, Content = new TextBlock { Text = key.Key, FontWeight = FontWeights.Bold, TextWrapping = TextWrapping.Wrap } };
-                var lblValue = new Label { VerticalAlignment = VerticalAlignment.Top, Content = new TextBlock { Text = key.Value, TextWrapping = TextWrapping.Wrap } };
+                var lblName = new Label { VerticalAlignment = VerticalAlignment.Top, Content = new TextBlock { Text = author.Key, FontWeight = FontWeights.Bold, TextWrapping = TextWrapping.Wrap } };
+                var lblValue = new Label { VerticalAlignment = VerticalAlignment.Top, Content = new TextBlock { Text = author.Value, TextWrapping = TextWrapping.Wrap } };
 
                 Grid.SetRow(lblName, count);
                 Grid.SetColumn(lblName, 0);
