@@ -32,7 +32,7 @@ namespace Elvedex.Common.ErrorHandling.Informators
 
             // Keys are WMI Win32_OperatingSystem property names, and values are the Russian labels
             // printed in the report.
-            var propertiesList = new Dictionary<string, string>
+            var propertyLabels = new Dictionary<string, string>
                                      {
                                          { "Caption", "Название ОС" },
                                          { "Version", "Версия" },
@@ -69,7 +69,7 @@ namespace Elvedex.Common.ErrorHandling.Informators
                 stringInfo.AppendLine("Операционная система №" + i + " :");
                 var propertiesOs = osVersions[i];
                 // получение информации из перечня предопределённых запросов 
-                foreach (var property in propertiesList)
+                foreach (var property in propertyLabels)
                 {
                     stringInfo.AppendLine(property.Value + ": " + GetOsPropertyValue(propertiesOs, property.Key));
                 }
