@@ -308,14 +308,14 @@ namespace ExcelOpenXmlPlugin
         private Dictionary<string, object> GetTagValues(string inputString)
         {
             var matchRes = TagsHelper.TagFull.Matches(inputString).Cast<Match>();
-            var tagList = new Dictionary<string, object>();
+            var tagValues = new Dictionary<string, object>();
             foreach (var item in matchRes)
             {
                 var fullTag = item.Value;
                 var tagName = TagsHelper.TagNameFull.Match(fullTag).Value;
                 var format = TagsHelper.TagFormatting.Match(fullTag).Value;
 
-                if (_prepareTagAndValue.ContainsKey(tagName) && !tagList.ContainsKey(fullTag))
+                if (_prepareTagAndValue.ContainsKey(tagName) && !tagValues.ContainsKey(fullTag))
                 {
                     var value = _prepareTagAndValue[tagName];
                     if (!String.IsNullOrEmpty(format))
@@ -324,10 +324,10 @@ namespace ExcelOpenXmlPlugin
                         format = format.Substring(1);
                         value = SetFormat(format, value);
                     }
-                    tagList.Add(fullTag, value);
+                    tagValues.Add(fullTag, value);
                 }                         
             }
-            return tagList;
+            return tagValues;
         }
     }
 }
