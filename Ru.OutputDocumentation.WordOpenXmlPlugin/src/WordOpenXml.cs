@@ -176,7 +176,7 @@ namespace WordOpenXmlPlugin
                 for (var j = 0; j < (value.GetValue(i) as Array).Length && !IsCancel; j++)
                 {
                   var key = item.Key + string.Format("[{0}][{1}]", i, j);
-                  var valueArray = (value.GetValue(i) as Array).GetValue(j).ToString();
+                  var elementValue = (value.GetValue(i) as Array).GetValue(j).ToString();
                   // A key built from an array index can collide with a plain key spelled the same
                   // way, such as "A[0]". Any duplicate aborts preparation.
                   if (_prepareTagAndValue.ContainsKey(key))
@@ -184,7 +184,7 @@ namespace WordOpenXmlPlugin
                     throw new Exception(string.Format("Ошибк при подготовки двумерного массива.\nДобавляемый тег {0} уже есть в словаре", key));
                   }
 
-                  _prepareTagAndValue.Add(key, valueArray);
+                  _prepareTagAndValue.Add(key, elementValue);
                 }
               }
             }
