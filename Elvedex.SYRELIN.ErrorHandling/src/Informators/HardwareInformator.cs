@@ -57,8 +57,8 @@ namespace Elvedex.SYRELIN.ErrorHandling.Informators
         private static double InitializeRamAvailable()
         {
             // Используется для вывода количества доступной памяти в байтах
-            var ramTotal = new PerformanceCounter("Memory", "Available Bytes", true);
-            double ramAvailable = Convert.ToDouble(ramTotal.NextValue());
+            var availableBytesCounter = new PerformanceCounter("Memory", "Available Bytes", true);
+            double ramAvailable = Convert.ToDouble(availableBytesCounter.NextValue());
             return ramAvailable;
         }
 
@@ -70,10 +70,10 @@ namespace Elvedex.SYRELIN.ErrorHandling.Informators
         private static string DoubleToFileSize(double value)
         {
             string[] suffixes = { "B", "KB", "MB", "GB", "TB" };
-            double folderSize = value;
-            int isContinueLoop = 0;
-            while (folderSize >= 1024d && ++isContinueLoop < suffixes.Length) folderSize /= 1024d;
-            return string.Format("{0:0.##} {1}", folderSize, suffixes[isContinueLoop]);
+            double size = value;
+            int suffixIndex = 0;
+            while (size >= 1024d && ++suffixIndex < suffixes.Length) size /= 1024d;
+            return string.Format("{0:0.##} {1}", size, suffixes[suffixIndex]);
         }
 
         /// <summary>
