@@ -112,8 +112,8 @@ namespace MelleRa.Windows.Controls.Gantt.View
         {
             // Any schedule change rebuilds the units so that the working and non-working shading
             // follows the new schedule.
-            var we = sender as GanttChartScaleBackground;
-            we.UpdateTimeUnits();
+            var scaleBackground = sender as GanttChartScaleBackground;
+            scaleBackground.UpdateTimeUnits();
         }
 
         #region Overrdidden Methods

@@ -2231,20 +2231,20 @@ namespace MelleRa.Windows.Controls.Gantt.View
                 if (TaskStartResizeBlockedIcon != null)
                 {
                     double top = this.Height / 2 - TaskStartResizeBlockedIcon.Height / 2;
-                    double left2 = GetVisualBoundingLeft() - TaskStartResizeBlockedIcon.Width/2;
+                    double iconLeft = GetVisualBoundingLeft() - TaskStartResizeBlockedIcon.Width/2;
                     // For brackets, the blocked icons are pulled 4 pixels inward from the outer
                     // ear edges. For regular bars they are centred on the bar ends.
-                    if (IsParent) left2 += 4;
+                    if (IsParent) iconLeft += 4;
                     Canvas.SetTop(TaskStartResizeBlockedIcon, top);
-                    Canvas.SetLeft(TaskStartResizeBlockedIcon, left2);
+                    Canvas.SetLeft(TaskStartResizeBlockedIcon, iconLeft);
                 }
                 if (TaskResizeBlockedIcon != null)
                 {
                     double top = this.Height / 2 - TaskResizeBlockedIcon.Height / 2;
-                    double left3 = GetVisualBoundingLeft() + GetVisualBoundingWidth() - TaskResizeBlockedIcon.Width / 2;
-                    if (IsParent) left3 -= 4;
+                    double iconLeft = GetVisualBoundingLeft() + GetVisualBoundingWidth() - TaskResizeBlockedIcon.Width / 2;
+                    if (IsParent) iconLeft -= 4;
                     Canvas.SetTop(TaskResizeBlockedIcon, top);
-                    Canvas.SetLeft(TaskResizeBlockedIcon, left3);
+                    Canvas.SetLeft(TaskResizeBlockedIcon, iconLeft);
                 }
             }
 
