@@ -620,16 +620,16 @@ namespace MelleRa.Windows.Controls.Gantt.Model {
                 // Without a schedule the buffer is plain calendar time; with one, the buffer
                 // counts only working time after the end. Example: end Friday 17:00 with an 8-hour
                 // buffer ends during Monday's working hours, not Saturday.
-                var finish2 = schedule == null ? EndTime + deadlineBuffer :
+                var bufferedFinish = schedule == null ? EndTime + deadlineBuffer :
                     (new TimePeriodCollection(schedule.ConvertToNextWorkingTimeIntervals(EndTime, deadlineBuffer))).Finish;
 
-                if (finish2 >= projectFinishConstraint) {
+                if (bufferedFinish >= projectFinishConstraint) {
                     return true;
                 }
 
                 if (taskFinishConstraints != null && taskFinishConstraints.ContainsKey(this)) {
                     var constraint = taskFinishConstraints[this];
-                    if (finish2 >= constraint) {
+                    if (bufferedFinish >= constraint) {
                         return true;
                     }
                 }
@@ -640,7 +640,7 @@ namespace MelleRa.Windows.Controls.Gantt.Model {
                             foreach (var rl in Model.Dependencies.GetPredecessors(successor)) {
                                 if (rl.FromActivity == a) {
                                     if (rl.Type == DependencyType.FinishToStart || rl.Type == DependencyType.StartToStart) {
-                                        if (AdjustFinishForLag(finish2, rl.Lag, schedule) >= successor.StartTime) {
+                                        if (AdjustFinishForLag(bufferedFinish, rl.Lag, schedule) >= successor.StartTime) {
                                             if (successor.IsCritical(projectFinishConstraint, deadlineBuffer, taskFinishConstraints)) {
                                                 return true;
                                             }
@@ -673,13 +673,13 @@ namespace MelleRa.Windows.Controls.Gantt.Model {
                 return finish2;
             }
             if (lag >= TimeSpan.Zero) {
-                DateTime finish3 = new TimePeriodCollection(schedule.ConvertToNextWorkingTimeIntervals(finish, lag)).Finish;
-                DateTime finish2 = schedule.ConvertToNextWorkingTime(finish3);
+                DateTime laggedFinish = new TimePeriodCollection(schedule.ConvertToNextWorkingTimeIntervals(finish, lag)).Finish;
+                DateTime finish2 = schedule.ConvertToNextWorkingTime(laggedFinish);
                 return finish2;
             }
             else {
-                var finish3 = new TimePeriodCollection(schedule.ConvertToPreviousWorkingTimeIntervals(finish, -lag)).Finish;
-                var finish2 = schedule.ConvertToNextWorkingTime(finish3);
+                var laggedFinish = new TimePeriodCollection(schedule.ConvertToPreviousWorkingTimeIntervals(finish, -lag)).Finish;
+                var finish2 = schedule.ConvertToNextWorkingTime(laggedFinish);
 
                 // we don't want to violate logic link, so we must not adjust to previous working time.
 
