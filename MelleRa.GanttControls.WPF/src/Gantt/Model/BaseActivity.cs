@@ -390,8 +390,7 @@ namespace MelleRa.Windows.Controls.Gantt.Model {
         /// </summary>
         public TimeSpan Duration {
             get {
-                var toReturn = Model.ComputeDuration(this);
-                return toReturn;
+                return Model.ComputeDuration(this);
             }
             set {
                 var previousDuration = Model.ComputeDuration(this);
@@ -669,21 +668,18 @@ namespace MelleRa.Windows.Controls.Gantt.Model {
         /// </summary>
         private DateTime AdjustFinishForLag(DateTime finish, TimeSpan lag, WorkTimeSchedule schedule) {
             if (schedule == null) {
-                var finish2 = finish + lag;
-                return finish2;
+                return finish + lag;
             }
             if (lag >= TimeSpan.Zero) {
                 DateTime laggedFinish = new TimePeriodCollection(schedule.ConvertToNextWorkingTimeIntervals(finish, lag)).Finish;
-                DateTime finish2 = schedule.ConvertToNextWorkingTime(laggedFinish);
-                return finish2;
+                return schedule.ConvertToNextWorkingTime(laggedFinish);
             }
             else {
                 var laggedFinish = new TimePeriodCollection(schedule.ConvertToPreviousWorkingTimeIntervals(finish, -lag)).Finish;
-                var finish2 = schedule.ConvertToNextWorkingTime(laggedFinish);
 
                 // we don't want to violate logic link, so we must not adjust to previous working time.
 
-                return finish2;
+                return schedule.ConvertToNextWorkingTime(laggedFinish);
             }
         }
         #endregion

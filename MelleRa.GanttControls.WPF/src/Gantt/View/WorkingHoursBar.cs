@@ -387,8 +387,7 @@ namespace MelleRa.Windows.Controls.Gantt.View
                     end = ttb.ActivityView.Activity.EndTime;
                     var right = ttb.ConvertTimeToX(end);
                     var left = ttb.ConvertTimeToX(start);
-                    var new_width = right - left;
-                    return new_width;
+                    return right - left;
                 }
                 else
                 {
