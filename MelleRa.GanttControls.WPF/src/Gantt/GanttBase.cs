@@ -538,7 +538,7 @@ namespace MelleRa.Windows.Controls.Gantt {
                 e.Handled = true;
                 // One standard wheel notch has a delta of 120, so this is the number of notches.
                 // Deltas below 120 from fine-grained wheels truncate to 0 and do not zoom.
-                int delta = e.Delta / 120;
+                int delta = e.Delta / Mouse.MouseWheelDeltaForOneLine;
                 ZoomBySteps(delta);
             }
 

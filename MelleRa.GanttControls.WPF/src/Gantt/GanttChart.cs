@@ -1971,7 +1971,7 @@ namespace MelleRa.Windows.Controls.Gantt
                 // e.Delta is an int, so the division by 120 is done in whole numbers first. Each
                 // full notch of 120 moves the view by 100 px, a delta of -240 scrolls 200 px
                 // right, and any delta smaller than 120 in size scrolls nothing.
-                xOff += ((-1 * e.Delta) / 120 * 100);
+                xOff += ((-1 * e.Delta) / Mouse.MouseWheelDeltaForOneLine * 100);
                 ScrollViewerElement.ScrollToHorizontalOffset(xOff);
                 e.Handled = true;
             }
