@@ -985,16 +985,16 @@ namespace MelleRa.ProjectModel
 
                 var name = "Calendar ID: " + this.ID.ToString();
                 var cal = new MelleRa.GanttControls.HierarchicalModel.Calendar(ID, workingWeekDays, name);
-                var wwds = new List<WeekDay>();
+                var weekDayExceptions = new List<WeekDay>();
 
                 // Seven Undefined entries, one for each day of the week.
                 for (int i = 0; i < 7; i++)
                 {
-                    wwds.Add(WeekDay.Undefined);
+                    weekDayExceptions.Add(WeekDay.Undefined);
                 }
                 // Only base calendars build this. For other calendars it stays null, and Schedule
                 // is created from null.
-                this._calWithExceptions = new CalendarWithExceptions(cal, wwds, workingExceptions, nonWorkingExceptions);
+                this._calWithExceptions = new CalendarWithExceptions(cal, weekDayExceptions, workingExceptions, nonWorkingExceptions);
             }
         }
 
