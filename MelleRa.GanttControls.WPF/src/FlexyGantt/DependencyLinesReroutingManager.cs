@@ -435,18 +435,18 @@ namespace MelleRa.Windows.Controls.FlexyGantt
 
         private void ClearReroutedDepInfoFromCache(DepInfosListedByParent list, object rootItem, IFGDependencyInfo reroutedDepInfo)
         {
-            DepInfosInParent dpInfInParnt = list[rootItem];
-            if ((dpInfInParnt != null)
-                && dpInfInParnt.DepInfos.Contains(reroutedDepInfo))
+            DepInfosInParent depInfosInParent = list[rootItem];
+            if ((depInfosInParent != null)
+                && depInfosInParent.DepInfos.Contains(reroutedDepInfo))
             {
-                dpInfInParnt.DepInfos.Remove(reroutedDepInfo);
+                depInfosInParent.DepInfos.Remove(reroutedDepInfo);
                 DepListInfo.Remove(reroutedDepInfo);
 
                 // A parent entry is dropped once its last link is removed, so ContainsKey later
                 // reports false.
-                if (dpInfInParnt.DepInfos.Count == 0)
+                if (depInfosInParent.DepInfos.Count == 0)
                 {
-                    list.Remove(dpInfInParnt);
+                    list.Remove(depInfosInParent);
                 }
             }
         }

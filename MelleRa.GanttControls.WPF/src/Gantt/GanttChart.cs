@@ -1464,16 +1464,16 @@ namespace MelleRa.Windows.Controls.Gantt
                 // skip this block.
                 if (TimeScaleShiftLeftButton == null)
                 {
-                    List<RepeatButton> vrbs = new List<RepeatButton>();
-                    this.ScrollViewerElement.GetChildren<RepeatButton>(ref vrbs, false, true);
+                    List<RepeatButton> repeatButtons = new List<RepeatButton>();
+                    this.ScrollViewerElement.GetChildren<RepeatButton>(ref repeatButtons, false, true);
 
-                    foreach (var row in vrbs)
+                    foreach (var button in repeatButtons)
                     {
-                        if (row.Name == "TimeScaleShiftLeftPageButton")
-                            TimeScaleShiftLeftButton = row;
+                        if (button.Name == "TimeScaleShiftLeftPageButton")
+                            TimeScaleShiftLeftButton = button;
 
-                        if (row.Name == "TimeScaleShiftRightPageButton")
-                            TimeScaleShiftRightButton = row;
+                        if (button.Name == "TimeScaleShiftRightPageButton")
+                            TimeScaleShiftRightButton = button;
                     }
 
                     if (TimeScaleShiftLeftButton != null)

@@ -80,7 +80,7 @@ namespace MelleRa.Windows.Controls.Gantt.Utils
         /// <returns></returns>
         public static DataGridRow GetFirstVisibleDataGridRow(DataGrid grid)
         {
-            DataGridRowsPresenter scvh = Extensions.GetChild<DataGridRowsPresenter>(grid, true);
+            DataGridRowsPresenter rowsPresenter = Extensions.GetChild<DataGridRowsPresenter>(grid, true);
             if (grid.ItemsSource != null)
             {
                 var ie = grid.ItemsSource;
@@ -88,7 +88,7 @@ namespace MelleRa.Windows.Controls.Gantt.Utils
                 DataGridRow firstRow = null;
                 // Rows are compared by their position in ItemsSource rather than by visual order;
                 // this costs a scan of the source for every row.
-                foreach (DataGridRow row in scvh.Children)
+                foreach (DataGridRow row in rowsPresenter.Children)
                 {
                     var dataContextOfRow = row.DataContext;
                     int srno = 0;
