@@ -348,7 +348,7 @@ namespace MelleRa.GanttControls.HierarchicalModel
                     if (wDay.IsUndefined == false)
                     {
                         if (wDay.IsWorkingDay)
-                            wkDayExceptions += string.Format("{0} {1};", wDayString, string.Join(",", (wDay.WorkingTimes.Select(t => t.ToString()).ToArray() as string[])));
+                            wkDayExceptions += string.Format("{0} {1};", wDayString, string.Join(",", wDay.WorkingTimes.Select(t => t.ToString()).ToArray()));
                         else
                             wkDayExceptions += string.Format("{0} NWork;", wDayString);
                     }

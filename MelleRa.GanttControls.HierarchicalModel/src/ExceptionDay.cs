@@ -72,7 +72,7 @@ namespace MelleRa.GanttControls.HierarchicalModel
 
             if (TimePeriods.Count > 0)
             {
-                timePeriodsString += " TimePeriod " + string.Join(",", (TimePeriods.Select(t => t.ToString()).ToArray() as string[]));
+                timePeriodsString += " TimePeriod " + string.Join(",", TimePeriods.Select(t => t.ToString()).ToArray());
             }
 
             // Written as year-month-day without padding, e.g. 2024-3-5, which DateTime.Parse reads

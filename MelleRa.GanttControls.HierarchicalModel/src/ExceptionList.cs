@@ -37,7 +37,7 @@ namespace MelleRa.GanttControls.HierarchicalModel
         {
             string retString = string.Empty;
             if (this.Count > 0)
-                retString = string.Join(";", (this.Select(t => t.ToString()).ToArray() as string[]))+";";
+                retString = string.Join(";", this.Select(t => t.ToString()).ToArray())+";";
             return retString;
         }
 
