@@ -56,11 +56,11 @@ namespace Elvedex.SYRELIN.Application.Converters
                     ? model.Model.ComputeEffort(model, model.End).ConvertToFractialDays(start, shedule, true)
                     : endTimeSpan.ConvertToFractialDays(start, shedule, false);
             }
-            var motherfucker = values[4] as MelleRa.Windows.Controls.Gantt.Model.BaseActivity;
-            if (motherfucker != null)
+            var baseActivity = values[4] as MelleRa.Windows.Controls.Gantt.Model.BaseActivity;
+            if (baseActivity != null)
             {
                 durationInDays = fixedDuration
-                    ? motherfucker.Model.ComputeEffort(motherfucker, motherfucker.EndTime).ConvertToFractialDays(start, shedule, true)
+                    ? baseActivity.Model.ComputeEffort(baseActivity, baseActivity.EndTime).ConvertToFractialDays(start, shedule, true)
                     : endTimeSpan.ConvertToFractialDays(start, shedule, false);
             }
             // An activity of neither type gives an empty string.

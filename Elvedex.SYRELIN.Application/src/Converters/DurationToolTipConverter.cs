@@ -52,10 +52,10 @@ namespace Elvedex.SYRELIN.Application.Converters
                 durationInDays = endTimeSpan.ConvertToDayHourMinutesString(start, shedule, totalUsage, fixedDuration);
             }
 
-            var motherfucker = values[4] as MelleRa.Windows.Controls.Gantt.Model.BaseActivity;
-            if (motherfucker != null)
+            var baseActivity = values[4] as MelleRa.Windows.Controls.Gantt.Model.BaseActivity;
+            if (baseActivity != null)
             {
-                double totalUsage = motherfucker.GetResourceUsage();
+                double totalUsage = baseActivity.GetResourceUsage();
                 durationInDays = endTimeSpan.ConvertToDayHourMinutesString(start, shedule, totalUsage, fixedDuration);
             }         
             // An activity of neither known type gives an empty string.
