@@ -43,14 +43,14 @@ namespace Elvedex.SYRELIN.PilotIce.Importer
         {
             var viewModel = (MainViewModel)DataContext;
 
-            var dialog_1 = new OpenFileDialog
+            var exportFileDialog = new OpenFileDialog
             {
                 Title = Resource.SelectExportFile,
                 Filter = "SYRELIN | *.rpmx"
                 
             };
 
-            var result =   dialog_1.ShowDialog();
+            var result =   exportFileDialog.ShowDialog();
 
             // ShowDialog returns bool?, so both false and null count as a cancel.
             if (result != true)
@@ -58,7 +58,7 @@ namespace Elvedex.SYRELIN.PilotIce.Importer
                 return;
             }
 
-            var dialog_2 = new OpenFileDialog
+            var reportFileDialog = new OpenFileDialog
             {
                 Title = Resource.SelectLoodsmanConvertionReport,
                 InitialDirectory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), @"ASCON\Pilot-Converter\Logs"),
@@ -66,17 +66,17 @@ namespace Elvedex.SYRELIN.PilotIce.Importer
             };
 
 
-            var result_2 = dialog_2.ShowDialog();
+            var reportResult = reportFileDialog.ShowDialog();
 
-            if (result_2 != true)
+            if (reportResult != true)
             {
                 return;
             }
 
             // File names reach the view model only after both dialogs are confirmed, so cancelling
             // either one leaves it unchanged.
-            viewModel.ExportContainerFileName = dialog_1.FileName;
-            viewModel.ConvertReportFileName = dialog_2.FileName;
+            viewModel.ExportContainerFileName = exportFileDialog.FileName;
+            viewModel.ConvertReportFileName = reportFileDialog.FileName;
 
             _progressReporter = new SingleProgressReporter(Resource.ImportFromLoodsman, true);
             // GetActiveWindow returns the active window attached to the calling thread's message
