@@ -40,10 +40,10 @@ namespace Elvedex.SYRELIN.Application.Converters
             // units; any other assignments are dropped. Without assignments, nothing changes.
             if (LastKnownActivity.Assignments.Count > 0)
             {
-                var gr = LastKnownActivity.Assignments[0].Resource;
+                var resource = LastKnownActivity.Assignments[0].Resource;
 
                 LastKnownActivity.Assignments.Clear();
-                LastKnownActivity.Assignments.Add(new ResourceAssignment(gr, newValue));
+                LastKnownActivity.Assignments.Add(new ResourceAssignment(resource, newValue));
             }
 
             return LastKnownActivity;
