@@ -64,10 +64,10 @@ namespace Elvedex.SYRELIN.Application.Dialogs
 
         private void ProjectStructureToProjectChecking()
         {
-            var q = new ProjectToProjectStructureConverter();
+            var converter = new ProjectToProjectStructureConverter();
             // The title comes from the converter, given the project title as the value and the
             // structure title as the parameter.
-            Title = (string)q.Convert(Ru.SYRELIN.Localization.Properties.Resources.ProjectTitle, typeof(string), Ru.SYRELIN.Localization.Properties.Resources.ProjectStructureTitle, null);
+            Title = (string)converter.Convert(Ru.SYRELIN.Localization.Properties.Resources.ProjectTitle, typeof(string), Ru.SYRELIN.Localization.Properties.Resources.ProjectStructureTitle, null);
         }
 
         void OnSelectProject(object sender, ExecutedRoutedEventArgs e)
