@@ -401,17 +401,15 @@ namespace Elvedex.SYRELIN.Application.View {
 
     private void OnPlanStateChanged(object sender, EventArgs args) {
       if (gantt.GanttModel.AllActivities == null) return;
-      // "enabled" here actually holds the read-only flag: it is true when the base is not
-      // editable.
-      var enabled = !ViewModel.IsEditableBase;
+      var isReadOnly = !ViewModel.IsEditableBase;
       foreach (var item in gantt.GanttModel.AllActivities.ToList()) {
 
         var work = item.GetDataSource();
         // Rows made read-only by a subplan keep that state whatever the plan state.
         if (work.IsReadOnlyFromSubplan)
           continue;
-        item.IsReadOnly = enabled;
-        work.IsReadOnly = enabled;
+        item.IsReadOnly = isReadOnly;
+        work.IsReadOnly = isReadOnly;
       }
     }
 
