@@ -90,7 +90,7 @@ namespace Elvedex.SYRELIN.Application.View {
       WorkChatTabItem.IsSelected = true;
     }
 
-    private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e1)
+    private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
     {
       // DataContext also changes to null on dispose, and nothing must be wired then.
       if (ViewModel == null) return;
@@ -123,16 +123,16 @@ namespace Elvedex.SYRELIN.Application.View {
       {
         object color = ColorConverter.ConvertFromString("#0072C6");
         if (color is Color) {
-          Color ans = (Color)color;
-          Telerik.Windows.Controls.Windows8Palette.Palette.StrongColor = ans;
+          Color strongColor = (Color)color;
+          Telerik.Windows.Controls.Windows8Palette.Palette.StrongColor = strongColor;
         }
       }
 
       {
         object color = ColorConverter.ConvertFromString("#C9CACA");
         if (color is Color) {
-          Color ans = (Color)color;
-          Telerik.Windows.Controls.Windows8Palette.Palette.AccentColor = ans;
+          Color accentColor = (Color)color;
+          Telerik.Windows.Controls.Windows8Palette.Palette.AccentColor = accentColor;
         }
       }
     }
@@ -1125,11 +1125,11 @@ namespace Elvedex.SYRELIN.Application.View {
       try {
         UndoRedoManager.UndoRedoManager.Instance().IgnorePush = true;
         // Top-level items have no Parent, so their siblings are the project activity's children.
-        var item = movedItem.Parent?.ChildActivities ?? ViewModel.GanttModel.ProjectActivity.ChildActivities;
-        int index = item.IndexOf(movedItem);
+        var siblings = movedItem.Parent?.ChildActivities ?? ViewModel.GanttModel.ProjectActivity.ChildActivities;
+        int index = siblings.IndexOf(movedItem);
         // The last child cannot move further down. With three children the last index is 2, and 2
         // >= 3 - 1 returns.
-        if (index >= item.Count - 1)
+        if (index >= siblings.Count - 1)
           return;
         ViewModel.MoveRows(movedItem, movedItem.Parent, index + 1);
         gantt.SelectedItem = movedItem;
