@@ -1604,13 +1604,13 @@ namespace Elvedex.SYRELIN.Application.View {
       var editableTextBlockStyle = gantt.Resources["EditableTextBlockStyle"];
       textBlock.SetValue(FrameworkElement.StyleProperty, editableTextBlockStyle);
 
-      var readonlyTextBox = new FrameworkElementFactory(typeof(TextBlock));
-      readonlyTextBox.SetBinding(TextBlock.TextProperty, doubleStringBinding);
+      var readOnlyTextBlock = new FrameworkElementFactory(typeof(TextBlock));
+      readOnlyTextBlock.SetBinding(TextBlock.TextProperty, doubleStringBinding);
       // The read-only text and the editable box show on opposite values of CanEditDoubleValue, so
       // exactly one is visible.
-      readonlyTextBox.SetBinding(VisibilityProperty, canNotEditBinding);
-      readonlyTextBox.SetValue(FrameworkElement.StyleProperty, editableTextBlockStyle);
-      readonlyTextBox.SetValue(FrameworkElement.MarginProperty, new Thickness(6, 1, 4, 0));
+      readOnlyTextBlock.SetBinding(VisibilityProperty, canNotEditBinding);
+      readOnlyTextBlock.SetValue(FrameworkElement.StyleProperty, editableTextBlockStyle);
+      readOnlyTextBlock.SetValue(FrameworkElement.MarginProperty, new Thickness(6, 1, 4, 0));
 
       var textBox = new FrameworkElementFactory(typeof(TextBox));
       textBox.SetBinding(FrameworkElement.TagProperty, doubleBinding);
@@ -1620,7 +1620,7 @@ namespace Elvedex.SYRELIN.Application.View {
       textBox.SetValue(FrameworkElement.MarginProperty, new Thickness(4, 1, 4, 0));
 
       visualElement.AppendChild(textBlock);
-      textBoxBoundElement.AppendChild(readonlyTextBox);
+      textBoxBoundElement.AppendChild(readOnlyTextBlock);
       textBoxBoundElement.AppendChild(textBox);
       
       column.CellTemplate.VisualTree = visualElement;
