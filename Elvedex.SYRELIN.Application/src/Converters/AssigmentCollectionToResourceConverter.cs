@@ -22,20 +22,20 @@ namespace Elvedex.SYRELIN.Application.Converters
             if (model != null)
             {
                 // An empty collection shows as no resource.
-                var assignment =  model.Count > 0 ? model[0].Resource : null;
+                var resource =  model.Count > 0 ? model[0].Resource : null;
 
                 _lastKnownResourcesCollection = model;
-                return assignment;
+                return resource;
             }
             else
             {
-                var assignment1 = value as MelleRa.Windows.Controls.Gantt.Model.ResourceAssignmentCollection;
-                if (assignment1 != null)
+                var assignments = value as MelleRa.Windows.Controls.Gantt.Model.ResourceAssignmentCollection;
+                if (assignments != null)
                 {
-                    var assignment2 = assignment1.Count > 0 ? assignment1[0].Resource : null;
+                    var resource = assignments.Count > 0 ? assignments[0].Resource : null;
 
-                    _lastKnownResourcesCollection = assignment1;
-                    return assignment2;
+                    _lastKnownResourcesCollection = assignments;
+                    return resource;
                 }
                 else return null;
             }
@@ -67,16 +67,16 @@ namespace Elvedex.SYRELIN.Application.Converters
                 collection.Clear();
                 collection.Add(new MelleRa.Windows.Controls.Gantt.Model.ResourceAssignment(resource, units));
             }
-            var collection1 = _lastKnownResourcesCollection as MelleRa.Windows.Controls.Gantt.Model.ResourceAssignmentCollection;
+            var assignments = _lastKnownResourcesCollection as MelleRa.Windows.Controls.Gantt.Model.ResourceAssignmentCollection;
 
-            if (collection1 != null)
+            if (assignments != null)
             {
-                if (collection1.Count > 0)
+                if (assignments.Count > 0)
                 {
-                    units = collection1[0].AllocationUnits;
+                    units = assignments[0].AllocationUnits;
                 }
-                collection1.Clear();
-                collection1.Add(new MelleRa.Windows.Controls.Gantt.Model.ResourceAssignment(resource, units));
+                assignments.Clear();
+                assignments.Add(new MelleRa.Windows.Controls.Gantt.Model.ResourceAssignment(resource, units));
             }
             return _lastKnownResourcesCollection;
         }

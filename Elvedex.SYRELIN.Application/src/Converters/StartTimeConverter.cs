@@ -30,11 +30,11 @@ namespace Elvedex.SYRELIN.Application.Converters
                     _lastActivity = activity;
                     return result;
                 }
-                var activity2 = value as BaseActivity;
-                if (activity2 != null)
+                var baseActivity = value as BaseActivity;
+                if (baseActivity != null)
                 {
-                    var result = activity2.ConstraintedStartTime;
-                    _lastActivity = activity2;
+                    var result = baseActivity.ConstraintedStartTime;
+                    _lastActivity = baseActivity;
                     return result;
                 }
                 // Values that are neither activity type show DateTime.MinValue and leave the
@@ -70,10 +70,10 @@ namespace Elvedex.SYRELIN.Application.Converters
                 {
                     activity.ConstraintedStart = date;
                 }
-                var activity2 = _lastActivity as BaseActivity;
-                if (activity2 != null)
+                var baseActivity = _lastActivity as BaseActivity;
+                if (baseActivity != null)
                 {
-                    activity2.ConstraintedStartTime = date;
+                    baseActivity.ConstraintedStartTime = date;
                 }
 
                 return _lastActivity;
