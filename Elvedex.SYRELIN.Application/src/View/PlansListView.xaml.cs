@@ -337,7 +337,7 @@ namespace Elvedex.SYRELIN.Application.View
 			return Helper.LaunchDialog(dialog) == true;
 		}
 
-		private void OnNeedSelectPlans(object o1, EventArg<IList<ShortPlanViewModel>> args1)
+		private void OnNeedSelectPlans(object o, EventArg<IList<ShortPlanViewModel>> args)
 		{
 			if (fxGantt?.FlexyTable == null) return;
 			
@@ -348,7 +348,7 @@ namespace Elvedex.SYRELIN.Application.View
 			{
 				fxGantt.FlexyTable.SelectedItems.Clear();
 				// An empty request only clears the selection and skips the scroll restore.
-				if (args1.Data.Count == 0)
+				if (args.Data.Count == 0)
 				{
 					fxGantt.FlexyTable.LayoutUpdated -= flexyTableOnLayoutUpdated;
 					return;
@@ -369,7 +369,7 @@ namespace Elvedex.SYRELIN.Application.View
 				foreach (FlexyNodeData item in fxGantt.FlexyTable.Items)
 				{
 					ShortPlanViewModel model = item.Data as ShortPlanViewModel;
-					if (model != null && args1.Data.Contains(model))
+					if (model != null && args.Data.Contains(model))
 					{
 						fxGantt.FlexyTable.SelectedItems.Add(item);
 						if (!first)
