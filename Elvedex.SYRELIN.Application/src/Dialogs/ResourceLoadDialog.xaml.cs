@@ -110,7 +110,7 @@ namespace Elvedex.SYRELIN.Application.Dialogs
 
             // An empty path binds WorkDay to the row's data object itself, so the tooltip shows
             // that row's daily load.
-            Binding b1 = new Binding
+            Binding workDayBinding = new Binding
             {
                 Source = grid.DataContext,
                 Path = new PropertyPath(string.Empty),
@@ -118,7 +118,7 @@ namespace Elvedex.SYRELIN.Application.Dialogs
                 UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged
             };
 
-            BindingOperations.SetBinding(toolTip, ResourceLoadToolTip.WorkDayProperty, b1);
+            BindingOperations.SetBinding(toolTip, ResourceLoadToolTip.WorkDayProperty, workDayBinding);
 
             _popupTimer.Start();
         }
