@@ -1516,7 +1516,7 @@ namespace Elvedex.SYRELIN.Application.View {
       gantt.RenderUiElement();      
     }
 
-    private ColumnDefinition GenerateCustomColumn(PlanCustomFieldViewModel planCustomField, double width = 100)
+    private ColumnDefinition GenerateCustomColumn(PlanCustomFieldViewModel planCustomField, double width = TelerikExtentions.DefaultColumnWidth)
     {
       // Cells bind through the field Guid into the work's custom-field dictionary.
       var dataContext = $"DataSource.CustomFieldsDictionary[{planCustomField.Guid}]";
@@ -1545,7 +1545,7 @@ namespace Elvedex.SYRELIN.Application.View {
       return column;      
     }
 
-    private ColumnDefinition CreateCustomColumn(PlanCustomFieldViewModel planCustomField, double width = 100) {
+    private ColumnDefinition CreateCustomColumn(PlanCustomFieldViewModel planCustomField, double width = TelerikExtentions.DefaultColumnWidth) {
       var dictionary = new ResourceDictionary();
       dictionary.Source = new Uri("pack://application:,,,/Elvedex.SYRELIN.Application;component/Styles/CustomFieldTemplates.xaml", UriKind.RelativeOrAbsolute);
       string visualTreeKey, editTemplateKey;
