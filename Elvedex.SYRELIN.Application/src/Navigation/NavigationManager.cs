@@ -299,12 +299,12 @@ namespace Elvedex.SYRELIN.Application.Navigation
             // Activities of the page being left are cancelled before the new view is built, so
             // they cannot keep writing into a view model that is being replaced.
             await CancelCurrentActivitiesIfNeedsAsync(target); 
-            var obj = GetNavigateObject(target);
+            var page = GetNavigateObject(target);
 
             // A new completion source is created before Navigate, because Navigated can be raised
             // while Navigate is running and must complete this source, not the old one.
             _navigationCompleted = new TaskCompletionSource<Task>();
-            _navigationService.Navigate(obj);
+            _navigationService.Navigate(page);
             _currentPageViewModel = target;
             // The flag is read in OnNavigatedAsync; with asynchronous navigation it is set in
             // time, and a Navigated raised inside Navigate would not see it.
