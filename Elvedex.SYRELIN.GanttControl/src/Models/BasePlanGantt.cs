@@ -1207,10 +1207,10 @@ namespace Elvedex.SYRELIN.GanttControl.Models
             if (!model.CanShiftInProgressTasks && activity.Progress > 0)
                 return false;
             var args = new EnforceDependencyConstraintsEventArgs(activity);
-            var unremarkable = model as BasePlanGantt;
-            if (unremarkable == null)
+            var gantt = model as BasePlanGantt;
+            if (gantt == null)
                 return true;
-            unremarkable.OnShouldEnforceDependencyConstraints(args);
+            gantt.OnShouldEnforceDependencyConstraints(args);
             return args.Enforce;
         }
 
