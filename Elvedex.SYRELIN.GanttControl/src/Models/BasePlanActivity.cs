@@ -2329,8 +2329,7 @@ namespace Elvedex.SYRELIN.GanttControl.Models
             get { return End; }
             set
             {
-                var endInndex = End;
-                if (endInndex.Date == value)
+                if (End.Date == value)
                 {
                     return;
                 }
