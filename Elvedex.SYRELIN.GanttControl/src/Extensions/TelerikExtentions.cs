@@ -376,9 +376,9 @@ namespace Elvedex.SYRELIN.GanttControl.Extensions
         /// </summary>
         public static ColumnHeaderContainer GetColumnHeaderByGuid(this RadGanttView gantt, Guid guid, bool isLoading)
         {
-            var firstOrDefault = gantt.Columns?.FirstOrDefault(c => c.GetColumnGuid() == guid);
+            var column = gantt.Columns?.FirstOrDefault(c => c.GetColumnGuid() == guid);
 
-            return firstOrDefault != null ? gantt.GetHeaderContainer(firstOrDefault, isLoading) : null;
+            return column != null ? gantt.GetHeaderContainer(column, isLoading) : null;
         }
         
         /// <summary>
@@ -589,23 +589,23 @@ namespace Elvedex.SYRELIN.GanttControl.Extensions
 
         private static ColumnHeaderContainer GetHeaderContainer(this RadGanttView gantt, ColumnDefinitionBase column, bool isLoading, int counter = 0)
         {
-            var obj = column.Header as string;
-            if (obj != null)
+            var headerText = column.Header as string;
+            if (headerText != null)
             {
                 // A column whose header is an empty string is never matched to a container, so its
                 // width is read from and written to the definition only.
-                if (string.Equals(obj, string.Empty))
+                if (string.Equals(headerText, string.Empty))
                 {
                     return null;
                 }
             }
 
-            var firstOrDefault = !column.IsFrozenColumn
+            var headerContainer = !column.IsFrozenColumn
                 ? gantt.GanttColumnHeaders()?.ChildrenOfType<ColumnHeaderContainer>()?.FirstOrDefault(c => object.Equals((c.DataItem as HierarchicalItem)?.SourceItem, column))
                 : gantt.FrozenGanttColumnHeaders()?.ChildrenOfType<ColumnHeaderContainer>()?.FirstOrDefault(c => object.Equals((c.DataItem as HierarchicalItem)?.SourceItem, column));
-            if (firstOrDefault != null)
+            if (headerContainer != null)
             {
-                return firstOrDefault;
+                return headerContainer;
             }
 
             // During loading no scrolling is attempted; a header that is not yet realized returns
