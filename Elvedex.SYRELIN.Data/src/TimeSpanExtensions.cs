@@ -14,17 +14,17 @@ namespace Elvedex.SYRELIN.Data
 		public static readonly double SyrelinDurationAccurancy = 0.01;
 
 		/// <summary>
-		/// With b true whole calendar days are shown and hours are dropped; otherwise total hours
+		/// With inCalendarDays true whole calendar days are shown and hours are dropped; otherwise total hours
 		/// are split into workdays of workHours each, e.g. 21 hours at 8 gives "2 days 5 hours".
 		/// workHours of zero throws DivideByZeroException.
 		/// </summary>
-		public static string Format(this TimeSpan eff, bool b, int workHours)
+		public static string Format(this TimeSpan eff, bool inCalendarDays, int workHours)
 		{
 			var days = Ru.SYRELIN.Localization.Properties.Resources.Days;
 			var hours = Ru.SYRELIN.Localization.Properties.Resources.Hour;
 
-			int intValue = b ? (int) eff.TotalDays : ((int) eff.TotalHours)/workHours;
-			int intHour = b ? 0 : ((int) eff.TotalHours)%workHours;
+			int intValue = inCalendarDays ? (int) eff.TotalDays : ((int) eff.TotalHours)/workHours;
+			int intHour = inCalendarDays ? 0 : ((int) eff.TotalHours)%workHours;
 
 			// Picks the plural form from the last two digits: 11 to 19 take the many form, an
 			// ending of 1 takes the singular, endings 2 to 4 take the few form, e.g. 21 is
