@@ -210,13 +210,13 @@ namespace Elvedex.SYRELIN.Data
 			double hundValue = days%100;
 			// Any fractional part of at least one hundredth takes the few form, so 1.5 days reads
 			// with that form rather than singular.
-			string pdn = Math.Abs(days*100%100) >= 1 ? Ru.SYRELIN.Localization.Properties.Resources.Day2 :
+			string dayWord = Math.Abs(days*100%100) >= 1 ? Ru.SYRELIN.Localization.Properties.Resources.Day2 :
 				hundValue > 10 && hundValue < 20 ? Ru.SYRELIN.Localization.Properties.Resources.Days :
 				tenValue == 1 ? Ru.SYRELIN.Localization.Properties.Resources.Day :
 				tenValue > 1 && tenValue < 5 ? Ru.SYRELIN.Localization.Properties.Resources.Day2 : Ru.SYRELIN.Localization.Properties.Resources.Days;
 
 		    // Shows up to two decimals, e.g. 2.25 days and 3 days.
-		    return String.Format("{0:0.##} {1}", days, pdn);
+		    return String.Format("{0:0.##} {1}", days, dayWord);
 		}
 
 		public static string ConvertToDayHourMinutesString(this TimeSpan duration, DateTime startTime, WorkShedule schedule, double resourceUsage, bool isParent)
