@@ -512,7 +512,7 @@ namespace Elvedex.SYRELIN.Data
 
         private static XElement GetNewUserRightsPlan(IEnumerable<XElement> elements)
         {
-            var list = new XElement("urps");
+            var userRightsPlan = new XElement("urps");
             foreach (var element in elements)
             {
                 var userRight = new XElement("urp");
@@ -532,10 +532,10 @@ namespace Elvedex.SYRELIN.Data
                 // ma
                 userRight.SetAttributeValue("ma", GetAccess(element.Element("MaxAccess").Value));
 
-                list.Add(userRight);
+                userRightsPlan.Add(userRight);
             }
 
-            return list;
+            return userRightsPlan;
         }
 
         private static int GetAccess(String value)
