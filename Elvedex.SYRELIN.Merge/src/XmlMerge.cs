@@ -551,12 +551,12 @@ namespace Elvedex.SYRELIN.Merge
             IEnumerable<XElement> baseplans = serverBPs.Elements();
             foreach (ElementValueChanged element in _delete)
             {
-                XElement fc = baseplans.FindByGuid(element.Guid);
-                if (fc == null)
+                XElement foundClient = baseplans.FindByGuid(element.Guid);
+                if (foundClient == null)
                 {
                     continue;
                 }
-                fc.Remove();
+                foundClient.Remove();
             }
             foreach (InsertElement element in _insert)
             {
@@ -621,8 +621,8 @@ namespace Elvedex.SYRELIN.Merge
                     if (source == null) continue;
                     // The guid is read back from the server element so that the descendant walk
                     // starts from the server's own record.
-                    string parentSortId = source.GetGuid();
-                    List<XElement> workWithChild = GetWorkWithChild(serverWorks, parentSortId);
+                    string taskGuid = source.GetGuid();
+                    List<XElement> workWithChild = GetWorkWithChild(serverWorks, taskGuid);
                     foreach (XElement element in workWithChild)
                     {
                         element.Remove();
