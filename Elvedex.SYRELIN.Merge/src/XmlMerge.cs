@@ -199,12 +199,12 @@ namespace Elvedex.SYRELIN.Merge
 
         #endregion
 
-        #region qwe
+        #region Изменения календаря
 
         private bool _isCalendarChanges = false;
 
         #endregion
-        #region qwe
+        #region Изменения базовых планов
         private bool _isBaseplanChanges;
         #endregion
 
