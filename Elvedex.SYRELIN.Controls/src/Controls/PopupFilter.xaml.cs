@@ -61,8 +61,7 @@ namespace Elvedex.SYRELIN.Controls.Controls
                     var item = (CheckBox) root.Items[i];
                     if (item.IsChecked == true)
                     {
-                        var tmpStr = item.Content.ToString();
-                        FiltredList.Add(tmpStr);
+                        FiltredList.Add(item.Content.ToString());
                     }
                 }
             }
