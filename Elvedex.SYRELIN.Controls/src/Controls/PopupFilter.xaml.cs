@@ -99,18 +99,18 @@ namespace Elvedex.SYRELIN.Controls.Controls
                 // если все отмечены к при выборе 1 - все отметить
                 if (checkBox.IsChecked == true)
                 {
-                    bool AllFlag = true;
+                    bool allChecked = true;
                     for (int i = 1; i < root.Items.Count; i++)
                     {
                         // Only an explicit false stops the scan; a box in the null (indeterminate)
                         // state counts as ticked here.
                         if (((CheckBox)root.Items[i]).IsChecked == false)
                         {
-                            AllFlag = false;
+                            allChecked = false;
                             break;
                         }
                     }
-                    (root.Items[0] as CheckBox).IsChecked = AllFlag;
+                    (root.Items[0] as CheckBox).IsChecked = allChecked;
                 }
                 else
                 {
