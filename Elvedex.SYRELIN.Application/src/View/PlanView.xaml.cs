@@ -90,7 +90,7 @@ namespace Elvedex.SYRELIN.Application.View {
       WorkChatTabItem.IsSelected = true;
     }
 
-    private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e1)
+    private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
     {
       // DataContext also changes to null on dispose, and nothing must be wired then.
       if (ViewModel == null) return;
@@ -123,16 +123,16 @@ namespace Elvedex.SYRELIN.Application.View {
       {
         object color = ColorConverter.ConvertFromString("#0072C6");
         if (color is Color) {
-          Color ans = (Color)color;
-          Telerik.Windows.Controls.Windows8Palette.Palette.StrongColor = ans;
+          Color strongColor = (Color)color;
+          Telerik.Windows.Controls.Windows8Palette.Palette.StrongColor = strongColor;
         }
       }
 
       {
         object color = ColorConverter.ConvertFromString("#C9CACA");
         if (color is Color) {
-          Color ans = (Color)color;
-          Telerik.Windows.Controls.Windows8Palette.Palette.AccentColor = ans;
+          Color accentColor = (Color)color;
+          Telerik.Windows.Controls.Windows8Palette.Palette.AccentColor = accentColor;
         }
       }
     }
@@ -401,17 +401,15 @@ namespace Elvedex.SYRELIN.Application.View {
 
     private void OnPlanStateChanged(object sender, EventArgs args) {
       if (gantt.GanttModel.AllActivities == null) return;
-      // "enabled" here actually holds the read-only flag: it is true when the base is not
-      // editable.
-      var enabled = !ViewModel.IsEditableBase;
+      var isReadOnly = !ViewModel.IsEditableBase;
       foreach (var item in gantt.GanttModel.AllActivities.ToList()) {
 
         var work = item.GetDataSource();
         // Rows made read-only by a subplan keep that state whatever the plan state.
         if (work.IsReadOnlyFromSubplan)
           continue;
-        item.IsReadOnly = enabled;
-        work.IsReadOnly = enabled;
+        item.IsReadOnly = isReadOnly;
+        work.IsReadOnly = isReadOnly;
       }
     }
 
@@ -1127,11 +1125,11 @@ namespace Elvedex.SYRELIN.Application.View {
       try {
         UndoRedoManager.UndoRedoManager.Instance().IgnorePush = true;
         // Top-level items have no Parent, so their siblings are the project activity's children.
-        var item = movedItem.Parent?.ChildActivities ?? ViewModel.GanttModel.ProjectActivity.ChildActivities;
-        int index = item.IndexOf(movedItem);
+        var siblings = movedItem.Parent?.ChildActivities ?? ViewModel.GanttModel.ProjectActivity.ChildActivities;
+        int index = siblings.IndexOf(movedItem);
         // The last child cannot move further down. With three children the last index is 2, and 2
         // >= 3 - 1 returns.
-        if (index >= item.Count - 1)
+        if (index >= siblings.Count - 1)
           return;
         ViewModel.MoveRows(movedItem, movedItem.Parent, index + 1);
         gantt.SelectedItem = movedItem;
@@ -1518,7 +1516,7 @@ namespace Elvedex.SYRELIN.Application.View {
       gantt.RenderUiElement();      
     }
 
-    private ColumnDefinition GenerateCustomColumn(PlanCustomFieldViewModel planCustomField, double width = 100)
+    private ColumnDefinition GenerateCustomColumn(PlanCustomFieldViewModel planCustomField, double width = TelerikExtentions.DefaultColumnWidth)
     {
       // Cells bind through the field Guid into the work's custom-field dictionary.
       var dataContext = $"DataSource.CustomFieldsDictionary[{planCustomField.Guid}]";
@@ -1547,7 +1545,7 @@ namespace Elvedex.SYRELIN.Application.View {
       return column;      
     }
 
-    private ColumnDefinition CreateCustomColumn(PlanCustomFieldViewModel planCustomField, double width = 100) {
+    private ColumnDefinition CreateCustomColumn(PlanCustomFieldViewModel planCustomField, double width = TelerikExtentions.DefaultColumnWidth) {
       var dictionary = new ResourceDictionary();
       dictionary.Source = new Uri("pack://application:,,,/Elvedex.SYRELIN.Application;component/Styles/CustomFieldTemplates.xaml", UriKind.RelativeOrAbsolute);
       string visualTreeKey, editTemplateKey;
@@ -1606,13 +1604,13 @@ namespace Elvedex.SYRELIN.Application.View {
       var editableTextBlockStyle = gantt.Resources["EditableTextBlockStyle"];
       textBlock.SetValue(FrameworkElement.StyleProperty, editableTextBlockStyle);
 
-      var readonlyTextBox = new FrameworkElementFactory(typeof(TextBlock));
-      readonlyTextBox.SetBinding(TextBlock.TextProperty, doubleStringBinding);
+      var readOnlyTextBlock = new FrameworkElementFactory(typeof(TextBlock));
+      readOnlyTextBlock.SetBinding(TextBlock.TextProperty, doubleStringBinding);
       // The read-only text and the editable box show on opposite values of CanEditDoubleValue, so
       // exactly one is visible.
-      readonlyTextBox.SetBinding(VisibilityProperty, canNotEditBinding);
-      readonlyTextBox.SetValue(FrameworkElement.StyleProperty, editableTextBlockStyle);
-      readonlyTextBox.SetValue(FrameworkElement.MarginProperty, new Thickness(6, 1, 4, 0));
+      readOnlyTextBlock.SetBinding(VisibilityProperty, canNotEditBinding);
+      readOnlyTextBlock.SetValue(FrameworkElement.StyleProperty, editableTextBlockStyle);
+      readOnlyTextBlock.SetValue(FrameworkElement.MarginProperty, new Thickness(6, 1, 4, 0));
 
       var textBox = new FrameworkElementFactory(typeof(TextBox));
       textBox.SetBinding(FrameworkElement.TagProperty, doubleBinding);
@@ -1622,7 +1620,7 @@ namespace Elvedex.SYRELIN.Application.View {
       textBox.SetValue(FrameworkElement.MarginProperty, new Thickness(4, 1, 4, 0));
 
       visualElement.AppendChild(textBlock);
-      textBoxBoundElement.AppendChild(readonlyTextBox);
+      textBoxBoundElement.AppendChild(readOnlyTextBlock);
       textBoxBoundElement.AppendChild(textBox);
       
       column.CellTemplate.VisualTree = visualElement;

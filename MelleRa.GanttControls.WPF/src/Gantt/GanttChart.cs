@@ -1464,16 +1464,16 @@ namespace MelleRa.Windows.Controls.Gantt
                 // skip this block.
                 if (TimeScaleShiftLeftButton == null)
                 {
-                    List<RepeatButton> vrbs = new List<RepeatButton>();
-                    this.ScrollViewerElement.GetChildren<RepeatButton>(ref vrbs, false, true);
+                    List<RepeatButton> repeatButtons = new List<RepeatButton>();
+                    this.ScrollViewerElement.GetChildren<RepeatButton>(ref repeatButtons, false, true);
 
-                    foreach (var row in vrbs)
+                    foreach (var button in repeatButtons)
                     {
-                        if (row.Name == "TimeScaleShiftLeftPageButton")
-                            TimeScaleShiftLeftButton = row;
+                        if (button.Name == "TimeScaleShiftLeftPageButton")
+                            TimeScaleShiftLeftButton = button;
 
-                        if (row.Name == "TimeScaleShiftRightPageButton")
-                            TimeScaleShiftRightButton = row;
+                        if (button.Name == "TimeScaleShiftRightPageButton")
+                            TimeScaleShiftRightButton = button;
                     }
 
                     if (TimeScaleShiftLeftButton != null)
@@ -1971,7 +1971,7 @@ namespace MelleRa.Windows.Controls.Gantt
                 // e.Delta is an int, so the division by 120 is done in whole numbers first. Each
                 // full notch of 120 moves the view by 100 px, a delta of -240 scrolls 200 px
                 // right, and any delta smaller than 120 in size scrolls nothing.
-                xOff += ((-1 * e.Delta) / 120 * 100);
+                xOff += ((-1 * e.Delta) / Mouse.MouseWheelDeltaForOneLine * 100);
                 ScrollViewerElement.ScrollToHorizontalOffset(xOff);
                 e.Handled = true;
             }
