@@ -124,11 +124,12 @@ namespace Elvedex.SYRELIN.Data.Models.Permissions
 
         /// <summary>
         /// Only the custom field collections are replaced; the rest of the plan is left as is.
+        /// Keyed on edit rights, as the finance import is.
         /// </summary>
         public static SerializablePlan SetCustomFieldPermissionForImport(CustomFieldsPermission permission,
             SerializablePlan plan)
         {
-            if (permission.CanReadCustomFields)
+            if (permission.CanEditCustomFields)
                 return plan;
 
             plan.CustomFieldDescriptions = new List<PlanCustomField>();
