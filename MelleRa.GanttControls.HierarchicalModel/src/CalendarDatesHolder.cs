@@ -301,19 +301,28 @@ namespace MelleRa.GanttControls.HierarchicalModel
 
         public List<TimePeriod> GetEffort(DateTime startDate, TimeSpan duration, bool forward)
         {
+            // Backward, the span before startDate is read forward from its far end, and its
+            // periods are given nearest first, as the backward resolver gives them.
+            if (!forward)
+            {
+                var periods = GetEffort(startDate - duration, duration, true);
+                periods.Reverse();
+                return periods;
+            }
+
             var endTime = startDate + (forward ? duration : -duration);
             double endDateEffort = GetEffortFromCalendar(endTime.Date);
             double startDateEffort = GetEffortFromCalendar(startDate.Date);
 
-            // A non-working start is always moved forward, whatever the direction.
+            // A non-working start is moved forward.
             if (startDateEffort <= 0)
             {
                 startDate = ShiftDateToWorkingDay(startDate);
                 startDateEffort = GetEffortFromCalendar(startDate.Date);
             }
 
-            // Backward requests, zero durations and starts shifted past the end all land here and
-            // get a single zero-length period.
+            // Zero durations and starts shifted past the end land here and get a single
+            // zero-length period.
             if (endTime <= startDate)
             {
                 return GetResolvedInterval(startDate, startDate, forward);

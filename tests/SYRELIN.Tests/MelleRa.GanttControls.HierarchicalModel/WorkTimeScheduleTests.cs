@@ -154,5 +154,32 @@ namespace SYRELIN.Tests.HierarchicalModel
             Assert.Equal("Shift: short", calendar.WorkingDayExceptions[new DateTime(2024, 3, 9)].Name);
             Assert.Equal(new DateTime(2024, 3, 12, 12, 0, 0), schedule.GetEnd(FridayNoon, TimeSpan.FromHours(12)));
         }
+
+        [Fact]
+        public void ExceptionMovedOrReplacedByTheSameDateKeepsItsKey()
+        {
+            var holidays = new ExceptionList
+            {
+                new ExceptionDay("A", new DateTime(2024, 3, 8)),
+                new ExceptionDay("B", new DateTime(2024, 3, 11))
+            };
+
+            holidays.Move(0, 1);
+            holidays[0] = new ExceptionDay("C", new DateTime(2024, 3, 11));
+
+            Assert.Equal("C", holidays[new DateTime(2024, 3, 11)].Name);
+            Assert.Equal("A", holidays[new DateTime(2024, 3, 8)].Name);
+        }
+
+        [Fact]
+        public void BackwardSearchWithinALimitFindsTheHoursBeforeTheStart()
+        {
+            // Wednesday noon back to Tuesday 08:00: Tuesday's 8 h and Wednesday morning's 4 h.
+            var periods = WorkTimeSchedule.Schedule8X5.ConvertToPreviousWorkingTimeIntervals(
+                new DateTime(2024, 3, 13, 12, 0, 0), TimeSpan.FromHours(100), null, TimeSpan.FromHours(28));
+
+            Assert.Equal(TimeSpan.FromHours(12), new TimePeriodCollection(periods).Duration);
+            Assert.Equal(new DateTime(2024, 3, 13, 12, 0, 0), periods[0].End);
+        }
     }
 }

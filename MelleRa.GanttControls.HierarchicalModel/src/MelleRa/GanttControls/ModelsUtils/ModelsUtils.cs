@@ -78,11 +78,18 @@ namespace MelleRa.GanttControls.ModelsUtils
 
         /// <summary>
         /// Updates the index before raising the event, so handlers already see it current. A
-        /// replace carries both new and old items: the new key is added first, so replacing an item
-        /// with one of the same key throws as a duplicate.
+        /// replace or a move carries both new and old items: the old keys are removed first, so
+        /// replacing an item with one of the same key, or moving an item, keeps its key.
         /// </summary>
         protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
         {
+            if (e.OldItems != null)
+            {
+                foreach (T2 t2 in e.OldItems)
+                {
+                    dict.Remove(GetKeyFromValue(t2));
+                }
+            }
             if (e.NewItems != null)
             {
                 foreach (T2 t2 in e.NewItems)
@@ -97,13 +104,6 @@ namespace MelleRa.GanttControls.ModelsUtils
                     }
 
                     dict.Add(key, t2);
-                }
-            }
-            if (e.OldItems != null)
-            {
-                foreach (T2 t2 in e.OldItems)
-                {
-                    dict.Remove(GetKeyFromValue(t2));
                 }
             }
             // Clear raises Reset with no OldItems, so the index must be emptied here.
