@@ -33,6 +33,15 @@ namespace MelleRa.Windows.Controls.Gantt.Utils
 
         protected override void OnCollectionChanged(System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {   
+            // Old keys go first, so a move, or a replace by an item of the same key, keeps its key.
+            if (e.OldItems != null)
+            {
+                foreach (T2 oldExp in e.OldItems)
+                {
+                    dict.Remove(GetKeyFromValue(oldExp));
+                }
+            }
+
             if (e.NewItems != null)
             {
                 foreach (T2 newExp in e.NewItems)
@@ -47,14 +56,6 @@ namespace MelleRa.Windows.Controls.Gantt.Utils
                     }
 
                     dict.Add(key, newExp);
-                }
-            }
-
-            if (e.OldItems != null)
-            {
-                foreach (T2 oldExp in e.OldItems)
-                {
-                    dict.Remove(GetKeyFromValue(oldExp));
                 }
             }
 
