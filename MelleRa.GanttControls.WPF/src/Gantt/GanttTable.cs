@@ -275,9 +275,10 @@ namespace MelleRa.Windows.Controls.Gantt
                         {
                             (e.EditingElement.Tag as CellChangeInfo).Tag = activity.PreferredStartTime;
                         }
-                        // Both the start column and the end column write PreferredStartTime here;
-                        // the end-time picker's value is stored as the preferred start too.
-                        activity.PreferredStartTime = time; 
+                        // Only the start column writes PreferredStartTime; the end column's value
+                        // reaches EndTime through its binding.
+                        if (e.Column.Header.ToString() == StartTimeColumnHeaderText)
+                            activity.PreferredStartTime = time; 
                     }
                 }
             }
