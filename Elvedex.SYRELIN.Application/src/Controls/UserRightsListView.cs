@@ -71,9 +71,10 @@ namespace Elvedex.SYRELIN.Application.Controls
         private static void OnItemsSourceChange(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var list = (UserRightsListView)d;
-            // A null source is ignored, so the old ItemsSource stays in place.
+            // A null source is ignored, so the old ItemsSource stays in place. The items are the
+            // flattened tree, so a nested right picked in the grid can become SelectedItem.
             if (list.TreeItemsSource == null) return;
-            list.ItemsSource = list.TreeItemsSource;
+            list.ItemsSource = list.Rights;
         }
 
         public override void OnApplyTemplate()
