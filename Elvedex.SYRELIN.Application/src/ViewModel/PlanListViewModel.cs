@@ -335,11 +335,11 @@ namespace Elvedex.SYRELIN.Application.ViewModel
             InitCreatorFilterCommands();
             InitStatusFilterCommand();
             InitPeriodFilterCommands();
+            InitSearchCommand();
             // This must run after every Init*Command that adds to _updatingStates, because only
             // states already in the list get the CanChangeViewState wrap; a filter group added
             // after this call would stay enabled while the view state is locked.
             InitUpdatebaleStates();
-            InitSearchCommand();
             GenerateAddProjectCommands();
         }
 
