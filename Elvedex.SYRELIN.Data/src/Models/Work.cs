@@ -811,6 +811,9 @@ namespace Elvedex.SYRELIN.Data.Models
             // setter runs on the copy's own collection and not the shared one.
             res.Predecessors = new ObservableCollection<int>();
             res.PredecessorIndices = string.Empty;
+            // The copy gets a schedule of its own, so a resource given to it leaves the original's
+            // schedule alone.
+            res.Calendare = new WorkShedule { PlanShedule = Calendare.PlanShedule, Resource = Resource };
             if (AttachedDocuments != null)
             {
                 res.AttachedDocuments = new List<AttachedDocument>(AttachedDocuments);
