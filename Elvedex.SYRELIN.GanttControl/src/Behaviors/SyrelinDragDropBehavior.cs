@@ -18,7 +18,7 @@ namespace Elvedex.SYRELIN.GanttControl.Behaviors
 			if (draggedItem == null)
 				return false;
 
-			if (draggedItem.IsSummary || draggedItem.DataSource.IsReadOnly)
+			if (draggedItem.IsSummary || draggedItem.IsReadOnly || draggedItem.DataSource.IsReadOnly)
 				return false;
 
 			// Tasks whose start or end is locked for correction cannot be moved.

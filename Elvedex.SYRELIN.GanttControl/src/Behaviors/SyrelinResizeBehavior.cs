@@ -13,7 +13,7 @@ namespace Elvedex.SYRELIN.GanttControl.Behaviors
     {
         /// <summary>
         /// Refuses the drag when the base behavior refuses, when the item is not a
-        /// DataBoundPlanActivity, when it is a summary or its data source is read-only, or when the
+        /// DataBoundPlanActivity, when it is a summary, when it or its data source is read-only, or when the
         /// dragged end is blocked for correction.
         /// </summary>
         protected override bool CanStartResize(SchedulingResizeState state)
@@ -30,7 +30,7 @@ namespace Elvedex.SYRELIN.GanttControl.Behaviors
 
             // DataSource is read through dynamic, so a source without an IsReadOnly member throws
             // at run time instead of failing to compile.
-            if (resizedItem.IsSummary || ((dynamic)resizedItem.DataSource).IsReadOnly)
+            if (resizedItem.IsSummary || resizedItem.IsReadOnly || ((dynamic)resizedItem.DataSource).IsReadOnly)
             {
                 return false;
             }
