@@ -944,11 +944,10 @@ namespace Elvedex.SYRELIN.GanttControl.Models
                 RemoveDependenciesLeadingTo(item, newParent);
             _dependencyCache = null;
 
-            if (newChild.ChildActivities?.Any() != true) return;
-            foreach (var item in newChild.ChildActivities)
-                PrepareParenting(newParent, item);
-            // This line is reached only when newChild has children, and by then the loops above
-            // have already moved newParent up the chain.
+            if (newChild.ChildActivities?.Any() == true)
+                foreach (var item in newChild.ChildActivities)
+                    PrepareParenting(newParent, item);
+            // Links between newChild and the new parent's ancestors are removed too.
             while ((newParent = newParent.Parent) != null)
                 RemoveAnyParentChildDependencies(newParent, newChild);
         }

@@ -203,5 +203,21 @@ namespace SYRELIN.Tests.GanttControl
             Assert.Equal(Monday8.AddDays(2), b.Start);
             Assert.Equal(Monday8.AddDays(2), c.Start);
         }
+
+        [Fact]
+        public void LeafMadeAChildLosesItsLinkToTheNewParentsSummary()
+        {
+            var model = new SimplePlanGanttModel();
+            var summary = Task(model);
+            var parent = summary.CreateNewChildActivity(null);
+            parent.Start = Monday8;
+            parent.Effort = TimeSpan.FromHours(8);
+            var leaf = Task(model);
+            model.CreateNewDependency(leaf, summary);
+
+            model.PrepareParenting(parent, leaf);
+
+            Assert.Empty(model.Dependencies);
+        }
     }
 }
