@@ -81,5 +81,21 @@ namespace SYRELIN.Tests.ElvedexSYRELINApplication
 
             Assert.Equal(new DateTime(2024, 3, 11, 18, 0, 0), exceptions.TemporaryWorkTime.Single().EndTime);
         }
+
+        [Fact]
+        public async Task DeletingTheFirstCalendarSelectsTheNextOne()
+        {
+            var scheduleService = (await PilotServices.CreateAsync()).Get<IScheduleService>();
+            var standard = new SheduleViewModel { Id = Guid.NewGuid(), Name = "Standard" };
+            var shift = new SheduleViewModel { Id = Guid.NewGuid(), Name = "Shift" };
+            var viewModel = new ResourceShedulesViewModel(ResourceCache.AllowedResourcesList,
+                new ObservableCollection<SheduleViewModel> { standard, shift }, scheduleService);
+
+            viewModel.SelectedShedule = standard;
+            viewModel.OnDeleteShedule();
+
+            Assert.Equal(new[] { shift }, viewModel.Shedules);
+            Assert.Same(shift, viewModel.SelectedShedule);
+        }
     }
 }

@@ -380,9 +380,9 @@ namespace Elvedex.SYRELIN.Application.ViewModel.Scheduler
         {
             // The calendar is found by Id, not by reference.
             var deleteShedule = Shedules.FirstOrDefault(s => s.Id == SelectedShedule.Id);
-            // Selection moves to the first calendar before removal, so the removed item is not
-            // left as the last-set selection by this step.
-            SelectedShedule = Shedules.FirstOrDefault();
+            // Selection moves to the first other calendar before removal, so the removed item is
+            // not left selected.
+            SelectedShedule = Shedules.FirstOrDefault(s => s != deleteShedule);
             Shedules.Remove(deleteShedule);
         }
 
