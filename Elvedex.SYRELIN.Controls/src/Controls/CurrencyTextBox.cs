@@ -45,12 +45,13 @@ namespace Elvedex.SYRELIN.Controls.Controls
 
             public static bool TryParseWithInvariantCulture(string value, out Double result)
             {
-                // Tries the current culture first, then ru-RU, en-US and the invariant culture, so
-                // the same text can succeed under a later culture after failing an earlier one.
-                // With NumberStyles.Any, group separators and currency symbols are accepted. Null
-                // or empty text fails every attempt and returns false.
-                if (!Double.TryParse(value, NumberStyles.Any, CultureInfo.CurrentCulture, out result) &&
-                    !Double.TryParse(value, NumberStyles.Any, CultureInfo.GetCultureInfo("ru-RU"), out result) &&
+                // Tries ru-RU first, the culture the box writes its amounts in (12,35), then the
+                // current culture, en-US and the invariant culture, so the same text can succeed
+                // under a later culture after failing an earlier one. With NumberStyles.Any, group
+                // separators and currency symbols are accepted. Null or empty text fails every
+                // attempt and returns false.
+                if (!Double.TryParse(value, NumberStyles.Any, CultureInfo.GetCultureInfo("ru-RU"), out result) &&
+                    !Double.TryParse(value, NumberStyles.Any, CultureInfo.CurrentCulture, out result) &&
                     !Double.TryParse(value, NumberStyles.Any, CultureInfo.GetCultureInfo("en-US"), out result) &&
                     !Double.TryParse(value, NumberStyles.Any, CultureInfo.InvariantCulture, out result))
                 {
