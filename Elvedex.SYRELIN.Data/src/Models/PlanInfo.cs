@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Xml.Linq;
 using System.Xml.Serialization;
@@ -283,15 +284,14 @@ namespace Elvedex.SYRELIN.Data.Models
             var costAtt = planXElement.Attribute("cost");
             if (costAtt != null)
             {
-                // Parsed with the current culture, so a value written under a different decimal
-                // separator can throw or misread.
-                result.PlannedCost = double.Parse(costAtt.Value);
+                // Read in the invariant culture, as the serializer writes it.
+                result.PlannedCost = double.Parse(costAtt.Value, CultureInfo.InvariantCulture);
             }
 
             var effortAtt = planXElement.Attribute("effort");
             if (effortAtt != null)
             {
-                result.BaseEffort = double.Parse(effortAtt.Value);
+                result.BaseEffort = double.Parse(effortAtt.Value, CultureInfo.InvariantCulture);
             }
 
             var priorityAtt = planXElement.Attribute("priority");

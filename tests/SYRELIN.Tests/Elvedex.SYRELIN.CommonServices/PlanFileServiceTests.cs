@@ -70,5 +70,23 @@ namespace SYRELIN.Tests.CommonServices
                 ErrorHandler.DontShowEvent -= dontShow;
             }
         }
+
+        [Fact]
+        public void OlderPlanElementReadsItsCostWhereTheDecimalSeparatorIsAComma()
+        {
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("ru-RU");
+            try
+            {
+                var info = new PlanFileService().GetPlanInfoFromXml("<export><plan name=\"Обмер\" cost=\"1234.5\" effort=\"2.5\" /></export>");
+
+                Assert.Equal(1234.5, info.PlannedCost);
+                Assert.Equal(2.5, info.BaseEffort);
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
+        }
     }
 }
