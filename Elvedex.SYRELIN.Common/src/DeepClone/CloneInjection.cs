@@ -64,7 +64,9 @@ namespace Elvedex.SYRELIN.Common.DeepClone
 				}
 
 				// Only the first generic argument is used. Any enumerable generic type other than
-				// ObservableCollection becomes a List, so the target property must accept a List.
+				// ObservableCollection becomes a List; a property that can't hold a List (a
+				// dictionary, a set) gets a copy of its own type made from the value, holding the
+				// same items.
 				if (sp.PropertyType.IsGenericType)
 				{
 					Type genericType = sp.PropertyType.GetGenericArguments()[0];
@@ -76,6 +78,8 @@ namespace Elvedex.SYRELIN.Common.DeepClone
 						collType = typeof(System.Collections.Generic.List<>).MakeGenericType(genericType);
 					else
 						return val;
+					if (!sp.PropertyType.IsAssignableFrom(collType))
+						return Activator.CreateInstance(sp.PropertyType, val);
 					object coll = Activator.CreateInstance(collType);
 					MethodInfo addMethod = collType.GetMethod("Add");
 

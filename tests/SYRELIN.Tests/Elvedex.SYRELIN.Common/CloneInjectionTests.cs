@@ -28,6 +28,8 @@ namespace SYRELIN.Tests.Common
             public Calendar Calendar { get; set; }
             public List<Calendar> Calendars { get; set; }
             public Stamp Stamp { get; set; }
+            public Dictionary<string, int> Rates { get; set; }
+            public HashSet<string> Roles { get; set; }
         }
 
         [Fact]
@@ -60,6 +62,24 @@ namespace SYRELIN.Tests.Common
 
             Assert.Equal(2, clone.Stamp.Copies);
             Assert.NotSame(source.Stamp, clone.Stamp);
+        }
+
+        [Fact]
+        public void DictionaryAndSetAreCopiedToo()
+        {
+            var source = new Resource
+            {
+                Rates = new Dictionary<string, int> { { "Ставка", 100 } },
+                Roles = new HashSet<string> { "Инженер" }
+            };
+
+            var clone = (Resource)new Resource().InjectFrom<CloneInjection>(source);
+            clone.Rates["Ставка"] = 200;
+            clone.Roles.Add("Мастер");
+
+            Assert.Equal(100, source.Rates["Ставка"]);
+            Assert.Single(source.Roles);
+            Assert.Equal(new[] { "Инженер", "Мастер" }, clone.Roles);
         }
     }
 }
