@@ -23,8 +23,8 @@ namespace Elvedex.SYRELIN.Common.Collections
 
         /// <summary>
         /// A veto cancels the whole range. Items are added to Items directly, so InsertItem does
-        /// not ask again for each item and subclass ordering is bypassed. One Add notification is
-        /// raised for each item.
+        /// not ask again for each item; each goes where IndexOfNewItem puts it, which keeps a
+        /// subclass's order. One Add notification is raised for each item.
         /// </summary>
         public void AddRange([NotNull] IEnumerable<T> collection)
         {
@@ -38,9 +38,18 @@ namespace Elvedex.SYRELIN.Common.Collections
             // single-item changes, so each item is announced on its own.
             foreach (var o in items)
             {
-                Items.Add(o);
-                OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, o, Items.Count - 1));
+                var index = IndexOfNewItem(o);
+                Items.Insert(index, o);
+                OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, o, index));
             }
+        }
+
+        /// <summary>
+        /// Where AddRange puts an item: at the end.
+        /// </summary>
+        protected virtual int IndexOfNewItem(T item)
+        {
+            return Items.Count;
         }
 
         public void RemoveRange([NotNull] IEnumerable<T> collection)

@@ -53,6 +53,17 @@ namespace Elvedex.SYRELIN.Common.Collections
 
             base.InsertItem(index, item);
         }
+
+        /// <summary>
+        /// AddRange puts each item where InsertItem would.
+        /// </summary>
+        protected override int IndexOfNewItem(T item)
+        {
+            var index = 0;
+            while (index < Items.Count && _comparer.Compare(Items[index], item) < 0)
+                index++;
+            return index;
+        }
     }
 
     /// <summary>
